@@ -1,0 +1,10 @@
+using System;
+
+
+namespace Galaxy.Common.Network.Packets
+{
+    public class NetResponse_SceneRegister
+    {
+        public Guid TexDetail;
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Galaxy.Common.Network.Packets
+{
+    public class NetRequest_SearchByID
+    {
+        public Guid[] SearchIDs;
+    }
+}

@@ -1,0 +1,7 @@
+namespace Galaxy.Common.Network.Packets
+{
+    public class NetResponse_SocialGroupSearch : NetResponse_GenericSearch
+    {
+        public Net_SocialGroup[] Results;
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Galaxy.Common.Network.Packets
+{
+    public class NetRequest_KickMember
+    {
+        public Guid GroupID;
+        public Guid MemberID;
+    }
+}

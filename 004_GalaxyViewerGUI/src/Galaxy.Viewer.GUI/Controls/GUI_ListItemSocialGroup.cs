@@ -1,0 +1,110 @@
+using System;
+using Microsoft.Xna.Framework;
+
+namespace Galaxy.Viewer.GUI.Controls {
+    public class GUI_ListItemSocialGroup : UIControl, IUIListViewItem, IComparable<IUIListViewItem> {
+        #region Properties
+
+        public object ListItemTag { get; set; }
+        public Guid ListItemRef { get; set; }
+
+        public int ListSortBias { get; set; }
+        public string ListSortTag { get; set; }
+        public int ListItemHeight { get; set; }
+
+        protected GUI_ListView GetParentList {
+            get {
+                return cParent as GUI_ListView;
+            }
+        }
+
+        private GUI_ImageBox GroupImage;
+        private GUI_Label lblName;
+
+        private readonly string GroupName;
+
+        #endregion Properties
+
+        #region Con/destructors
+
+        public GUI_ListItemSocialGroup(Guid groupId, string groupName) : base(string.Empty) {
+            ListItemRef = groupId;
+            GroupName = groupName;
+
+            ListItemHeight = 58;
+            cFont = UIGlobals.UITheme.Font_Bold;
+            ListSortTag = groupName;
+        }
+        #endregion Con/destructors
+
+        #region Methods
+
+        public override void RenderTiles_Generate() {
+            RenderTiles_Plain();
+
+            base.RenderTiles_Generate();
+        }
+
+        public override void AddedToParent() {
+            SetAnchorLeftRight(5, 20);
+            SetAnchorTop(0, 55);
+
+            GroupImage = new GUI_ImageBox(
+                UIGlobals.UITheme.Texture_GUI.GetTexture,
+                UIGlobals.UITheme.ClipManager.ico_lrg_debug,
+                false, false);
+            GroupImage.SetAnchorDefault(10, 12, 32, 32);
+
+            lblName = new GUI_Label(GroupName);
+            lblName.SetAnchorDefault(60, 12, cWidth - 60, 32);
+
+            Controls_AddChild(GroupImage);
+            Controls_AddChild(lblName);
+
+            CalculateRenderArea(true);
+            SetLabelTextColour(Color.White);
+        }
+
+        #endregion Methods
+
+        #region Rendering
+
+        public override void Draw() {
+            base.Draw_Background();
+            Draw_Children();
+        }
+
+        public void SetLabelTextColour(Color colour) {
+            lblName.SetTextColour(UITileType.Default, colour);
+            lblName.SetTextColour(UITileType.Hover, colour);
+            lblName.SetTextColour(UITileType.Selected, colour);
+            GUI_ListView parent = GetParentList;
+            parent?.List_Update();
+        }
+
+        #endregion Rendering
+
+        public int CompareTo(IUIListViewItem other) {
+            // Alphabetical
+            if (other == null) {
+                return 1;
+            } else {
+                if (ListSortBias != other.ListSortBias) {
+                    return ListSortBias.CompareTo(other.ListSortBias);
+                }
+
+                return ListSortTag.CompareTo(other.ListSortTag);
+            }
+        }
+
+        public void SetThumbnailImage(Microsoft.Xna.Framework.Graphics.Texture2D thumbnail) {
+            GroupImage.SetTexture(thumbnail, false, false);
+            UpdateParentList();
+        }
+
+        private void UpdateParentList() {
+            var parentList = GetParentList;
+            parentList?.List_Update();
+        }
+    }
+}
