@@ -25,15 +25,15 @@ namespace Galaxy.Viewer.Universe
 
         internal override void Initialize()
         {
-            Manager.Network.Subscribe_UniversePackets(Enum_Service.Universe, Handle_UniversePacket);
+            Manager.Network.Subscribe_UniversePackets(Enum_Service.UniverseData, Handle_UniversePacket);
         }
 
         private void Handle_UniversePacket(NetworkPacket packet)
         {
             switch ((Enum_PackUniverse)packet.PacketType)
             {
-                case Enum_PackUniverse.Response_StarSystem: { Network_StarSystemMeta(packet); break; }
-                case Enum_PackUniverse.Response_PlanetSearch: { Network_PlanetSearch(packet); break; }
+                case Enum_PackUniverse.S2C_SolarSystemResponse: { Network_StarSystemMeta(packet); break; }
+                case Enum_PackUniverse.S2C_PlanetSearchResponse: { Network_PlanetSearch(packet); break; }
                 default: { throw new Exception("Universe Manager received unidentified message type: " + packet.PacketType); }
             }
         }
@@ -64,7 +64,7 @@ namespace Galaxy.Viewer.Universe
             Callbacks.StoreCallback(targetPlanet, callback);
 
             //Request solar system
-            Manager.Network.Universe_Send(PacketEncoder.BuildRequest_Generic(Enum_Service.Universe, (byte)Enum_PackUniverse.Request_StarSystem, new NetRequest_Generic(targetPlanet)));
+            Manager.Network.Universe_Send(PacketEncoder.BuildRequest_Generic(Enum_Service.UniverseData, (byte)Enum_PackUniverse.Request_StarSystem, new NetRequest_Generic(targetPlanet)));
         }
         
 
@@ -77,7 +77,7 @@ namespace Galaxy.Viewer.Universe
                 PageLength = 50
             };
 
-            Manager.Network.Universe_Send(PacketEncoder.BuildRequest_GenericSearch(Enum_Service.Universe, (byte)Enum_PackUniverse.Reqest_PlanetSearch, sRequest));
+            Manager.Network.Universe_Send(PacketEncoder.BuildRequest_GenericSearch(Enum_Service.UniverseData, (byte)Enum_PackUniverse.Reqest_PlanetSearch, sRequest));
         }
         #endregion
 

@@ -106,7 +106,7 @@ namespace Galaxy.Viewer.Scene
         internal override void Initialize()
         {
             //Subscribe to the network
-            Manager.Network.Subscribe_WorldPackets(Enum_Service.MSG_WSVC_SCENE, Handle_WorldPacket);
+            Manager.Network.Subscribe_WorldPackets(Enum_Service.Scene, Handle_WorldPacket);
 
             //Subscribe to DRS events
             Manager.Gatekeeper.DRS_World.Subscribe(Enum_WorldFlag.Planet, Enum_DRSOrder.Normal, Planet_DRSRequest);
@@ -131,7 +131,7 @@ namespace Galaxy.Viewer.Scene
         private void Planet_DRSRequest()
         {
             //Register with the scene, sending a copy of your appearance
-            Manager.Network.Planet_Send(PacketEncoder.Build_MyAppearance(Manager.Avatar.SceneAppearance, Enum_PackScene.MSG_PSCENE_REGISTER), false);
+            Manager.Network.Planet_Send(PacketEncoder.Build_MyAppearance(Manager.Avatar.SceneAppearance, Enum_PackScene.ServerRegReply), false);
         }
         #endregion
 
@@ -291,26 +291,26 @@ namespace Galaxy.Viewer.Scene
         {
             switch ((Enum_PackScene)packet.PacketType)
             {
-                case Enum_PackScene.MSG_PSCENE_REGISTER:
+                case Enum_PackScene.ServerRegReply:
                     World_SceneRegister(packet);
                     break;
-                case Enum_PackScene.MSG_PSCENE_REMOTE_POSITION_BCAST:
+                case Enum_PackScene.AvatarPosUpdate:
                     SceneAvatars.UpdateRemoteAvatarPosition(packet);
                     break;
-                case Enum_PackScene.MSG_PSCENE_ZONE_CONTENTS_RESPONSE:
+                case Enum_PackScene.ZoneContentsRep:
                     World_ZoneContentsResponse(packet);
                     break;
-                case Enum_PackScene.MSG_PSCENE_REMOTE_ZONE_BCAST:
+                case Enum_PackScene.AvatarChangeZone:
                     SceneAvatars.UpdateRemoteAvatarZone(packet);
                     break;
-                case Enum_PackScene.MSG_PSCENE_REMOTE_APPEARANCE_BCAST:
+                case Enum_PackScene.RemoteAppearUpd:
                     SceneAvatars.UpdateRemoteAvatarAppearance(packet);
                     break;
 
-                case Enum_PackScene.MSG_PSCENE_UPDATE_PLANET_RESPONSE:
+                case Enum_PackScene.SettingsUpdate:
                     World_SettingsUpdate(packet);
                     break;
-                case Enum_PackScene.MSG_PSCENE_REFRESH_SETTINGS:
+                case Enum_PackScene.RefreshSettings:
                     World_RefreshSettings(packet);
                     break;
 

@@ -30,7 +30,7 @@ namespace Galaxy.Viewer.Chat
         //====================
         internal override void Initialize()
         {
-            Manager.Network.Subscribe_WorldPackets(Enum_Service.ChatSrv, Handle_WorldPacket);
+            Manager.Network.Subscribe_WorldPackets(Enum_Service.Chat, Handle_WorldPacket);
             Manager.Friends.Event_FriendStatusChange += OnFriendStatusChange;
         }
 

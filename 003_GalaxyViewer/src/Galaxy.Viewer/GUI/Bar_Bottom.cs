@@ -177,7 +177,7 @@ namespace Galaxy.Viewer.GUI
 
         private void Button_Friends(IUIControl source)
         {
-            ShowContacts(Enum_Service.Friends_Individuals_Normal);
+            ShowContacts(Enum_Service.Friends);
         }
         private void Button_SocialGroups(IUIControl source)
         {

@@ -114,7 +114,7 @@ namespace Galaxy.Viewer.Gatekeeper
         {
             switch ((Enum_PackGatekeeper)packet.PacketType)
             {
-                case Enum_PackGatekeeper.HandshakeRequest:
+                case Enum_PackGatekeeper.ClientConnect:
                     if (packet.PReader.Read_String() == "HELO:UNI:ALPHA")
                     {
                         var request = new NetRequest_UserLogin()
@@ -130,7 +130,7 @@ namespace Galaxy.Viewer.Gatekeeper
                         Universe_LoginResult(false, "Unexpected handshake response from Universe server");
                     break;
 
-                case Enum_PackGatekeeper.LoginResponse:
+                case Enum_PackGatekeeper.UserLogin:
                     var response = PacketEncoder.ReadResponse_UserLogin(packet);
                     if (response.Success)
                     {
@@ -159,7 +159,7 @@ namespace Galaxy.Viewer.Gatekeeper
             switch ((Enum_PackGatekeeper)packet.PacketType)
             {
                 // handle handshake
-                case Enum_PackGatekeeper.HandshakeRequest:
+                case Enum_PackGatekeeper.ClientConnect:
                     if (packet.PReader.Read_String() == "HELO:PLT:ALPHA")
                     {
                         var request = new NetRequest_UserPlanetLogin()
@@ -175,7 +175,7 @@ namespace Galaxy.Viewer.Gatekeeper
                         World_LoginResult(false, "Unexpected handshake response from planet server");
                     break;
 
-                case Enum_PackGatekeeper.LoginResponse:
+                case Enum_PackGatekeeper.UserLogin:
                     var response = PacketEncoder.ReadResponse_Viewer2PlanetLogin(packet);
                     if (response.Success)
                     {

@@ -103,7 +103,7 @@ namespace Galaxy.Viewer.Inventory
         /// </summary>
         internal override void Initialize()
         {
-            Manager.Network.Subscribe_UniversePackets(Enum_Service.SVC_INVENTORY, Handle_UniversePacket);
+            Manager.Network.Subscribe_UniversePackets(Enum_Service.INVENTORY, Handle_UniversePacket);
             Manager.Gatekeeper.DRS_Universe.Subscribe(1, Enum_DRSOrder.RunFirst, Universe_DRSRequest);
         }
 
@@ -770,7 +770,7 @@ namespace Galaxy.Viewer.Inventory
         internal void SendTransferAuthResult(Guid transferID, Enum_NetworkResponse authResult)
         {
             NetResponse_Generic resPacket = new NetResponse_Generic(transferID, authResult);
-            Manager.Network.Universe_Send(PacketEncoder.BuildResponse_Generic(Enum_Service.SVC_INVENTORY, (byte)Enum_PackInventory.V1_TRANSFER_AUTHED, resPacket));
+            Manager.Network.Universe_Send(PacketEncoder.BuildResponse_Generic(Enum_Service.INVENTORY, (byte)Enum_PackInventory.V1_TRANSFER_AUTHED, resPacket));
         }
 
         /// <summary>
@@ -839,7 +839,7 @@ namespace Galaxy.Viewer.Inventory
         internal void ClearTrashFolder()
         {
             NetRequest_Generic genReq = new NetRequest_Generic(Guid.NewGuid());
-            Manager.Network.Universe_Send(PacketEncoder.BuildRequest_Generic(Enum_Service.SVC_INVENTORY, (byte)Enum_PackInventory.V1_TRASH_CLEAR, genReq));
+            Manager.Network.Universe_Send(PacketEncoder.BuildRequest_Generic(Enum_Service.INVENTORY, (byte)Enum_PackInventory.V1_TRASH_CLEAR, genReq));
         }
 
         /// <summary>

@@ -27,7 +27,7 @@ namespace Galaxy.Viewer.Economy
         }
         internal override void Initialize()
         {
-            Manager.Network.Subscribe_UniversePackets(Enum_Service.ECONOMYSERV, Handle_UniversePacket);
+            Manager.Network.Subscribe_UniversePackets(Enum_Service.Economy, Handle_UniversePacket);
         }
 
         //Receive Network Packet
@@ -35,10 +35,10 @@ namespace Galaxy.Viewer.Economy
         {
             switch ((Enum_PackEconomy)packet.PacketType)
             {
-                case Enum_PackEconomy.BalanceUpdated:
+                case Enum_PackEconomy.BankBalance:
                     Response_BalanceUpdated(packet);
                     break;
-                case Enum_PackEconomy.PaymentReceipt:
+                case Enum_PackEconomy.ResponseReceipt:
                     Response_PaymentReceipt(packet);
                     break;
                 default:

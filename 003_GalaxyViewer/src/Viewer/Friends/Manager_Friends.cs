@@ -23,13 +23,13 @@ namespace Galaxy.Viewer.Friends
         }
         internal override void Initialize()
         {
-            Manager.Network.Subscribe_UniversePackets(Enum_Service.FRIENDSERV, Handle_UniversePacket);
+            Manager.Network.Subscribe_UniversePackets(Enum_Service.Friends, Handle_UniversePacket);
             Manager.Gatekeeper.DRS_Universe.Subscribe(1, Enum_DRSOrder.Normal, Universe_DRSRequest);
         }
 
         private void Universe_DRSRequest()
         {
-            Manager.Network.Universe_Send(new NetworkPacket(Enum_Service.FRIENDSERV, (byte)Enum_PackFriends.DRSRequest, 2));
+            Manager.Network.Universe_Send(new NetworkPacket(Enum_Service.Friends, (byte)Enum_PackFriends.DRSRequest, 2));
         }
 
         //Receive Network Packet
@@ -37,10 +37,10 @@ namespace Galaxy.Viewer.Friends
         {
             switch ((Enum_PackFriends)packet.PacketType)
             {
-                case Enum_PackFriends.FriendStatusLogin:
+                case Enum_PackFriends.PopulateList:
                     Network_FriendStatus(true, packet);
                     break;
-                case Enum_PackFriends.FriendStatusLogout:
+                case Enum_PackFriends.StatusUpdate:
                     Network_FriendStatus(false, packet);
                     break;
                 case Enum_PackFriends.FriendRemove:
@@ -87,7 +87,7 @@ namespace Galaxy.Viewer.Friends
         internal void RemoveFriend(Guid friendID)
         {
             NetRequest_Generic RemovalRequest = new NetRequest_Generic(friendID);
-            Manager.Network.Universe_Send(PacketEncoder.BuildRequest_Generic(Enum_Service.FRIENDSERV, (byte)Enum_PackFriends.FriendRemove, RemovalRequest));
+            Manager.Network.Universe_Send(PacketEncoder.BuildRequest_Generic(Enum_Service.Friends, (byte)Enum_PackFriends.FriendRemove, RemovalRequest));
         }
         private void Network_RemoveFriend(NetworkPacket packet)
         {
@@ -121,7 +121,7 @@ namespace Galaxy.Viewer.Friends
             if (Manager.Users.GetUserAccount.UserID == UserID) { return; } // quiet return
             //send request
             NetRequest_Generic Outdata = new NetRequest_Generic(UserID); // pack the guid
-            Manager.Network.Universe_Send(PacketEncoder.BuildRequest_Generic(Enum_Service.FRIENDSERV, (byte)Enum_PackFriends.FriendRequest, Outdata));
+            Manager.Network.Universe_Send(PacketEncoder.BuildRequest_Generic(Enum_Service.Friends, (byte)Enum_PackFriends.FriendRequest, Outdata));
             Manager.GUI.PopNotes.Create("Friend request sent.", UIGlobals.UITheme.ClipManager.ico_lrg_friend);
         }
         private void FriendRequest_ShowDialog(FriendRequest FriendRequest)
@@ -140,7 +140,7 @@ namespace Galaxy.Viewer.Friends
                 Enum_NetworkResponse UserResponse = e.MessageBoxResult == Enum_MsgBoxResult.Ok ? Enum_NetworkResponse.OK : Enum_NetworkResponse.Refused;
                 //build out packet
                 NetResponse_Generic outdata = new NetResponse_Generic(PendingRequests[e.MessageBoxRef].Request.request_id, UserResponse);
-                Manager.Network.Universe_Send(PacketEncoder.BuildResponse_Generic(Enum_Service.FRIENDSERV, (byte)Enum_PackFriends.ResponseRequest, outdata));
+                Manager.Network.Universe_Send(PacketEncoder.BuildResponse_Generic(Enum_Service.Friends, (byte)Enum_PackFriends.ResponseRequest, outdata));
                 PendingRequests.Remove(e.MessageBoxRef);
             }
         }

@@ -436,7 +436,7 @@ namespace Galaxy.Common.Network.Packets
         public NetworkPacket BuildResponse_PlanetCreateItem(Enum_Service retService, byte retPacketType, NetResponse_PlanetCreateItem pResponse)
         {
             int bufferSize = 2 + sizeof(byte) + sizeof(byte) + 16 + 16;
-            if (pResponse.ResultCode != Enum_NetworkResponse.RESPONSE_SUCCESS)
+            if (pResponse.ResultCode != Enum_NetworkResponse.Success)
             {
                 bufferSize += sizeof(UInt16) + Encoding.UTF8.GetByteCount(pResponse.ErrorMessage);
             }
@@ -446,7 +446,7 @@ namespace Galaxy.Common.Network.Packets
             retPacket.PWriter.Write_Bool(pResponse.DeleteSceneModel);
             retPacket.PWriter.Write_GUID(pResponse.TargetUserID);
             retPacket.PWriter.Write_GUID(pResponse.SourceID);
-            if (pResponse.ResultCode != Enum_NetworkResponse.RESPONSE_SUCCESS)
+            if (pResponse.ResultCode != Enum_NetworkResponse.Success)
             {
                 retPacket.PWriter.Write_String(pResponse.ErrorMessage);
             }
@@ -462,7 +462,7 @@ namespace Galaxy.Common.Network.Packets
             retResponse.DeleteSceneModel = PacketMsg.PReader.Read_Bool();
             retResponse.TargetUserID = PacketMsg.PReader.Read_GUID();
             retResponse.SourceID = PacketMsg.PReader.Read_GUID();
-            if (retResponse.ResultCode != Enum_NetworkResponse.RESPONSE_SUCCESS)
+            if (retResponse.ResultCode != Enum_NetworkResponse.Success)
             {
                 retResponse.ErrorMessage = PacketMsg.PReader.Read_String();
             }

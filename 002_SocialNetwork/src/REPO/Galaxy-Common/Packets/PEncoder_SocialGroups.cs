@@ -31,7 +31,7 @@ namespace Galaxy.Common.Network.Packets
                 iPacketSize += Encoding.UTF8.GetByteCount(SGroupRole.Description);
             }
 
-            NetworkPacket PacketResponse = new NetworkPacket(Enum_Service.SocialServices, (Byte)Enum_GroupPackets.C2C_UsersGroups, iPacketSize);
+            NetworkPacket PacketResponse = new NetworkPacket(Enum_Service.SocialGroups, (Byte)Enum_GroupPackets.C2C_UsersGroups, iPacketSize);
 
             PacketResponse.PWriter.Write_UInt16(Convert.ToUInt16(pResponse.SocialGroupList.Length));
             PacketResponse.PWriter.Write_UInt16(Convert.ToUInt16(pResponse.SocialGroupRoles.Length));
@@ -165,7 +165,7 @@ namespace Galaxy.Common.Network.Packets
                 iPacketSize += Encoding.UTF8.GetByteCount(pResponse.Meta.Description);
             }
 
-            NetworkPacket PacketResponse = new NetworkPacket(Enum_Service.SocialServices, (Byte)Enum_GroupPackets.C2C_GroupMeta, iPacketSize);
+            NetworkPacket PacketResponse = new NetworkPacket(Enum_Service.SocialGroups, (Byte)Enum_GroupPackets.C2C_GroupMeta, iPacketSize);
 
             PacketResponse.PWriter.Write_GUID(pResponse.GroupID);
             PacketResponse.PWriter.Write_ServerResponse(pResponse.ResultCode);
@@ -227,7 +227,7 @@ namespace Galaxy.Common.Network.Packets
             iPacketSize += Encoding.UTF8.GetByteCount(pRequest.GroupName);
             iPacketSize += Encoding.UTF8.GetByteCount(pRequest.Description);
 
-            NetworkPacket PacketRequest = new NetworkPacket(Enum_Service.SocialServices, (Byte)Enum_GroupPackets.C2S_CreateGroup, iPacketSize);
+            NetworkPacket PacketRequest = new NetworkPacket(Enum_Service.SocialGroups, (Byte)Enum_GroupPackets.C2S_CreateGroup, iPacketSize);
 
             PacketRequest.PWriter.Write_GUID(pRequest.RequestID);
             PacketRequest.PWriter.Write_String(pRequest.GroupName);
@@ -258,7 +258,7 @@ namespace Galaxy.Common.Network.Packets
             Int32 iPacketSize = 16 * 3 + sizeof(Byte) * 6;
             iPacketSize += Encoding.UTF8.GetByteCount(pRequest.Description);
 
-            NetworkPacket PacketRequest = new NetworkPacket(Enum_Service.SocialServices, (Byte)Enum_GroupPackets.C2S_UpdateMeta, iPacketSize);
+            NetworkPacket PacketRequest = new NetworkPacket(Enum_Service.SocialGroups, (Byte)Enum_GroupPackets.C2S_UpdateMeta, iPacketSize);
 
             PacketRequest.PWriter.Write_GUID(pRequest.GroupID);
             PacketRequest.PWriter.Write_GUID(pRequest.ImageID);
@@ -295,7 +295,7 @@ namespace Galaxy.Common.Network.Packets
             Int32 PacketSize = 20;
             PacketSize += 21 * pResponse.Members.Length;
 
-            NetworkPacket NetRes = new NetworkPacket(Enum_Service.SocialServices, (Byte)Enum_GroupPackets.S2C_MemberList, PacketSize);
+            NetworkPacket NetRes = new NetworkPacket(Enum_Service.SocialGroups, (Byte)Enum_GroupPackets.S2C_MemberList, PacketSize);
 
             NetRes.PWriter.Write_UInt16(Convert.ToUInt16(pResponse.Members.Length));
             NetRes.PWriter.Write_GUID(pResponse.GroupID);
@@ -336,7 +336,7 @@ namespace Galaxy.Common.Network.Packets
 
         public NetworkPacket BuildRequest_CreateInvite(NetRequest_CreateSGroupInvite pRequest)
         {
-            NetworkPacket NewPacket = new NetworkPacket(Enum_Service.SocialServices, (Byte)Enum_GroupPackets.C2S_CreateInvite, 50);
+            NetworkPacket NewPacket = new NetworkPacket(Enum_Service.SocialGroups, (Byte)Enum_GroupPackets.C2S_CreateInvite, 50);
 
             NewPacket.PWriter.Write_GUID(pRequest.UserID);
             NewPacket.PWriter.Write_GUID(pRequest.GroupID);
@@ -358,7 +358,7 @@ namespace Galaxy.Common.Network.Packets
 
         public NetworkPacket BuildRequest_SendInvite(Net_SocialGroupInvite pRequest)
         {
-            NetworkPacket NewPacket = new NetworkPacket(Enum_Service.SocialServices, (Byte)Enum_GroupPackets.C2S_SendInvite, 70);
+            NetworkPacket NewPacket = new NetworkPacket(Enum_Service.SocialGroups, (Byte)Enum_GroupPackets.C2S_SendInvite, 70);
 
             NewPacket.PWriter.Write_GUID(pRequest.InviteID);
             NewPacket.PWriter.Write_GUID(pRequest.GroupID);
@@ -387,7 +387,7 @@ namespace Galaxy.Common.Network.Packets
 
         public NetworkPacket BuildRequest_KickUser(NetRequest_KickMember pRequest)
         {
-            NetworkPacket PacketRequest = new NetworkPacket(Enum_Service.SocialServices, (Byte)Enum_GroupPackets.C2S_KickGroupUser, 34);
+            NetworkPacket PacketRequest = new NetworkPacket(Enum_Service.SocialGroups, (Byte)Enum_GroupPackets.C2S_KickGroupUser, 34);
 
             PacketRequest.PWriter.Write_GUID(pRequest.GroupID);
             PacketRequest.PWriter.Write_GUID(pRequest.MemberID);
@@ -421,7 +421,7 @@ namespace Galaxy.Common.Network.Packets
                 iPacketSize += Encoding.UTF8.GetByteCount(Result.Description);
             }
 
-            NetworkPacket PacketResponse = new NetworkPacket(Enum_Service.SocialServices, (Byte)Enum_GroupPackets.S2C_SearchResult, iPacketSize);
+            NetworkPacket PacketResponse = new NetworkPacket(Enum_Service.SocialGroups, (Byte)Enum_GroupPackets.S2C_SearchResult, iPacketSize);
             PacketResponse.PWriter.Write_Byte(Convert.ToByte(pResponse.PageStart));
             PacketResponse.PWriter.Write_Byte(Convert.ToByte(pResponse.PageLength));
             PacketResponse.PWriter.Write_Byte(Convert.ToByte(pResponse.Results.Length));

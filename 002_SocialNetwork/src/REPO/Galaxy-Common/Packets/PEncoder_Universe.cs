@@ -85,7 +85,7 @@ namespace Galaxy.Common.Network.Packets
             NetRes.RequestID = PacketMsg.PReader.Read_GUID();
             NetRes.StarData = Read_StarMeta(PacketMsg.PReader);
 
-            Int32 iPlanets = Convert.ToInt32(PacketMsg.PReader.Read_Byte());
+            Int32 iPlanets = NetRes.StarData.Exists ? Convert.ToInt32(PacketMsg.PReader.Read_Byte()) : 0;
             NetRes.PlanetData = new NetData_PlanetMeta[iPlanets];
             for (int i = 0; i < iPlanets; i++)
                 NetRes.PlanetData[i] = Read_PlanetMeta(PacketMsg.PReader);

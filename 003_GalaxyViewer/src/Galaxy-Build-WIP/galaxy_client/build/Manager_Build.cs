@@ -50,21 +50,21 @@ namespace Galaxy.Viewer.Building
 
         private void Handle_WorldPacket(NetworkPacket packet)
         {
-            switch ((Enum_PackBuild) packet.PacketType)
+            switch ((Enum_PackBuilding) packet.PacketType)
             {
-                case Enum_PackBuild.Response_ModelEdit:
+                case Enum_PackBuilding.ModelEditSend:
                     Network_ModelEditResponse(packet);
                     break;
-                case Enum_PackBuild.Response_ModelSpawn:
+                case Enum_PackBuilding.ModelSpawn:
                     Network_ModelSpawnResponse(packet);
                     break;
-                case Enum_PackBuild.Response_ModelDelete:
+                case Enum_PackBuilding.ModelDelete:
                     Network_ModelDeleteResponse(packet);
                     break;
-                case Enum_PackBuild.Response_ExtraProps:
+                case Enum_PackBuilding.ModelEditInfo:
                     Network_ExtraPropsResponse(packet);
                     break;
-                case Enum_PackBuild.Response_ModelTake:
+                case Enum_PackBuilding.ModelTake:
                     Network_ModelTakeResponse(packet);
                     break;
                 default:
@@ -271,7 +271,7 @@ namespace Galaxy.Viewer.Building
         {
             if (basicInfo.ModelOwner != Manager.Users.GetUserAccount.UserID) return;
 
-            Manager.Network.Planet_Send(PacketEncoder.BuildRequest_Generic(Enum_Service.Building, (byte)Enum_PackBuild.Query_ModelEditStop, new NetRequest_Generic(basicInfo.ModelID)), false);
+            Manager.Network.Planet_Send(PacketEncoder.BuildRequest_Generic(Enum_Service.Building, (byte)Enum_PackBuilding.Query_ModelEditStop, new NetRequest_Generic(basicInfo.ModelID)), false);
         }
 
         internal void ModelEdit_StoreProps(WorldModel model, bool updateExtra)

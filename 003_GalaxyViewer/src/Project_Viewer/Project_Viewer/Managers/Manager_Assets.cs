@@ -189,7 +189,7 @@ namespace Galaxy.Viewer.Assets
 					{
 						foreach (var channels in AssetChannels.Reverse())
 						{
-							if (!channels.Value.InUse && channels.Value.Connection.CommunicationState == Galaxy.Common.Network.Communication.CommunicationStates.Connected)
+							if (!channels.Value.InUse && channels.Value.Connection.CommunicationState == CommunicationStates.Connected)
 							{
 								Channels_Open--;
 								channels.Value.Closing = true;
@@ -374,17 +374,17 @@ namespace Galaxy.Viewer.Assets
 			// nothing async
 			if (AssetChannels.ContainsKey(connection.ConnectionID))
 			{
-				switch ((Enum_PackAssets)packet.PacketType)
+				switch ((Enum_AssetPacket)packet.PacketType)
 				{
-					case Enum_PackAssets.MetaData:
+					case Enum_AssetPacket.AssetMetaResponse:
 						Network_AssetMeta(connection, packet);
 						break;
 
-					case Enum_PackAssets.Asset:
+					case Enum_AssetPacket.AssetDataResponse:
 						Network_AssetData(connection, packet);
 						break;
 
-					case Enum_PackAssets.UploadResponse:
+					case Enum_AssetPacket.MasterUpload:
 						Network_UploadResponse(connection, packet);
 						break;
 				}

@@ -54,7 +54,7 @@ namespace Galaxy.Viewer.Avatar
 
         internal override void Initialize()
         {
-            Manager.Network.Subscribe_UniversePackets(Enum_Service.Avatar, Handle_UniversePacket);
+            Manager.Network.Subscribe_UniversePackets(Enum_Service.AvatarSystem, Handle_UniversePacket);
             Manager.Gatekeeper.DRS_Universe.Subscribe(1, Enum_DRSOrder.RunLast, Universe_DRSRequest);
 
             Manager.Chat.Command_Add("list avatar bones", Console_WriteBoneListToFile);
@@ -63,8 +63,8 @@ namespace Galaxy.Viewer.Avatar
         private void Universe_DRSRequest()
         {
             NetRequest_Generic req = new NetRequest_Generic(Manager.Users.GetUserAccount.UserID);
-            Manager.Network.Universe_Send(PacketEncoder.BuildRequest_Generic(Enum_Service.Avatar,
-                (byte)Enum_PackAvatar.Request_FullAppearance, req));
+            Manager.Network.Universe_Send(PacketEncoder.BuildRequest_Generic(Enum_Service.AvatarSystem,
+                (byte)Enum_AvatarPacket.FullAppearance, req));
         }
 
 
@@ -79,17 +79,17 @@ namespace Galaxy.Viewer.Avatar
 
         private void Handle_UniversePacket(NetworkPacket packet)
         {
-            switch ((Enum_PackAvatar)packet.PacketType)
+            switch ((Enum_AvatarPacket)packet.PacketType)
             {
-                case Enum_PackAvatar.Return_FullAppearance:
+                case Enum_AvatarPacket.FullAppearance:
                     Universe_ReturnFullAppearance(packet);
                     break;
 
-                case Enum_PackAvatar.Basic_BasicAppearare_Updated:
+                case Enum_AvatarPacket.UploadBasicAppearance:
                     Universe_BasicAppearanceUpdated();
                     break;
 
-                case Enum_PackAvatar.Edit_AppearanceUpdated:
+                case Enum_AvatarPacket.UploadEditAppearance:
                     Universe_FullAppearanceUpdated(packet);
                     break;
 

@@ -57,7 +57,7 @@ namespace Galaxy.Viewer.SocialGroups
 
 		private void Universe_DRSRequest()
 		{
-			NetworkPacket pSend = new NetworkPacket(Enum_Service.SocialGroups, (byte)Enum_PackSocialGroup.RefreshGroups, 2);
+			NetworkPacket pSend = new NetworkPacket(Enum_Service.SocialGroups, (byte)Enum_GroupPackets.C2C_UsersGroups, 2);
 
 			Manager.Network.Universe_Send(pSend);
 		}
@@ -80,36 +80,36 @@ namespace Galaxy.Viewer.SocialGroups
 
 		private void Handle_UniversePacket(NetworkPacket packet)
 		{
-			switch ((Enum_PackSocialGroup)packet.PacketType)
+			switch ((Enum_GroupPackets)packet.PacketType)
 			{
-				case Enum_PackSocialGroup.RefreshGroups:
+				case Enum_GroupPackets.C2C_UsersGroups:
 					Network_ReturnGroupList(packet);
 					return;
-				case Enum_PackSocialGroup.GetMeta:	// Returns group meta data
+				case Enum_GroupPackets.C2C_GroupMeta:	// Returns group meta data
 					Network_GroupMeta(packet);
 					return;
-				case Enum_PackSocialGroup.UpdateGroupMeta:
+				case Enum_GroupPackets.C2S_UpdateMeta:
 					Network_MetaUpdate(packet);
 					return;
-				case Enum_PackSocialGroup.SearchGroups:
+				case Enum_GroupPackets.S2C_SearchResult:
 					Network_SocialGroupSearch(packet);
 					return;
-				case Enum_PackSocialGroup.CreateGroupRequest:
+				case Enum_GroupPackets.C2S_CreateGroup:
 					Network_CreateGroupResponse(packet);
 					return;
-				case Enum_PackSocialGroup.LeaveGroup:
+				case Enum_GroupPackets.LeaveGroup:
 					Network_LeaveGroup(packet);
 					return;
-				case Enum_PackSocialGroup.MemberList:       // Returns list of group members
+				case Enum_GroupPackets.S2C_MemberList:       // Returns list of group members
 					Network_MemberList(packet);
 					return;
-				case Enum_PackSocialGroup.InviteUser:
+				case Enum_GroupPackets.C2S_CreateInvite:
 					Network_CreateInvite(packet);
 					return;
-				case Enum_PackSocialGroup.ReceiveInvite:
+				case Enum_GroupPackets.C2S_SendInvite:
 					Network_ReceiveInvite(packet);
 					return;
-				case Enum_PackSocialGroup.KickMember:
+				case Enum_GroupPackets.C2S_KickGroupUser:
 					Network_KickMemberResponse(packet);
 					return;
 				default:
@@ -279,7 +279,7 @@ namespace Galaxy.Viewer.SocialGroups
 			NetRequest_Generic pRequest = new NetRequest_Generic(groupID);
 
 			Callbacks_GroupMetaRequests.StoreCallback(groupID, callback);
-			Manager.Network.Universe_Send(PacketEncoder.BuildRequest_Generic(Enum_Service.SocialGroups, (byte)Enum_PackSocialGroup.GetMeta, pRequest));
+			Manager.Network.Universe_Send(PacketEncoder.BuildRequest_Generic(Enum_Service.SocialGroups, (byte)Enum_GroupPackets.C2C_GroupMeta, pRequest));
 		}
 		internal void UpdateGroupMeta(NetRequest_GroupMetaUpdate pRequest, TaskQueueDelegate callback)
 		{
@@ -292,7 +292,7 @@ namespace Galaxy.Viewer.SocialGroups
 			Callbacks_GroupMemberList.StoreCallback(groupID, callback);
 
 			NetRequest_Generic pRequest = new NetRequest_Generic(groupID);
-			Manager.Network.Universe_Send(PacketEncoder.BuildRequest_Generic(Enum_Service.SocialGroups, (byte)Enum_PackSocialGroup.MemberList, pRequest));
+			Manager.Network.Universe_Send(PacketEncoder.BuildRequest_Generic(Enum_Service.SocialGroups, (byte)Enum_GroupPackets.S2C_MemberList, pRequest));
 		}
 
 		internal void RequestCreateGroup(Guid requestID, string name, string description)
@@ -323,7 +323,7 @@ namespace Galaxy.Viewer.SocialGroups
 			if (e.MessageBoxResult == Enum_MsgBoxResult.Yes)
 			{
 				NetRequest_Generic pRequest = e.PassBackObject as NetRequest_Generic;
-				Manager.Network.Universe_Send(PacketEncoder.BuildRequest_Generic(Enum_Service.SocialGroups, (byte)Enum_PackSocialGroup.LeaveGroup, pRequest));
+				Manager.Network.Universe_Send(PacketEncoder.BuildRequest_Generic(Enum_Service.SocialGroups, (byte)Enum_GroupPackets.LeaveGroup, pRequest));
 			}
 		}
 		internal void SendGroupInvitation(Guid groupID, Guid roleID, Guid userID)
@@ -341,7 +341,7 @@ namespace Galaxy.Viewer.SocialGroups
 			if (pInvite != null)
 			{
 				NetResponse_Generic pResponse = new NetResponse_Generic(pInvite.InviteID, accept ? Enum_NetworkResponse.Accepted : Enum_NetworkResponse.Failure);
-				Manager.Network.Universe_Send(PacketEncoder.BuildResponse_Generic(Enum_Service.SocialGroups, (byte)Enum_PackSocialGroup.ReceiveInvite, pResponse));
+				Manager.Network.Universe_Send(PacketEncoder.BuildResponse_Generic(Enum_Service.SocialGroups, (byte)Enum_GroupPackets.C2S_SendInvite, pResponse));
 			}
 		}
 
@@ -364,7 +364,7 @@ namespace Galaxy.Viewer.SocialGroups
 				PageLength = 50
 			};
 
-			Manager.Network.Universe_Send(PacketEncoder.BuildRequest_GenericSearch(Enum_Service.SocialGroups, (byte)Enum_PackSocialGroup.SearchGroups, pRequest));
+			Manager.Network.Universe_Send(PacketEncoder.BuildRequest_GenericSearch(Enum_Service.SocialGroups, (byte)Enum_GroupPackets.S2C_SearchResult, pRequest));
 		}
 	}
 
