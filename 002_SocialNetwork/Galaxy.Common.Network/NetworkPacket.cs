@@ -19,6 +19,7 @@ namespace Galaxy.Common.Network
         {
             Service = service;
             PacketType = packetType;
+            Size = bufferSize;
             PWriter = new Packet_Writer(bufferSize);
             PWriter.Write_Byte((byte)service);
             PWriter.Write_Byte(packetType);
@@ -31,11 +32,13 @@ namespace Galaxy.Common.Network
         {
             Service = (Enum_Service)data[0];
             PacketType = data[1];
+            Size = data.Length;
             PReader = new Packet_Reader(data, GalaxyPacket.HEADER_SIZE);
         }
 
         public Enum_Service Service { get; private set; }
         public byte PacketType { get; private set; }
+        public int Size { get; private set; }
         public Packet_Reader PReader { get; private set; }
         public Packet_Writer PWriter { get; private set; }
     }
