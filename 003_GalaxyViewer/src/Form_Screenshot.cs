@@ -114,7 +114,7 @@ namespace Galaxy.Viewer.Inventory
         private void OnScreenshotUploaded(BaseTaskEventArgs e)
         {
             AssetUploadJob job = e.RequestObject as AssetUploadJob;
-            if (job.UploadState == Enum_UploadState.Success)
+            if (job.UploadState == Enum_UploadState.upload_success)
             {
                 Manager.GUI.PopNotes.Create("Screenshot was added to inventory", UIGlobals.UITheme.ClipManager.ico_lrg_texture);
                 Manager.Inventory.RefreshFolder(Constants.FolderTexture);

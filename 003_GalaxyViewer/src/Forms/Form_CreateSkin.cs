@@ -4,6 +4,7 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 
 using Galaxy.Common.Assets;
+using Galaxy.Common.IO;
 using Galaxy.Common.Utils;
 using Galaxy.Viewer.GUI;
 using Galaxy.Viewer.GUI.Controls;
@@ -132,15 +133,15 @@ namespace Galaxy.Viewer.Assets
 
             miHeadSkinLayer.OptionEnum = Convert.ToInt32(Enum_AssetType.AvatarSkin);
             miEyesSkinLayer.OptionEnum = Convert.ToInt32(Enum_AssetType.ClothingEye);
-            miHeadClothingLayer.OptionEnum = Convert.ToInt32(Enum_AssetType.ClothingMakeup);
-            miUpperClothingLayer.OptionEnum = Convert.ToInt32(Enum_AssetType.ClothingShirt);
-            miLowerClothingLayer.OptionEnum = Convert.ToInt32(Enum_AssetType.ClothingPants);
+            miHeadClothingLayer.OptionEnum = Convert.ToInt32(Enum_AssetType.ClothingHead);
+            miUpperClothingLayer.OptionEnum = Convert.ToInt32(Enum_AssetType.ClothingUpper);
+            miLowerClothingLayer.OptionEnum = Convert.ToInt32(Enum_AssetType.ClothingLower);
         }
 
         private void OnDollyLoaded()
         {
 			//Now that dolly has been generated set run first bake
-            ClothingTarget = Enum_AssetType.ClothingShirt;
+            ClothingTarget = Enum_AssetType.ClothingUpper;
             TextureBaker.RebakeRequiredAll(true);
 
             //Set model to render and enable capturing
@@ -189,17 +190,17 @@ namespace Galaxy.Viewer.Assets
 							TextureBaker.Baker_Eye.SetTextureDirect(Inv_Eye);
 							break;
 
-						case Enum_AssetType.ClothingMakeup:
+						case Enum_AssetType.ClothingHead:
 							Inv_Head = mItem;
 							TextureBaker.Baker_Head.SetTextureDirect(Inv_Head);
 							break;
 
-						case Enum_AssetType.ClothingShirt:
+						case Enum_AssetType.ClothingUpper:
 							Inv_Upper = mItem;
 							TextureBaker.Baker_Upper.SetTextureDirect(Inv_Upper);
 							break;
 
-						case Enum_AssetType.ClothingPants:
+						case Enum_AssetType.ClothingLower:
 							Inv_Lower = mItem;
 							TextureBaker.Baker_Lower.SetTextureDirect(Inv_Lower);
 							break;
@@ -257,9 +258,9 @@ namespace Galaxy.Viewer.Assets
             {
                 case Enum_AssetType.AvatarSkin:
                     //Connect all textures together and create bake
-                    Guid HeadMeshTexture = GetTargetAssetID(Enum_AssetType.ClothingMakeup);
-                    Guid UpperMeshTexture = GetTargetAssetID(Enum_AssetType.ClothingShirt);
-                    Guid LowerMeshTexture = GetTargetAssetID(Enum_AssetType.ClothingPants);
+                    Guid HeadMeshTexture = GetTargetAssetID(Enum_AssetType.ClothingHead);
+                    Guid UpperMeshTexture = GetTargetAssetID(Enum_AssetType.ClothingUpper);
+                    Guid LowerMeshTexture = GetTargetAssetID(Enum_AssetType.ClothingLower);
 
                     if (HeadMeshTexture == Guid.Empty || UpperMeshTexture == Guid.Empty || LowerMeshTexture == Guid.Empty)
                     {
@@ -363,7 +364,7 @@ namespace Galaxy.Viewer.Assets
 			//Examine upload status and ensure job is completed
 			//or an error occurred. Once complete, remove wait
 			//indictor and close this avatar editing window
-			if (UploadJob.UploadState == Enum_UploadState.Complete)
+			if (UploadJob.UploadState == Enum_UploadState.upload_success)
 			{
 				//Show task complete message
 				Rectangle gSource = Manager.Avatar.GetLargeIconClip(UploadJob.AssetType);
@@ -416,7 +417,7 @@ namespace Galaxy.Viewer.Assets
 					case 2:                //Set head drawing target
 						RenderImage = TextureBaker.Baker_Head.RT_BakedImage;
                         //Set makeup viewport camera to eyes if match exists
-                        if (ClothingTarget == Enum_AssetType.ClothingMakeup)
+                        if (ClothingTarget == Enum_AssetType.ClothingHead)
                         {
                             InventoryName = Inv_Head == null ? "New Makeup" : Inv_Head.Name;
                             ViewNear = 1f;
@@ -428,7 +429,7 @@ namespace Galaxy.Viewer.Assets
 						RenderImage = TextureBaker.Baker_Upper.RT_BakedImage;
 
                         //Check if target mesh
-                        if (ClothingTarget == Enum_AssetType.ClothingShirt)
+                        if (ClothingTarget == Enum_AssetType.ClothingUpper)
                         {
 							InventoryName = Inv_Upper == null ? "New Shirt" : Inv_Upper.Name;
 							ViewNear = 0.6f;
@@ -440,7 +441,7 @@ namespace Galaxy.Viewer.Assets
 						RenderImage = TextureBaker.Baker_Lower.RT_BakedImage;
 
                         //Check if target mesh
-                        if (ClothingTarget == Enum_AssetType.ClothingPants)
+                        if (ClothingTarget == Enum_AssetType.ClothingLower)
                         {
 							InventoryName = Inv_Lower == null ? "New Pants" : Inv_Lower.Name;
 							ViewNear = 1.1f;
@@ -496,11 +497,11 @@ namespace Galaxy.Viewer.Assets
             {
                 case Enum_AssetType.ClothingEye:
                     return "Eye";
-                case Enum_AssetType.ClothingMakeup:
+                case Enum_AssetType.ClothingHead:
                     return "Makeup";
-                case Enum_AssetType.ClothingShirt:
+                case Enum_AssetType.ClothingUpper:
                     return "Shirt";
-                case Enum_AssetType.ClothingPants:
+                case Enum_AssetType.ClothingLower:
                     return "Pants";
             }
 
@@ -513,11 +514,11 @@ namespace Galaxy.Viewer.Assets
             {
                 case Enum_AssetType.ClothingEye:
                     return "Eye";
-                case Enum_AssetType.ClothingMakeup:
+                case Enum_AssetType.ClothingHead:
                     return "Head";
-                case Enum_AssetType.ClothingShirt:
+                case Enum_AssetType.ClothingUpper:
                     return "Upper Body";
-                case Enum_AssetType.ClothingPants:
+                case Enum_AssetType.ClothingLower:
                     return "Lower Body";
             }
 
@@ -535,21 +536,21 @@ namespace Galaxy.Viewer.Assets
 					}
 					break;
 
-                case Enum_AssetType.ClothingMakeup:
+                case Enum_AssetType.ClothingHead:
                     if (Inv_Head != null)
 					{
 						return Inv_Head.AssetID;
 					}
 					break;
 
-                case Enum_AssetType.ClothingShirt:
+                case Enum_AssetType.ClothingUpper:
                     if (Inv_Upper != null)
 					{
 						return Inv_Upper.AssetID;
 					}
 					break;
 
-                case Enum_AssetType.ClothingPants:
+                case Enum_AssetType.ClothingLower:
                     if (Inv_Lower != null)
 					{
 						return Inv_Lower.AssetID;

@@ -48,7 +48,7 @@ namespace Galaxy.Viewer.GUI.Controls
 				Event_OnClick += eventClick;
 			}
 
-			if(cButtonType == ButtonType.normal)
+			if(cButtonType == ButtonType.standard)
 			{
 				SetColour(UITileType.Default, new Color(0.5f, 0.5f, 1));
 				SetColour(UITileType.Hover, new Color(0.6f, 0.6f, 1));
@@ -64,7 +64,7 @@ namespace Galaxy.Viewer.GUI.Controls
 
 		public override void CalculateRenderArea(bool IncChildren = true)
 		{
-			if(cButtonType == ButtonType.normal)
+			if(cButtonType == ButtonType.standard)
 			{
 				if(cWidth < UIGlobals.UITheme.ClipManager.tile_size * 2)
 				{
@@ -81,7 +81,7 @@ namespace Galaxy.Viewer.GUI.Controls
 			List<GUITextureTile> V = new List<GUITextureTile>();
 
 			//Default Button Type
-			if(cButtonType == ButtonType.normal)
+			if(cButtonType == ButtonType.standard)
 			{
 				GUITextureTile LeftTemp = UIUtils.GetTileTemplate();
 				GUITextureTile RightTemp = UIUtils.GetTileTemplate();

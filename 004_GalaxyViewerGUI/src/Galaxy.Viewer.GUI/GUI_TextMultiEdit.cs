@@ -457,7 +457,7 @@ namespace Galaxy.Viewer.GUI.Controls
 
 			foreach (var Line in TextData.TextLines)
 			{
-				if (!(cursorPos >= Line.StartIndex) || !(cursorPos < Line.StartIndex + Line.Text.Length))
+				if (!(cursorPos >= Line.StartIndex) || !(cursorPos <= Line.StartIndex + Line.Text.Length))
 					continue;
 				var subSection = Line.Text.Substring(0, cursorPos - Line.StartIndex);
 				var subWidth = TextData.cFont.GetFont.MeasureString(subSection).X;

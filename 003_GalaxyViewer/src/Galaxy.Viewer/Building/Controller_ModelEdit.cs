@@ -5,6 +5,7 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 
 using Galaxy.Common.Assets;
+using Galaxy.Common.IO;
 using Galaxy.Common.Assets.Modifiers;
 using Galaxy.Common.Network.Packets;
 using Galaxy.Common.Utils;
@@ -178,7 +179,7 @@ namespace Galaxy.Viewer.Building
                     }
 
                     editWriter.Write_Geometry(path, uploadGeom);
-                    AssetUploadJob geometryUpload = new AssetUploadJob(geomRef.AssetRef, path, Enum_AssetType.AssetGeometry, Asset_Geometry.CurrentFormat) {
+                    AssetUploadJob geometryUpload = new AssetUploadJob(geomRef.AssetRef, path, Enum_AssetType.Geometry, Asset_Geometry.CurrentFormat) {
                         AssetByteData = System.IO.File.ReadAllBytes(path)
                     };
 
@@ -215,7 +216,7 @@ namespace Galaxy.Viewer.Building
                 System.IO.Directory.CreateDirectory(path.Substring(0, path.LastIndexOf(System.IO.Path.DirectorySeparatorChar)));
             }
             new IO_Model().Write_Model(path, ModelEdited.Asset_Model);
-            UploadJob = new AssetUploadJob(ModelEdited.Asset_Model.GetAssetID, path, Enum_AssetType.AssetModel, Asset_Model.CurrentFormat) {
+            UploadJob = new AssetUploadJob(ModelEdited.Asset_Model.GetAssetID, path, Enum_AssetType.Model, Asset_Model.CurrentFormat) {
                 AssetByteData = System.IO.File.ReadAllBytes(path)
             };
             
@@ -1047,7 +1048,7 @@ namespace Galaxy.Viewer.Building
                     PrimCount = part.AssetGeometry.PrimCount,
                     GetFlags = part.AssetGeometry.GetFlags
                 };
-                invertedGeometry.GetState = Enum_AssetState.None;
+                invertedGeometry.GetState = Enum_AssetState.Unloaded;
 
                 Array.Reverse(invertedGeometry.arrIndices);
                 Asset_Geometry.RecalculateNormals(invertedGeometry);

@@ -51,10 +51,10 @@ namespace Galaxy.Viewer.Building
         {
             switch ((ModelMod_Types)modifier.ModifierType)
             {
-                case ModelMod_Types.DYNAMIC_VELOCITY: return new Mod_DynamicPhysics(model, modifier);
-                case ModelMod_Types.AVATAR_ATTACH: return new Mod_AvatarAttach(model, modifier);
-                case ModelMod_Types.PARTICLE_EFFECT: return new Mod_Particles(model, modifier);
-                case ModelMod_Types.HOVER_TEXT: return new Mod_HoverText(model, modifier);
+                case ModelMod_Types.DynamicPhysics: return new Mod_DynamicPhysics(model, modifier);
+                case ModelMod_Types.AvatarAttach: return new Mod_AvatarAttach(model, modifier);
+                case ModelMod_Types.ParticleEffect: return new Mod_Particles(model, modifier);
+                case ModelMod_Types.HoverText: return new Mod_HoverText(model, modifier);
                 default: throw new System.Exception("Create model modifier failed, modifier type was not found!");
             }
         }

@@ -113,7 +113,7 @@ namespace Galaxy.Viewer.Building
             newGeo.arrIndices = lstIndices.ToArray();
             newGeo.arrVerts = lstVerts.ToArray();
             newGeo.PrimCount = lstIndices.Count / 3;
-            newGeo.GetState = Enum_AssetState.ASSET_DIRTY;
+            newGeo.GetState = Enum_AssetState.Unloaded;
 
             //Copy flags
             newGeo.GetFlags = Geometry.GetFlags;
@@ -156,7 +156,7 @@ namespace Galaxy.Viewer.Building
             newGeo.arrIndices = lstIndices.ToArray();
             newGeo.PrimCount = Geometry.PrimCount;
             newGeo.GetFlags = Geometry.GetFlags;
-            newGeo.GetState = Enum_AssetState.ASSET_DIRTY;
+            newGeo.GetState = Enum_AssetState.Unloaded;
             return newGeo;
         }
 
@@ -166,7 +166,7 @@ namespace Galaxy.Viewer.Building
             { 
                 PrimCount = Geometry.PrimCount,
                 GetFlags = Geometry.GetFlags, 
-                GetState = Enum_AssetState.ASSET_DIRTY,
+                GetState = Enum_AssetState.Unloaded,
                 arrIndices = Geometry.arrIndices.ToArray()
             };
             if (Geometry.Skinned)

@@ -153,7 +153,7 @@ namespace Galaxy.Viewer.User
                 var src = source as GUI_TreeViewItem;
                 var item = Manager.Inventory.GetInventoryEntity<InventoryItem>(src.GetItemRef);
                 if (item != null)
-                    if (item.InvType == Enum_AssetType.TEXTURE)
+                    if (item.InvType == Enum_AssetType.Texture)
                     {
                         cEnabled = false;
                         FinalImageID = item.AssetID;

@@ -556,7 +556,7 @@ namespace Galaxy.Viewer.Inventory
             NetRequest_RenameInventory req = new NetRequest_RenameInventory()
             {
                 InventoryID = inventoryID,
-                IsFolder = entry.InvType == Enum_AssetType.FOLDER,
+                IsFolder = entry.InvType == Enum_AssetType.Folder,
                 RenameTo = newText,
             };
 
@@ -650,7 +650,7 @@ namespace Galaxy.Viewer.Inventory
 
             foreach (var entry in moveGroup.Values)
             {
-                if (entry.InvType == Enum_AssetType.FOLDER)
+                if (entry.InvType == Enum_AssetType.Folder)
                     netRequest.MoveFolders.Add(entry.InvID);
                 else
                     netRequest.MoveItems.Add(entry.InvID);
@@ -727,7 +727,7 @@ namespace Galaxy.Viewer.Inventory
 
             foreach (var invObj in items.Values)
             {
-                if (invObj.InvType == Enum_AssetType.FOLDER)
+                if (invObj.InvType == Enum_AssetType.Folder)
                     reqPacket.Folders.Add(invObj.InvID);
                 else
                     reqPacket.Items.Add(invObj.InvID);
@@ -747,7 +747,7 @@ namespace Galaxy.Viewer.Inventory
             Dictionary<Guid, IInventoryEntity> iSelectedItems = new Dictionary<Guid, IInventoryEntity>();
             foreach (var authItem in reqPacket.AuthItems)
             {
-                if (authItem.ItemType == (int)Enum_AssetType.FOLDER)
+                if (authItem.ItemType == (int)Enum_AssetType.Folder)
                 {
                     InventoryFolder iFolder = new InventoryFolder(authItem.ItemID, authItem.ParentID, authItem.ItemName);
                     iSelectedItems.Add(iFolder.FolderID, iFolder);
@@ -869,11 +869,11 @@ namespace Galaxy.Viewer.Inventory
             {
                 switch(iItem.InvType)
                 {
-                    case Enum_AssetType.TEXTURE: Manager.GUI.Form_Open(new Form_PreviewTexture(iItem)); break;
-                    case Enum_AssetType.ANIMATION: Manager.Avatar.PlayerAvatar.mAnimation.PlayAnimation(iItem.AssetID); break;
-                    case Enum_AssetType.CALLING_CARD: Manager.GUI.Form_Open(new Gatekeeper.Form_TeleportPreview(iItem)); break;
-                    case Enum_AssetType.TEXT: Manager.GUI.Form_Open(new Assets.Form_EditText(iItem)); break;
-                    case Enum_AssetType.MATERIAL: Manager.GUI.Form_Open(new Assets.Form_EditMaterial(iItem)); break;
+                    case Enum_AssetType.Texture: Manager.GUI.Form_Open(new Form_PreviewTexture(iItem)); break;
+                    case Enum_AssetType.Animation: Manager.Avatar.PlayerAvatar.mAnimation.PlayAnimation(iItem.AssetID); break;
+                    case Enum_AssetType.Landmark: Manager.GUI.Form_Open(new Gatekeeper.Form_TeleportPreview(iItem)); break;
+                    case Enum_AssetType.Text: Manager.GUI.Form_Open(new Assets.Form_EditText(iItem)); break;
+                    case Enum_AssetType.Material: Manager.GUI.Form_Open(new Assets.Form_EditMaterial(iItem)); break;
 
                     default: Manager.GUI.PopNotes.Create("Unable to preview requested type of inventory item"); break;
                 }
@@ -938,7 +938,7 @@ namespace Galaxy.Viewer.Inventory
                 if (resultList.ContainsKey(invObj.InvID) == false)
                     resultList.Add(invObj.InvID, invObj);
 
-                if (invObj.InvType == Enum_AssetType.FOLDER)
+                if (invObj.InvType == Enum_AssetType.Folder)
                     RecursiveForwardGrouping(invObj.InvID, ref sourceList, ref resultList);
             }
         }
@@ -954,7 +954,7 @@ namespace Galaxy.Viewer.Inventory
 
             foreach(var itm in InventoryArray.Values)
             {
-                if (itm.InvType != Enum_AssetType.FOLDER)
+                if (itm.InvType != Enum_AssetType.Folder)
                     continue;
 
                 if (itm.ParentFolderID != ParentID)
@@ -977,7 +977,7 @@ namespace Galaxy.Viewer.Inventory
 
             foreach (var itm in InventoryArray.Values)
             {
-                if (itm.InvType == Enum_AssetType.FOLDER)
+                if (itm.InvType == Enum_AssetType.Folder)
                     continue;
 
                 if (itm.ParentFolderID != ParentID)

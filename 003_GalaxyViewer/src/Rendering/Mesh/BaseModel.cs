@@ -133,7 +133,7 @@ namespace Galaxy.Viewer.Mesh
 				AssetsWaiting--;
 
 				// Handling for loading materials which are not available at load time, to load their texture
-				if (ia.GetAssetType == Enum_AssetType.Enum_AssetType_Material)
+				if (ia.GetAssetType == Enum_AssetType.Material)
 					foreach (var iMesh in GetMeshList)
 						foreach (var iPart in iMesh.GetParts)
 							if (iPart.MaterialRef == e.TaskID)

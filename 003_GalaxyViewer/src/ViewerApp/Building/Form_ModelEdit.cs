@@ -13,6 +13,7 @@ using Galaxy.Viewer.Inventory;
 using Galaxy.Viewer.Utils;
 using Galaxy.Viewer.Modifiers;
 using Galaxy.Common.Assets.Modifiers;
+using Galaxy.Common.Assets;
 
 namespace Galaxy.Viewer.Building
 {

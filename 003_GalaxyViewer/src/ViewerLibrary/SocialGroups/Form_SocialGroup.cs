@@ -274,7 +274,7 @@ namespace Galaxy.Viewer.SocialGroups {
         }
 
         private void OnTextureReady(BaseTaskEventArgs e) {
-            if (e.TaskID == TexGroup.GetAssetID && TexGroup.GetState == Enum_AssetState.Ready) {
+            if (e.TaskID == TexGroup.GetAssetID && TexGroup.GetState == Enum_AssetState.Loaded) {
                 UI_ImageBox.SetTexture(TexGroup.GetTexture, false, false);
             }
         }

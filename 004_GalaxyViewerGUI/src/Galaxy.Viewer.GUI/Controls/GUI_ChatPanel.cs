@@ -8,7 +8,7 @@ namespace Galaxy.Viewer.GUI.Controls {
         public GUI_Button ChatSend;
         public GUI_Button TabButton;
 
-        public GUI_ChatPanel(Guid sessionID, Delegate_ControlEvent eventChatSend) : base(string.Empty) {
+        public GUI_ChatPanel(Guid sessionID, Delegate_ControlEvent eventChatSend) : base(string.Empty, false) {
             SessionID = sessionID;
 
             // Panel contents

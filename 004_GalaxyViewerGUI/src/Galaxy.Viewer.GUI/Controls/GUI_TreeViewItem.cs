@@ -270,9 +270,9 @@ namespace Galaxy.Viewer.GUI.Controls {
 
                     GetTreeView.TriggerEvent_ItemToggle(GetItemRef, _IsOpen);
                     GetTreeView.RebuildItemHeights();
-                    GetTreeView.SelectClear();
+                    GetTreeView.SelectClear(true);
                 } else {
-                    GetTreeView.SelectItem(this, !cSelected);
+                    GetTreeView.SelectItem(this, !cSelected, true);
                 }
             }
         }
@@ -337,7 +337,7 @@ namespace Galaxy.Viewer.GUI.Controls {
                             cFont.GetFont,
                             "Empty",
                             TextLines[0].Offset + GetTreeView.EmptyLabelOffset,
-                            cColour_Text[(int)UITileState.Disabled]
+                            cColour_Text[(int)UITileType.Disabled]
                         );
                     }
                 } else if (DrawEditBox) {

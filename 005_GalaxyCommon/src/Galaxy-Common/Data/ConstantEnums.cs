@@ -15,10 +15,10 @@ namespace Galaxy.Common.Utils
         Material = 10,
         Landmark = 11,
         AvatarSkin = 12,
-        ClothHead = 13,
-        ClothUpper = 14,
-        ClothLower = 15,
-        ClothEye = 16
+        ClothingHead = 13,
+        ClothingUpper = 14,
+        ClothingLower = 15,
+        ClothingEye = 16
     }
 
     public enum Enum_AttachPoint : byte

@@ -1,7 +1,6 @@
 using System;
 using Galaxy.Common.Utils;
 using Galaxy.Common.Network;
-using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

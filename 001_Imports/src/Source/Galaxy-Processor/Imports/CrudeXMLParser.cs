@@ -1,4 +1,3 @@
-using Galaxy.Common.Assets;
 using Microsoft.Xna.Framework;
 using System;
 using System.Collections.Generic;

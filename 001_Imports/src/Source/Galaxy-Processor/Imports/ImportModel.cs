@@ -1,9 +1,7 @@
-using Galaxy.Common.Assets;
 using Galaxy.Common.Utils;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Content.Pipeline;
-using Microsoft.Xna.Framework.Content.Pipeline.Processors;
 using Microsoft.Xna.Framework.Graphics;
 using System;
 using System.Collections.Generic;
@@ -81,7 +79,7 @@ namespace Galaxy.Common.Assets.Imports
         #region Constructor Methods
 
         public ImportModel(Guid blankMatRef, string appPath, ContentManager content, DebugLogger logger)
-            : base(appPath, content, Enum_AssetType.OBJ_MODEL, logger)
+            : base(appPath, content, Enum_AssetType.Model, logger)
         {
             base.S_Importer = "FbxImporter";
             base.S_Processor = "ModelProcessor";
@@ -346,7 +344,7 @@ namespace Galaxy.Common.Assets.Imports
             foreach (string texturePath in BuildEvent.BuildAsset)
             {
                 // Hash the Texture for checking later
-                AssetUploadJob uploadTexture = CreateUploadJob(Enum_AssetType.IMAGE_TEXTURE, Asset_Texture.CurrentFormat, texturePath, Guid.Empty);
+                AssetUploadJob uploadTexture = CreateUploadJob(Enum_AssetType.Texture, Asset_Texture.CurrentFormat, texturePath, Guid.Empty);
 
                 if (hashCheckTexture.ContainsKey(uploadTexture.AssetHash))
                 {
@@ -370,7 +368,7 @@ namespace Galaxy.Common.Assets.Imports
 
                     // Write the Material to a Temp File
                     MaterialWriter.WriteToFile(texturePath + "_mat", newMaterial);
-                    AssetUploadJob uploadMaterial = CreateUploadJob(Enum_AssetType.OBJ_MATERIAL, Asset_Material.CurrentFormat, texturePath + "_mat", Guid.Empty);
+                    AssetUploadJob uploadMaterial = CreateUploadJob(Enum_AssetType.Material, Asset_Material.CurrentFormat, texturePath + "_mat", Guid.Empty);
 
                     // Store the texture for future hash checks
                     hashCheckTexture.Add(uploadTexture.AssetHash, uploadTexture);
@@ -426,7 +424,7 @@ namespace Galaxy.Common.Assets.Imports
                     string path = Path_Base + Path_WorkingDir + fileName;
                     ModelWriter.Write_Geometry(path, importedMeshPart.AssetGeometry);
 
-                    AssetUploadJob UploadJob_Geometry = CreateUploadJob(Enum_AssetType.DATA_MODELGEO, Asset_Geometry.CurrentFormat, path, Guid.Empty);
+                    AssetUploadJob UploadJob_Geometry = CreateUploadJob(Enum_AssetType.Geometry, Asset_Geometry.CurrentFormat, path, Guid.Empty);
                     if (hashCheckModelPart.ContainsKey(UploadJob_Geometry.AssetHash))
                     {
                         // A hash match was found, use the existing asset
@@ -518,7 +516,7 @@ namespace Galaxy.Common.Assets.Imports
             this.ModelWriter.Write_Model(modelFile, Model_Galaxy);
 
             // Store Upload Job Data
-            UploadJob_Main = CreateUploadJob(Enum_AssetType.OBJ_MODEL, Asset_Model.CurrentFormat, modelFile, Guid.Empty);
+            UploadJob_Main = CreateUploadJob(Enum_AssetType.Model, Asset_Model.CurrentFormat, modelFile, Guid.Empty);
             UploadJob_Main.RequestID = JobRef;
             UploadJob_Main.InventoryName = JobName;
 
@@ -547,8 +545,8 @@ namespace Galaxy.Common.Assets.Imports
                     if (!System.IO.File.Exists(newTempPath))
                     {
                         // Add the final size to the running disk size tracking
-                        if (UploadJob.AssetType == Enum_AssetType.IMAGE_TEXTURE
-                                || UploadJob.AssetType == Enum_AssetType.OBJ_MATERIAL)
+                        if (UploadJob.AssetType == Enum_AssetType.Texture
+                                || UploadJob.AssetType == Enum_AssetType.Material)
                         {
                             AssetDiskSpace_TexMat += UploadJob.DiskSize;
                         }
@@ -601,7 +599,7 @@ namespace Galaxy.Common.Assets.Imports
 
                 // Store Upload Job Data
                 AssetUploadJob UploadJob_Final = CreateUploadJob(
-                    Enum_AssetType.OBJ_MODEL,
+                    Enum_AssetType.Model,
                     Asset_Model.CurrentFormat,
                     UploadJob_Main.AssetTempPath,
                     UploadJob_Main.TargetInventoryFolder
@@ -734,7 +732,7 @@ namespace Galaxy.Common.Assets.Imports
         public void ApplyOverride(AssetUploadJob uploadJob)
         {
             OverrideIDCount++;
-            if (uploadJob.AssetType == Enum_AssetType.IMAGE_TEXTURE)
+            if (uploadJob.AssetType == Enum_AssetType.Texture)
             {
                 foreach (ImportData_Material ImportDataMat in ImportList_Material)
                 {

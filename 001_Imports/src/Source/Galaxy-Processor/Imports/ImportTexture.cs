@@ -1,8 +1,5 @@
-using Galaxy.Common.Assets;
 using Galaxy.Common.Utils;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.Content.Pipeline.Graphics;
-using Microsoft.Xna.Framework.Content.Pipeline.Processors;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace Galaxy.Common.Assets.Imports
@@ -16,7 +13,7 @@ namespace Galaxy.Common.Assets.Imports
         private readonly bool CreateInventory;
 
         public ImportTexture(string strAppPath, ContentManager obContent, bool createInventory, bool createMipMap)
-            : base(strAppPath, obContent, Enum_AssetType.IMAGE_TEXTURE, null)
+            : base(strAppPath, obContent, Enum_AssetType.Texture, null)
         {
             base.S_Importer = "TextureImporter";
             base.S_Processor = "TextureProcessor";
@@ -43,7 +40,7 @@ namespace Galaxy.Common.Assets.Imports
                     targetInvFolder = Constants.FolderTexture;
                 }
 
-                UploadJob_Main = CreateUploadJob(Enum_AssetType.IMAGE_TEXTURE, Asset_Texture.CurrentFormat, Path_TempFull, targetInvFolder);
+                UploadJob_Main = CreateUploadJob(Enum_AssetType.Texture, Asset_Texture.CurrentFormat, Path_TempFull, targetInvFolder);
                 ImportedItems.Add(UploadJob_Main.RequestID, UploadJob_Main);
 
                 return true;

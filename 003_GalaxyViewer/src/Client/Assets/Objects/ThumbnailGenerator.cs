@@ -97,7 +97,7 @@ namespace Galaxy.Viewer.Assets
 			if (UploadRequestID == e.TaskID)
 			{
 				AssetUploadJob job = AssetImporter.ImportedItems[e.TaskID];
-				if (job.UploadState == Common.Assets.Enum_UploadState.Complete)
+				if (job.UploadState == Common.Assets.Enum_UploadState.upload_success)
 				{
 					FinalAssetID = job.FinalID;
 				}

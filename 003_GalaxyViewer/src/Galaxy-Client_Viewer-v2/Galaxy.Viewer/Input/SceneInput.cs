@@ -208,7 +208,7 @@ namespace Galaxy.Viewer.Input
 
                 if (GetPickResult.Pick_Type == Enum_MousePickType.Ground || GetPickResult.Pick_Type == Enum_MousePickType.Model)
                 {
-                    if (item.InvType == Enum_AssetType.AT_ObjectMesh)
+                    if (item.InvType == Enum_AssetType.Model)
                     {
                         Manager.Build.Scene_SpawnModel(GetPickResult.Pick_QuadNode, item.InvID, item.AssetID, GetPickResult.Pick_Location, item.Name);
                         return;
@@ -221,7 +221,7 @@ namespace Galaxy.Viewer.Input
                 }
                 else if (GetPickResult.Pick_Type == Enum_MousePickType.ModelPart)
                 {
-                    if (item.InvType == Enum_AssetType.AT_Texture)
+                    if (item.InvType == Enum_AssetType.Texture)
                     {
                         Manager.Build.Scene_DropMaterial(item, GetPickResult.Pick_Model, GetPickResult.Pick_Part);
                     }

@@ -23,9 +23,11 @@ namespace Galaxy.Viewer.Inventory
         {
             switch (invType)
             {
-                case Enum_AssetType.AT_CLOTHING_SHAPE:
-                case Enum_AssetType.AT_CLOTHING_SKIN:
-                case Enum_AssetType.AT_CLOTHING_OUTFIT:
+                case Enum_AssetType.AvatarSkin:
+                case Enum_AssetType.ClothingEye:
+                case Enum_AssetType.ClothingHead:
+                case Enum_AssetType.ClothingUpper:
+                case Enum_AssetType.ClothingLower:
                     return true;
             }
 

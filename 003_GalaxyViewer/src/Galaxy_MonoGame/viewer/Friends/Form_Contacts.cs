@@ -307,7 +307,7 @@ namespace Galaxy.Viewer.Friends
         private void OnFriendThumbnailReady(BaseTaskEventArgs e)
         {
             Common.Assets.Asset_Texture newAsset = e.RequestObject as Common.Assets.Asset_Texture;
-            if (newAsset.GetState != Common.Assets.Enum_AssetState.Ready)
+            if (newAsset.GetState != Common.Assets.Enum_AssetState.Loaded)
             {
                 return;
             }
@@ -332,7 +332,7 @@ namespace Galaxy.Viewer.Friends
         private void OnGroupThumbnailReady(BaseTaskEventArgs e)
         {
             Common.Assets.Asset_Texture newAsset = e.RequestObject as Common.Assets.Asset_Texture;
-            if (newAsset.GetState != Common.Assets.Enum_AssetState.Ready)
+            if (newAsset.GetState != Common.Assets.Enum_AssetState.Loaded)
             {
                 return;
             }

@@ -1,4 +1,5 @@
 using Galaxy.Common.Assets;
+using Galaxy.Common.IO;
 using Galaxy.Common.Network;
 using Galaxy.Common.Network.Client;
 using Galaxy.Common.Network.Messengers;
@@ -122,7 +123,7 @@ namespace Galaxy.Viewer.Assets
 			// grab the blank texture
 			BlankTexture = GetAsset<Asset_Texture>(GetDefaultID.tex_blank, PathData);
 			BlankTexture.GetRefCount = int.MaxValue;
-			if (BlankTexture.GetState != Enum_AssetState.Ready) { throw new Exception("Content Missing: Default blank texture not found!"); }
+			if (BlankTexture.GetState != Enum_AssetState.Loaded) { throw new Exception("Content Missing: Default blank texture not found!"); }
 
 			// create asset download channel events
 			Manager.Network.Event_SecondaryChannelOpen += Event_AssetChannelReady;
@@ -326,7 +327,7 @@ namespace Galaxy.Viewer.Assets
 					jobRef = AssetUploads[readPacket.RequestID];
 					if (readPacket.IsSuccess)
 					{
-						jobRef.UploadState = Enum_UploadState.Success;
+						jobRef.UploadState = Enum_UploadState.upload_success;
 						if (readPacket.ContainsOverride)
 						{
 							jobRef.OverrideID = readPacket.OverrideID;
@@ -335,7 +336,7 @@ namespace Galaxy.Viewer.Assets
 					else
 					{
 						jobRef.ErrorMsg = readPacket.ContainsMsg ? readPacket.Message : "No error was sent from server";
-						jobRef.UploadState = Enum_UploadState.Error;
+						jobRef.UploadState = Enum_UploadState.upload_failed;
 					}
 					AssetUploads.Remove(readPacket.RequestID);
 				}
@@ -474,7 +475,7 @@ namespace Galaxy.Viewer.Assets
 				RequestObject = baseAsset
 			};
 
-			if (baseAsset.GetState == Enum_AssetState.Queued)
+			if (baseAsset.GetState == Enum_AssetState.Unloaded)
 			{
 				// If asset isn't finished queue it up to be called when done
 				CallbackController.StoreCallback(CallBack, TaskArgs);
@@ -506,7 +507,7 @@ namespace Galaxy.Viewer.Assets
 				asset_format_version = uploadJob.AssetFormatVersion,
 				asset_data = uploadJob.AssetByteData
 			};
-			uploadJob.UploadState = Enum_UploadState.Uploading;
+			uploadJob.UploadState = Enum_UploadState.upload_started;
 
 			NetworkPacket packet = PacketEncoder.BuildRequest_AssetUpload(requestPacket);
 
@@ -548,7 +549,7 @@ namespace Galaxy.Viewer.Assets
 		internal void AddLocalEditedGeometry(Asset_Geometry geometry)
 		{
 			AssetStore.Add(geometry.GetAssetID, geometry);
-			geometry.GetState = Enum_AssetState.Ready;
+			geometry.GetState = Enum_AssetState.Loaded;
 		}
 
 		#endregion Private Methods
@@ -635,10 +636,10 @@ namespace Galaxy.Viewer.Assets
 					{
 						switch (enAssetType)
 						{
-							case Enum_AssetType.Tattoo:
-							case Enum_AssetType.Shirt:
-							case Enum_AssetType.Pants:
-							case Enum_AssetType.Shoes:
+							case Enum_AssetType.ClothingHead:
+							case Enum_AssetType.ClothingUpper:
+							case Enum_AssetType.ClothingLower:
+							case Enum_AssetType.ClothingEye:
 								baseAsset = new Asset_Clothing(AssetID, enAssetType);
 								break;
 							default:
@@ -690,11 +691,11 @@ namespace Galaxy.Viewer.Assets
 
 					if (PathToUse.StartsWith("Temp"))
 					{
-						baseAsset.CacheType = Enum_AssetCacheType.Temp;
+						baseAsset.CacheType = Enum_AssetCacheType.ImportPreview;
 					}
 					else if (SubFolder == Manager_Assets.PathData)
 					{
-						baseAsset.CacheType = Enum_AssetCacheType.Data;
+						baseAsset.CacheType = Enum_AssetCacheType.DefaultAsset;
 					}
 
 					// Add the asset to the store
@@ -710,17 +711,17 @@ namespace Galaxy.Viewer.Assets
 					{
 						switch (baseAsset.CacheType)
 						{
-							case Enum_AssetCacheType.Cache:
+							case Enum_AssetCacheType.Standard:
 								if (!MetaRead) // download meta or meta and data if missing data
 								{ QueueMetaDownload(AssetID, baseAsset); }
 								else
 								{ QueueDataDownload(AssetID, baseAsset); }
 								break;
 
-							case Enum_AssetCacheType.Data:
+							case Enum_AssetCacheType.DefaultAsset:
 								throw new Exception("Missing default content " + tyTraget.ToString() + " " + AssetID.ToString());
 
-							case Enum_AssetCacheType.Temp:
+							case Enum_AssetCacheType.ImportPreview:
 								throw new Exception("Missing preview content " + tyTraget.ToString() + " " + AssetID.ToString());
 						}
 					}
@@ -729,7 +730,7 @@ namespace Galaxy.Viewer.Assets
 						// good to load asset we have it ready to go
 						Load_AssetFile(baseAsset, PathToUse, new byte[0]);
 						// double check asset was loaded propperly
-						if (baseAsset.GetState != Enum_AssetState.Ready)
+						if (baseAsset.GetState != Enum_AssetState.Loaded)
 						{
 							throw new Exception("Content Load Error " + tyTraget.ToString() + " " + AssetID.ToString());
 						}
@@ -767,7 +768,7 @@ namespace Galaxy.Viewer.Assets
 		private void Load_AssetFile(IAssetBase obAsset, string strPath, byte[] assetData)
 		{
 			// lazy update last access time
-			if (obAsset.CacheType == Enum_AssetCacheType.Cache)
+			if (obAsset.CacheType == Enum_AssetCacheType.Standard)
 			{
 				uint now = GalaxyTimeStamp.Now;
 				if (now >= obAsset.GetAccessTime + 3600) // one hour
@@ -816,17 +817,17 @@ namespace Galaxy.Viewer.Assets
 					}
 					Reader_Animation.Read_Animation((Asset_Animation)obAsset, assetData);
 					break;
-				case Enum_AssetType.SkinBase:
+				case Enum_AssetType.AvatarSkin:
 					if (assetData.Length == 0)
 					{
 						assetData = File.ReadAllBytes(Manager_Assets.PathBase + strPath + obAsset.GetExtention);
 					}
 					Reader_Clothing.Read_Skin((Asset_AvatarSkin)obAsset, assetData);
 					break;
-				case Enum_AssetType.Shirt:
-				case Enum_AssetType.Pants:
-				case Enum_AssetType.Shoes:
-				case Enum_AssetType.Tattoo:
+				case Enum_AssetType.ClothingUpper:
+				case Enum_AssetType.ClothingLower:
+				case Enum_AssetType.ClothingEye:
+				case Enum_AssetType.ClothingHead:
 					if (assetData.Length == 0)
 					{
 						assetData = File.ReadAllBytes(Manager_Assets.PathBase + strPath + obAsset.GetExtention);
@@ -851,7 +852,7 @@ namespace Galaxy.Viewer.Assets
 					throw new Exception("Asset Manager Unable To Read Asset Type: " + obAsset.GetAssetType.ToString());
 			}
 
-			obAsset.GetState = Enum_AssetState.Ready;
+			obAsset.GetState = Enum_AssetState.Loaded;
 		}
 
 		private void MetaFile_Write(BaseTaskEventArgs e)
@@ -873,7 +874,7 @@ namespace Galaxy.Viewer.Assets
 			bool returnValue = false;
 
 			// handle primed assets first
-			if (assetData.CacheType == Enum_AssetCacheType.Cache)
+			if (assetData.CacheType == Enum_AssetCacheType.Standard)
 			{
 				string strPathRemain = Manager_Assets.PathBase + PathMeta + assetData.GetAssetID.ToString("N");
 				string strPathSource = Manager_Assets.PathBase + PathCache + assetData.GetAssetID.ToString("N") + assetData.GetExtention;
@@ -919,13 +920,13 @@ namespace Galaxy.Viewer.Assets
 					case Enum_AssetType.Landmark:
 						assetData.GetFileFormatVersion = Asset_Landmark.CurrentFormat;
 						break;
-					case Enum_AssetType.SkinBase:
+					case Enum_AssetType.AvatarSkin:
 						assetData.GetFileFormatVersion = Asset_AvatarSkin.CurrentFormat;
 						break;
-					case Enum_AssetType.Tattoo:
-					case Enum_AssetType.Shirt:
-					case Enum_AssetType.Pants:
-					case Enum_AssetType.Shoes:
+					case Enum_AssetType.ClothingHead:
+					case Enum_AssetType.ClothingUpper:
+					case Enum_AssetType.ClothingLower:
+					case Enum_AssetType.ClothingEye:
 						assetData.GetFileFormatVersion = Asset_Clothing.CurrentFormat;
 						break;
 					default:
@@ -966,7 +967,7 @@ namespace Galaxy.Viewer.Assets
 
 			DefaultAssetsWaiting--;
 
-			if (asset.GetState != Enum_AssetState.Ready)
+			if (asset.GetState != Enum_AssetState.Loaded)
 			{
 				DefaultAssetsFailed++;
 			}

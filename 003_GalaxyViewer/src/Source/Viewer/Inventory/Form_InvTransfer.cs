@@ -197,28 +197,28 @@ namespace Galaxy.Viewer.Inventory
                 case Enum_AssetType.Animation:
                     node.SetIcon(UIGlobals.UITheme.ClipManager.ico_animation);
                     break;
-                case Enum_AssetType.AudioClip:
+                case Enum_AssetType.Sound:
                     node.SetIcon(UIGlobals.UITheme.ClipManager.ico_audio);
                     break;
                 case Enum_AssetType.Landmark:
                     node.SetIcon(UIGlobals.UITheme.ClipManager.ico_landmark);
                     break;
-                case Enum_AssetType.TextAsset:
+                case Enum_AssetType.Text:
                     node.SetIcon(UIGlobals.UITheme.ClipManager.ico_text);
                     break;
-                case Enum_AssetType.Skin:
+                case Enum_AssetType.AvatarSkin:
                     node.SetIcon(UIGlobals.UITheme.ClipManager.ico_skin);
                     break;
-                case Enum_AssetType.Eye:
+                case Enum_AssetType.ClothingEye:
                     node.SetIcon(UIGlobals.UITheme.ClipManager.ico_eye);
                     break;
-                case Enum_AssetType.Clothing_Headwear:
+                case Enum_AssetType.ClothingHead:
                     node.SetIcon(UIGlobals.UITheme.ClipManager.ico_cloth_head);
                     break;
-                case Enum_AssetType.Clothing_Upper:
+                case Enum_AssetType.ClothingUpper:
                     node.SetIcon(UIGlobals.UITheme.ClipManager.ico_cloth_upper);
                     break;
-                case Enum_AssetType.Clothing_Lower:
+                case Enum_AssetType.ClothingLower:
                     node.SetIcon(UIGlobals.UITheme.ClipManager.ico_cloth_lower);
                     break;
                 case Enum_AssetType.Folder:

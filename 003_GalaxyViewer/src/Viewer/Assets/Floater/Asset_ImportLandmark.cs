@@ -8,6 +8,7 @@ using Microsoft.Xna.Framework.Graphics;
 using System;
 using Constants = Galaxy.Common.Utils.Constants;
 using Galaxy.Common.Assets;
+using Galaxy.Common.IO;
 using Galaxy.Common.Utils;
 
 namespace Galaxy.Viewer.Assets
@@ -116,7 +117,7 @@ namespace Galaxy.Viewer.Assets
                 var InvItem = Manager.Inventory.GetInventoryEntity<InventoryItem>(TreeItem.GetItemRef);
                 if (InvItem != null)
                 {
-                    if (InvItem.InvType == Enum_AssetType.Image)
+                    if (InvItem.InvType == Enum_AssetType.Texture)
                     {
                         InventoryImageID = InvItem.AssetID;
                         InventoryAsset = Manager.Assets.GetAsset<Asset_Texture>(InventoryImageID, OnInventoryReady);
@@ -185,7 +186,7 @@ namespace Galaxy.Viewer.Assets
                 var InvItem = Manager.Inventory.GetInventoryEntity<InventoryItem>(imagePicker.SelectedInventory);
                 if (InvItem != null)
                 {
-                    if (InvItem.InvType == Enum_AssetType.Image)
+                    if (InvItem.InvType == Enum_AssetType.Texture)
                     {
                         InventoryImageID = InvItem.AssetID;
                         InventoryAsset = Manager.Assets.GetAsset<Asset_Texture>(InventoryImageID, OnInventoryReady);
@@ -201,7 +202,7 @@ namespace Galaxy.Viewer.Assets
         private void OnScreenshotUploaded(BaseTaskEventArgs e)
         {
             var uploadJob = e.RequestObject as AssetUploadJob;
-            if (uploadJob.UploadState == Enum_UploadState.Complete)
+            if (uploadJob.UploadState == Enum_UploadState.upload_success)
             {
                 CreateLandmark(uploadJob.FinalID);
             }
@@ -214,7 +215,7 @@ namespace Galaxy.Viewer.Assets
         }
         private void OnLandmarkUploaded(BaseTaskEventArgs e)
         {
-            if (LandmarkUploadJob.UploadState == Enum_UploadState.Complete)
+            if (LandmarkUploadJob.UploadState == Enum_UploadState.upload_success)
             {
                 Manager.GUI.PopNotes.Create($"Landmark was added to inventory", UIGlobals.UITheme.ClipManager.ico_lrg_landmark);
                 Manager.Inventory.RefreshFolder(Constants.FolderLandmarks);

@@ -168,7 +168,7 @@ namespace Galaxy.Viewer.Assets
         private void OnUploadComplete(BaseTaskEventArgs e)
         {
             AssetUploadJob JobData = AssetImporter.ImportedItems[e.TaskID];
-            if (JobData.UploadState == Enum_UploadState.Complete)
+            if (JobData.UploadState == Enum_UploadState.upload_success)
             {
                 Manager.GUI.PopNotes.Create($"Animation '{JobData.InventoryName}' was added to inventory", UIGlobals.UITheme.ClipManager.ico_lrg_animation);
             }

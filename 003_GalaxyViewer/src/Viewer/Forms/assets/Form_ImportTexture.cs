@@ -170,7 +170,7 @@ namespace Galaxy.Viewer.Assets
         private void OnUploadComplete(BaseTaskEventArgs e)
         {
             AssetUploadJob job = AssetImporter.ImportedItems[e.TaskID];
-            if (job.UploadState == Enum_UploadState.Successful)
+            if (job.UploadState == Enum_UploadState.upload_success)
             {
                 Manager.GUI.PopNotes.Create(@"Texture '" + job.InventoryName + @"' was added to inventory",
                      UIGlobals.UITheme.ClipManager.ico_lrg_texture);

@@ -416,7 +416,7 @@ namespace Galaxy.Viewer.Inventory
                 treeItem.cDragType = Enum_DDType.DragDrop;
                 switch (InvType)
                 {
-                    case Enum_AssetType.Mesh:
+                    case Enum_AssetType.Model:
                         treeItem.SetIcon(UIGlobals.UITheme.ClipManager.ico_model);
                         treeItem.ContextMenu = ContextMenu_Model;
                         break;
@@ -430,12 +430,12 @@ namespace Galaxy.Viewer.Inventory
                         treeItem.Event_OnDoubleClick = MenuEvent_InventoryPreview;
                         treeItem.ContextMenu = ContextMenu_Material;
                         break;
-                    case Enum_AssetType.Outfit:
+                    case Enum_AssetType.ClothingEye:
                         treeItem.SetIcon(UIGlobals.UITheme.ClipManager.ico_eye);
                         treeItem.Event_OnDoubleClick = MenuEvent_WearInventory;
                         treeItem.ContextMenu = ContextMenu_Clothing;
                         break;
-                    case Enum_AssetType.Skin:
+                    case Enum_AssetType.AvatarSkin:
                         treeItem.SetIcon(UIGlobals.UITheme.ClipManager.ico_skin);
                         treeItem.Event_OnDoubleClick = MenuEvent_WearInventory;
                         treeItem.ContextMenu = ContextMenu_Clothing;

@@ -221,13 +221,13 @@ namespace Galaxy.Viewer.Avatar
                 return;
             }
 
-            if (invItem.InvType == Enum_AssetType.Eye)
+            if (invItem.InvType == Enum_AssetType.ClothingEye)
             {
                 Clothing_ChangeEye(invItem);
                 return;
             }
 
-            if (invItem.InvType == Enum_AssetType.Skin)
+            if (invItem.InvType == Enum_AssetType.AvatarSkin)
             {
                 Clothing_ChangeSkin(invItem);
                 return;
@@ -787,13 +787,13 @@ namespace Galaxy.Viewer.Avatar
         {
             switch (enAsset)
             {
-                case Enum_AssetType.Eye:
+                case Enum_AssetType.ClothingEye:
                     return UITheme.ClipManager.ico_lrg_eye;
-                case Enum_AssetType.Head:
+                case Enum_AssetType.ClothingHead:
                     return UITheme.ClipManager.ico_lrg_cloth_head;
-                case Enum_AssetType.Lower:
+                case Enum_AssetType.ClothingLower:
                     return UITheme.ClipManager.ico_lrg_cloth_lower;
-                case Enum_AssetType.Skin:
+                case Enum_AssetType.AvatarSkin:
                     return UITheme.ClipManager.ico_lrg_skin;
                 case Enum_AssetType.Model:
                     return UITheme.ClipManager.ico_lrg_model;

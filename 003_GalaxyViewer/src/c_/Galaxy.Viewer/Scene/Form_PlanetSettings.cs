@@ -190,12 +190,12 @@ namespace Galaxy.Viewer.Scene
 
         private void OnTextureReady(BaseTaskEventArgs e)
         {
-            if (e.TaskID == TexPlanet.GetAssetID && TexPlanet.GetState == Enum_AssetState.Ready)
+            if (e.TaskID == TexPlanet.GetAssetID && TexPlanet.GetState == Enum_AssetState.Loaded)
             {
                 UI_ImageBox.SetTexture(TexPlanet.GetTexture, false, false);
                 EnableForm(true);
             }
-            else if (e.TaskID == Manager.Assets.GetDefaultID.tex_profile_blank && TexPlanet.GetState == Enum_AssetState.Ready)
+            else if (e.TaskID == Manager.Assets.GetDefaultID.tex_profile_blank && TexPlanet.GetState == Enum_AssetState.Loaded)
             {
                 UI_ImageBox.SetTexture(TexPlanet.GetTexture, false, false);
             }
@@ -239,7 +239,7 @@ namespace Galaxy.Viewer.Scene
                 var data = source as GUI_TreeViewItem;
                 var item = Manager.Inventory.GetInventoryEntity<InventoryItem>(data.GetItemRef);
 
-                if (item != null && item.InvType == Enum_AssetType.TextureBasic)
+                if (item != null && item.InvType == Enum_AssetType.Texture)
                 {
                     UpdateRequest.ImageID = item.AssetID;
                     TexPlanet = Manager.Assets.GetAsset<Asset_Texture>(UpdateRequest.ImageID, OnTextureReady);

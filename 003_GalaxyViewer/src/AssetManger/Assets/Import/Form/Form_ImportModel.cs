@@ -532,15 +532,15 @@ namespace Galaxy.Viewer.Assets
 				//loop the export file, assign the inventory folder
 				foreach (Guid key in AssetImporter.ImportedItems.Keys)
 				{
-					if (AssetImporter.ImportedItems[key].AssetType == Enum_AssetType.CLOTHING)
+					if (AssetImporter.ImportedItems[key].AssetType == Enum_AssetType.Model)
 					{
 						AssetImporter.ImportedItems[key].TargetInventoryFolder = ParentFolderID;
 					}
-					if (AssetImporter.ImportedItems[key].AssetType == Enum_AssetType.TEXTURE && chkUpload_InventoryTextures.cSelected == true)
+					if (AssetImporter.ImportedItems[key].AssetType == Enum_AssetType.Texture && chkUpload_InventoryTextures.cSelected == true)
 					{
 						AssetImporter.ImportedItems[key].TargetInventoryFolder = ParentFolderID;
 					}
-					if (AssetImporter.ImportedItems[key].AssetType == Enum_AssetType.MATERIAL && chkUpload_InventoryMaterials.cSelected == true)
+					if (AssetImporter.ImportedItems[key].AssetType == Enum_AssetType.Material && chkUpload_InventoryMaterials.cSelected == true)
 					{
 						AssetImporter.ImportedItems[key].TargetInventoryFolder = ParentFolderID;
 					}
@@ -550,7 +550,7 @@ namespace Galaxy.Viewer.Assets
 				ProgBar.SetProgressMax(AssetImporter.ImportedItems.Count);
 				foreach (AssetUploadJob assetUpload in AssetImporter.ImportedItems.Values)
 				{
-					if (assetUpload.AssetType != Enum_AssetType.CLOTHING && assetUpload.AssetType != Enum_AssetType.MATERIAL)
+					if (assetUpload.AssetType != Enum_AssetType.Model && assetUpload.AssetType != Enum_AssetType.Material)
 					{
 						if (Manager.Assets.Asset_Upload(assetUpload, OnPrimaryUploadComplete) == true)
 						{
@@ -573,9 +573,9 @@ namespace Galaxy.Viewer.Assets
 				if (AssetImporter.ImportedItems.ContainsKey(e.TaskID) == true)
 				{
 					AssetUploadJob job = AssetImporter.ImportedItems[e.TaskID];
-					if (job.UploadState == Enum_UploadState.COMPLETE)
+					if (job.UploadState == Enum_UploadState.upload_success)
 					{
-						if (job.AssetType != Enum_AssetType.GESTURE)
+						if (job.AssetType != Enum_AssetType.Animation)
 						{
 							//avoiding the gesture success messages
 							PrintMessage("Uploaded " + job.InventoryName, Color.Silver);
@@ -601,7 +601,7 @@ namespace Galaxy.Viewer.Assets
 			//loop the export file twice, 2nd, upload the materials with the primary override data
 			foreach (AssetUploadJob assetUpload in AssetImporter.ImportedItems.Values)
 			{
-				if (assetUpload.AssetType == Enum_AssetType.MATERIAL)
+				if (assetUpload.AssetType == Enum_AssetType.Material)
 				{
 					if (Manager.Assets.Asset_Upload(assetUpload, OnSecondaryUploadComplete) == true)
 					{
@@ -620,7 +620,7 @@ namespace Galaxy.Viewer.Assets
 				if (AssetImporter.ImportedItems.ContainsKey(e.TaskID) == true)
 				{
 					AssetUploadJob job = AssetImporter.ImportedItems[e.TaskID];
-					if (job.UploadState == Enum_UploadState.COMPLETE)
+					if (job.UploadState == Enum_UploadState.upload_success)
 					{
 						PrintMessage("Uploaded " + job.InventoryName, Color.Silver);
 
@@ -655,7 +655,7 @@ namespace Galaxy.Viewer.Assets
 				{
 					AssetUploadJob job = AssetImporter.ImportedItems[e.TaskID];
 
-					if (job.UploadState == Enum_UploadState.COMPLETE)
+					if (job.UploadState == Enum_UploadState.upload_success)
 					{
 						PrintMessage("Uploaded " + job.InventoryName, Color.Silver);
 					}

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Galaxy.Common.Network;
 using Galaxy.Common.Network.Packets;
 using Galaxy.Common.Utils;
+using Galaxy.Common.Assets;
 using Galaxy.Viewer.Assets;
 using Galaxy.Viewer.Friends;
 using Galaxy.Viewer.Game_Entities;

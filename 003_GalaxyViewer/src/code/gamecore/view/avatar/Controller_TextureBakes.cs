@@ -53,10 +53,10 @@ namespace Galaxy.Viewer.Avatar
                 AssetImporter = new ImportTexture(BaseUtils.AssemblyPath, Program.GameCore.Content, false, true);
             }            
 
-            Baker_Eye = new BakeCollection(BakesPath, Enum_AssetType.TEXTURE_HEAD_EYES, BakeSizeEye, OnBakeReady);
-            Baker_Head = new BakeCollection(BakesPath, Enum_AssetType.TEXTURE_HEAD, BakeSizeMain, OnBakeReady);
-            Baker_Upper = new BakeCollection(BakesPath, Enum_AssetType.TEXTURE_UPPER, BakeSizeMain, OnBakeReady);
-            Baker_Lower = new BakeCollection(BakesPath, Enum_AssetType.TEXTURE_LOWER, BakeSizeMain, OnBakeReady);
+            Baker_Eye = new BakeCollection(BakesPath, Enum_AssetType.ClothingEye, BakeSizeEye, OnBakeReady);
+            Baker_Head = new BakeCollection(BakesPath, Enum_AssetType.ClothingHead, BakeSizeMain, OnBakeReady);
+            Baker_Upper = new BakeCollection(BakesPath, Enum_AssetType.ClothingUpper, BakeSizeMain, OnBakeReady);
+            Baker_Lower = new BakeCollection(BakesPath, Enum_AssetType.ClothingLower, BakeSizeMain, OnBakeReady);
         }
 
         internal void ApplyAppearance(Guid skinInvID, Guid eyeInvID, Dictionary<Guid, Net_ClothingLayer> clothingLayers)
@@ -75,13 +75,13 @@ namespace Galaxy.Viewer.Avatar
                     InventoryItem ClothingItem = Manager.Inventory.GetInventoryEntity<InventoryItem>(Layer.InventoryID);
                     switch(ClothingItem.InvType)
                     {
-                        case Enum_AssetType.CLOTHING_HEAD:
+                        case Enum_AssetType.ClothingHead:
                             Baker_Head.Clothing_Add(ClothingItem.InvID, ClothingItem.AssetID, Layer.LayerSort);
                             break;
-                        case Enum_AssetType.CLOTHING_UPPER:
+                        case Enum_AssetType.ClothingUpper:
                             Baker_Upper.Clothing_Add(ClothingItem.InvID, ClothingItem.AssetID, Layer.LayerSort);
                             break;
-                        case Enum_AssetType.CLOTHING_LOWER:
+                        case Enum_AssetType.ClothingLower:
                             Baker_Lower.Clothing_Add(ClothingItem.InvID, ClothingItem.AssetID, Layer.LayerSort);
                             break;
                     }    
@@ -104,19 +104,19 @@ namespace Galaxy.Viewer.Avatar
         {
             switch (inventory.InvType)
             {
-                case Enum_AssetType.TEXTURE_HEAD_EYES:
+                case Enum_AssetType.ClothingEye:
                     Baker_Eye.SetBaseLayer(inventory);
                     break;
-                case Enum_AssetType.CLOTHING_HEAD:
+                case Enum_AssetType.ClothingHead:
                     Baker_Head.Clothing_Add(inventory.InvID, inventory.AssetID, sortOrder);
                     break;
-                case Enum_AssetType.CLOTHING_UPPER:
+                case Enum_AssetType.ClothingUpper:
                     Baker_Upper.Clothing_Add(inventory.InvID, inventory.AssetID, sortOrder);
                     break;
-                case Enum_AssetType.CLOTHING_LOWER:
+                case Enum_AssetType.ClothingLower:
                     Baker_Lower.Clothing_Add(inventory.InvID, inventory.AssetID, sortOrder);
                     break;
-                case Enum_AssetType.CLOTHING_SKIN:
+                case Enum_AssetType.AvatarSkin:
                     Baker_Head.SetBaseLayer(inventory);
                     Baker_Upper.SetBaseLayer(inventory);
                     Baker_Lower.SetBaseLayer(inventory);
@@ -167,20 +167,20 @@ namespace Galaxy.Viewer.Avatar
         {
             switch(ImportCurrent)
             {
-                case Enum_AssetType.TEXTURE_HEAD_EYES:
-                    ImportCurrent = Enum_AssetType.TEXTURE_HEAD;
+                case Enum_AssetType.ClothingEye:
+                    ImportCurrent = Enum_AssetType.ClothingHead;
                     StartUpload(Baker_Head);
                     break;
-                case Enum_AssetType.TEXTURE_HEAD:
-                    ImportCurrent = Enum_AssetType.TEXTURE_UPPER;
+                case Enum_AssetType.ClothingHead:
+                    ImportCurrent = Enum_AssetType.ClothingUpper;
                     StartUpload(Baker_Upper);
                     break;
-                case Enum_AssetType.TEXTURE_UPPER:
-                    ImportCurrent = Enum_AssetType.TEXTURE_LOWER;
+                case Enum_AssetType.ClothingUpper:
+                    ImportCurrent = Enum_AssetType.ClothingLower;
                     StartUpload(Baker_Lower);
                     break;
                 default:
-                    ImportCurrent = Enum_AssetType.TEXTURE_HEAD_EYES;
+                    ImportCurrent = Enum_AssetType.ClothingEye;
                     StartUpload(Baker_Eye);
                     break;
             }
@@ -197,7 +197,7 @@ namespace Galaxy.Viewer.Avatar
             }
             else
             {
-                if (ImportCurrent != Enum_AssetType.TEXTURE_LOWER)
+                if (ImportCurrent != Enum_AssetType.ClothingLower)
                 {
                     UploadBakedTextures();
                 }
@@ -214,23 +214,23 @@ namespace Galaxy.Viewer.Avatar
 
             switch(ImportCurrent)
             {
-                case Enum_AssetType.TEXTURE_HEAD_EYES:
+                case Enum_AssetType.ClothingEye:
                     UploadCompleted(Baker_Eye, ThisJob);
                     break;
-                case Enum_AssetType.TEXTURE_HEAD:
+                case Enum_AssetType.ClothingHead:
                     UploadCompleted(Baker_Head, ThisJob);
                     break;
-                case Enum_AssetType.TEXTURE_UPPER:
+                case Enum_AssetType.ClothingUpper:
                     UploadCompleted(Baker_Upper, ThisJob);
                     break;
-                case Enum_AssetType.TEXTURE_LOWER:
+                case Enum_AssetType.ClothingLower:
                     UploadCompleted(Baker_Lower, ThisJob);
                     break;
             }
 
             AssetImporter.ResetImporter();
 
-            if (ImportCurrent != Enum_AssetType.TEXTURE_LOWER)
+            if (ImportCurrent != Enum_AssetType.ClothingLower)
             {
                 UploadBakedTextures();
             }
@@ -245,7 +245,7 @@ namespace Galaxy.Viewer.Avatar
             baker.UploadRequired = false;
             baker.CleanTemp();
 
-            if (ThisJob.UploadState == Enum_UploadState.COMPLETED)
+            if (ThisJob.UploadState == Enum_UploadState.upload_success)
             {
                 baker.FinalBakeAssetID = ThisJob.FinalID;
             }

@@ -288,11 +288,11 @@ namespace Galaxy.Viewer.GUI
 				{
 					if (cHover)
 					{
-						this.RTileColourMode = (int)UITileType.Highlight;
+						this.RTileColourMode = (int)UITileType.Hover;
 					}
 					else
 					{
-						this.RTileColourMode = (int)UITileType.Normal;
+						this.RTileColourMode = (int)UITileType.Default;
 					}
 				}
 			}

@@ -60,7 +60,7 @@ namespace Galaxy.Viewer.Avatar
                 if (!ListLayers.ContainsKey(invItem.InvID))
                 {
                     DoRebake = true;
-                    bool isSkin = invItem.InvType == Enum_AssetType.Wearable_Skin;
+                    bool isSkin = invItem.InvType == Enum_AssetType.AvatarSkin;
                     ListLayers.Add(invItem.InvID, new BakeLayer(invItem.AssetID, LayerTarget, isSkin, false, 0, BakeLayerReady));
                 }
             }
@@ -251,13 +251,13 @@ namespace Galaxy.Viewer.Avatar
             {
                 switch (AssetType)
                 {
-                    case Enum_AssetType.Skin_Head:
+                    case Enum_AssetType.ClothingHead:
                         Texture = Manager.Assets.GetAsset<Asset_Texture>(Skin.TextureRef_Head, OnTextureReady);
                         break;
-                    case Enum_AssetType.Skin_UpperBody:
+                    case Enum_AssetType.ClothingUpper:
                         Texture = Manager.Assets.GetAsset<Asset_Texture>(Skin.TextureRef_Upper, OnTextureReady);
                         break;
-                    case Enum_AssetType.Skin_LowerBody:
+                    case Enum_AssetType.ClothingLower:
                         Texture = Manager.Assets.GetAsset<Asset_Texture>(Skin.TextureRef_Lower, OnTextureReady);
                         break;
                 }

@@ -3,6 +3,7 @@ using Microsoft.Xna.Framework;
 using Galaxy.Common;
 using Galaxy.Common.Utils;
 using Galaxy.Common.Assets;
+using Galaxy.Common.IO;
 using Galaxy.Viewer.Inventory;
 using Galaxy.Viewer.GUI;
 using Galaxy.Viewer.GUI.Controls;
@@ -269,7 +270,7 @@ namespace Galaxy.Viewer.Assets
 
 		void OnUploadComplete(BaseTaskEventArgs e)
 		{
-            if (UploadJob.UploadState == Enum_UploadState.ServerSuccess)
+            if (UploadJob.UploadState == Enum_UploadState.upload_success)
             {
 				string msg;
 				if (CreatingNew)

@@ -3,6 +3,7 @@ using Microsoft.Xna.Framework;
 using Galaxy.Common;
 using Galaxy.Common.Utils;
 using Galaxy.Common.Assets;
+using Galaxy.Common.IO;
 using Galaxy.Viewer.Inventory;
 using Galaxy.Viewer.GUI;
 using Galaxy.Viewer.GUI.Controls;
@@ -204,7 +205,7 @@ namespace Galaxy.Viewer.Assets
 
         private void OnAssetUploaded(BaseTaskEventArgs e)
         {
-            if (UploadJob.UploadState == Enum_UploadState.ServerSuccess)
+            if (UploadJob.UploadState == Enum_UploadState.upload_success)
             {
                 string msg;
                 if (CreatingNew)
