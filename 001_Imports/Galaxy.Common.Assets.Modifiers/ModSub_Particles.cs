@@ -1,3 +1,5 @@
+using Galaxy.Common.Utils;
+
 namespace Galaxy.Common.Assets.Modifiers
 {
     /// <summary>
@@ -9,5 +11,6 @@ namespace Galaxy.Common.Assets.Modifiers
         public override string Name { get { return "Particles"; } }
         public override string Description { get { return "Shows a particle effect around the model"; } }
         public override bool AttachUpdate { get { return true; } }
+        public override Enum_DrawMode DrawMode { get { return Enum_DrawMode.Standard; } }
     }
 }

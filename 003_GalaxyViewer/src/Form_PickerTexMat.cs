@@ -7,7 +7,6 @@ using Galaxy.Viewer.Mesh;
 using Galaxy.Viewer.Scene;
 using Microsoft.Xna.Framework;
 using System;
-using Galaxy.Viewer.GUI.EventArguments;
 using System.Collections.Generic;
 
 
@@ -67,7 +66,7 @@ namespace Galaxy.Viewer.Inventory
             cLeft = UIGlobals.ScreenHalfWidth - (cWidth / 2);
             WinCanResize = true;
             WinShowTitleBar = true;
-            WinZType = GUI_WinZType.Nested;
+            WinZType = GUI_WinZType.win_pop_note;
 
             Create_Controls();
             CalculateRenderArea(true);
@@ -87,11 +86,11 @@ namespace Galaxy.Viewer.Inventory
 
         private void Create_Controls()
         {
-            GUI_Button Button_Ok = new GUI_Button("Cancel", ButtonType.Normal, Event_ButtonCancel);
+            GUI_Button Button_Ok = new GUI_Button("Cancel", ButtonType.standard, Event_ButtonCancel);
 
-            GUI_Button Button_Cancel = new GUI_Button("Select", ButtonType.Normal, Event_ButtonSelect);
+            GUI_Button Button_Cancel = new GUI_Button("Select", ButtonType.standard, Event_ButtonSelect);
 
-            Button_Default = new GUI_Button("Default", ButtonType.Normal, Event_ButtonDefault)
+            Button_Default = new GUI_Button("Default", ButtonType.standard, Event_ButtonDefault)
             {
                 cVisible = false
             };
@@ -226,7 +225,7 @@ namespace Galaxy.Viewer.Inventory
         {
             if (InvType != Enum_AssetType.Folder)
             {
-                treeItem.cDragType = Enum_DDType.DragSource;
+                treeItem.cDragType = Enum_DDType.Source;
                 switch (InvType)
                 {
                     case (Enum_AssetType.Texture):

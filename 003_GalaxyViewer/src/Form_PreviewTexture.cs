@@ -7,7 +7,6 @@ using System;
 
 namespace Galaxy.Viewer.Inventory
 {
-    using GUI.EventArguments;
 
     internal class Form_PreviewTexture : UIWindow
     {
@@ -45,7 +44,7 @@ namespace Galaxy.Viewer.Inventory
         private void Create_Controls()
         {
 
-            GUI_Button Button_Ok = new GUI_Button("Close", ButtonType.Normal, Window_CloseRequest);
+            GUI_Button Button_Ok = new GUI_Button("Close", ButtonType.standard, Window_CloseRequest);
             Button_Ok.SetAnchorRight(10, 100);
             Button_Ok.SetAnchorBottom(10, 32);
 

@@ -10,7 +10,6 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace Galaxy.Viewer.Inventory
 {
-    using GUI.EventArguments;
 
     internal class Form_Screenshot : UIWindow
     {
@@ -45,8 +44,8 @@ namespace Galaxy.Viewer.Inventory
 
         private void Create_Controls()
         {
-            Button_Close = new GUI_Button("Close", ButtonType.Normal, ButtonEvent_Cancel);
-            Button_Create = new GUI_Button("Create", ButtonType.Normal, ButtonEvent_Create);
+            Button_Close = new GUI_Button("Close", ButtonType.standard, ButtonEvent_Cancel);
+            Button_Create = new GUI_Button("Create", ButtonType.standard, ButtonEvent_Create);
 
 
             Button_Close.SetAnchorRight(120, 100);
@@ -57,7 +56,7 @@ namespace Galaxy.Viewer.Inventory
 
             Asset_Texture tex = Manager.Assets.GetAsset<Asset_Texture>(Manager.Assets.GetDefaultID.tex_bdrop_import, Manager_Assets.PathData);
             UI_ImageBox = new GUI_ImageBox(tex.GetTexture, tex.GetTexture.Bounds, true, false);
-            UI_ImageBox.cDragType = Enum_DDType.DropTarget;
+            UI_ImageBox.cDragType = Enum_DDType.Target;
             UI_ImageBox.SetAnchorDefault(20, 20, ImageWidth, ImageHeight);
 
             Texbox_Name = new GUI_TextBox(Manager.Scene.CurrentPlanet.PlanetMeta.Name);
@@ -124,7 +123,7 @@ namespace Galaxy.Viewer.Inventory
             else
             {
                 Manager.GUI.Cursors.RemoveWaitCursorToken(ScreenshotJobID);
-                Form_MessageBox uimb = new Form_MessageBox("Create Landmark", "Upload of screenshot failed!");
+                Form_MessageBox uimb = new Form_MessageBox("Create Landmark", "Upload of screenshot failed!", Enum_MsgBoxButtons.OkOnly, null);
                 uimb.Show();
             }
         }

@@ -80,8 +80,8 @@ namespace Galaxy.Viewer.Assets
 		private void Create_Controls()
 		{
 			//Create window action buttons
-			Button_Close = new GUI_Button("Close", ButtonType.Default, Event_ButtonCancel);
-			Button_Create = new GUI_Button("Create", ButtonType.Default, Event_ButtonCreate);
+			Button_Close = new GUI_Button("Close", ButtonType.standard, Event_ButtonCancel);
+			Button_Create = new GUI_Button("Create", ButtonType.standard, Event_ButtonCreate);
 
 			Button_Close.SetAnchorRight(120, 100);
 			Button_Close.SetAnchorBottom(10, 32);
@@ -98,13 +98,13 @@ namespace Galaxy.Viewer.Assets
 
 			//Create preview render target control
 			ModelRenderPreview = new RenderPreview(RT_Width, RT_Height, 20, 50);				//Account for title bar, combo select + gap
-			ModelRenderPreview.ImageBox.cDragType = Enum_DDType.DragTarget;
+			ModelRenderPreview.ImageBox.cDragType = Enum_DDType.Target;
 
 			//Add the model target label
 			GUI_Label PreviewLabel = new GUI_Label("Drop textures from inventory on the avatar");
 
 			PreviewLabel.SetAnchorDefault(0, 455, cWidth, 20);
-			PreviewLabel.cTextHAlign = UICHorizontalAlign.Centered;
+			PreviewLabel.cTextHAlign = UICHorizontalAlign.Centre;
 
 			//Add preview avatar rotate control
 			chkPreview_Rotate = new GUI_CheckBox("Rotate", false, OnRotateDollyChecked);
@@ -265,7 +265,7 @@ namespace Galaxy.Viewer.Assets
                     if (HeadMeshTexture == Guid.Empty || UpperMeshTexture == Guid.Empty || LowerMeshTexture == Guid.Empty)
                     {
                         cEnabled = true;
-                        Form_MessageBox fMsg = new Form_MessageBox("Create Skin", "Unable to create skin. Textures must be applied to the head, upper and lower body meshes.", Enum_MsgBoxButtons.Ok, null);
+                        Form_MessageBox fMsg = new Form_MessageBox("Create Skin", "Unable to create skin. Textures must be applied to the head, upper and lower body meshes.", Enum_MsgBoxButtons.OkOnly, null);
                         fMsg.Show();
                         return;
                     }
@@ -292,7 +292,7 @@ namespace Galaxy.Viewer.Assets
                         cEnabled = true;
                         string ClothingMsg = ReturnAssetName(ClothingTarget);
                         string MeshName = ReturnMeshName(ClothingTarget);
-                        Form_MessageBox fMsg = new Form_MessageBox("Create " + ClothingMsg, "Unable to create " + ClothingMsg + ". Textures must be applied to the " + MeshName + " mesh.", Enum_MsgBoxButtons.Ok, null);
+                        Form_MessageBox fMsg = new Form_MessageBox("Create " + ClothingMsg, "Unable to create " + ClothingMsg + ". Textures must be applied to the " + MeshName + " mesh.", Enum_MsgBoxButtons.OkOnly, null);
                         fMsg.Show();
                         return;
                     }
@@ -379,7 +379,7 @@ namespace Galaxy.Viewer.Assets
 			else
 			{
 				//Display message box that operation failed but does not remove dialog
-				Form_MessageBox fMsg = new Form_MessageBox("Upload Error", UploadJob.ErrorMsg, Enum_MsgBoxButtons.Ok, null);
+				Form_MessageBox fMsg = new Form_MessageBox("Upload Error", UploadJob.ErrorMsg, Enum_MsgBoxButtons.OkOnly, null);
 				fMsg.Show();
 
 				//Enable control and retry

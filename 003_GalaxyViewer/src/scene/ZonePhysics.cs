@@ -7,9 +7,7 @@ using Galaxy.Viewer.GUI;
 using Galaxy.Viewer.Mesh;
 using Galaxy.Viewer.Physics;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Input;
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 
 
@@ -153,7 +151,7 @@ namespace Galaxy.Viewer.Scene
 				foreach (BaseMesh wrlMesh in wrlModel.GetMeshList)
 				{
 					wrlMesh.PhysicsEntity.Dynamic = true;
-					if (wrlMesh.AssetMesh.PhysicsShape == Enum_PhysicsShape.physics_none) continue;
+					if (wrlMesh.AssetMesh.PhysicsShape == Enum_PhysicsShape.NoPhysics) continue;
 
 					wrlMesh.MeshOffset.Decompose(out Vector3 scale, out Quaternion orient, out Vector3 offset);
 					Enum_PhysicsShape shape = wrlMesh.AssetMesh.PhysicsShape;
@@ -176,7 +174,7 @@ namespace Galaxy.Viewer.Scene
 					CollidableDescription collidable = new CollidableDescription(wrlModel.PhysicsEntity.ShapeIndex, CapsuleSpecMargin);
 					BodyActivityDescription activityDesc = new BodyActivityDescription(0.01f);
 
-					CreateShapeAndPose(wrlModel.PhysicsEntity, Enum_PhysicsShape.physics_mesh_override_mesh, wrlModel.PropBasic.WorldPosition, wrlModel.PropBasic.WorldScale, wrlModel.GroupBounding.Bounding_Original,
+					CreateShapeAndPose(wrlModel.PhysicsEntity, Enum_PhysicsShape.COMPOUND, wrlModel.PropBasic.WorldPosition, wrlModel.PropBasic.WorldScale, wrlModel.GroupBounding.Bounding_Original,
 										out System.Numerics.Vector3 startPosition, out _);
 
 					wrlModel.PhysicsEntity.Offset = bodyOffset;
@@ -454,28 +452,28 @@ namespace Galaxy.Viewer.Scene
 
 			switch (enShape)
 			{
-				case Enum_PhysicsShape.physics_collide:
-				case Enum_PhysicsShape.physics_collide_dynamic:
+				case Enum_PhysicsShape.BoundingBox:
+				case Enum_PhysicsShape.CustomBox:
 					Box box = new Box(width, height, depth);
 					if (entity.Dynamic) box.ComputeInertia(1f, out inertia);
 					entity.ShapeIndex = PhysicsSim.Shapes.Add(box);
 					break;
 
-				case Enum_PhysicsShape.physics_sphere:
-				case Enum_PhysicsShape.physics_dynamic_sphere:
+				case Enum_PhysicsShape.BoundingSphere:
+				case Enum_PhysicsShape.CustomSphere:
 					half = Math.Max(width, Math.Max(height, depth));
 					Sphere sphere = new Sphere(half / 2);
 					if (entity.Dynamic) sphere.ComputeInertia(1f, out inertia);
 					entity.ShapeIndex = PhysicsSim.Shapes.Add(sphere);
 					break;
 
-				case Enum_PhysicsShape.physics_cylinder:
+				case Enum_PhysicsShape.CustomCylinder:
 					Cylinder cylinder = new Cylinder(width / 2, height);
 					if (entity.Dynamic) cylinder.ComputeInertia(1f, out inertia);
 					entity.ShapeIndex = PhysicsSim.Shapes.Add(cylinder);
 					break;
 
-				case Enum_PhysicsShape.physics_mesh_override_mesh:
+				case Enum_PhysicsShape.COMPOUND:
 					//do nothing
 					break;
 

@@ -8,19 +8,23 @@ using Galaxy.Common.Utils;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
+using Galaxy.Tests.Viewer;
 using Xunit;
 
 namespace Galaxy.Tests.Assets
 {
     /// <summary>
-    /// The importers turn source files into assets ready for upload
+    /// The importers turn source files into assets ready for upload, on the viewer's graphics device
     /// </summary>
+    [Collection("Viewer")]
     public class ImportTests : IDisposable
     {
         private readonly string AppPath;
+        private readonly Game game;
 
-        public ImportTests()
+        public ImportTests(ViewerFixture viewer)
         {
+            game = viewer.Started();
             AppPath = Path.Combine(Path.GetTempPath(), "galaxy-import-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(AppPath + "Content");
         }
@@ -30,20 +34,10 @@ namespace Galaxy.Tests.Assets
             Directory.Delete(AppPath, true);
         }
 
-        private class PreviewGame : Game
-        {
-            public PreviewGame()
-            {
-                new GraphicsDeviceManager(this);
-            }
-        }
-
         [Fact]
         public void ImportTexture_BuildsPngIntoTextureOfItsSize()
         {
-            using (PreviewGame game = new PreviewGame())
             {
-                game.RunOneFrame();
                 string pngPath = AppPath + "brick.png";
                 using (Texture2D source = new Texture2D(game.GraphicsDevice, 20, 12))
                 using (FileStream file = File.Create(pngPath))
@@ -71,9 +65,7 @@ namespace Galaxy.Tests.Assets
         [Fact]
         public void ImportModel_BuildsObjIntoGeometryAndModelAssets()
         {
-            using (PreviewGame game = new PreviewGame())
             {
-                game.RunOneFrame();
                 string objPath = AppPath + "ramp.obj";
                 File.WriteAllText(objPath, "v 0 0 0\nv 2 0 0\nv 0 1 0\nvn 0 0 1\nvt 0 0\nvt 1 0\nvt 0 1\nf 1/1/1 2/2/1 3/3/1\n");
                 Guid blankMaterial = Guid.NewGuid();

@@ -441,7 +441,7 @@ namespace Galaxy.Viewer.Developer
         private void Console_PrintReport(string[] cmd)
         {
             this.PlanetStats[Manager.Scene.CurrentPlanetID].DumpStatsToFile();
-            Manager.Chat.PrintChatMessage(Enum_ChatMsgType.CONSOLE, "Stats saved to log!");
+            Manager.Chat.PrintChatMessage(Enum_ChatMsgType.Console, "Stats saved to log!");
         }
 
         private void Console_BuildAvatar(string[] cmd)
@@ -455,11 +455,11 @@ namespace Galaxy.Viewer.Developer
             string resultMsg;
             if (importer.RunImport(out resultMsg))
             {
-                Manager.Chat.PrintChatMessage(Enum_ChatMsgType.CONSOLE, resultMsg);
+                Manager.Chat.PrintChatMessage(Enum_ChatMsgType.Console, resultMsg);
             }
             else
             {
-                Manager.Chat.PrintChatMessage(Enum_ChatMsgType.ERROR, resultMsg);
+                Manager.Chat.PrintChatMessage(Enum_ChatMsgType.Error, resultMsg);
             }
         }
 

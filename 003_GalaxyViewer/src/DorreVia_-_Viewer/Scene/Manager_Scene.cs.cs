@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 
-using BepuPhysics.Collidables;
-
 using Galaxy.Common.Assets;
 using Galaxy.Common.Utils;
 using Galaxy.Common.Network;
@@ -13,7 +11,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 using Galaxy.Viewer.GUI;
-using Galaxy.Viewer.GUI.Forms;
 using Galaxy.Viewer.Mesh;
 using Galaxy.Viewer.Developer;
 using Galaxy.Viewer.Universe;
@@ -109,7 +106,7 @@ namespace Galaxy.Viewer.Scene
             Manager.Network.Subscribe_WorldPackets(Enum_Service.Scene, Handle_WorldPacket);
 
             //Subscribe to DRS events
-            Manager.Gatekeeper.DRS_World.Subscribe(Enum_WorldFlag.Planet, Enum_DRSOrder.Normal, Planet_DRSRequest);
+            Manager.Gatekeeper.DRS_World.Subscribe(1, Enum_DRSOrder.Normal, Planet_DRSRequest);
 
             //Register a chat command
             Manager.Chat.Command_Add("quadtree report", Console_QuadTreeReport);
@@ -553,13 +550,13 @@ namespace Galaxy.Viewer.Scene
             CurrentPlanet.GlobeRef.Debug_Report(report);
 
             //Report numbers
-            Manager.Chat.PrintChatMessage(Enum_ChatMsgType.General, "Total Nodes: " + report.Nodes_Total.ToString());
-            Manager.Chat.PrintChatMessage(Enum_ChatMsgType.General, "With Mesh: " + report.Nodes_WithMesh.ToString());
-            Manager.Chat.PrintChatMessage(Enum_ChatMsgType.General, "WithOut Mesh: " + report.Nodes_WithOutMesh.ToString());
+            Manager.Chat.PrintChatMessage(Enum_ChatMsgType.Console, "Total Nodes: " + report.Nodes_Total.ToString());
+            Manager.Chat.PrintChatMessage(Enum_ChatMsgType.Console, "With Mesh: " + report.Nodes_WithMesh.ToString());
+            Manager.Chat.PrintChatMessage(Enum_ChatMsgType.Console, "WithOut Mesh: " + report.Nodes_WithOutMesh.ToString());
 
             if (report.Nodes_WithChildAndMesh == 0)
             {
-                Manager.Chat.PrintChatMessage(Enum_ChatMsgType.General, "With Child And Mesh: " + report.Nodes_WithChildAndMesh.ToString());
+                Manager.Chat.PrintChatMessage(Enum_ChatMsgType.Console, "With Child And Mesh: " + report.Nodes_WithChildAndMesh.ToString());
             }
             else
             {
@@ -568,7 +565,7 @@ namespace Galaxy.Viewer.Scene
 
             for (var i = 0; i < 5; i++)
             {
-                Manager.Chat.PrintChatMessage(Enum_ChatMsgType.General, "Zone Count " + i.ToString() + ": " + report.ZoneLevelCount[i].ToString());
+                Manager.Chat.PrintChatMessage(Enum_ChatMsgType.Console, "Zone Count " + i.ToString() + ": " + report.ZoneLevelCount[i].ToString());
             }
         }
         #endregion

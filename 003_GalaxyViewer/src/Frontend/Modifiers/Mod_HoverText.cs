@@ -1,12 +1,8 @@
-using Galaxy.Common.Assets;
 using Galaxy.Common.Assets.Modifiers;
 using Galaxy.Viewer.Cameras;
 using Galaxy.Viewer.GUI;
 using Galaxy.Viewer.Mesh;
-using Galaxy.Viewer.Modules.Input;
-using Galaxy.Viewer.Physics;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
 
 namespace Galaxy.Viewer.Modifiers
 {

@@ -51,7 +51,7 @@ namespace Galaxy.Viewer.GUI
             cWidth = UIGlobals.ScreenWidth;
             cHeight = (UIGlobals.ScreenHeight) - cTop;
 
-            WinZType = GUI_WinZType.Below;
+            WinZType = GUI_WinZType.win_general;
 
             string StrVersion = "Version Alpha " + BaseUtils.Version.Major.ToString() + "." + BaseUtils.Version.Minor.ToString();
             string StrBuild = "Build " + BaseUtils.Version.Build.ToString("000");
@@ -62,8 +62,8 @@ namespace Galaxy.Viewer.GUI
             LabelVersion.cTextHAlign = UICHorizontalAlign.Right;
             LabelBuild.cTextHAlign = UICHorizontalAlign.Right;
 
-            LabelBuild.SetTextColour(UITileType.Gui_Main, Microsoft.Xna.Framework.Color.DimGray);
-            LabelBuild.SetTextColour(UITileType.Gui_Inverted, Microsoft.Xna.Framework.Color.DimGray);
+            LabelBuild.SetTextColour(UITileType.Default, Microsoft.Xna.Framework.Color.DimGray);
+            LabelBuild.SetTextColour(UITileType.Hover, Microsoft.Xna.Framework.Color.DimGray);
             
             LabelVersion.SetAnchorRight(40, 200);
             LabelVersion.SetAnchorBottom(60, 20);
@@ -100,9 +100,9 @@ namespace Galaxy.Viewer.GUI
 
             Controls_AddChild(gPanel_Login);
 
-            Button_Exit = new GUI_Button("Exit", ButtonType.Normal, new Delegate_ControlEvent(ButtonEvent_Close));
-            Button_Login = new GUI_Button("Login", ButtonType.Normal, new Delegate_ControlEvent(ButtonEvent_Login));
-            Button_Update = new GUI_Button("Update", ButtonType.Normal, new Delegate_ControlEvent(ButtonEvent_Update))
+            Button_Exit = new GUI_Button("Exit", ButtonType.standard, new Delegate_ControlEvent(ButtonEvent_Close));
+            Button_Login = new GUI_Button("Login", ButtonType.standard, new Delegate_ControlEvent(ButtonEvent_Login));
+            Button_Update = new GUI_Button("Update", ButtonType.standard, new Delegate_ControlEvent(ButtonEvent_Update))
             {
                 cVisible = false
             };
@@ -115,8 +115,8 @@ namespace Galaxy.Viewer.GUI
             Button_Login.SetAnchorBottom(70, 32);
             Button_Update.SetAnchorBottom(70, 32);
 
-            Button_Update.SetColour(UITileType.Gui_Main, Microsoft.Xna.Framework.Color.LightGreen);
-            Button_Update.SetColour(UITileType.Gui_Inverted, Microsoft.Xna.Framework.Color.LightGreen);
+            Button_Update.SetColour(UITileType.Default, Microsoft.Xna.Framework.Color.LightGreen);
+            Button_Update.SetColour(UITileType.Hover, Microsoft.Xna.Framework.Color.LightGreen);
 
             gPanel_Login.Controls_AddChild(Button_Login);
             gPanel_Login.Controls_AddChild(Button_Exit);
@@ -137,14 +137,14 @@ namespace Galaxy.Viewer.GUI
             ErrorLabel.SetAnchorLeftRight(15, 15);
             ErrorLabel.SetAnchorBottom(15, 50);
 
-            ErrorLabel.cTextHAlign = UICHorizontalAlign.Center;
+            ErrorLabel.cTextHAlign = UICHorizontalAlign.Centre;
             ErrorLabel.cTextVAlign = UICVerticalAlign.Middle;
 
             ErrorLabel.ShowBackground = true;
             ErrorLabel.cEnableTextWrap = true;
 
-            ErrorLabel.SetColour(UITileType.Gui_Main, Microsoft.Xna.Framework.Color.IndianRed);
-            ErrorLabel.SetColour(UITileType.Gui_Inverted, Microsoft.Xna.Framework.Color.IndianRed);
+            ErrorLabel.SetColour(UITileType.Default, Microsoft.Xna.Framework.Color.IndianRed);
+            ErrorLabel.SetColour(UITileType.Hover, Microsoft.Xna.Framework.Color.IndianRed);
 
 
             gPanel_Login.Controls_AddChild(ErrorLabel);
@@ -208,7 +208,7 @@ namespace Galaxy.Viewer.GUI
 
             gPanel_Update.Controls_AddChild(TBox_Updates);
 
-            Button_Restart = new GUI_Button("Restart", ButtonType.Normal, new Delegate_ControlEvent(Button_UpdateRestart));
+            Button_Restart = new GUI_Button("Restart", ButtonType.standard, new Delegate_ControlEvent(Button_UpdateRestart));
             
             Button_Restart.SetAnchorLeft((gPanel_Update.cWidth / 2) - 75, 150);
             Button_Restart.SetAnchorBottom(10, 32);
@@ -328,8 +328,8 @@ namespace Galaxy.Viewer.GUI
             {
                 ErrorLabel.ShowBackground = true;
                 ErrorLabel.cText = Updater.Update_ErrorMsg;
-                ErrorLabel.SetColour(UITileType.Gui_Main, Microsoft.Xna.Framework.Color.IndianRed);
-                ErrorLabel.SetColour(UITileType.Gui_Inverted, Microsoft.Xna.Framework.Color.IndianRed);
+                ErrorLabel.SetColour(UITileType.Default, Microsoft.Xna.Framework.Color.IndianRed);
+                ErrorLabel.SetColour(UITileType.Hover, Microsoft.Xna.Framework.Color.IndianRed);
                 Button_Login.cEnabled = Button_Exit.cEnabled = true;
                 TBox_AvatarName.cEnabled = TBox_AvatarPass.cEnabled = true;
                 Updater.Log_Close();
@@ -338,11 +338,11 @@ namespace Galaxy.Viewer.GUI
             {
                 ErrorLabel.ShowBackground = true;
                 ErrorLabel.cText = Updater.Update_Count.ToString() + " updates are available";
-                ErrorLabel.SetColour(UITileType.Gui_Main, Microsoft.Xna.Framework.Color.Gold);
-                ErrorLabel.SetColour(UITileType.Gui_Inverted, Microsoft.Xna.Framework.Color.Gold);
+                ErrorLabel.SetColour(UITileType.Default, Microsoft.Xna.Framework.Color.Gold);
+                ErrorLabel.SetColour(UITileType.Hover, Microsoft.Xna.Framework.Color.Gold);
 
-                ErrorLabel.SetTextColour(UITileType.Gui_Main, Microsoft.Xna.Framework.Color.Black);
-                ErrorLabel.SetTextColour(UITileType.Gui_Inverted, Microsoft.Xna.Framework.Color.Black);
+                ErrorLabel.SetTextColour(UITileType.Default, Microsoft.Xna.Framework.Color.Black);
+                ErrorLabel.SetTextColour(UITileType.Hover, Microsoft.Xna.Framework.Color.Black);
 
                 Button_Login.cVisible = false;
                 Button_Update.cVisible = true;

@@ -20,7 +20,7 @@ namespace Galaxy.Viewer.GUI
             cHeight = UIGlobals.ScreenHeight;
 
             WinCanResize = WinShowTitleBar = false;
-            WinZType = GUI_WinZType.Below;
+            WinZType = GUI_WinZType.win_general;
             
             GUI_Panel gPanel_Lost = new GUI_Panel(string.Empty, true, -1);
 
@@ -31,10 +31,10 @@ namespace Galaxy.Viewer.GUI
             Label_Lost.SetAnchorLeftRight(0, 0);
             Label_Lost.SetAnchorTop(15, 20);
             
-            Label_Lost.SetTextColour(UITileType.Gui_Main, Microsoft.Xna.Framework.Color.Red);
-            Label_Lost.SetTextColour(UITileType.Gui_Inverted, Microsoft.Xna.Framework.Color.Red);
+            Label_Lost.SetTextColour(UITileType.Default, Microsoft.Xna.Framework.Color.Red);
+            Label_Lost.SetTextColour(UITileType.Hover, Microsoft.Xna.Framework.Color.Red);
 
-            Label_Lost.cTextHAlign = UICHorizontalAlign.Center;
+            Label_Lost.cTextHAlign = UICHorizontalAlign.Centre;
 
             Controls_AddChild(gPanel_Lost);
             gPanel_Lost.Controls_AddChild(Label_Lost);

@@ -29,7 +29,7 @@ namespace Galaxy.Viewer.GUI
             cWidth = UIGlobals.ScreenWidth;
             cHeight = (UIGlobals.ScreenHeight) - cTop;
 
-            WinZType = GUI_WinZType.Below;
+            WinZType = GUI_WinZType.win_general;
 
             Create_TeleportPanel();
 
@@ -48,7 +48,7 @@ namespace Galaxy.Viewer.GUI
 
             Controls_AddChild(gPanel_Teleport);
 
-            Button_Exit = new GUI_Button("Exit", ButtonType.Normal, new Delegate_ControlEvent(ButtonEvent_Close))
+            Button_Exit = new GUI_Button("Exit", ButtonType.standard, new Delegate_ControlEvent(ButtonEvent_Close))
             {
                 cEnabled = false,
             };
@@ -73,12 +73,12 @@ namespace Galaxy.Viewer.GUI
             ErrorLabel.SetAnchorLeftRight(10, 10);
             ErrorLabel.SetAnchorBottom(10, 32);
 
-            ErrorLabel.cTextHAlign = UICHorizontalAlign.Center;
+            ErrorLabel.cTextHAlign = UICHorizontalAlign.Centre;
 
             ErrorLabel.ShowBackground = true;
 
-            ErrorLabel.SetColour(UITileType.Gui_Main, Microsoft.Xna.Framework.Color.IndianRed);
-            ErrorLabel.SetColour(UITileType.Gui_Inverted, Microsoft.Xna.Framework.Color.IndianRed);
+            ErrorLabel.SetColour(UITileType.Default, Microsoft.Xna.Framework.Color.IndianRed);
+            ErrorLabel.SetColour(UITileType.Hover, Microsoft.Xna.Framework.Color.IndianRed);
 
             gPanel_Teleport.Controls_AddChild(ErrorLabel);
         }

@@ -52,7 +52,7 @@ namespace Galaxy.Viewer.GUI
 			WinCanResize = true;
 			WinShowTitleBar = true;
 			WinSingleInstance = true;
-			WinZType = GUI_WinZType.Top;
+			WinZType = GUI_WinZType.win_modal;
 
 			//Load Texture & Setup Clip Data
 			Tex_FileSysIcons = Manager.Assets.GetAsset<Asset_Texture>(Manager.Assets.GetDefaultID.tex_gui_filesys, Manager_Assets.PathData); ;
@@ -74,8 +74,8 @@ namespace Galaxy.Viewer.GUI
 		private void Create_Controls()
 		{
 			//BUTTONS
-			GUI_Button obButton_Select = new GUI_Button("Select", ButtonType.Normal, Event_ButtonSelect);
-			GUI_Button obButton_Cancel = new GUI_Button("Cancel", ButtonType.Normal, Event_ButtonCancel);
+			GUI_Button obButton_Select = new GUI_Button("Select", ButtonType.standard, Event_ButtonSelect);
+			GUI_Button obButton_Cancel = new GUI_Button("Cancel", ButtonType.standard, Event_ButtonCancel);
 
 			obButton_Select.SetAnchorRight(10, 100);
 			obButton_Select.SetAnchorBottom(10, 32);
@@ -130,7 +130,7 @@ namespace Galaxy.Viewer.GUI
 		{
 			GUI_ListViewItem item = new GUI_ListViewItem(strText);
 				item.SetAnchorDefault(10, OffsetY, 100, 100);
-				item.SetColour(UITileType.Normal, UIGlobals.UITheme.ListItemColour_Enabled);
+				item.SetColour(UITileType.Default, UIGlobals.UITheme.ListItemColour_Enabled);
 				item.SetColour(UITileType.Hover, UIGlobals.UITheme.ListItemColour_Hover);
 				
 				item.cTextVAlign = UICVerticalAlign.Bottom;

@@ -27,13 +27,13 @@ namespace Galaxy.Viewer.GUI
 			cHeight = 175;
 			cLeft = UIGlobals.ScreenHalfWidth - 250;
 			cTop = cHeight; //Fancy animate in.
-			WinZType = GUI_WinZType.MiddleTop;
+			WinZType = GUI_WinZType.win_msg;
 			WinShowTitleBar = true;
 
 			GUI_Label obLabel = new GUI_Label(strText)
 			{
-				cTextVAlign = UICVerticalAlign.Centre,
-				cTextHAlign = UICHorizontalAlign.Center,
+				cTextVAlign = UICVerticalAlign.Middle,
+				cTextHAlign = UICHorizontalAlign.Centre,
 				cEnableTextWrap = true
 			};
 
@@ -51,16 +51,16 @@ namespace Galaxy.Viewer.GUI
 		private void CreateButtons(Enum_MsgBoxButtons enButtons)
 		{
 			//Define buttons for all types..
-			GUI_Button obButtonA = new GUI_Button("OK", ButtonType.Normal, Button_Clicked);
+			GUI_Button obButtonA = new GUI_Button("OK", ButtonType.standard, Button_Clicked);
 			obButtonA.SetAnchorRight(20, 100);
 			obButtonA.SetAnchorBottom(15, 32);
 			Controls_AddChild(obButtonA);
 
 			//Cancel and OK button needs anchor right adjustment..(We center two buttons)
 			GUI_Button obButtonB = null;
-			if (enButtons != Enum_MsgBoxButtons.Ok)
+			if (enButtons != Enum_MsgBoxButtons.OkOnly)
 			{
-				obButtonB = new GUI_Button("Cancel", ButtonType.Normal, Button_Clicked);
+				obButtonB = new GUI_Button("Cancel", ButtonType.standard, Button_Clicked);
 				obButtonB.SetAnchorRight(20, 100);
 				obButtonB.SetAnchorBottom(15, 32);
 				obButtonA.cRight += 110;

@@ -44,15 +44,15 @@ namespace Galaxy.Viewer.Chat
             SetFocus(Guid.Empty);
             //------------Messages
             MsgFormats = new Dictionary<Enum_ChatMsgType, ChatMessageFormat>();
-            MsgFormats.Add(Enum_ChatMsgType.GSYS_SERVER, new ChatMessageFormat(Color.LimeGreen, mName_Server, true));
-            MsgFormats.Add(Enum_ChatMsgType.GSYS_ENV, new ChatMessageFormat(Color.PaleGreen, mName_Server, true));
-            MsgFormats.Add(Enum_ChatMsgType.GSYS_AVATAR, new ChatMessageFormat(Color.Silver, string.Empty, false));
-            MsgFormats.Add(Enum_ChatMsgType.GSYS_ERROR, new ChatMessageFormat(Color.Red, mName_Server, true));
-            MsgFormats.Add(Enum_ChatMsgType.GSYS_WARNING, new ChatMessageFormat(Color.Orange, mName_Server, true));
-            MsgFormats.Add(Enum_ChatMsgType.GSYS_FRIENDS, new ChatMessageFormat(Color.CornflowerBlue, mName_Server, true));
-            MsgFormats.Add(Enum_ChatMsgType.GSYS_CLIENT, new ChatMessageFormat(Color.Aquamarine, mName_Server, false));
-            MsgFormats.Add(Enum_ChatMsgType.CONSOLE, new ChatMessageFormat(Color.LightBlue, mName_Console, false));
-            MsgFormats.Add(Enum_ChatMsgType.DEBUG, new ChatMessageFormat(Color.LightBlue, mName_Debug, false));
+            MsgFormats.Add(Enum_ChatMsgType.Universe, new ChatMessageFormat(Color.LimeGreen, mName_Server, true));
+            MsgFormats.Add(Enum_ChatMsgType.World, new ChatMessageFormat(Color.PaleGreen, mName_Server, true));
+            MsgFormats.Add(Enum_ChatMsgType.Standard, new ChatMessageFormat(Color.Silver, string.Empty, false));
+            MsgFormats.Add(Enum_ChatMsgType.Error, new ChatMessageFormat(Color.Red, mName_Server, true));
+            MsgFormats.Add(Enum_ChatMsgType.Warning, new ChatMessageFormat(Color.Orange, mName_Server, true));
+            MsgFormats.Add(Enum_ChatMsgType.FriendNotice, new ChatMessageFormat(Color.CornflowerBlue, mName_Server, true));
+            MsgFormats.Add(Enum_ChatMsgType.Info, new ChatMessageFormat(Color.Aquamarine, mName_Server, false));
+            MsgFormats.Add(Enum_ChatMsgType.Console, new ChatMessageFormat(Color.LightBlue, mName_Console, false));
+            MsgFormats.Add(Enum_ChatMsgType.Debug, new ChatMessageFormat(Color.LightBlue, mName_Debug, false));
             //------------Event Handlers
             Manager.Chat.Event_ChatMessageReceived += OnChatMessage;
             Manager.Messenger.Event_MessengerMessage += OnMessengerMessage;
@@ -67,7 +67,7 @@ namespace Galaxy.Viewer.Chat
         private void Create_Controls()
         {
             TopTabBar = new GUI_ButtonBarText(5, 0, 16);
-            var close_button = new GUI_Button(string.Empty, ButtonType.CloseButton, Event_ButtonCloseTab);
+            var close_button = new GUI_Button(string.Empty, ButtonType.win_close, Event_ButtonCloseTab);
             close_button.SetAnchorTop(5, 16);
             close_button.SetAnchorRight(5, 16);
             Controls_AddChild(TopTabBar);
@@ -98,8 +98,8 @@ namespace Galaxy.Viewer.Chat
 
             if (message != string.Empty)
             {
-                Enum_ChatMsgType enChatFormat = isServerMsg ? Enum_ChatMsgType.GSYS_FRIENDS :
-                                                              Enum_ChatMsgType.GSYS_AVATAR;
+                Enum_ChatMsgType enChatFormat = isServerMsg ? Enum_ChatMsgType.FriendNotice :
+                                                              Enum_ChatMsgType.Standard;
                 var msgLine = GUI_TextMulti.CreateTextLine(sender,
                                                            message,
                                                            MsgFormats[enChatFormat].IsBold,

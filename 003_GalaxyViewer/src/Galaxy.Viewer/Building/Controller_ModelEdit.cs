@@ -107,8 +107,8 @@ namespace Galaxy.Viewer.Building
 
             ModelEdited.mBuildZone.Model_SwapInstance(ModelEdited);
             
-            DrawIndex_Standard = ModelEdited.mBuildZone.DrawGroup.Subscribe(Draw_Standard, Enum_DrawMode.ModelRuntime);
-            DrawIndex_OnTop = ModelEdited.mBuildZone.DrawGroup.Subscribe(Draw_Ontop, Enum_DrawMode.OverRuntime);
+            DrawIndex_Standard = ModelEdited.mBuildZone.DrawGroup.Subscribe(Draw_Standard, Enum_DrawMode.Standard);
+            DrawIndex_OnTop = ModelEdited.mBuildZone.DrawGroup.Subscribe(Draw_Ontop, Enum_DrawMode.OnTop);
 
             NetRequest_Generic request = new NetRequest_Generic(ModelOriginal.PropBasic.ModelID);
             Manager.Network.Planet_Send(Manager.Build.PacketEncoder.BuildRequest_Generic(Galaxy.Common.Network.Enum_Service.Planet, (byte)Galaxy.Common.Network.Enum_BuildingCommands.RequestModelLocal, request));
@@ -345,7 +345,7 @@ namespace Galaxy.Viewer.Building
                 ModelEdited.PropBasic.WorldPosition = vUpdate;
             }
             ModelEdited.PropBasic.WorldPosition = GalaxyMathHelper.Round(ModelEdited.PropBasic.WorldPosition, 2);
-            ModelEdited.UpdateFromProps(ModelEdited.mBuildZone.AnchorPos, ModelEdited.PropBasic);
+            ModelEdited.UpdateFromProps(ModelEdited.mBuildZone.AnchorPos, ModelEdited.PropBasic, false);
 
             return ModelEdited.PropBasic.WorldPosition;
         }
@@ -435,7 +435,7 @@ namespace Galaxy.Viewer.Building
             }
 
             ModelEdited.PropBasic.WorldScale = EnforceScaleLimits(GalaxyMathHelper.Round(ModelEdited.PropBasic.WorldScale, 2));
-            ModelEdited.UpdateFromProps(ModelEdited.mBuildZone.AnchorPos, ModelEdited.PropBasic);
+            ModelEdited.UpdateFromProps(ModelEdited.mBuildZone.AnchorPos, ModelEdited.PropBasic, false);
 
             Selection.RecalculateOffset();
             return ModelEdited.PropBasic.WorldScale;
@@ -490,7 +490,7 @@ namespace Galaxy.Viewer.Building
                 ModelEdited.PropBasic.WorldRotation = vUpdate;
             }
 
-            ModelEdited.UpdateFromProps(ModelEdited.mBuildZone.AnchorPos, ModelEdited.PropBasic);
+            ModelEdited.UpdateFromProps(ModelEdited.mBuildZone.AnchorPos, ModelEdited.PropBasic, false);
             return ModelEdited.PropBasic.WorldRotation;
         }
         private Vector3 Mesh_UpdateRotation(Vector3 vUpdate, bool addition)

@@ -24,7 +24,7 @@ namespace Galaxy.Viewer.Building
 
                 if (ModObj.SubAsset.AttachUpdate)
                     ModObj.UpdateIndex = WMdl.mBuildZone.DrawGroup.SubscribeUpdate(ModObj.Update);
-                if (ModObj.SubAsset.DrawMode != Galaxy.Common.Utils.Enum_DrawMode.NoDraw)
+                if (ModObj.SubAsset.DrawMode != Galaxy.Common.Utils.Enum_DrawMode.None)
                     ModObj.DrawIndex = WMdl.mBuildZone.DrawGroup.Subscribe(ModObj.Draw, ModObj.SubAsset.DrawMode);
             }
         }

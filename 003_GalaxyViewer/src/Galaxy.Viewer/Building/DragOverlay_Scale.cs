@@ -79,7 +79,7 @@ namespace Galaxy.Viewer.Building
 
         internal Enum_Axis TestMousePick(ref Ray pRay, Controller_EditSelection selection, out float? intersect)
         {
-            Enum_Axis hit = Enum_Axis.NONE;
+            Enum_Axis hit = Enum_Axis.None;
             intersect = null;
 
             for (int i = 0; i < 6; i++)

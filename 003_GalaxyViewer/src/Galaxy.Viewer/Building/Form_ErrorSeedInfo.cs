@@ -5,7 +5,6 @@ using Galaxy.Common.Network.Packets;
 using Galaxy.Common.Utils;
 using Galaxy.Viewer.GUI;
 using Galaxy.Viewer.GUI.Controls;
-using Galaxy.Viewer.GUI.Tiles;
 
 namespace Galaxy.Viewer.Building
 {
@@ -38,7 +37,7 @@ namespace Galaxy.Viewer.Building
             this.cWidth = 400;
             this.cHeight = 300;
             this.cBottom = this.cRight = 50;
-            this.cTop = UIGlobals.ScreenHeight - (cHeight + cRight + Tiles.TileSize);
+            this.cTop = UIGlobals.ScreenHeight - (cHeight + cRight + UIGlobals.UITheme.ClipManager.tile_size);
             this.cLeft = UIGlobals.ScreenWidth - (cWidth + cRight);
 
             this.WinShowTitleBar = true;
@@ -108,7 +107,7 @@ namespace Galaxy.Viewer.Building
 
             vpos += UIGlobals.UITheme.ClipManager.tile_size + 5;
 
-            this.Button_DeleteModel = new GUI_Button("Delete Model", ButtonType.Default, this.OnClick_DeleteModel);
+            this.Button_DeleteModel = new GUI_Button("Delete Model", ButtonType.standard, this.OnClick_DeleteModel);
             this.Button_DeleteModel.SetAnchorDefault(hpos, vpos, 150, 32);
             this.Button_DeleteModel.cEnabled = false;
 

@@ -110,7 +110,7 @@ namespace Galaxy.Viewer.Chat
                     return true;
                 }
             }
-            PrintChatMessage(Enum_ChatMsgType.GSYS_ERROR, "Command was not recognised");
+            PrintChatMessage(Enum_ChatMsgType.Error, "Command was not recognised");
             return false;
         }
 
@@ -121,7 +121,7 @@ namespace Galaxy.Viewer.Chat
             //only print to local chat window if alert setting is true
             if (!friend.LoginBlockAlerts)
             {
-                PrintChatMessage(Enum_ChatMsgType.GSYS_FRIENDS, message);
+                PrintChatMessage(Enum_ChatMsgType.FriendNotice, message);
             }
         }
     }

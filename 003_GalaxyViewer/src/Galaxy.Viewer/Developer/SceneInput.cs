@@ -1,11 +1,9 @@
 using Galaxy.Viewer.GUI;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
-using Galaxy.Viewer.WorldScene;
 using Galaxy.Common.Utils;
 using System.Xml.Serialization;
 using Galaxy.Viewer.Assets;
-using Galaxy.Common.Utils.Inventory;
 using Galaxy.Viewer.Avatar;
 
 namespace Galaxy.Viewer.Input
@@ -72,7 +70,7 @@ namespace Galaxy.Viewer.Input
 
             if(KeysCurrent[Keys.Escape] == KeyState.Up && PreviousKeyboardState[Keys.Escape] == KeyState.Down)
             {
-                Form_MessageBox msgBox = new("Confirm Exit", "Are you sure you want to leave?", Enum_MsgBoxButtons.MsgBoxButtons_YESNO, MsgBox_EscapeExitResult);
+                Form_MessageBox msgBox = new("Confirm Exit", "Are you sure you want to leave?", Enum_MsgBoxButtons.YesNo, MsgBox_EscapeExitResult);
                 msgBox.Show();
             }
 
@@ -127,7 +125,7 @@ namespace Galaxy.Viewer.Input
                 if((PreviousKeyboardState[Keys.Up] == KeyState.Down && KeysCurrent[Keys.Up] == KeyState.Up) ||
                     (PreviousKeyboardState[Keys.Down] == KeyState.Down && KeysCurrent[Keys.Down] == KeyState.Up))
                 {
-                    Manager.Avatar.PlayerAvatar.SetAnimationState(Enum_AvatarActionState.Idle1);
+                    Manager.Avatar.PlayerAvatar.SetAnimationState(Enum_AvatarActionState.Idle);
                 }
 
                 if (KeysCurrent[Keys.Left] == KeyState.Down)
@@ -160,7 +158,7 @@ namespace Galaxy.Viewer.Input
         }
         private void MsgBox_EscapeExitResult(MessageBoxArgs e)
         {
-            if(e.MessageBoxResult == Enum_MsgBoxResult.MsgBoxResult_Yes)
+            if(e.MessageBoxResult == Enum_MsgBoxResult.Yes)
             {
                 Program.GameCore.Exit();
             }
@@ -244,7 +242,7 @@ namespace Galaxy.Viewer.Input
                     {
                         if (mMousePicker.CheckMousePicker(MousePos))
                         {
-                            if(mMousePicker.GetPickResult.Pick_Type == Enum_MousePickType.PickType_EditModel)
+                            if(mMousePicker.GetPickResult.Pick_Type == Enum_MousePickType.PickModelSelected)
                             {
                                 mSceneInput.Picker_EditModelClicked();
                             }
@@ -301,7 +299,7 @@ namespace Galaxy.Viewer.Input
                 {
                     if(mMousePicker.GetPickResult != null)
                     {
-                        if (mMousePicker.GetPickResult.Pick_Type == Enum_MousePickType.PickType_EditModel)
+                        if (mMousePicker.GetPickResult.Pick_Type == Enum_MousePickType.PickModelSelected)
                         {
                             mSceneInput.Picker_ModelDragStart(MousePos);
                         }
@@ -372,9 +370,9 @@ namespace Galaxy.Viewer.Input
         private static bool IsKeyNumericChar(Keys key) { return (key >= Keys.D0 && key <= Keys.D9) || (key >= Keys.NumPad0 && key <= Keys.NumPad9); }
         private static Enum_CharType GetKeyType(Keys key)
         {
-            if(IsKeyAlphaChar(key)) { return Enum_CharType.CharType_Alpha; }
-            if (IsKeyNumericChar(key)) { return Enum_CharType.CharType_Numeric; }
-            return Enum_CharType.CharType_Other;
+            if(IsKeyAlphaChar(key)) { return Enum_CharType.Alpha; }
+            if (IsKeyNumericChar(key)) { return Enum_CharType.Numeric; }
+            return Enum_CharType.Unknown;
         }
         private readonly Developer.StatEntry StatMousePosX;
         private readonly Developer.StatEntry StatMousePosY;

@@ -30,7 +30,7 @@ namespace Galaxy.Viewer.GUI
                 base.cAnchorBottom = 
                 base.cAnchorLeft = anchor = true;
 
-            base.WinZType = GUI_WinZType.Background;
+            base.WinZType = GUI_WinZType.win_general;
 
             this.Create_Buttons();
 
@@ -49,14 +49,14 @@ namespace Galaxy.Viewer.GUI
 
 
             int current_right = spacing;
-            GUI_Button btnEvents = new GUI_Button("Events", ButtonType.Default, null);
+            GUI_Button btnEvents = new GUI_Button("Events", ButtonType.standard, null);
             btnEvents.SetAnchorTop(top, 32);
             btnEvents.SetAnchorRight(current_right, width);
             btnEvents.cEnabled = false;
 
 
             current_right += width + spacing;
-            GUI_Button btnLocations = new GUI_Button("Locations", ButtonType.Default, null);
+            GUI_Button btnLocations = new GUI_Button("Locations", ButtonType.standard, null);
             btnLocations.SetAnchorTop(top, 32);
             btnLocations.SetAnchorRight(current_right, width);
             btnLocations.cEnabled = false;
@@ -64,27 +64,27 @@ namespace Galaxy.Viewer.GUI
 
 
             current_right += width + spacing;
-            GUI_Button btnSearch = new GUI_Button("Search", ButtonType.Default, new Delegate_ControlEvent(Button_Search));
+            GUI_Button btnSearch = new GUI_Button("Search", ButtonType.standard, new Delegate_ControlEvent(Button_Search));
             btnSearch.SetAnchorTop(top, 32);
             btnSearch.SetAnchorRight(current_right, width);
 
             current_right += width + spacing;
-            GUI_Button btnInventory = new GUI_Button("Inventory", ButtonType.Default, new Delegate_ControlEvent(Button_Inventory));
+            GUI_Button btnInventory = new GUI_Button("Inventory", ButtonType.standard, new Delegate_ControlEvent(Button_Inventory));
             btnInventory.SetAnchorTop(top, 32);
             btnInventory.SetAnchorRight(current_right, width);
 
             current_right += width + spacing;
-            GUI_Button btnFriends = new GUI_Button("Friends", ButtonType.Default, new Delegate_ControlEvent(Button_Friends));
+            GUI_Button btnFriends = new GUI_Button("Friends", ButtonType.standard, new Delegate_ControlEvent(Button_Friends));
             btnFriends.SetAnchorTop(top, 32);
             btnFriends.SetAnchorRight(current_right, width);
 
             current_right += width + spacing;
-            GUI_Button btnGroups = new GUI_Button("Groups", ButtonType.Default, new Delegate_ControlEvent(Button_SocialGroups));
+            GUI_Button btnGroups = new GUI_Button("Groups", ButtonType.standard, new Delegate_ControlEvent(Button_SocialGroups));
             btnGroups.SetAnchorTop(top, 32);
             btnGroups.SetAnchorRight(current_right, width);
 
             current_right += width + spacing;
-            GUI_Button btnChat = new GUI_Button("Chat", ButtonType.Default, new Delegate_ControlEvent(Button_Chat));
+            GUI_Button btnChat = new GUI_Button("Chat", ButtonType.standard, new Delegate_ControlEvent(Button_Chat));
             btnChat.SetAnchorTop(top, 32);
             btnChat.SetAnchorRight(current_right, width);
 

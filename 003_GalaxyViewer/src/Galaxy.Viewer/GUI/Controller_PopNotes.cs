@@ -41,10 +41,10 @@ namespace Galaxy.Viewer.GUI
             cTop = (UIGlobals.scr_y_min - (cHeight + 2));
             WinShowTitleBar = false;
 
-            WinZType = GUI_WinZType.PopnoteForm;
+            WinZType = GUI_WinZType.win_pop_note;
 
             // OK Button
-            GUI_Button btnOK = new GUI_Button("OK", ButtonType.Default, Button_OK);
+            GUI_Button btnOK = new GUI_Button("OK", ButtonType.standard, Button_OK);
             btnOK.SetAnchorRight(10, 64);
             btnOK.SetAnchorBottom(10, 32);
             Controls_AddChild(btnOK);

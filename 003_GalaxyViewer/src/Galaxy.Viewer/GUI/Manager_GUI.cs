@@ -11,9 +11,7 @@ namespace Galaxy.Viewer.GUI
     using Galaxy.Viewer.Friends;
     using Galaxy.Viewer.GUI.Controls;
     using Galaxy.Viewer.GUI.Theme;
-    using Galaxy.Viewer.Manager.Network;
     using Galaxy.Viewer.Inventory;
-    using Galaxy.Viewer.Manager.Settings;
     using Galaxy.Viewer.Search;
     using Galaxy.Viewer.Cameras;
     using Microsoft.Xna.Framework;
@@ -56,12 +54,12 @@ namespace Galaxy.Viewer.GUI
             UIGlobals.UITheme = new GUI_Theme("default");
             UIGlobals.EventManager = new UIEventManager();
 
-            int intScreenWidth = DebugConfig.GetInteger("General", "ScreenWidth");
-            int intScreenHeight = DebugConfig.GetInteger("General", "ScreenHeight");
+            int intScreenWidth = DebugConfig.GetInteger("General", "ScreenWidth", 1280);
+            int intScreenHeight = DebugConfig.GetInteger("General", "ScreenHeight", 800);
             int intScreenTaskBarHeight = DebugConfig.GetInteger("General", "TaskBarHeight_Bottom", 40);
             int intScreenTaskBarWidth = DebugConfig.GetInteger("General", "TaskBarWidth_Left", 0);
-            int intScreenX = DebugConfig.GetInteger("General", "ScreenX");
-            int intScreenY = DebugConfig.GetInteger("General", "ScreenY");
+            int intScreenX = DebugConfig.GetInteger("General", "ScreenX", 0);
+            int intScreenY = DebugConfig.GetInteger("General", "ScreenY", 0);
 
             UIGlobals.KeyMap = new KeyMapper(DebugConfig.GetString("General", "KeyMapping", CultureInfo.CurrentCulture.Name));
 
@@ -77,7 +75,7 @@ namespace Galaxy.Viewer.GUI
                     UIGlobals.Screen = new Screen_Linux(intScreenWidth, intScreenHeight, intScreenTaskBarHeight, intScreenTaskBarWidth);
                     break;
 
-                case Enum_OperatingSystem.macOS:
+                case Enum_OperatingSystem.MacOSX:
                     UIGlobals.Clipboard = new Clipboard_MacOSX();
                     UIGlobals.Screen = new Screen_MacOSX(intScreenWidth, intScreenHeight, intScreenTaskBarHeight, intScreenTaskBarWidth);
                     break;
@@ -311,7 +309,7 @@ namespace Galaxy.Viewer.GUI
                 {
                     if (ModalLock)
                     {
-                        if (tmpObj.WinZType == GUI_WinZType.ModalForm || tmpObj.WinZType == GUI_WinZType.SystemForm || tmpObj.WinZType == GUI_WinZType.PopnoteForm)
+                        if (tmpObj.WinZType == GUI_WinZType.win_modal || tmpObj.WinZType == GUI_WinZType.win_msg || tmpObj.WinZType == GUI_WinZType.win_pop_note)
                         {
                             if (tmpObj.InputTest_Click(MousePos, ButtonLeft, ButtonUp))
                             {
@@ -491,7 +489,7 @@ namespace Galaxy.Viewer.GUI
 
         internal void ContextMenu_Add(GUI_ContextMenu mnuContext)
         {
-            if (Manager.TaskQueue.CallingThreadID != TaskThread.Thread_LoopUpdate)
+            if (Manager.TaskQueue.CallingThreadID != Enum_Thread.Loop)
             {
                 Manager.TaskQueue.QueueTask_LoopUpdate(new TaskQueueWorkItem(ContextMenu_Add, mnuContext));
             }
@@ -510,7 +508,7 @@ namespace Galaxy.Viewer.GUI
 
         internal void ContextMenu_Remove(GUI_ContextMenu mnuContext)
         {
-            if (Manager.TaskQueue.CallingThreadID != TaskThread.Thread_LoopUpdate)
+            if (Manager.TaskQueue.CallingThreadID != Enum_Thread.Loop)
             {
                 Manager.TaskQueue.QueueTask_LoopUpdate(new TaskQueueWorkItem(ContextMenu_Remove, mnuContext));
             }
@@ -544,7 +542,7 @@ namespace Galaxy.Viewer.GUI
         {
             foreach (UIWindow mTemp in GUI_Windows)
             {
-                if (mTemp.WinZType == GUI_WinZType.ModalForm || mTemp.WinZType == GUI_WinZType.SystemForm)
+                if (mTemp.WinZType == GUI_WinZType.win_modal || mTemp.WinZType == GUI_WinZType.win_msg)
                 {
                     return true;
                 }

@@ -46,7 +46,7 @@ namespace Galaxy.Viewer.Search
             cMinHeight = 450;
             cMinWidth = 300;
             WinCanResize = WinSingleInstance = WinShowTitleBar = true;
-            WinZType = GUI_WinZType.TopLevel;
+            WinZType = GUI_WinZType.win_general;
 
             NoResultTemplate = "No Results Found For '{0}'";
             Create_Controls();
@@ -65,7 +65,7 @@ namespace Galaxy.Viewer.Search
         void Create_Controls()
         {
             // TabPanel Group
-            TabPanelGroup = new GUI_TabPanelGroup(75, 20, 20);
+            TabPanelGroup = new GUI_TabPanelGroup(75, 20, 20, 0);
             TabPanelGroup.Event_PanelSelected += OnPanelSelected;
             Controls_AddChild(TabPanelGroup);
 
@@ -82,14 +82,14 @@ namespace Galaxy.Viewer.Search
             PopulatePanel_SocialEvents(panel_events);
 
             TabPanelGroup.SetPanelVisible(panel_people.cIndex);
-            CurrentDisplay = Enum_SearchType.User;
+            CurrentDisplay = Enum_SearchType.People;
 
             // Buttons
-            GUI_Button button_search = new GUI_Button("Search", ButtonType.NoIcon, Button_Search);
+            GUI_Button button_search = new GUI_Button("Search", ButtonType.standard, Button_Search);
             button_search.SetAnchorRight(10, 100);
             button_search.SetAnchorBottom(10, 32);
 
-            GUI_Button button_close = new GUI_Button("Close", ButtonType.NoIcon, Window_CloseRequest);
+            GUI_Button button_close = new GUI_Button("Close", ButtonType.standard, Window_CloseRequest);
             button_close.SetAnchorRight(120, 100);
             button_close.SetAnchorBottom(10, 32);
 
@@ -142,46 +142,46 @@ namespace Galaxy.Viewer.Search
 
         void PopulatePanel_People(GUI_Panel panel)
         {
-            List_People = new GUI_ListView();
+            List_People = new GUI_ListView(true);
             List_People.SetAnchorTopBottom(40, 30);
             List_People.SetAnchorLeftRight(5, 15);
-            panel.OptionEnum = (byte)Enum_SearchType.User;
+            panel.OptionEnum = (byte)Enum_SearchType.People;
             panel.Controls_AddChild(List_People);
         }
 
         void PopulatePanel_Planets(GUI_Panel panel)
         {
-            List_Planets = new GUI_ListView();
+            List_Planets = new GUI_ListView(true);
             List_Planets.SetAnchorTopBottom(40, 30);
             List_Planets.SetAnchorLeftRight(5, 15);
-            panel.OptionEnum = (byte)Enum_SearchType.Planet;
+            panel.OptionEnum = (byte)Enum_SearchType.Planets;
             panel.Controls_AddChild(List_Planets);
         }
 
         void PopulatePanel_Places(GUI_Panel panel)
         {
-            List_Places = new GUI_ListView();
+            List_Places = new GUI_ListView(true);
             List_Places.SetAnchorTopBottom(40, 30);
             List_Places.SetAnchorLeftRight(5, 15);
-            panel.OptionEnum = (byte)Enum_SearchType.Place;
+            panel.OptionEnum = (byte)Enum_SearchType.Places;
             panel.Controls_AddChild(List_Places);
         }
 
         void PopulatePanel_SocialGroups(GUI_Panel panel)
         {
-            List_SocialGroups = new GUI_ListView();
+            List_SocialGroups = new GUI_ListView(true);
             List_SocialGroups.SetAnchorTopBottom(40, 30);
             List_SocialGroups.SetAnchorLeftRight(5, 15);
-            panel.OptionEnum = (byte)Enum_SearchType.SocialGroup;
+            panel.OptionEnum = (byte)Enum_SearchType.SocialGroups;
             panel.Controls_AddChild(List_SocialGroups);
         }
 
         void PopulatePanel_SocialEvents(GUI_Panel panel)
         {
-            List_SocialEvents = new GUI_ListView();
+            List_SocialEvents = new GUI_ListView(true);
             List_SocialEvents.SetAnchorTopBottom(40, 30);
             List_SocialEvents.SetAnchorLeftRight(5, 15);
-            panel.OptionEnum = (byte)Enum_SearchType.SocialEvent;
+            panel.OptionEnum = (byte)Enum_SearchType.SocialEvents;
             panel.Controls_AddChild(List_SocialEvents);
         }
 
@@ -202,7 +202,7 @@ namespace Galaxy.Viewer.Search
             if (search.Length < 4)
             {
                 Form_MessageBox msg = new Form_MessageBox("Search", "Search term must be longer than 3 characters",
-                   Enum_MsgBoxButtons.OK, null);
+                   Enum_MsgBoxButtons.OkOnly, null);
                 msg.Show();
                 return;
             }
@@ -212,19 +212,19 @@ namespace Galaxy.Viewer.Search
 
             switch (CurrentDisplay)
             {
-                case Enum_SearchType.User:
+                case Enum_SearchType.People:
                     Manager.Users.Search_Users(search);
                     break;
 
-                case Enum_SearchType.SocialGroup:
+                case Enum_SearchType.SocialGroups:
                     Manager.SocialGroups.SearchByName(search);
                     break;
 
-                case Enum_SearchType.Planet:
+                case Enum_SearchType.Planets:
                     Manager.Universe.Search_Planet(search);
                     break;
 
-                case Enum_SearchType.SocialEvent:
+                case Enum_SearchType.SocialEvents:
                 default:
                     Manager.GUI.Cursors.RemoveWaitCursorToken(WaitToken);
                     cEnabled = true;

@@ -120,7 +120,7 @@ namespace Galaxy.Viewer.TaskEvents
         {
 
             // Standard Draw Events
-            if (drawMode == Enum_DrawMode.Normal)
+            if (drawMode == Enum_DrawMode.Standard)
             {
                 if (addition)
                 {
@@ -132,7 +132,7 @@ namespace Galaxy.Viewer.TaskEvents
                     {
                         if (!(ParentGroup is null))
                         {
-                            DrawIndex_Standard = ParentGroup.Subscribe(Draw_Standard, Enum_DrawMode.Normal);
+                            DrawIndex_Standard = ParentGroup.Subscribe(Draw_Standard, Enum_DrawMode.Standard);
                         }
                     }
                 }
@@ -151,7 +151,7 @@ namespace Galaxy.Viewer.TaskEvents
             }
 
             // Ontop Draw Events
-            if (drawMode == Enum_DrawMode.Ontop)
+            if (drawMode == Enum_DrawMode.OnTop)
             {
                 if (addition)
                 {
@@ -163,7 +163,7 @@ namespace Galaxy.Viewer.TaskEvents
                     {
                         if (!(ParentGroup is null))
                         {
-                            DrawIndex_Ontop = ParentGroup.Subscribe(Draw_Ontop, Enum_DrawMode.Ontop);
+                            DrawIndex_Ontop = ParentGroup.Subscribe(Draw_Ontop, Enum_DrawMode.OnTop);
                         }
                     }
                 }
@@ -384,7 +384,7 @@ namespace Galaxy.Viewer.TaskEvents
                 {
                     if (!(ParentGroup is null))
                     {
-                        DrawIndex_Standard = ParentGroup.Subscribe(Draw_Standard, Enum_DrawMode.Normal);
+                        DrawIndex_Standard = ParentGroup.Subscribe(Draw_Standard, Enum_DrawMode.Standard);
                     }
                 }
 
@@ -393,7 +393,7 @@ namespace Galaxy.Viewer.TaskEvents
                 {
                     if (!(ParentGroup is null))
                     {
-                        DrawIndex_Ontop = ParentGroup.Subscribe(Draw_Ontop, Enum_DrawMode.Ontop);
+                        DrawIndex_Ontop = ParentGroup.Subscribe(Draw_Ontop, Enum_DrawMode.OnTop);
                     }
                 }
 

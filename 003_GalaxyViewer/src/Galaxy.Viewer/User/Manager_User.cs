@@ -168,7 +168,7 @@ namespace Galaxy.Viewer.User
         {
             NetResponse_Generic response = PacketEncoder.ReadResponse_Generic(packet);
 
-            bool success = response.ResultCode == Enum_NetworkResponse.Successful;
+            bool success = response.ResultCode == Enum_NetworkResponse.Success;
             string popTitle = success ? "Update Profile Complete!" : "Update Profile Failed!";
             Manager.GUI.PopNotes.Create(popTitle, Galaxy.Viewer.GUI.UIGlobals.UITheme.ClipManager.ico_lrg_profile);
 
@@ -347,12 +347,12 @@ namespace Galaxy.Viewer.User
             NetResponse_Generic response = PacketEncoder.ReadResponse_Generic(packet);
             string msg;
 
-            if (response.ResultCode == Enum_NetworkResponse.Successful)
+            if (response.ResultCode == Enum_NetworkResponse.Success)
             {
                 GetUserAccount.SecToken_UniAdmin = response.GenericID;
                 msg = "Granted Universe Admin Status!";
 
-                Manager.Chat.PrintChatMessage(Enum_ChatMsgType.Information, msg);
+                Manager.Chat.PrintChatMessage(Enum_ChatMsgType.Info, msg);
                 Manager.GUI.PopNotes.Create(msg, GUI.UIGlobals.UITheme.ClipManager.ico_lrg_debug);
             }
             else
@@ -371,12 +371,12 @@ namespace Galaxy.Viewer.User
             NetResponse_Generic response = PacketEncoder.ReadResponse_Generic(packet);
             string msg;
 
-            if (response.ResultCode == Enum_NetworkResponse.Successful)
+            if (response.ResultCode == Enum_NetworkResponse.Success)
             {
                 GetUserAccount.SecToken_PlanetAdmin = response.GenericID;
                 msg = "Granted Planet Admin Status!";
 
-                Manager.Chat.PrintChatMessage(Enum_ChatMsgType.System, msg);
+                Manager.Chat.PrintChatMessage(Enum_ChatMsgType.Info, msg);
                 Manager.GUI.PopNotes.Create(msg, GUI.UIGlobals.UITheme.ClipManager.ico_lrg_global);
             }
             else

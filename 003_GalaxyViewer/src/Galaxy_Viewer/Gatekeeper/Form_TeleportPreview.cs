@@ -67,8 +67,8 @@ namespace Galaxy.Viewer.Gatekeeper
 
         private void Create_Controls()
         {
-            GUI_Button BT_Close = new GUI_Button("Close", ButtonType.Default, Window_CloseRequest);
-            GUI_Button BT_Teleport = new GUI_Button("Teleport", ButtonType.Default, OnButtonTeleport);
+            GUI_Button BT_Close = new GUI_Button("Close", ButtonType.standard, Window_CloseRequest);
+            GUI_Button BT_Teleport = new GUI_Button("Teleport", ButtonType.standard, OnButtonTeleport);
             BT_Close.SetAnchorRight(120, 100);
             BT_Close.SetAnchorBottom(10, 32);
             BT_Teleport.SetAnchorRight(10, 100);
@@ -144,7 +144,7 @@ namespace Galaxy.Viewer.Gatekeeper
         {
             if (AssetTexture.GetAssetID == e.TaskID)
             {
-                UI_ImageBox.SetTexture(AssetTexture.GetTexture, true);
+                UI_ImageBox.SetTexture(AssetTexture.GetTexture, true, false);
                 Manager.GUI.Cursors.RemoveWaitCursorToken(WaitToken);
                 cEnabled = true;
             }

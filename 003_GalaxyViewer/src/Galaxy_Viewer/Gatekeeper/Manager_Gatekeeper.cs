@@ -39,7 +39,7 @@ namespace Galaxy.Viewer.Gatekeeper
                 if (_welcome != value)
                 {
                     _welcome = value;
-                    Manager.Chat.PrintChatMessage(Enum_ChatMsgType.Warning2, _welcome);
+                    Manager.Chat.PrintChatMessage(Enum_ChatMsgType.World, _welcome);
                 }
             }
         }
@@ -82,7 +82,7 @@ namespace Galaxy.Viewer.Gatekeeper
             if (success)
             {
                 CurrentScreen.MainProgress.SetProgress(5.0f, true);
-                Manager.Chat.PrintChatMessage(Enum_ChatMsgType.Game, message);
+                Manager.Chat.PrintChatMessage(Enum_ChatMsgType.Universe, message);
                 DRS_Universe.SortList();
                 DRS_World.SortList();
                 UniverseDRS_Start();
@@ -320,7 +320,7 @@ namespace Galaxy.Viewer.Gatekeeper
 
                 switch (Program.GameCore.ScreenMode)
                 {
-                    case Enum_ScreenMode.Login:
+                    case Enum_ScreenMode.LoginScreen:
                         Manager.ManagerPostLogin();
                         break;
                     default:

@@ -25,7 +25,7 @@ namespace Galaxy.Viewer.User
             cText = "Select User";
             WinShowTitleBar = WinSingleInstance = true;
             WinCanResize = false;
-            WinZType = GUI_WinZType.Top;
+            WinZType = GUI_WinZType.win_modal;
             cWidth = 350;
             cHeight = 370;
             cTop = UIGlobals.ScreenHeight - cHeight - 50;
@@ -43,12 +43,12 @@ namespace Galaxy.Viewer.User
 
         void Create_Controls()
         {
-            ListUsers = new GUI_ListView();
+            ListUsers = new GUI_ListView(true);
             ListUsers.SetAnchorLeftRight(10, 10);
             ListUsers.SetAnchorTopBottom(10, 50);
 
-            GUI_Button cancelBtn = new GUI_Button("Cancel", ButtonType.Normal, ButtonEvent_Cancel);
-            GUI_Button selectBtn = new GUI_Button("Select", ButtonType.Normal, ButtonEvent_Select);
+            GUI_Button cancelBtn = new GUI_Button("Cancel", ButtonType.standard, ButtonEvent_Cancel);
+            GUI_Button selectBtn = new GUI_Button("Select", ButtonType.standard, ButtonEvent_Select);
             cancelBtn.SetAnchorRight(10, 100);   // Setting right/bottom coords... -ve to pos
             cancelBtn.SetAnchorBottom(10, 32);
             selectBtn.SetAnchorRight(110, 100);  // Setting right/bottom coords... -ve to pos
@@ -77,7 +77,7 @@ namespace Galaxy.Viewer.User
                     order++;   // Used to maintain order over time...
 
                     ListUsers.List_AddItem(item);
-                    item.SetName(friend.FriendUserInfo.UserName);
+                    item.SetName(friend.FriendUserInfo.UserName, friend.IsOnline);
                     if (friend.FriendUserInfo.ImgThumbID != Guid.Empty)
                     {
                         lock (Lock_Thumbs)
@@ -98,7 +98,7 @@ namespace Galaxy.Viewer.User
                         ListSortTag = dist.ToString("0000")
                     };
                     ListUsers.List_AddItem(item);
-                    item.SetName(remote.UserAccountInfo.UserName);
+                    item.SetName(remote.UserAccountInfo.UserName, true);
                     if (remote.UserAccountInfo.ImgThumbID != Guid.Empty)
                     {
                         lock (Lock_Thumbs)
@@ -130,7 +130,7 @@ namespace Galaxy.Viewer.User
                 foreach (var kvp in ThumbLookup)
                     if (kvp.Value == tex.GetAssetID)
                     {
-                        foreach (var li in ListUsers.ListItems.Values)
+                        foreach (GUI_ListItemUser li in ListUsers.ListItems.Values)
                             if (li.ListItemRef == kvp.Key)
                             {
                                 li.SetThumbnailImage(tex.GetTexture);

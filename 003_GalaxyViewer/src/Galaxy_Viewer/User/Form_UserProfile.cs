@@ -78,13 +78,13 @@ namespace Galaxy.Viewer.User
             CreatePanelControls_Skills(UI_PanSkills);
             CreatePanelControls_Groups(UI_PanGroups);
 
-            GUI_Button cancelBtn = new GUI_Button("Close", ButtonType.Normal, ButtonEvent_Close);
+            GUI_Button cancelBtn = new GUI_Button("Close", ButtonType.standard, ButtonEvent_Close);
             cancelBtn.SetAnchorRight(10, 100);   // Setting right/bottom coords... -ve to pos
             cancelBtn.SetAnchorBottom(10, 32);
 
             if (EditMode)
             {
-                GUI_Button saveBtn = new GUI_Button("Save", ButtonType.Normal, ButtonEvent_Save);
+                GUI_Button saveBtn = new GUI_Button("Save", ButtonType.standard, ButtonEvent_Save);
                 saveBtn.SetAnchorRight(10, 100);   // Setting right/bottom coords... -ve to pos
                 saveBtn.SetAnchorBottom(10, 32);
                 cancelBtn.SetAnchorRight(120, 100);  // Setting right/bottom coords... -ve to pos
@@ -104,7 +104,7 @@ namespace Galaxy.Viewer.User
             int imgHeight = (imgWidth / 4) * 3;
 
             var loaded = Manager.Assets.GetAsset<Asset_Texture>(Manager.Assets.GetDefaultID.tex_profile_blank, Assets.Manager_Assets.PathData);
-            UI_ImageBox = new GUI_ImageBox(loaded.GetTexture, new Rectangle(0, 0, 256, 256), imageScaled: false, imageConstrained: false);
+            UI_ImageBox = new GUI_ImageBox(loaded.GetTexture, new Rectangle(0, 0, 256, 256), false, false);
             UI_ImageBox.SetAnchorDefault(25, 30, imgWidth, imgHeight);
 
             UI_UserName = new GUI_Label("User Name: -");
@@ -118,7 +118,7 @@ namespace Galaxy.Viewer.User
 
             panel.Controls_AddChild(UI_UserName);
             panel.Controls_AddChild(UI_ImageBox);
-            if (EditMode) UI_ImageBox.cDragType = GUI.Enum_DDType.DragDrop_Dest;
+            if (EditMode) UI_ImageBox.cDragType = GUI.Enum_DDType.Target;
             else Text_About.ReadOnly = true;
         }
         void CreatePanelControls_Interests(GUI_Panel panel)
@@ -191,7 +191,7 @@ namespace Galaxy.Viewer.User
         }
         void OnTextureReady(BaseTaskEventArgs e)
         {
-            UI_ImageBox.SetTexture(TexProfile.GetTexture, imageScaled: false, imageConstrained: false);
+            UI_ImageBox.SetTexture(TexProfile.GetTexture, false, false);
 
             Manager.GUI.Cursors.RemoveWaitCursorToken(WaitToken);
             cEnabled = true;

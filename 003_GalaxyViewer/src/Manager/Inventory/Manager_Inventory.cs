@@ -206,7 +206,7 @@ namespace Galaxy.Viewer.Inventory
             if(PendingCreateFolderRequest == null || PendingCreateFolderRequest.FolderID != resp.GenericID)
                 throw new Exception("Received folder creation response for unidentified folder");
 
-            if(resp.ResultCode == Enum_NetworkResponse.SUCCESS)
+            if(resp.ResultCode == Enum_NetworkResponse.Success)
             {
                 uint now = GalaxyTimeStamp.Now;
                 Build_AddFolder(PendingCreateFolderRequest.FolderID, PendingCreateFolderRequest.FolderParentID, PendingCreateFolderRequest.FolderName, now, now);
@@ -237,7 +237,7 @@ namespace Galaxy.Viewer.Inventory
             if(orig != null)
             {
                 // If the move was successful, then perform a diff between known entities and what the generic ref list contains to identify which entities failed
-                if (resp.ResultCode == Enum_NetworkResponse.SUCCESS)
+                if (resp.ResultCode == Enum_NetworkResponse.Success)
                 {
                     // List: Items
                     foreach (var invItem in orig.MoveItems)
@@ -288,7 +288,7 @@ namespace Galaxy.Viewer.Inventory
                 NetRequest_RenameInventory orig = PendingRenameRequestData[resp.GenericID];
                 PendingRenameRequestData.Remove(resp.GenericID);
 
-                if(resp.ResultCode == Enum_NetworkResponse.SUCCESS)
+                if(resp.ResultCode == Enum_NetworkResponse.Success)
                     Build_RenameEntity(orig.InventoryID, orig.RenameTo);
                 else
                     Manager.GUI.PopNotes.Create("Unable to rename inventory!");
@@ -311,7 +311,7 @@ namespace Galaxy.Viewer.Inventory
                 NetRequest_ChangeAssetRef orig = PendingChangeAssetRefRequestData[resp.GenericID];
                 PendingChangeAssetRefRequestData.Remove(resp.GenericID);
 
-                if (resp.ResultCode == Enum_NetworkResponse.SUCCESS)
+                if (resp.ResultCode == Enum_NetworkResponse.Success)
                     (InventoryArray[orig.InventoryID] as InventoryItem).AssetID = orig.NewAssetRef;
                 else
                     Manager.GUI.PopNotes.Create("Unable to update inventory asset reference!: " + resp.ResultCode.ToString());
@@ -355,7 +355,7 @@ namespace Galaxy.Viewer.Inventory
             else
             {
                 Manager.TaskQueue.QueueTask_LoopUpdate(new TaskQueueWorkItem(Event_InvRefresh));
-                Manager.Gatekeeper.UniverseDRS_TaskComplete(true);
+                Manager.Gatekeeper.UniverseDRS_TaskComplete(true, string.Empty);
             }
         }
 
@@ -780,7 +780,7 @@ namespace Galaxy.Viewer.Inventory
         private void Network_TransferResult(NetworkPacket packet)
         {
             NetResponse_Generic resPacket = PacketEncoder.ReadResponse_Generic(packet);
-            if (resPacket.ResultCode == Enum_NetworkResponse.SUCCESS)
+            if (resPacket.ResultCode == Enum_NetworkResponse.Success)
                 Manager.GUI.PopNotes.Create("Inventory Transfer Accepted");
             else
                 Manager.GUI.PopNotes.Create("Inventory Transfer Declined");
@@ -802,7 +802,7 @@ namespace Galaxy.Viewer.Inventory
                 // Warn user of inventory which may be worn, inhibiting the whole operation
                 if (InventoryArray[iKey].IsWorn == true)
                 {
-                    Form_MessageBox warnUser = new Form_MessageBox("Delete Inventory", "Unable to delete one or more items as they are attached or worn by your avatar", Enum_MsgBoxButtons.OK);
+                    Form_MessageBox warnUser = new Form_MessageBox("Delete Inventory", "Unable to delete one or more items as they are attached or worn by your avatar", Enum_MsgBoxButtons.OkOnly, null);
                     warnUser.Show();
                     return;
                 }
@@ -826,7 +826,7 @@ namespace Galaxy.Viewer.Inventory
         /// <param name="e">Parameters used in message box execution event</param>
         private void TrashInventoryUserReply(MessageBoxArgs e)
         {
-            if (e.MessageBoxResult != Enum_MsgBoxResult.YES)
+            if (e.MessageBoxResult != Enum_MsgBoxResult.Yes)
                 return;
 
             Dictionary<Guid, IInventoryEntity> iTrashItems = e.PassBackObject as Dictionary<Guid, IInventoryEntity>;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Galaxy.Common.Assets;
 using Galaxy.Common.Utils;
 using Galaxy.Viewer.Animation;
@@ -52,7 +51,7 @@ namespace Galaxy.Viewer.Mesh
 						_showSkeleton = value;
 
 					if (_showSkeleton)
-						DrawIndex_Skele = Manager.Scene.CurrentPlanet.DrawGroup.Subscribe(Draw_Skeleton, Enum_DrawMode.Diagnostics);
+						DrawIndex_Skele = Manager.Scene.CurrentPlanet.DrawGroup.Subscribe(Draw_Skeleton, Enum_DrawMode.OnTop);
 					else
 						DrawIndex_Skele = Manager.Scene.CurrentPlanet.DrawGroup.Unsubscribe(DrawIndex_Skele);
 				}

@@ -61,8 +61,8 @@ namespace Galaxy.Viewer.Economy
             Controls_AddChild(TBox_AvatarName);
             Controls_AddChild(TBox_Payment);
             //bottom row
-            GUI_Button ButtonRegister = new GUI_Button("Pay", ButtonType.Normal, Event_ButtonPay);
-            GUI_Button ButtonCancel = new GUI_Button("Cancel", ButtonType.Normal, Event_ButtonCancel);
+            GUI_Button ButtonRegister = new GUI_Button("Pay", ButtonType.standard, Event_ButtonPay);
+            GUI_Button ButtonCancel = new GUI_Button("Cancel", ButtonType.standard, Event_ButtonCancel);
             //left/right & bottom anchoring
             ButtonRegister.SetAnchorRight(10, 100);
             ButtonRegister.SetAnchorBottom(10, 32);

@@ -92,7 +92,7 @@ namespace Galaxy.Viewer.Friends
         private void Network_RemoveFriend(NetworkPacket packet)
         {
             NetResponse_Generic RemovalResponse = PacketEncoder.ReadResponse_Generic(packet);
-            if (RemovalResponse.ResultCode == Enum_NetworkResponse.OK)
+            if (RemovalResponse.ResultCode == Enum_NetworkResponse.Success)
             {
                 //successful removal request
                 if (FriendsList.ContainsKey(RemovalResponse.GenericID))
@@ -137,7 +137,7 @@ namespace Galaxy.Viewer.Friends
             if (PendingRequests.ContainsKey(e.MessageBoxRef))
             {
                 //get response
-                Enum_NetworkResponse UserResponse = e.MessageBoxResult == Enum_MsgBoxResult.Ok ? Enum_NetworkResponse.OK : Enum_NetworkResponse.Refused;
+                Enum_NetworkResponse UserResponse = e.MessageBoxResult == Enum_MsgBoxResult.Ok ? Enum_NetworkResponse.Success : Enum_NetworkResponse.TargetUserDeclined;
                 //build out packet
                 NetResponse_Generic outdata = new NetResponse_Generic(PendingRequests[e.MessageBoxRef].Request.request_id, UserResponse);
                 Manager.Network.Universe_Send(PacketEncoder.BuildResponse_Generic(Enum_Service.Friends, (byte)Enum_PackFriends.ResponseRequest, outdata));

@@ -2,7 +2,6 @@ namespace Galaxy.Viewer.Scene
 {
     using System;
     using System.Collections.Generic;
-    using Galaxy.Common.Network.NetMessage;
     using Galaxy.Common.Network.Packets;
     using Galaxy.Common.Utils;
     using Galaxy.Viewer.Avatar;
@@ -25,9 +24,9 @@ namespace Galaxy.Viewer.Scene
             {
                 mAvatarList.Add(avatar.UserID, avatar);
                 avatar.SetPosition(AnchorPos, vPos_Relative, rotation, true);
-                avatar.DrawIndex_Model = DrawGroup.Subscribe(avatar.Draw_Model, Enum_DrawMode.dm_Solid);
-                avatar.DrawIndex_NameTag = DrawGroup.Subscribe(avatar.DrawNameTag, Enum_DrawMode.dm_Early_Transparent);
-                avatar.DrawIndex_AABB = DrawGroup.Subscribe(avatar.Draw_ClickAABB, Enum_DrawMode.dm_Always);
+                avatar.DrawIndex_Model = DrawGroup.Subscribe(avatar.Draw_Model, Enum_DrawMode.Standard);
+                avatar.DrawIndex_NameTag = DrawGroup.Subscribe(avatar.DrawNameTag, Enum_DrawMode.SpriteBatch);
+                avatar.DrawIndex_AABB = DrawGroup.Subscribe(avatar.Draw_ClickAABB, Enum_DrawMode.ClickAABB);
                 avatar.UpdateIndex = DrawGroup.SubscribeUpdate(avatar.Update);
 
                 CheckEventAttachState();
@@ -110,7 +109,7 @@ namespace Galaxy.Viewer.Scene
 
             foreach (KeyValuePair<Guid, AvatarRemote> kPair in mAvatarList)
             {
-                Manager.Chat.PrintChatMessage(Enum_ChatMsgType.cmt_Info, kPair.Value.UserName + " is out of range");
+                Manager.Chat.PrintChatMessage(Enum_ChatMsgType.Info, kPair.Value.UserName + " is out of range");
             }
 
             mAvatarList.Clear();

@@ -109,7 +109,7 @@ namespace Galaxy.Viewer.Scene
         {
             //Add draw models
             WrlModel.DrawIndex_Model = DrawGroup.Subscribe(WrlModel.Draw_Model, WrlModel.DrawMode);
-            WrlModel.DrawIndex_AABB = DrawGroup.Subscribe(WrlModel.Draw_ClickAABB, Enum_DrawMode.dm_Always);
+            WrlModel.DrawIndex_AABB = DrawGroup.Subscribe(WrlModel.Draw_ClickAABB, Enum_DrawMode.ClickAABB);
             if (WrlModel.UpdateIndex == 0)
             {
                 WrlModel.UpdateIndex = DrawGroup.SubscribeUpdate(WrlModel.Update);
@@ -118,7 +118,7 @@ namespace Galaxy.Viewer.Scene
             //Submit all applied mods
             foreach (Mod_Base pMod in WrlModel.GetAppliedMods.Values)
             {
-                if (pMod.SubAsset.DrawMode != Enum_DrawMode.dm_None && pMod.DrawIndex == 0)
+                if (pMod.SubAsset.DrawMode != Enum_DrawMode.None && pMod.DrawIndex == 0)
                 {
                     pMod.DrawIndex = DrawGroup.Subscribe(pMod.Draw, pMod.SubAsset.DrawMode);
                 }
@@ -168,7 +168,7 @@ namespace Galaxy.Viewer.Scene
                 {
                     //If this is a basic cloned model for the editor, seed geometry will never be available. Skip attaching the draw
                     //Submit the model seed draw to fill the gaps with compact geometry
-                    WrlModel.DrawIndex_Seed = DrawGroup.Subscribe(WrlModel.Draw_ModelSeed, Enum_DrawMode.dm_Solid);
+                    WrlModel.DrawIndex_Seed = DrawGroup.Subscribe(WrlModel.Draw_ModelSeed, Enum_DrawMode.Standard);
                 }
 
                 CheckEventAttachState();
@@ -214,7 +214,7 @@ namespace Galaxy.Viewer.Scene
             if (WrlModel.DrawIndex_Model == 0)
             {
                 //Check if the model is supposed to be collidable
-                if (WrlModel.DrawMode == Enum_DrawMode.dm_Solid)
+                if (WrlModel.DrawMode == Enum_DrawMode.Standard)
                 {
                     Physics.AddPhysicsModel(WrlModel);
                 }
@@ -245,7 +245,7 @@ namespace Galaxy.Viewer.Scene
                 StandardModelDrawAttach(NewModelInstance);
 
                 //Check if the model is supposed to be collidable
-                if (NewModelInstance.DrawMode == Enum_DrawMode.dm_Solid)
+                if (NewModelInstance.DrawMode == Enum_DrawMode.Standard)
                 {
                     Physics.AddPhysicsModel(NewModelInstance);
                 }

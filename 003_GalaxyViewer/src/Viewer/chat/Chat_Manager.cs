@@ -11,8 +11,6 @@ using Microsoft.Xna.Framework.Input;
 
 namespace Galaxy.Viewer.Chat
 {
-    internal delegate void Delegate_ConsoleCommand(string[] cmd);
-
     internal struct ChatMessageFormat
     {
         internal ChatMessageFormat(Color color, string header, bool isBold)

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Galaxy.Viewer;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
 using Galaxy.Common.Utils;
 using Galaxy.Common.Network.Packets;
 using Galaxy.Viewer.Mesh;
@@ -167,7 +165,7 @@ namespace Galaxy.Viewer.Building
         private void Create_Controls()
         {
             //Tabbed Panels
-            TabPanelGroup = new GUI_TabPanelGroup(SideButtonSize, 85, 10);
+            TabPanelGroup = new GUI_TabPanelGroup(SideButtonSize, 85, 10, 0);
             Controls_AddChild(TabPanelGroup);
 
             gPanel_General = TabPanelGroup.CreateNewPanel("General", 40, UIGlobals.UITheme.ClipManager.ico_lrg_model);
@@ -189,8 +187,8 @@ namespace Galaxy.Viewer.Building
             TabPanelGroup.SetPanelVisible(gPanel_General.cIndex);
 
             //Save / Cancel
-            GUI_Button btnCancel = new GUI_Button("Cancel", ButtonType.Rectangle, ButtonEvent_Cancel);
-            GUI_Button btnSave = new GUI_Button("Save", ButtonType.Rectangle, ButtonEvent_Save);
+            GUI_Button btnCancel = new GUI_Button("Cancel", ButtonType.standard, ButtonEvent_Cancel);
+            GUI_Button btnSave = new GUI_Button("Save", ButtonType.standard, ButtonEvent_Save);
 
             btnCancel.SetAnchorRight(120, 100);
             btnCancel.SetAnchorBottom(10, 32);
@@ -217,7 +215,7 @@ namespace Galaxy.Viewer.Building
             //Top bar
             gPanel_TopBar = new GUI_Panel(string.Empty, true);
             gPanel_TopBar.SetAnchorTop(0, 77);
-            gPanel_TopBar.SetAnchorLeftRight();
+            gPanel_TopBar.SetAnchorLeftRight(0, 0);
             Controls_AddChild(gPanel_TopBar);
 
             int inAllowedWidth = Convert.ToInt32((cWidth / 3f)) - 2;
@@ -227,9 +225,9 @@ namespace Galaxy.Viewer.Building
             Combo_SelectMode = new GUI_ComboSelect();
             Combo_DragCoordSystem = new GUI_ComboSelect();
 
-            Combo_DragMode.SetAnchorDefault(0, 2, inAllowedWidth);
-            Combo_SelectMode.SetAnchorDefault(inAllowedWidth, 2, inAllowedWidth);
-            Combo_DragCoordSystem.SetAnchorDefault((inAllowedWidth * 2), 2, inAllowedWidth);
+            Combo_DragMode.SetAnchorDefault(0, 2, inAllowedWidth, 32);
+            Combo_SelectMode.SetAnchorDefault(inAllowedWidth, 2, inAllowedWidth, 32);
+            Combo_DragCoordSystem.SetAnchorDefault((inAllowedWidth * 2), 2, inAllowedWidth, 32);
 
             gPanel_TopBar.Controls_AddChild(Combo_DragMode);
             gPanel_TopBar.Controls_AddChild(Combo_SelectMode);
@@ -299,7 +297,7 @@ namespace Galaxy.Viewer.Building
             //Name
             Text_ModelName = new GUI_TextBox("-");
             Text_ModelName.SetAnchorLeftRight(left, 10);
-            Text_ModelName.SetAnchorTop(ypos);
+            Text_ModelName.SetAnchorTop(ypos, 32);
             Text_ModelName.Event_OnReturn = TextboxChanged_ModelName;
             Text_ModelName.Event_OnLostFocus = TextboxChanged_ModelName;
 
@@ -312,7 +310,7 @@ namespace Galaxy.Viewer.Building
 
             Text_ModelOwner = new GUI_TextBox("-");
             Text_ModelOwner.SetAnchorLeftRight(left, 10);
-            Text_ModelOwner.SetAnchorTop(ypos);
+            Text_ModelOwner.SetAnchorTop(ypos, 32);
             Text_ModelOwner.ReadOnly = true;
 
             GUI_Label labOwner = Text_ModelOwner.GenerateLabel("Owner");
@@ -324,7 +322,7 @@ namespace Galaxy.Viewer.Building
 
             Text_Created = new GUI_TextBox("-");
             Text_Created.SetAnchorLeftRight(left, 10);
-            Text_Created.SetAnchorTop(ypos);
+            Text_Created.SetAnchorTop(ypos, 32);
             Text_Created.ReadOnly = true;
 
             GUI_Label labCreated = Text_Created.GenerateLabel("Created");
@@ -336,7 +334,7 @@ namespace Galaxy.Viewer.Building
 
             Text_Modified = new GUI_TextBox("-");
             Text_Modified.SetAnchorLeftRight(left, 10);
-            Text_Modified.SetAnchorTop(ypos);
+            Text_Modified.SetAnchorTop(ypos, 32);
             Text_Modified.ReadOnly = true;
 
             GUI_Label labModified = Text_Modified.GenerateLabel("Modified");
@@ -351,9 +349,9 @@ namespace Galaxy.Viewer.Building
             Check_PermMod = new GUI_CheckBox("Modify", true, null);
             Check_PermTrans = new GUI_CheckBox("Transfer", true, null);
 
-            Check_PermCopy.SetAnchorDefault(left, ypos, wid);
-            Check_PermMod.SetAnchorDefault(left + 10 + wid, ypos, wid);
-            Check_PermTrans.SetAnchorDefault(left + 20 + (wid * 2), ypos, wid);
+            Check_PermCopy.SetAnchorDefault(left, ypos, wid, -1);
+            Check_PermMod.SetAnchorDefault(left + 10 + wid, ypos, wid, -1);
+            Check_PermTrans.SetAnchorDefault(left + 20 + (wid * 2), ypos, wid, -1);
 
             panel.Controls_AddChild(Check_PermCopy);
             panel.Controls_AddChild(Check_PermMod);
@@ -370,9 +368,9 @@ namespace Galaxy.Viewer.Building
             Check_PermNextMod = new GUI_CheckBox("Modify", true, OnCheckChanged_Perms);
             Check_PermNextTrans = new GUI_CheckBox("Transfer", true, OnCheckChanged_Perms);
 
-            Check_PermNextCopy.SetAnchorDefault(left, ypos, wid);
-            Check_PermNextMod.SetAnchorDefault(left + 10 + wid, ypos, wid);
-            Check_PermNextTrans.SetAnchorDefault(left + 20 + (wid * 2), ypos, wid);
+            Check_PermNextCopy.SetAnchorDefault(left, ypos, wid, -1);
+            Check_PermNextMod.SetAnchorDefault(left + 10 + wid, ypos, wid, -1);
+            Check_PermNextTrans.SetAnchorDefault(left + 20 + (wid * 2), ypos, wid, -1);
 
             panel.Controls_AddChild(Check_PermNextCopy);
             panel.Controls_AddChild(Check_PermNextMod);
@@ -402,9 +400,9 @@ namespace Galaxy.Viewer.Building
             Text_PosY = new GUI_TextBox();
             Text_PosZ = new GUI_TextBox();
 
-            Text_PosX.SetAnchorDefault(left_col, 25, wid);
-            Text_PosY.SetAnchorDefault(left_col, 60, wid);
-            Text_PosZ.SetAnchorDefault(left_col, bot_row, wid);
+            Text_PosX.SetAnchorDefault(left_col, 25, wid, 32);
+            Text_PosY.SetAnchorDefault(left_col, 60, wid, 32);
+            Text_PosZ.SetAnchorDefault(left_col, bot_row, wid, 32);
 
             Text_PosX.Event_OnReturn = TextboxChanged_Position;
             Text_PosX.Event_OnLostFocus = TextboxChanged_Position;
@@ -415,18 +413,18 @@ namespace Galaxy.Viewer.Building
 
             GUI_Label labPos = new GUI_Label("Position");
             labPos.SetAnchorDefault(left_col, 0, (wid + 27), 20);
-            labPos.cTextHAlign = UICHorizontalAlign.Center;
+            labPos.cTextHAlign = UICHorizontalAlign.Centre;
             panel.Controls_AddChild(labPos);
 
             GUI_Label labOffset = new GUI_Label("Texture Offset");
             labOffset.SetAnchorDefault(left_col, bot_row + 40, (wid + 27), 20);
-            labOffset.cTextHAlign = UICHorizontalAlign.Center;
+            labOffset.cTextHAlign = UICHorizontalAlign.Centre;
 
             Text_OffsetU = new GUI_TextBox();
             Text_OffsetV = new GUI_TextBox();
 
-            Text_OffsetU.SetAnchorDefault(left_col, uv_top_row, wid);
-            Text_OffsetV.SetAnchorDefault(left_col, uv_bot_row, wid);
+            Text_OffsetU.SetAnchorDefault(left_col, uv_top_row, wid, 32);
+            Text_OffsetV.SetAnchorDefault(left_col, uv_bot_row, wid, 32);
 
             Text_OffsetU.Event_OnReturn = TextboxChanged_UVOffset;
             Text_OffsetU.Event_OnLostFocus = TextboxChanged_UVOffset;
@@ -441,13 +439,13 @@ namespace Galaxy.Viewer.Building
 
             GUI_Label labScaleUV = new GUI_Label("Texture Scale");
             labScaleUV.SetAnchorDefault(rht_col, bot_row + 40, (wid + 27), 20);
-            labScaleUV.cTextHAlign = UICHorizontalAlign.Center;
+            labScaleUV.cTextHAlign = UICHorizontalAlign.Centre;
 
             Text_ScaleU = new GUI_TextBox();
             Text_ScaleV = new GUI_TextBox();
 
-            Text_ScaleU.SetAnchorDefault(rht_col, uv_top_row, wid);
-            Text_ScaleV.SetAnchorDefault(rht_col, uv_bot_row, wid);
+            Text_ScaleU.SetAnchorDefault(rht_col, uv_top_row, wid, 32);
+            Text_ScaleV.SetAnchorDefault(rht_col, uv_bot_row, wid, 32);
 
             Text_ScaleU.Event_OnReturn = TextboxChanged_UVScale;
             Text_ScaleU.Event_OnLostFocus = TextboxChanged_UVScale;
@@ -462,9 +460,9 @@ namespace Galaxy.Viewer.Building
             Text_RotY = new GUI_TextBox();
             Text_RotZ = new GUI_TextBox();
 
-            Text_RotX.SetAnchorDefault(mid_col, top_row, wid);
-            Text_RotY.SetAnchorDefault(mid_col, mid_row, wid);
-            Text_RotZ.SetAnchorDefault(mid_col, bot_row, wid);
+            Text_RotX.SetAnchorDefault(mid_col, top_row, wid, 32);
+            Text_RotY.SetAnchorDefault(mid_col, mid_row, wid, 32);
+            Text_RotZ.SetAnchorDefault(mid_col, bot_row, wid, 32);
 
             Text_RotX.Event_OnReturn = TextboxChanged_Rotation;
             Text_RotX.Event_OnLostFocus = TextboxChanged_Rotation;
@@ -475,16 +473,16 @@ namespace Galaxy.Viewer.Building
 
             GUI_Label labRot = new GUI_Label("Rotation");
             labRot.SetAnchorDefault(mid_col, 0, (wid + 27), 20);
-            labRot.cTextHAlign = UICHorizontalAlign.Center;
+            labRot.cTextHAlign = UICHorizontalAlign.Centre;
             panel.Controls_AddChild(labRot);
 
             Text_ScaleX = new GUI_TextBox();
             Text_ScaleY = new GUI_TextBox();
             Text_ScaleZ = new GUI_TextBox();
 
-            Text_ScaleX.SetAnchorDefault(rht_col, top_row, wid);
-            Text_ScaleY.SetAnchorDefault(rht_col, mid_row, wid);
-            Text_ScaleZ.SetAnchorDefault(rht_col, bot_row, wid);
+            Text_ScaleX.SetAnchorDefault(rht_col, top_row, wid, 32);
+            Text_ScaleY.SetAnchorDefault(rht_col, mid_row, wid, 32);
+            Text_ScaleZ.SetAnchorDefault(rht_col, bot_row, wid, 32);
 
             Text_ScaleX.Event_OnReturn = TextboxChanged_Scale;
             Text_ScaleX.Event_OnLostFocus = TextboxChanged_Scale;
@@ -495,7 +493,7 @@ namespace Galaxy.Viewer.Building
 
             GUI_Label labScale = new GUI_Label("Scale");
             labScale.SetAnchorDefault(rht_col, 0, (wid + 27), 20);
-            labScale.cTextHAlign = UICHorizontalAlign.Center;
+            labScale.cTextHAlign = UICHorizontalAlign.Centre;
             panel.Controls_AddChild(labScale);
 
             //Extra labels
@@ -591,14 +589,14 @@ namespace Galaxy.Viewer.Building
             int ypos = uv_bot_row + 40;
 
             Check_PhysicsSource = new GUI_CheckBox("Physics Mesh Override", false, OnCheckChanged_PhysicsSource);
-            Check_PhysicsSource.SetAnchorTop(ypos);
+            Check_PhysicsSource.SetAnchorTop(ypos, 32);
             Check_PhysicsSource.SetAnchorLeftRight(25, 25);
             panel.Controls_AddChild(Check_PhysicsSource);
             ypos += 32;
 
             Combo_PhysicsShape = new GUI_ComboSelect();
             int w = cWidth - (SideButtonSize + 160);
-            Combo_PhysicsShape.SetAnchorDefault(120, ypos, w);
+            Combo_PhysicsShape.SetAnchorDefault(120, ypos, w, 32);
             panel.Controls_AddChild(Combo_PhysicsShape);
 
             GUI_Label labPhyShape = new GUI_Label("Physics Shape");
@@ -617,12 +615,12 @@ namespace Galaxy.Viewer.Building
             GUI_MenuItem itmSphereCustom = new GUI_MenuItem("Custom Sphere", UIGlobals.UITheme.ClipManager.ico_model);
             GUI_MenuItem itmCylinderCustom = new GUI_MenuItem("Custom Cylinder", UIGlobals.UITheme.ClipManager.ico_model);
 
-            itmNone.OptionEnum = (int)Enum_PhysicsShape.None;
-            itmBox.OptionEnum = (int)Enum_PhysicsShape.Box;
-            itmSphere.OptionEnum = (int)Enum_PhysicsShape.Sphere;
-            itmBoxCustom.OptionEnum = (int)Enum_PhysicsShape.BoxCustom;
-            itmSphereCustom.OptionEnum = (int)Enum_PhysicsShape.SphereCustom;
-            itmCylinderCustom.OptionEnum = (int)Enum_PhysicsShape.CylinderCustom;
+            itmNone.OptionEnum = (int)Enum_PhysicsShape.NoPhysics;
+            itmBox.OptionEnum = (int)Enum_PhysicsShape.BoundingBox;
+            itmSphere.OptionEnum = (int)Enum_PhysicsShape.BoundingSphere;
+            itmBoxCustom.OptionEnum = (int)Enum_PhysicsShape.CustomBox;
+            itmSphereCustom.OptionEnum = (int)Enum_PhysicsShape.CustomSphere;
+            itmCylinderCustom.OptionEnum = (int)Enum_PhysicsShape.CustomCylinder;
 
             Combo_PhysicsShape.AddComboOption(itmNone, ComboChanged_PhysicsShape, false);
             Combo_PhysicsShape.AddComboOption(itmBox, ComboChanged_PhysicsShape, false);
@@ -658,7 +656,7 @@ namespace Galaxy.Viewer.Building
             ModifierListView = new GUI_ListView(false);
             ModifierListView.SetAnchorLeftRight(1, 1);
             ModifierListView.SetAnchorTopBottom(32, 1);  //we leave a gap at the top for the buttons to go in
-            ModifierListView.cDragType = Enum_DDType.DropOnly;
+            ModifierListView.cDragType = Enum_DDType.Target;
             panel.Controls_AddChild(ModifierListView);
             ModifierListView.SetEmptyListCaption = "Drop Modifiers From Library Here";
 
@@ -942,9 +940,9 @@ namespace Galaxy.Viewer.Building
                 itm.But_Edit.Event_OnClick = ButtonEvent_ModifierEdit;
                 itm.Lab_ModName.cText = mods.SubAsset.Name;
                 itm.Lab_ModDesc.cText = mods.SubAsset.Description;
-                itm.cDragType = Enum_DDType.DragOnly;
+                itm.cDragType = Enum_DDType.Source;
                 itm.CalculateRenderArea();
-                itm.ImageIcon.SetTexture(UIGlobals.UITheme.Texture_GUI.GetTexture, UIGlobals.UITheme.ClipManager.ico_lrg_modifiers);
+                itm.ImageIcon.SetTexture(UIGlobals.UITheme.Texture_GUI.GetTexture, UIGlobals.UITheme.ClipManager.ico_lrg_modifiers, false, false);
             }
 
             ModifierListView.List_Update();
@@ -976,7 +974,7 @@ namespace Galaxy.Viewer.Building
 
             foreach (BoneTreeEntry entry in BoneTreeMap.Values)
             {
-                entry.TreeItem.TextStyle();
+                entry.TreeItem.TextStyle(!entry.TreeItem.IsLeafNode);
                 entry.TreeItem.CalculateRenderArea();
                 entry.TreeItem.RenderTiles_Generate();
             }
@@ -1144,10 +1142,10 @@ namespace Galaxy.Viewer.Building
         {
             if (OwnedByUser && Perms.Modify)
             {
-                int selected = Editor.Selection_ValidCount(out string extra);
+                int selected = Editor.Selection_ValidCount(out string extra, false);
                 if (selected > 0)
                 {
-                    Form_MessageBox msg = new Form_MessageBox("Delete Selected", $"Are you sure you want to delete the selected {selected.ToString()} {extra}?", Enum_MsgBoxButtons.Yes_No, Event_MsgBoxDeleteSelection);
+                    Form_MessageBox msg = new Form_MessageBox("Delete Selected", $"Are you sure you want to delete the selected {selected.ToString()} {extra}?", Enum_MsgBoxButtons.YesNo, Event_MsgBoxDeleteSelection);
                     msg.Show();
                 }
             }
@@ -1155,9 +1153,9 @@ namespace Galaxy.Viewer.Building
 
         private void ButtonEvent_SplitGeometry(IUIControl source)
         {
-            if (OwnedByUser && Perms.Modify && Editor.SelectMode == Enum_ModelEditMode.SelectTriangle && Editor.Selection_ValidCount(out _) > 0)
+            if (OwnedByUser && Perms.Modify && Editor.SelectMode == Enum_ModelEditMode.SelectTriangle && Editor.Selection_ValidCount(out _, false) > 0)
             {
-                Form_MessageBox msg = new Form_MessageBox("Split Selected", "Are you sure you want to split the geometry up based on the selected triangles?", Enum_MsgBoxButtons.Yes_No, Event_MsgBoxSplitSelection);
+                Form_MessageBox msg = new Form_MessageBox("Split Selected", "Are you sure you want to split the geometry up based on the selected triangles?", Enum_MsgBoxButtons.YesNo, Event_MsgBoxSplitSelection);
                 msg.Show();
             }
         }
@@ -1169,7 +1167,7 @@ namespace Galaxy.Viewer.Building
                 int selected = Editor.Selection_ValidCount(out string extra, true);
                 if (selected > 0)
                 {
-                    Form_MessageBox msg = new Form_MessageBox("Invert Selected", $"Are you sure you want to invert the selected {selected.ToString()} {extra}?", Enum_MsgBoxButtons.Yes_No, Event_MsgBoxInvertSelection);
+                    Form_MessageBox msg = new Form_MessageBox("Invert Selected", $"Are you sure you want to invert the selected {selected.ToString()} {extra}?", Enum_MsgBoxButtons.YesNo, Event_MsgBoxInvertSelection);
                     msg.Show();
                 }
             }

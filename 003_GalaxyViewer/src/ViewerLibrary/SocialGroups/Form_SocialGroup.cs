@@ -39,7 +39,7 @@ namespace Galaxy.Viewer.SocialGroups {
 
         internal Form_SocialGroup(Guid groupID) : base(true) {
             SGroup = Manager.SocialGroups.GetMyGroup(groupID);
-            UserHasMemberAdmin = SGroup != null && SGroup.CheckPowers(Enum_SocialGroupPowers.Edit_Membership);
+            UserHasMemberAdmin = SGroup != null && SGroup.CheckPowers(Enum_SocialGroupPowers.Admin_Members);
             WaitToken = Manager.GUI.Cursors.AddWaitCursorToken();
 
             cName = form_name + groupID.ToString("N");
@@ -69,11 +69,11 @@ namespace Galaxy.Viewer.SocialGroups {
             PopulatePanel_Notices(panelNotices);
             TabPanelGroup.SetPanelVisible(panelGeneral.cIndex);
 
-            Button_Save = new GUI_Button("Apply", ButtonType.MenuButton, Button_Apply);
+            Button_Save = new GUI_Button("Apply", ButtonType.standard, Button_Apply);
             Button_Save.SetAnchorRight(10, 100);
             Button_Save.SetAnchorBottom(10, 32);
             Button_Save.cEnabled = false;
-            GUI_Button Button_Close = new GUI_Button("Close", ButtonType.MenuButton, Window_CloseRequest);
+            GUI_Button Button_Close = new GUI_Button("Close", ButtonType.standard, Window_CloseRequest);
             Button_Close.SetAnchorRight(120, 100);
             Button_Close.SetAnchorBottom(10, 32);
 
@@ -145,7 +145,7 @@ namespace Galaxy.Viewer.SocialGroups {
             RatingAdult.OptionEnum = Convert.ToInt32(Enum_SocialRating.Adult);
             RatingMature.OptionEnum = Convert.ToInt32(Enum_SocialRating.Mature);
             RatingGeneral.OptionEnum = Convert.ToInt32(Enum_SocialRating.General);
-            RatingFamilies.OptionEnum = Convert.ToInt32(Enum_SocialRating.Families);
+            RatingFamilies.OptionEnum = Convert.ToInt32(Enum_SocialRating.Family);
         }
         #endregion
 
@@ -157,8 +157,8 @@ namespace Galaxy.Viewer.SocialGroups {
             panel.Controls_AddChild(ListView_Members);
             ListView_Members.SetEmptyListCaption = "Loading Members List...";
 
-            UI_Invite = new GUI_Button("Invite New Member", ButtonType.MenuButton, ButtonEvent_InviteMember);
-            UI_Kick = new GUI_Button("Kick Selected Member", ButtonType.MenuButton, ButtonEvent_KickMember);
+            UI_Invite = new GUI_Button("Invite New Member", ButtonType.standard, ButtonEvent_InviteMember);
+            UI_Kick = new GUI_Button("Kick Selected Member", ButtonType.standard, ButtonEvent_KickMember);
 
             UI_Invite.SetAnchorLeft(320, 190);
             UI_Invite.SetAnchorTop(10, 32);
@@ -182,11 +182,11 @@ namespace Galaxy.Viewer.SocialGroups {
             GUI_Label Label_RoleTitle = UI_RoleTitle.GenerateLabel("Role Title");
 
             PowerCheckBoxes = new Dictionary<Enum_SocialGroupPowers, GUI_CheckBox>();
-            PowerCheckBoxes[Enum_SocialGroupPowers.Broadcast_Chat] = new GUI_CheckBox("Planet Admin", false, OnCheckChange_RolePowers);
-            PowerCheckBoxes[Enum_SocialGroupPowers.Broadcast_Notices] = new GUI_CheckBox("Building Admin", false, OnCheckChange_RolePowers);
-            PowerCheckBoxes[Enum_SocialGroupPowers.Edit_Membership] = new GUI_CheckBox("Group Membership Admin", false, OnCheckChange_RolePowers);
-            PowerCheckBoxes[Enum_SocialGroupPowers.Builder] = new GUI_CheckBox("Builder", false, OnCheckChange_RolePowers);
-            PowerCheckBoxes[Enum_SocialGroupPowers.Broadcaster] = new GUI_CheckBox("Broadcaster", false, OnCheckChange_RolePowers);
+            PowerCheckBoxes[Enum_SocialGroupPowers.Admin_PlanetSettings] = new GUI_CheckBox("Planet Admin", false, OnCheckChange_RolePowers);
+            PowerCheckBoxes[Enum_SocialGroupPowers.Admin_Build] = new GUI_CheckBox("Building Admin", false, OnCheckChange_RolePowers);
+            PowerCheckBoxes[Enum_SocialGroupPowers.Admin_Members] = new GUI_CheckBox("Group Membership Admin", false, OnCheckChange_RolePowers);
+            PowerCheckBoxes[Enum_SocialGroupPowers.Create_Build] = new GUI_CheckBox("Builder", false, OnCheckChange_RolePowers);
+            PowerCheckBoxes[Enum_SocialGroupPowers.Social_BCaster] = new GUI_CheckBox("Broadcaster", false, OnCheckChange_RolePowers);
             int yPosition = 90;
             foreach (KeyValuePair<Enum_SocialGroupPowers, GUI_CheckBox> power in PowerCheckBoxes) {
                 power.Value.SetAnchorDefault(20, yPosition, 200, 32);
@@ -216,7 +216,7 @@ namespace Galaxy.Viewer.SocialGroups {
         #endregion
 
         private void DisplayRolePowers(SocialGroupRole role) {
-            DisplayRoleIsOwner = role.CheckPowers(Enum_SocialGroupPowers.Owner);
+            DisplayRoleIsOwner = role.CheckPowers(Enum_SocialGroupPowers.Role_Owner);
             UI_RoleTitle.cText = role.Title;
             UI_RoleTitle.cEnabled = UserHasMemberAdmin;
             foreach (KeyValuePair<Enum_SocialGroupPowers, GUI_CheckBox> power in PowerCheckBoxes) {
@@ -226,7 +226,7 @@ namespace Galaxy.Viewer.SocialGroups {
 
         private void EnableFormControls(bool isEnabled) {
             bool activateControls = isEnabled;
-            if (isEnabled && !SGroup.CheckPowers(Enum_SocialGroupPowers.Owner)) {
+            if (isEnabled && !SGroup.CheckPowers(Enum_SocialGroupPowers.Role_Owner)) {
                 activateControls = false;
             }
             TabPanelGroup.cEnabled = activateControls;
@@ -235,7 +235,7 @@ namespace Galaxy.Viewer.SocialGroups {
             UI_Kick.cEnabled = activateControls;
 
             if(activateControls) {
-                UI_ImageBox.cDragType = Enum_DDType.Image;
+                UI_ImageBox.cDragType = Enum_DDType.Target;
             } else {
                 UI_ImageBox.cDragType = Enum_DDType.None;
             }
@@ -315,13 +315,13 @@ namespace Galaxy.Viewer.SocialGroups {
         }
 
         private void ButtonEvent_InviteMember(IUIControl source) {
-            if (SGroup.CheckPowers(Enum_SocialGroupPowers.Edit_Membership)) {
+            if (SGroup.CheckPowers(Enum_SocialGroupPowers.Admin_Members)) {
                  SGroup.CreateUserInvitation();
             }
         }
         private void ButtonEvent_KickMember(IUIControl source) {
             GUI_ListItemUser ListItem = ListView_Members.SelectedItem as GUI_ListItemUser;
-            if (SGroup.CheckPowers(Enum_SocialGroupPowers.Edit_Membership) && ListItem != null) {
+            if (SGroup.CheckPowers(Enum_SocialGroupPowers.Admin_Members) && ListItem != null) {
                 Form_MessageBox kickBox = new Form_MessageBox("Kick Group Member", string.Format("Are you sure you want to remove {0} from the group?", ListItem.ListSortTag), Enum_MsgBoxButtons.YesNo, MsgBox_KickConfirm) {
                     SetPassbackObject = ListItem
                 };
@@ -359,7 +359,7 @@ namespace Galaxy.Viewer.SocialGroups {
             if (UI_PublicJoin.cSelected != SGroup.Meta.OpenJoin) {
                 sentMessage = true;
             }
-            if (SGroup.CheckPowers(Enum_SocialGroupPowers.Owner)) {
+            if (SGroup.CheckPowers(Enum_SocialGroupPowers.Role_Owner)) {
                 if (sentMessage || FinalImageID != SGroup.Meta.ImageID) {
                     WaitToken = Manager.GUI.Cursors.AddWaitCursorToken();
                     EnableFormControls(false);

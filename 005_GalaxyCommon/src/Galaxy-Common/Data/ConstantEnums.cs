@@ -64,8 +64,8 @@ namespace Galaxy.Common.Utils
 
     public enum Enum_AvatarInputMode
     {
-        Walk,
-        Fly,
+        WalkingCapsule,
+        FreeCamera,
         Attached
     }
 

@@ -1,8 +1,6 @@
 using Galaxy.Common.Assets.Modifiers;
 using Galaxy.Viewer.GUI;
 using Galaxy.Viewer.GUI.Controls;
-using Galaxy.Viewer.GUI.UIComponents;
-using Galaxy.Viewer.GUI.UIGlobals;
 
 namespace Galaxy.Viewer.Building
 {
@@ -28,7 +26,7 @@ namespace Galaxy.Viewer.Building
 
         private void Create_Controls()
         {
-            GUI_Button button_Close = new GUI_Button("Close", ButtonType.Cancel, ButtonEvent_Close);
+            GUI_Button button_Close = new GUI_Button("Close", ButtonType.standard, ButtonEvent_Close);
             button_Close.SetAnchorRight(20, 100);
             button_Close.SetAnchorBottom(10, 32);
             Controls_AddChild(button_Close);
@@ -36,7 +34,7 @@ namespace Galaxy.Viewer.Building
             ModifierListView = new GUI_ListView(false);
             ModifierListView.SetAnchorLeftRight(1, 1);
             ModifierListView.SetAnchorTopBottom(1, 55);
-            ModifierListView.cDragType = Enum_DDType.OtherMods;
+            ModifierListView.cDragType = Enum_DDType.Target;
             Controls_AddChild(ModifierListView);
             
         }
@@ -60,7 +58,7 @@ namespace Galaxy.Viewer.Building
             item.Lab_ModName.cText = modifier.Name;
             item.Lab_ModDesc.cText = modifier.Description;
             item.CalculateRenderArea(true);
-            item.cDragType = Enum_DDType.ModifierLibrary;
+            item.cDragType = Enum_DDType.Source;
             item.ImageIcon.SetTexture(UIGlobals.UITheme.Texture_GUI.GetTexture, UIGlobals.UITheme.ClipManager.ico_lrg_modifiers, false, false);
         }
 

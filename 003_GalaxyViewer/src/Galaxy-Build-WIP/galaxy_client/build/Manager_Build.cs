@@ -12,7 +12,6 @@ using Galaxy.Viewer.Input;
 using Galaxy.Viewer.Mesh;
 using Galaxy.Viewer.Network;
 using Galaxy.Viewer.Scene;
-using Galaxy.Viewer.GUI.UIGlobals;
 using Microsoft.Xna.Framework;
 
 namespace Galaxy.Viewer.Building
@@ -262,7 +261,7 @@ namespace Galaxy.Viewer.Building
             {
                 editWindow?.Window_CloseRequest(null);
 
-                string strMessage = response.ResultCode == Enum_NetworkResponse.Building_Edit_Failed_Used ? "The model is being edited by another user, please try again later" : "Unable to display model edit window";
+                string strMessage = response.ResultCode == Enum_NetworkResponse.ModelLocked ? "The model is being edited by another user, please try again later" : "Unable to display model edit window";
                 Manager.GUI.PopNotes.Create(strMessage, UIGlobals.UITheme.ClipManager.ico_lrg_model);
             }
         }

@@ -160,37 +160,37 @@ namespace Galaxy.Viewer.Input
 
         internal void Picker_ContextMenu(Point MousePos)
         {
-            if (GetPickResult.Pick_Type == Enum_MousePickType.Ground)
+            if (GetPickResult.Pick_Type == Enum_MousePickType.PickLandscape)
             {
                 ContextMenu_Land.OpenMenu(MousePos);
                 return;
             }
 
-            if (GetPickResult.Pick_Type == Enum_MousePickType.Model)
+            if (GetPickResult.Pick_Type == Enum_MousePickType.PickModel)
             {
                 ContextMenu_Model.OpenMenu(MousePos);
                 return;
             }
 
-            if (GetPickResult.Pick_Type == Enum_MousePickType.TerrainSeed)
+            if (GetPickResult.Pick_Type == Enum_MousePickType.PickModelSeed)
             {
                 ContextMenu_Seed.OpenMenu(MousePos);
                 return;
             }
 
-            if (GetPickResult.Pick_Type == Enum_MousePickType.Avatar)
+            if (GetPickResult.Pick_Type == Enum_MousePickType.PickAvatarRemote)
             {
                 ContextMenu_Avatar.OpenMenu(MousePos);
                 return;
             }
 
-            if (GetPickResult.Pick_Type == Enum_MousePickType.Self)
+            if (GetPickResult.Pick_Type == Enum_MousePickType.PickAvatarSelf)
             {
                 ContextMenu_Self.OpenMenu(MousePos);
                 return;
             }
 
-            if (GetPickResult.Pick_Type == Enum_MousePickType.Attachment)
+            if (GetPickResult.Pick_Type == Enum_MousePickType.PickAvatarAttach)
             {
                 ContextMenu_Attach.OpenMenu(MousePos);
                 return;
@@ -206,7 +206,7 @@ namespace Galaxy.Viewer.Input
                 if (item == null || sourceItem.CheckForUpstreamItem(Constants.FolderTrash))
                     return;
 
-                if (GetPickResult.Pick_Type == Enum_MousePickType.Ground || GetPickResult.Pick_Type == Enum_MousePickType.Model)
+                if (GetPickResult.Pick_Type == Enum_MousePickType.PickLandscape || GetPickResult.Pick_Type == Enum_MousePickType.PickModel)
                 {
                     if (item.InvType == Enum_AssetType.Model)
                     {
@@ -214,12 +214,12 @@ namespace Galaxy.Viewer.Input
                         return;
                     }
                 }
-                else if (GetPickResult.Pick_Type == Enum_MousePickType.Self)
+                else if (GetPickResult.Pick_Type == Enum_MousePickType.PickAvatarSelf)
                 {
                     Manager.Avatar.Wearable_ActivateFromInventory(item);
                     return;
                 }
-                else if (GetPickResult.Pick_Type == Enum_MousePickType.ModelPart)
+                else if (GetPickResult.Pick_Type == Enum_MousePickType.PickModelSelected)
                 {
                     if (item.InvType == Enum_AssetType.Texture)
                     {
@@ -359,7 +359,7 @@ namespace Galaxy.Viewer.Input
                 Manager.Scene.CurrentPlanet.PositionS,
                 mDragPick.Pick_Model.mBuildZone.AnchorPos, pointWorldAbs);
 
-                if (mDragPick.Pick_Axis == Enum_Axis.Free)
+                if (mDragPick.Pick_Axis == Enum_Axis.All)
                 {
                     newPosition.X = pointZone.X;
                     newPosition.Z = pointZone.Z;
@@ -383,7 +383,7 @@ namespace Galaxy.Viewer.Input
 
         private void DragStart_Scale(Point mousePos)
         {
-            if (mDragPick.Pick_Axis != Enum_Axis.Free)
+            if (mDragPick.Pick_Axis != Enum_Axis.All)
             {
                 DragStart_Position(mousePos);
             }
@@ -467,7 +467,7 @@ namespace Galaxy.Viewer.Input
         {
             if (GetPickResult != null)
             {
-                if (GetPickResult.Pick_Type == Enum_MousePickType.Ground || GetPickResult.Pick_Type == Enum_MousePickType.Model)
+                if (GetPickResult.Pick_Type == Enum_MousePickType.PickLandscape || GetPickResult.Pick_Type == Enum_MousePickType.PickModel)
                 {
                     Manager.Build.Scene_SpawnModel(
                         GetPickResult.Pick_QuadNode,
@@ -481,11 +481,11 @@ namespace Galaxy.Viewer.Input
 
         private void MenuEvent_LandSayLocation(IUIControl source)
         {
-            if (GetPickResult != null && GetPickResult.Pick_Type == Enum_MousePickType.Ground)
+            if (GetPickResult != null && GetPickResult.Pick_Type == Enum_MousePickType.PickLandscape)
             {
                 string message = "Your click location in planet space has been copied to the clipboard and is " + GetPickResult.Pick_Location.ToString();
                 UIGlobals.Clipboard.SetText(GetPickResult.Pick_Location.ToString());
-                Manager.Chat.PrintChatMessage(Enum_ChatMsgType.notice, message);
+                Manager.Chat.PrintChatMessage(Enum_ChatMsgType.Info, message);
             }
         }
 
@@ -497,7 +497,7 @@ namespace Galaxy.Viewer.Input
         {
             if (GetPickResult != null)
             {
-                if (GetPickResult.Pick_Type == Enum_MousePickType.Ground || GetPickResult.Pick_Type == Enum_MousePickType.Model)
+                if (GetPickResult.Pick_Type == Enum_MousePickType.PickLandscape || GetPickResult.Pick_Type == Enum_MousePickType.PickModel)
                 {
                     Manager.Gatekeeper.AttemptTeleportLocal(GetPickResult.Pick_Location - Manager.Scene.CurrentPlanet.PositionS, Manager.Avatar.PlayerAvatar.FacingY, true);
                 }
@@ -508,7 +508,7 @@ namespace Galaxy.Viewer.Input
         {
             if (GetPickResult != null)
             {
-                if (GetPickResult.Pick_Type == Enum_MousePickType.Model)
+                if (GetPickResult.Pick_Type == Enum_MousePickType.PickModel)
                 {
                     Permissions perms = new Permissions(GetPickResult.Pick_Model.PropBasic.ModelPerms);
                     bool isOwner = (Manager.Users.GetUserAccount.UserID == GetPickResult.Pick_Model.PropBasic.ModelOwner);
@@ -524,7 +524,7 @@ namespace Galaxy.Viewer.Input
         {
             if (GetPickResult != null)
             {
-                if (GetPickResult.Pick_Type == Enum_MousePickType.Model)
+                if (GetPickResult.Pick_Type == Enum_MousePickType.PickModel)
                 {
                     Manager.Build.Scene_ModelSelected(GetPickResult.Pick_Model);
                     return;
@@ -536,7 +536,7 @@ namespace Galaxy.Viewer.Input
         {
             if (GetPickResult != null)
             {
-                if (GetPickResult.Pick_Type == Enum_MousePickType.Model)
+                if (GetPickResult.Pick_Type == Enum_MousePickType.PickModel)
                 {
                     Manager.Build.Scene_TakeModelToInventory(GetPickResult.Pick_Model, false);
                     return;
@@ -548,7 +548,7 @@ namespace Galaxy.Viewer.Input
         {
             if (GetPickResult != null)
             {
-                if (GetPickResult.Pick_Type == Enum_MousePickType.Model)
+                if (GetPickResult.Pick_Type == Enum_MousePickType.PickModel)
                 {
                     Manager.Build.Scene_TakeModelToInventory(GetPickResult.Pick_Model, true);
                     return;
@@ -560,7 +560,7 @@ namespace Galaxy.Viewer.Input
         {
             if (GetPickResult != null)
             {
-                if (GetPickResult.Pick_Type == Enum_MousePickType.Model || GetPickResult.Pick_Type == Enum_MousePickType.TerrainSeed)
+                if (GetPickResult.Pick_Type == Enum_MousePickType.PickModel || GetPickResult.Pick_Type == Enum_MousePickType.PickModelSeed)
                 {
                     Manager.Build.Scene_DeleteModel(GetPickResult.Pick_Model);
                     return;
@@ -572,7 +572,7 @@ namespace Galaxy.Viewer.Input
         {
             if (GetPickResult != null)
             {
-                if (GetPickResult.Pick_Type == Enum_MousePickType.Model)
+                if (GetPickResult.Pick_Type == Enum_MousePickType.PickModel)
                 {
                     Manager.Build.Scene_ModelMerge(GetPickResult.Pick_Model);
                     return;
@@ -584,7 +584,7 @@ namespace Galaxy.Viewer.Input
         {
             if (GetPickResult != null)
             {
-                if (GetPickResult.Pick_Type == Enum_MousePickType.Model)
+                if (GetPickResult.Pick_Type == Enum_MousePickType.PickModel)
                 {
                     Temp_PartUUIDClipboard(GetPickResult.Pick_Part);
                 }
@@ -598,7 +598,7 @@ namespace Galaxy.Viewer.Input
         {
             if (GetPickResult != null)
             {
-                if (GetPickResult.Pick_Type == Enum_MousePickType.TerrainSeed)
+                if (GetPickResult.Pick_Type == Enum_MousePickType.PickModelSeed)
                 {
                     bool isOwner = (Manager.Users.GetUserAccount.UserID == GetPickResult.Pick_Model.PropBasic.ModelOwner);
                     mnuModel_DeleteSeed.cEnabled = isOwner;
@@ -610,7 +610,7 @@ namespace Galaxy.Viewer.Input
         {
             if (GetPickResult != null)
             {
-                if (GetPickResult.Pick_Type == Enum_MousePickType.TerrainSeed)
+                if (GetPickResult.Pick_Type == Enum_MousePickType.PickModelSeed)
                 {
                     Manager.Build.Scene_ShowSeedInfo(GetPickResult.Pick_Model);
                     return;
@@ -625,7 +625,7 @@ namespace Galaxy.Viewer.Input
         {
             if (GetPickResult != null)
             {
-                if (GetPickResult.Pick_Type == Enum_MousePickType.Self)
+                if (GetPickResult.Pick_Type == Enum_MousePickType.PickAvatarSelf)
                 {
                     Temp_PartUUIDClipboard(GetPickResult.Pick_Part);
                 }
@@ -708,13 +708,13 @@ namespace Galaxy.Viewer.Input
             Guid materialUUID = meshPart.MaterialRef;
             string clipContent = string.Format("Model:{0}, Geometry:{1}, Texture:{2}", modelUUID, meshUUID, materialUUID);
 
-            Manager.Chat.PrintChatMessage(Enum_ChatMsgType.notice, "Copied UUID report to clipboard: " + clipContent);
+            Manager.Chat.PrintChatMessage(Enum_ChatMsgType.Info, "Copied UUID report to clipboard: " + clipContent);
             UIGlobals.Clipboard.SetText(clipContent);
 
             if (meshPart.ParentModel is WorldModel)
             {
                 WorldModel tempModel = (meshPart.ParentModel as WorldModel);
-                Manager.Chat.PrintChatMessage(Enum_ChatMsgType.debug, "Zone Level: " + tempModel.mBuildZone.ZoneLevel);
+                Manager.Chat.PrintChatMessage(Enum_ChatMsgType.Debug, "Zone Level: " + tempModel.mBuildZone.ZoneLevel);
             }
         }
 

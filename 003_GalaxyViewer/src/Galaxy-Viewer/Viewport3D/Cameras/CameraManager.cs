@@ -69,7 +69,7 @@ namespace Galaxy.Viewer.Cameras
       AvatarProfile.ZoomFactor = 1.5f;
 
       Cameras = new CameraBase[3];
-      Cameras[(int)Enum_CameraMode.FreeLook] = new Camera_FirstPerson();
+      Cameras[(int)Enum_CameraMode.FirstPerson] = new Camera_FirstPerson();
       Cameras[(int)Enum_CameraMode.AvatarChase] = new Camera_Avatar(AvatarProfile);
       Cameras[(int)Enum_CameraMode.BuildCamera] = new Camera_Build();
 
@@ -165,7 +165,7 @@ namespace Galaxy.Viewer.Cameras
         {
           CameraData.PositionS = CurrentCamera.PositionS;
           // Stop rendering avatar in first person mode.
-          if (CameraMode == Enum_CameraMode.FreeLook && RenderAvatar)
+          if (CameraMode == Enum_CameraMode.FirstPerson && RenderAvatar)
             RenderAvatar = false;
         }
         return true;

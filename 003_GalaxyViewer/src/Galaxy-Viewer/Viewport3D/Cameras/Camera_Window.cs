@@ -74,7 +74,7 @@ namespace Galaxy.Viewer.Cameras
       Label_YOffset.cTextHAlign = UICHorizontalAlign.Right;
       Label_ZOffset.cTextHAlign = UICHorizontalAlign.Right;
 
-      GUI_Button B_Reset = new("Reset", ButtonType.Regular, ButtonEvent_Reset);
+      GUI_Button B_Reset = new("Reset", ButtonType.standard, ButtonEvent_Reset);
       B_Reset.SetAnchorDefault(100, 200, 175, 32);
 
       Controls_AddChild(Slider_Rotate);

@@ -1,4 +1,3 @@
-using Galaxy.Common.Assets;
 using Galaxy.Common.Utils;
 using System;
 

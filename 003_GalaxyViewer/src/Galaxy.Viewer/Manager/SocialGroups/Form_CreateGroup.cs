@@ -45,8 +45,8 @@ namespace Galaxy.Viewer.SocialGroups
 			Texbox_Description.SetAnchorTop(50, 150);
 			Texbox_Description.SetAnchorLeftRight(10, 10);
 
-			Button_Close = new("Close", ButtonType.Standard, ButtonEvent_Cancel);
-			Button_Create = new("Create", ButtonType.Standard, ButtonEvent_Create);
+			Button_Close = new("Close", ButtonType.standard, ButtonEvent_Cancel);
+			Button_Create = new("Create", ButtonType.standard, ButtonEvent_Create);
 			Button_Close.SetAnchorRight(120, 100);
 			Button_Close.SetAnchorBottom(10, 32);
 			Button_Create.SetAnchorRight(10, 100);
@@ -66,12 +66,12 @@ namespace Galaxy.Viewer.SocialGroups
 		public void CreateError(Enum_NetworkResponse result)
 		{
 			string _msg = "Unable to create new social group";
-			if (result == Enum_NetworkResponse.GroupNameTaken)
+			if (result == Enum_NetworkResponse.NameExists)
 				_msg += ". Group name is already taken";
 			else
 				_msg += ". Please try again later";
 
-			Form_MessageBox form = new("Create Social Group", _msg, Enum_MsgBoxButtons.Ok, null);
+			Form_MessageBox form = new("Create Social Group", _msg, Enum_MsgBoxButtons.OkOnly, null);
 			form.Show();
 			cEnabled = true;
 		}
@@ -87,7 +87,7 @@ namespace Galaxy.Viewer.SocialGroups
 			}
 			else
 			{
-				Form_MessageBox form = new("Create Social Group", "Group name and description must both be at leased 10 characters", Enum_MsgBoxButtons.Ok, null);
+				Form_MessageBox form = new("Create Social Group", "Group name and description must both be at leased 10 characters", Enum_MsgBoxButtons.OkOnly, null);
 				form.Show();
 			}
 		}

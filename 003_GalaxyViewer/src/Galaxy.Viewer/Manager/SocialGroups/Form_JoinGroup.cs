@@ -49,8 +49,8 @@ namespace Galaxy.Viewer.SocialGroups
 		private void Create_Controls()
 		{
 			string _btnClose = IsInvite ? "Refuse" : "Close";
-			Button_Close = new(_btnClose, ButtonType.Standard, ButtonEvent_Cancel);
-			Button_Join = new("Join", ButtonType.Standard, ButtonEvent_JoinGroup);
+			Button_Close = new(_btnClose, ButtonType.standard, ButtonEvent_Cancel);
+			Button_Join = new("Join", ButtonType.standard, ButtonEvent_JoinGroup);
 			Button_Close.SetAnchorRight(120, 100);
 			Button_Close.SetAnchorBottom(10, 32);
 			Button_Join.SetAnchorRight(10, 100);

@@ -58,7 +58,7 @@ namespace Galaxy.Viewer.Friends
 
         private void Create_Controls()
         {
-            TabPanelGroup = new Controls.GUI_TabPanelGroup(SideButtonSize, 5, 5);
+            TabPanelGroup = new Controls.GUI_TabPanelGroup(SideButtonSize, 5, 5, 0);
             Controls_AddChild(TabPanelGroup);
             Panel_Friends = TabPanelGroup.CreateNewPanel("Friends", 40, UIGlobals.UITheme.ClipManager.ico_lrg_friend);
             Panel_SocialGroups = TabPanelGroup.CreateNewPanel("Groups", 40, UIGlobals.UITheme.ClipManager.ico_lrg_group);
@@ -71,7 +71,7 @@ namespace Galaxy.Viewer.Friends
 
         private void CreatePanelControls_Friends(Controls.GUI_Panel panel)
         {
-            ListView_Friends = new Controls.GUI_ListView();
+            ListView_Friends = new Controls.GUI_ListView(true);
             ListView_Friends.SetAnchorLeftRight(5, 5);
             ListView_Friends.SetAnchorTopBottom(50, 0);
             panel.Controls_AddChild(ListView_Friends);
@@ -104,7 +104,7 @@ namespace Galaxy.Viewer.Friends
 
         private void CreatePanelControls_SocialGroups(Controls.GUI_Panel panel)
         {
-            ListView_SocialGroups = new Controls.GUI_ListView();
+            ListView_SocialGroups = new Controls.GUI_ListView(true);
             ListView_SocialGroups.SetAnchorLeftRight(5, 5);
             ListView_SocialGroups.SetAnchorTopBottom(50, 0);
             panel.Controls_AddChild(ListView_SocialGroups);

@@ -2,7 +2,6 @@ using Galaxy.Common.Assets;
 using Galaxy.Common.IO;
 using Galaxy.Common.Network;
 using Galaxy.Common.Network.Client;
-using Galaxy.Common.Network.Messengers;
 using Galaxy.Common.Network.Packets;
 using Galaxy.Common.Utils;
 using Galaxy.Viewer.Chat;
@@ -986,7 +985,7 @@ namespace Galaxy.Viewer.Assets
 
 		private static void TempDebug(string strMessage)
 		{
-			Manager.Chat.PrintChatMessage(Enum_ChatMsgType.System, strMessage);
+			Manager.Chat.PrintChatMessage(Enum_ChatMsgType.Info, strMessage);
 		}
 
 		private void Console_PrintReport(string[] cmd)

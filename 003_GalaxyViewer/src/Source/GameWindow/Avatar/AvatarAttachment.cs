@@ -88,7 +88,7 @@ namespace Galaxy.Viewer.Avatar
         internal bool TestMousePick_Rough(out MousePickResult obResult)
         {
             if (GeometryLoaded)
-                return TestMousePick_Rough(out obResult, Enum_MousePickType.Avatar_Attachment);
+                return TestMousePick_Rough(out obResult, Enum_MousePickType.PickAvatarAttach);
 
             obResult = null;
             return false;

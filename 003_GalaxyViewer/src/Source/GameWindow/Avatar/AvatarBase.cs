@@ -6,7 +6,6 @@ using Galaxy.Viewer.Mesh;
 using Microsoft.Xna.Framework;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Galaxy.Viewer.Avatar
 {
@@ -64,7 +63,7 @@ namespace Galaxy.Viewer.Avatar
             Texture_Upper = Manager.Assets.GetAsset<Asset_Texture>(SceneAppearance.BakeUpper, AvatarTextureReady);
             Texture_Lower = Manager.Assets.GetAsset<Asset_Texture>(SceneAppearance.BakeLower, AvatarTextureReady);
 
-            SetAnimationState(Enum_AvatarActionState.Standing);
+            SetAnimationState(Enum_AvatarActionState.Idle);
         }
 
         internal virtual void SetModelOffset(Enum_AvatarInputMode enInputMode)

@@ -4,7 +4,6 @@ using Galaxy.Common.Network.Packets;
 using Galaxy.Viewer.Scene;
 using Galaxy.Viewer.Cameras;
 using Galaxy.Viewer.Input;
-using Galaxy.Viewer.GUI.Dialogs;
 using Galaxy.Common.Utils;
 using System;
 using Microsoft.Xna.Framework;
@@ -161,7 +160,7 @@ namespace Galaxy.Viewer.Building
         {
             if (DrawIndex_Model > 0)
             {
-                Enum_MousePickType enPickType = (IsSelected) ? Enum_MousePickType.AABB_Tex : Enum_MousePickType.AABB_Simple;
+                Enum_MousePickType enPickType = (IsSelected) ? Enum_MousePickType.PickModelSelected : Enum_MousePickType.PickModel;
                 if (TestMousePick_Rough(out pickResult, enPickType))
                 {
                     pickResult.Pick_QuadNode = mBuildZone.TerrainRef;
@@ -184,12 +183,12 @@ namespace Galaxy.Viewer.Building
         // Test for AxisDrags if editing
         protected override bool TestMousePick_Rough(out MousePickResult pickResult, Enum_MousePickType enPickType)
         {
-            if (enPickType == Enum_MousePickType.AABB_Tex)
+            if (enPickType == Enum_MousePickType.PickModelSelected)
             {
                 Ray pickMouse = Manager.Input.GetMousePicker.GetPickRay;
                 if (ConEditRef.DragMode == Enum_ModelDragAction.DragPosition)
                 {
-                    var pickValue = Manager.Build.DragOverlay_Pos.TestMousePick(in pickMouse, ConEditRef.Selection.OverlayMatrix, out float? pickDist);
+                    var pickValue = Manager.Build.DragOverlay_Pos.TestMousePick(ref pickMouse, ConEditRef.Selection.OverlayMatrix, out float? pickDist);
                     if (pickValue != Enum_Axis.None)
                     {
                         pickResult = new MousePickResult
@@ -205,7 +204,7 @@ namespace Galaxy.Viewer.Building
                 }
                 else if (ConEditRef.DragMode == Enum_ModelDragAction.DragScale)
                 {
-                    var pickValue = Manager.Build.DragOverlay_Scale.TestMousePick(in pickMouse, ConEditRef.Selection, out float? pickDist);
+                    var pickValue = Manager.Build.DragOverlay_Scale.TestMousePick(ref pickMouse, ConEditRef.Selection, out float? pickDist);
                     if (pickValue != Enum_Axis.None)
                     {
                         pickResult = new MousePickResult

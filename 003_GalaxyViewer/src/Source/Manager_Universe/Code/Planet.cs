@@ -197,7 +197,7 @@ namespace Galaxy.Viewer.Universe
 
                 if (zoneChange.Zone_Entering == Guid.Empty || !ZoneArray.ContainsKey(zoneChange.Zone_Entering))
                 {
-                    if (oldAvatar != null) { Manager.Chat.PrintChatMessage(Enum_ChatMsgType.ServerNotify, oldAvatar.UserName + " is out of range"); oldAvatar.Dispose(); }
+                    if (oldAvatar != null) { Manager.Chat.PrintChatMessage(Enum_ChatMsgType.World, oldAvatar.UserName + " is out of range"); oldAvatar.Dispose(); }
                     AvatarFastLookUp.Remove(zoneChange.Avatar.UserID);
                     Manager.Scene.Stat_RemoveAvatars.StatValue = AvatarFastLookUp.Count.ToString("#,##0");
                 }
@@ -346,7 +346,7 @@ namespace Galaxy.Viewer.Universe
                         closestZone.GetZoneState = Enum_ZoneState.zs_render;
                     }
                 }
-                else if (closestZone.GetZoneState == Enum_ZoneState.zs_none)
+                else if (closestZone.GetZoneState == Enum_ZoneState.zs_new)
                 {
                     //Contents mostly revolved around render range, check load range
                     if (closestZone.TerrainRef.DistanceToWidthRatio < Manager.Scene.ZoneLOD.mZoneRules[closestZone.ZoneLevel].LoadRange)

@@ -9,7 +9,6 @@ namespace Galaxy.Viewer.Inventory
     using Galaxy.Common.Network.Packets;
     using Galaxy.Viewer.GUI;
     using Galaxy.Viewer.GUI.Controls;
-    using Galaxy.Viewer.GUI.Icon;
     using Galaxy.Viewer.User;
 
     /// <summary>
@@ -57,7 +56,7 @@ namespace Galaxy.Viewer.Inventory
         {
             OtherUserID = targetUserID;
             TransferID = transferID;
-            AuthResult = Enum_NetworkResponse.Pending;
+            AuthResult = Enum_NetworkResponse.NotSet;
 
             cName = form_name;
             WinShowTitleBar = true;
@@ -79,8 +78,8 @@ namespace Galaxy.Viewer.Inventory
             string actionText = IsInbound ? "Accept" : "Send";
             string cancelText = IsInbound ? "Decline" : "Close";
 
-            Button_Cancel = new GUI_Button(cancelText, ButtonType.String_Centered, Window_CloseRequest);
-            Button_Action = new GUI_Button(actionText, ButtonType.String_Centered, StartAction);
+            Button_Cancel = new GUI_Button(cancelText, ButtonType.standard, Window_CloseRequest);
+            Button_Action = new GUI_Button(actionText, ButtonType.standard, StartAction);
             Button_Cancel.SetAnchorRight(10, 100);
             Button_Cancel.SetAnchorBottom(10, 32);
             Button_Action.SetAnchorRight(110, 100);
@@ -98,7 +97,7 @@ namespace Galaxy.Viewer.Inventory
 
             if (!IsInbound)
             {
-                Button_Recipient = new GUI_Button("Select Recipient", ButtonType.String_Centered, SelectRecipient) { cVisible = false };
+                Button_Recipient = new GUI_Button("Select Recipient", ButtonType.standard, SelectRecipient) { cVisible = false };
                 Button_Recipient.SetAnchorTop(20, 32);
                 Button_Recipient.SetAnchorLeftRight(50, 50);
                 Controls_AddChild(Button_Recipient);
@@ -118,10 +117,10 @@ namespace Galaxy.Viewer.Inventory
 
             // user info field to the item data
             var node = new GUI_ListItemUser(userInfo.UserID, false);
-            node.SetColour(UITileType.Background, UIGlobals.UITheme.ListItemColour_Enabled);
-            node.SetColour(UITileType.Background_Hover, UIGlobals.UITheme.ListItemColour_Hover);
-            node.SetColour(UITileType.Background_Clicked, UIGlobals.UITheme.ListItemColour_Enabled);
-            node.SetColour(UITileType.Background_Focused, UIGlobals.UITheme.ListItemColour_Enabled);
+            node.SetColour(UITileType.Default, UIGlobals.UITheme.ListItemColour_Enabled);
+            node.SetColour(UITileType.Hover, UIGlobals.UITheme.ListItemColour_Hover);
+            node.SetColour(UITileType.Disabled, UIGlobals.UITheme.ListItemColour_Enabled);
+            node.SetColour(UITileType.Selected, UIGlobals.UITheme.ListItemColour_Enabled);
 
             Controls_AddChild(node);
             node.SetAnchorTop(10, node.cHeight);
@@ -291,7 +290,7 @@ namespace Galaxy.Viewer.Inventory
             if (IsInbound)
             {
                 // send a accept
-                AuthResult = Enum_NetworkResponse.Authorise;
+                AuthResult = Enum_NetworkResponse.Success;
             }
             else
             {

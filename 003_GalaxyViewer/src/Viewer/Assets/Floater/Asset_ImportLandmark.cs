@@ -52,8 +52,8 @@ namespace Galaxy.Viewer.Assets
 
         private void Create_Controls()
         {
-            Button_Close = new GUI_Button("Close", new Delegate_ControlEvent(ButtonEvent_Cancel));
-            Button_Create = new GUI_Button("Create", new Delegate_ControlEvent(ButtonEvent_Create));
+            Button_Close = new GUI_Button("Close", ButtonType.standard, new Delegate_ControlEvent(ButtonEvent_Cancel));
+            Button_Create = new GUI_Button("Create", ButtonType.standard, new Delegate_ControlEvent(ButtonEvent_Create));
             Button_Close.SetAnchorRight(120, 100);
             Button_Close.SetAnchorBottom(10, 32);
             Button_Create.SetAnchorRight(10, 100);
@@ -209,7 +209,7 @@ namespace Galaxy.Viewer.Assets
             else
             {
                 Manager.GUI.Cursors.RemoveWaitCursorToken(LandmarkJobID);
-                Form_MessageBox errorMsg = new Form_MessageBox("Create Landmark", "Upload of screenshot failed!");
+                Form_MessageBox errorMsg = new Form_MessageBox("Create Landmark", "Upload of screenshot failed!", Enum_MsgBoxButtons.OkOnly, null);
                 errorMsg.Show();
             }
         }
@@ -222,7 +222,7 @@ namespace Galaxy.Viewer.Assets
             }
             else
             {
-                Form_MessageBox errorMsg = new Form_MessageBox("Upload Error", LandmarkUploadJob.ErrorMsg);
+                Form_MessageBox errorMsg = new Form_MessageBox("Upload Error", LandmarkUploadJob.ErrorMsg, Enum_MsgBoxButtons.OkOnly, null);
                 errorMsg.Show();
             }
             Manager.GUI.Cursors.RemoveWaitCursorToken(LandmarkJobID);

@@ -51,7 +51,7 @@ namespace Galaxy.Viewer.Assets
             WinCanResize = false;
             WinShowTitleBar = true;
             WinSingleInstance = true;
-            WinZType = GUI_WinZType.Modal;
+            WinZType = GUI_WinZType.win_modal;
             SourceFilePath = string.Empty;
 
             Create_Controls();
@@ -74,8 +74,8 @@ namespace Galaxy.Viewer.Assets
         }
         private void Create_Controls()
         {
-            Button_Close = new GUI_Button("Close", new Delegate_ControlEvent(Event_ButtonCancel));
-            Button_Upload = new GUI_Button("Upload", new Delegate_ControlEvent(Event_ButtonUpload));
+            Button_Close = new GUI_Button("Close", ButtonType.standard, new Delegate_ControlEvent(Event_ButtonCancel));
+            Button_Upload = new GUI_Button("Upload", ButtonType.standard, new Delegate_ControlEvent(Event_ButtonUpload));
             
             Button_Close.SetAnchorRight(120, 100);
             Button_Close.SetAnchorBottom(10, 32);
@@ -174,7 +174,7 @@ namespace Galaxy.Viewer.Assets
             }
             else
             {
-                Form_MessageBox errorMsg = new Form_MessageBox("Upload Error", JobData.ErrorMsg);
+                Form_MessageBox errorMsg = new Form_MessageBox("Upload Error", JobData.ErrorMsg, Enum_MsgBoxButtons.OkOnly, null);
                 errorMsg.Show();
             }
             Manager.Inventory.RefreshFolder(Constants.FolderAnimation);

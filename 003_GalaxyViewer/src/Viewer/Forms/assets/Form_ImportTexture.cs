@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Microsoft.Xna.Framework.Graphics;
-using Manager = Galaxy.Viewer.Utils.Manager;
 using Galaxy.Common.Assets;
 using Galaxy.Common.Assets.Imports;
 using Galaxy.Common.Utils;
@@ -39,7 +38,7 @@ namespace Galaxy.Viewer.Assets
             WinCanResize = false;
             WinShowTitleBar = true;
             WinSingleInstance = true;
-            WinZType = GUI_WinZType.MidLevel0;
+            WinZType = GUI_WinZType.win_general;
 
             SourceFilePath = String.Empty;
 
@@ -65,8 +64,8 @@ namespace Galaxy.Viewer.Assets
 
         private void Create_Controls()
         {
-            Button_Close = new GUI_Button("Close", ButtonType.Normal, Event_ButtonCancel);
-            Button_Upload = new GUI_Button("Upload", ButtonType.Normal, Event_ButtonUpload);
+            Button_Close = new GUI_Button("Close", ButtonType.standard, Event_ButtonCancel);
+            Button_Upload = new GUI_Button("Upload", ButtonType.standard, Event_ButtonUpload);
             Button_Close.SetAnchorRight(120, 100);
             Button_Close.SetAnchorBottom(10, 32);
             Button_Upload.SetAnchorRight(10, 100);
@@ -180,7 +179,7 @@ namespace Galaxy.Viewer.Assets
             }
             else
             {
-                var msg = new Form_MessageBox(@"Upload Error", job.ErrorMsg);
+                var msg = new Form_MessageBox(@"Upload Error", job.ErrorMsg, Enum_MsgBoxButtons.OkOnly, null);
                 msg.Show();
 
                 Button_Close.cEnabled = true;
@@ -211,7 +210,7 @@ namespace Galaxy.Viewer.Assets
 
         private void Import_Error(string strMessage, Exception ThrowException)
         {
-            var msg = new Form_MessageBox(@"Import Error", strMessage);
+            var msg = new Form_MessageBox(@"Import Error", strMessage, Enum_MsgBoxButtons.OkOnly, null);
             msg.Show();
 
             Button_Close.cEnabled = true;

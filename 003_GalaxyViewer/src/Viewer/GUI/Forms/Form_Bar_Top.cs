@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Galaxy.Viewer.Assets;
 using Galaxy.Viewer.Avatar;
 using Galaxy.Viewer.Cameras;
-using Galaxy.Viewer.DataStore;
 using Galaxy.Viewer.GUI.Controls;
 using Galaxy.Viewer.Inventory;
 using Galaxy.Viewer.Scene;
@@ -53,7 +52,7 @@ namespace Galaxy.Viewer.GUI
 
 			cLeft = cRight = cTop = cBottom = 0;
 			cAnchorRight = cAnchorLeft = true;
-			WinZType = GUI_WinZType.OnTop;
+			WinZType = GUI_WinZType.win_bar;
 
 			// create elements
 			var add_label = new GUI_Label("Galaxy Project Alpha");
@@ -65,21 +64,21 @@ namespace Galaxy.Viewer.GUI
 			var txt_Size = UIGlobals.UITheme.Font_Regular.GetFont.MeasureString(Label_Clock.cText);
 			Label_Clock.SetAnchorRight(20, Convert.ToInt32(txt_Size.X) + 10);
 			Label_Clock.SetAnchorTop(44, 16);
-			Label_Clock.cTextHAlign = UICHorizontalAlign.Center;
+			Label_Clock.cTextHAlign = UICHorizontalAlign.Centre;
 			Controls_AddChild(Label_Clock);
 
 			//... balance
 			Label_BBalance = new GUI_LabelIcon(string.Empty, UIGlobals.UITheme.ClipManager.ico_economy);
 			Label_BBalance.SetAnchorRight(Label_Clock.cWidth + 75, 100);
 			Label_BBalance.SetAnchorTop(44, 16);
-			Label_BBalance.cTextHAlign = UICHorizontalAlign.Center;
+			Label_BBalance.cTextHAlign = UICHorizontalAlign.Centre;
 			Controls_AddChild(Label_BBalance);
 			Manager.Economy.Event_BankBalanceChanged += OnBankBalanceChanged;
 
 			// ... buttons
 			BuildMenu();
-			var cmd_Min = new GUI_Button(string.Empty, ButtonType.Generic, Window_Minimize);
-			var cmd_Close = new GUI_Button(string.Empty, ButtonType.Close, Window_CloseRequest);
+			var cmd_Min = new GUI_Button(string.Empty, ButtonType.bar_min, Window_Minimize);
+			var cmd_Close = new GUI_Button(string.Empty, ButtonType.bar_close, Window_CloseRequest);
 			cmd_Min.SetAnchorTop(8, 16);
 			cmd_Min.SetAnchorRight(48, 16);
 			cmd_Min.cEnabled = true;
@@ -502,14 +501,14 @@ namespace Galaxy.Viewer.GUI
 
 		private void Menu_Walk(IUIControl source)
 		{
-			Manager.Scene.SceneAvatars.ChangeAvatarInputMode(Common.Utils.Enum_AvatarInputMode.Walking);
+			Manager.Scene.SceneAvatars.ChangeAvatarInputMode(Common.Utils.Enum_AvatarInputMode.WalkingCapsule);
 			mAvatar_Fly.cEnabled = true;
 			mAvatar_Walk.cEnabled = false;
 		}
 
 		private void Menu_Fly(IUIControl source)
 		{
-			Manager.Scene.SceneAvatars.ChangeAvatarInputMode(Common.Utils.Enum_AvatarInputMode.Flying);
+			Manager.Scene.SceneAvatars.ChangeAvatarInputMode(Common.Utils.Enum_AvatarInputMode.FreeCamera);
 			mAvatar_Fly.cEnabled = false;
 			mAvatar_Walk.cEnabled = true;
 		}

@@ -1,10 +1,7 @@
 using Galaxy.Common.Utils;
-using Galaxy.Viewer.Avatar;
-using Galaxy.Viewer.Building;
 using Galaxy.Viewer.Cameras;
 using Galaxy.Viewer.GUI;
 using Galaxy.Viewer.Mesh;
-using Galaxy.Viewer.Scene;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System.Collections.Generic;
@@ -49,7 +46,7 @@ namespace Galaxy.Viewer.Input
 
                 foreach (MousePickResult PickResult in PickArray)
                 {
-                    if (PickResult.Pick_Type == Enum_MousePickType.ItemSphere && PickResult.Pick_Axis != Enum_Axis.ZXY)
+                    if (PickResult.Pick_Type == Enum_MousePickType.PickModelSelected && PickResult.Pick_Axis != Enum_Axis.All)
                     {
                         GetPickResult = PickResult;
                         return true;
@@ -128,7 +125,7 @@ namespace Galaxy.Viewer.Input
 
                 foreach (MousePickResult PickResult in PickArray)
                 {
-                    if (PickResult.Pick_Type == Enum_MousePickType.Model || PickResult.Pick_Type == Enum_MousePickType.ItemSphere)
+                    if (PickResult.Pick_Type == Enum_MousePickType.PickModel || PickResult.Pick_Type == Enum_MousePickType.PickModelSelected)
                     {
                         if (PickResult.Pick_Model.TestMousePick_Accurate(PickResult))
                         {
@@ -136,7 +133,7 @@ namespace Galaxy.Viewer.Input
                             return true;
                         }
                     }
-                    else if (PickResult.Pick_Type == Enum_MousePickType.AvatarAttachment)
+                    else if (PickResult.Pick_Type == Enum_MousePickType.PickAvatarAttach)
                     {
                         if (Manager.Avatar.PlayerAvatar.AttachTestMousePick_Accurate(PickResult))
                         {
@@ -144,12 +141,12 @@ namespace Galaxy.Viewer.Input
                             return true;
                         }
                     }
-                    else if(PickResult.Pick_Type == Enum_MousePickType.ModelLabel)
+                    else if(PickResult.Pick_Type == Enum_MousePickType.PickLandscape)
                     {
                         GetPickResult = PickResult;
                         return true;
                     }
-                    else if(PickResult.Pick_Type == Enum_MousePickType.ModelNametag)
+                    else if(PickResult.Pick_Type == Enum_MousePickType.PickModelSeed)
                     {
                         GetPickResult = PickResult;
                         return true;

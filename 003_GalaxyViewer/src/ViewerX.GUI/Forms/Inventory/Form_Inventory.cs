@@ -314,13 +314,13 @@ namespace Galaxy.Viewer.Inventory
             GUI_ButtonBarImage buttonBar = new GUI_ButtonBarImage(0, 5, 5);
             Controls_AddChild(buttonBar);
             buttonBar.AddButton(
-                label: MenuName_SelDelete,
-                icon: UIGlobals.UITheme.ClipManager.ico_delete,
-                eventAction: MenuEvent_MoveToTrash);
+                hoverText: MenuName_SelDelete,
+                iconClip: UIGlobals.UITheme.ClipManager.ico_delete,
+                buttonEvent: MenuEvent_MoveToTrash);
             buttonBar.AddButton(
-                label: MenuName_SelTransfer,
-                icon: UIGlobals.UITheme.ClipManager.ico_friend,
-                eventAction: MenuEvent_TransferItems);
+                hoverText: MenuName_SelTransfer,
+                iconClip: UIGlobals.UITheme.ClipManager.ico_friend,
+                buttonEvent: MenuEvent_TransferItems);
 
             foreach (var lbl in buttonBar.ButtonLabelLinks.Values)
             {
@@ -413,7 +413,7 @@ namespace Galaxy.Viewer.Inventory
         {
             if (InvType != Enum_AssetType.Folder)
             {
-                treeItem.cDragType = Enum_DDType.DragDrop;
+                treeItem.cDragType = Enum_DDType.Both;
                 switch (InvType)
                 {
                     case Enum_AssetType.Model:
@@ -652,10 +652,10 @@ namespace Galaxy.Viewer.Inventory
         private void MenuEvent_ClearAllTrash(IUIControl source)
         {
             Form_MessageBox msg = new Form_MessageBox(
-                    caption: "Clear Trash",
-                    message: "Are you sure you want to permanently delete all items from your trash folder?",
-                    buttons: Enum_MsgBoxButtons.YesNo,
-                    eventMethod: MsgBox_ClearAllTrash);
+                    strTitle: "Clear Trash",
+                    strText: "Are you sure you want to permanently delete all items from your trash folder?",
+                    enButtons: Enum_MsgBoxButtons.YesNo,
+                    CallBack: MsgBox_ClearAllTrash);
             msg.Show();
         }
 
@@ -671,10 +671,10 @@ namespace Galaxy.Viewer.Inventory
         private void MenuEvent_RestoreAllTrash(IUIControl source)
         {
             Form_MessageBox msg = new Form_MessageBox(
-                    caption: "Restore All Trash",
-                    message: "Are you sure you want to restore all items in your trash folder?",
-                    buttons: Enum_MsgBoxButtons.YesNo,
-                    eventMethod: MsgBox_RestoreAllTrash);
+                    strTitle: "Restore All Trash",
+                    strText: "Are you sure you want to restore all items in your trash folder?",
+                    enButtons: Enum_MsgBoxButtons.YesNo,
+                    CallBack: MsgBox_RestoreAllTrash);
             msg.Show();
         }
 

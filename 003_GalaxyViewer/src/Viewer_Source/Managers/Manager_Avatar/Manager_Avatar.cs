@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.IO;
 
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
 
 using Galaxy.Common.Network;
 using Galaxy.Common.Network.Packets;
@@ -15,12 +12,8 @@ using Galaxy.Common.Utils;
 using Galaxy.Viewer.Mesh;
 using Galaxy.Viewer.Inventory;
 using Galaxy.Viewer.Input;
-using Galaxy.Viewer.GUI;
-using Galaxy.Viewer.GUI.UIGlobals;
-using Galaxy.Viewer.Chat;
-using Galaxy.Viewer.World;
+using static Galaxy.Viewer.GUI.UIGlobals;
 using Galaxy.Viewer.Utils;
-using Galaxy.Viewer.Network;
 
 
 namespace Galaxy.Viewer.Avatar
@@ -141,7 +134,7 @@ namespace Galaxy.Viewer.Avatar
             pending.AttachmentRequest = new Net_AttachmentData()
             {
                 AttachmentID = itemID,
-                WearState = Enum_WearState.Add
+                WearState = Enum_WearState.RequestAdd
             };
             PendingAttachments.Add(itemID, pending);
 
@@ -196,7 +189,7 @@ namespace Galaxy.Viewer.Avatar
             {
                 AttachmentID = pickAttachment.Data.AttachmentID,
                 AttachPoint = 0,
-                WearState = Enum_WearState.Remove
+                WearState = Enum_WearState.RequestRemove
             };
 
             updatedAttachments.Add(removeAttachment.AttachmentID, removeAttachment);
@@ -469,7 +462,7 @@ namespace Galaxy.Viewer.Avatar
                     {
                         // Item is to be removed
                         clothPair.Value.LayerSort = 0;    
-                        clothPair.Value.WearState = Enum_WearState.Remove;
+                        clothPair.Value.WearState = Enum_WearState.RequestRemove;
                         request.ClothingLayers.Add(clothPair.Key, clothPair.Value);
                         continue;
                     }
@@ -479,7 +472,7 @@ namespace Galaxy.Viewer.Avatar
                         if (clothPair.Value.LayerSort != updatedClothing[clothPair.Key].LayerSort)
                         {
                             clothPair.Value.LayerSort = updatedClothing[clothPair.Key].LayerSort;
-                            clothPair.Value.WearState = Enum_WearState.Update;
+                            clothPair.Value.WearState = Enum_WearState.RequestUpdate;
                             request.ClothingLayers.Add(clothPair.Key, clothPair.Value);
                         }
                     }
@@ -490,7 +483,7 @@ namespace Galaxy.Viewer.Avatar
                     if (this.ClothingLayers.ContainsKey(clothPair.Key) == false)
                     {
                         this.ClothingLayers.Add(clothPair.Key, clothPair.Value);
-                        clothPair.Value.WearState = Enum_WearState.Add;
+                        clothPair.Value.WearState = Enum_WearState.RequestAdd;
                         request.ClothingLayers.Add(clothPair.Key, clothPair.Value);
                     }
                 }
@@ -503,15 +496,15 @@ namespace Galaxy.Viewer.Avatar
                 {
                     if (this.Attachments.ContainsKey(attachPair.Key) == false)
                     {
-                        attachPair.Value.WearState = Enum_WearState.Add;
+                        attachPair.Value.WearState = Enum_WearState.RequestAdd;
                         this.Attachments.Add(attachPair.Key, attachPair.Value);
                         request.Attachments.Add(attachPair.Key, attachPair.Value);
                         continue;
                     }
 
                     // if matching wear state, dont bother updating
-                    if (attachPair.Value.WearState != Enum_WearState.Update &&
-                        attachPair.Value.WearState != Enum_WearState.Remove)
+                    if (attachPair.Value.WearState != Enum_WearState.RequestUpdate &&
+                        attachPair.Value.WearState != Enum_WearState.RequestRemove)
                     {
                         continue;
                     }
@@ -560,26 +553,26 @@ namespace Galaxy.Viewer.Avatar
                     if (result.Value == true)
                     {
                         // Appearance edit succeeded
-                        if (cloth.WearState == Enum_WearState.Remove)
+                        if (cloth.WearState == Enum_WearState.RequestRemove)
                         {
                             // We wanted to remove item from clothing layers
                             ClothingLayers.Remove(result.Key);
                             Manager.Inventory.UpdateInventoryWearState(invItem, false);
                             TextureBaker.RemoveInventoryItem(invItem.InvID, false);
                         }
-                        else if (cloth.WearState == Enum_WearState.Add)
+                        else if (cloth.WearState == Enum_WearState.RequestAdd)
                         {
                             // We wanted to add item to clothing layers
                             Manager.GUI.PopNotes.Create(string.Format("Wearing {0}", invItem.Name),
                                 GetLargeIconClip(invItem.InvType));
                             Manager.Inventory.UpdateInventoryWearState(invItem, true);
-                            cloth.WearState = Enum_WearState.Normal;
+                            cloth.WearState = Enum_WearState.Wearing;
                             TextureBaker.AddInventoryItem(invItem, false, cloth.LayerSort);
                         }
-                        else if(cloth.WearState == Enum_WearState.Update)
+                        else if(cloth.WearState == Enum_WearState.RequestUpdate)
                         {
                             // We wanted to update the layer of this clothing item
-                            cloth.WearState = Enum_WearState.Normal;
+                            cloth.WearState = Enum_WearState.Wearing;
                             TextureBaker.MarkUpdated(invItem.InvID, cloth.LayerSort);
                         }
                     }
@@ -587,16 +580,16 @@ namespace Galaxy.Viewer.Avatar
                     {
                         Rectangle pNotesClip = GetLargeIconClip(this.ClothingLayers[result.Key].ClothType);
 
-                        if (cloth.WearState == Enum_WearState.Add)
+                        if (cloth.WearState == Enum_WearState.RequestAdd)
                         {
                             // We wanted to add item to clothing layers, but server replied false
                             this.ClothingLayers.Remove(result.Key);
                             Manager.GUI.PopNotes.Create("Unable to wear inventory item!", pNotesClip);
                         }
-                        else if (cloth.WearState == Enum_WearState.Remove)
+                        else if (cloth.WearState == Enum_WearState.RequestRemove)
                         {
                             // We wanted to remove an item, but the server dosent want us to!
-                            cloth.WearState = Enum_WearState.Normal;
+                            cloth.WearState = Enum_WearState.Wearing;
                             Manager.GUI.PopNotes.Create("Unable to remove clothing item from your avatar!", pNotesClip);
                         }
                     }
@@ -612,7 +605,7 @@ namespace Galaxy.Viewer.Avatar
 
                     if (result.Value == true)
                     {
-                        if (attach.WearState == Enum_WearState.Remove)
+                        if (attach.WearState == Enum_WearState.RequestRemove)
                         {
                             // Remove attachment, but do it in the World Thread so the scene doesnt change version during update frame
                             Manager.TaskQueue.QueueTask_LoopUpdate(
@@ -621,7 +614,7 @@ namespace Galaxy.Viewer.Avatar
                             this.Attachments.Remove(result.Key);
                             Manager.Inventory.UpdateInventoryWearState(result.Key, false);
                         }
-                        else if (attach.WearState == Enum_WearState.Add)
+                        else if (attach.WearState == Enum_WearState.RequestAdd)
                         {
                             // We wanted to add item to attachments
                             Manager.GUI.PopNotes.Create(string.Format("Attached {0} to your {1}",
@@ -629,7 +622,7 @@ namespace Galaxy.Viewer.Avatar
                                 GetAttachPointName((Enum_AttachPoint)attach.AttachPoint)),
                                 UITheme.ClipManager.ico_lrg_model);
                             attach.AssetID = invItem.AssetID;
-                            attach.WearState = Enum_WearState.Normal;
+                            attach.WearState = Enum_WearState.Wearing;
 
                             // Add attachment, but do it in the World Thread so the scene doesnt change version during update frame
                             Manager.TaskQueue.QueueTask_LoopUpdate(
@@ -640,7 +633,7 @@ namespace Galaxy.Viewer.Avatar
                         else 
                         {
                             // We wanted to update the attachment to the avatar
-                            attach.WearState = Enum_WearState.Normal;
+                            attach.WearState = Enum_WearState.Wearing;
 
                             // Add attachment, but do it in the World Thread so the scene doesnt change version during update frame
                             Manager.TaskQueue.QueueTask_LoopUpdate(
@@ -660,19 +653,19 @@ namespace Galaxy.Viewer.Avatar
                             this.Attachments.Remove(result.Key);
                         }
 
-                        if (attach.WearState == Enum_WearState.Add)
+                        if (attach.WearState == Enum_WearState.RequestAdd)
                         {
                             // We wanted to add item to attachments, but server replied false
                             Manager.GUI.PopNotes.Create("Unable to attach inventory item to your avatar!",
                                 UITheme.ClipManager.ico_lrg_model);
                         }
-                        else if (attach.WearState == Enum_WearState.Remove)
+                        else if (attach.WearState == Enum_WearState.RequestRemove)
                         {
                             // We wanted to remove an item, but the server dosent want us to!
                             Manager.GUI.PopNotes.Create("Unable to detach inventory item from your avatar!",
                                 UITheme.ClipManager.ico_lrg_model);
                         }
-                        else if (attach.WearState == Enum_WearState.Update)
+                        else if (attach.WearState == Enum_WearState.RequestUpdate)
                         {
                             // We wanted to update the attachment to the avatar
                             Manager.GUI.PopNotes.Create("Unable to update avatar attachment!",
@@ -825,55 +818,55 @@ namespace Galaxy.Viewer.Avatar
             {
                 case Enum_AttachPoint.Belly:
                     return "Belly";
-                case Enum_AttachPoint.Booty:
+                case Enum_AttachPoint.Butt:
                     return "Booty";
                 case Enum_AttachPoint.Chest:
                     return "Chest";
                 case Enum_AttachPoint.Head:
                     return "Head";
-                case Enum_AttachPoint.LeftHandle:
+                case Enum_AttachPoint.Left_Handle:
                     return "Left Handle";
-                case Enum_AttachPoint.LeftPec:
+                case Enum_AttachPoint.Left_Pec:
                     return "Left Pec";
-                case Enum_AttachPoint.LowerBack:
+                case Enum_AttachPoint.Lower_Back:
                     return "Lower Back";
-                case Enum_AttachPoint.LeftClavicle:
+                case Enum_AttachPoint.L_Clavicle:
                     return "Left Clavicle";
-                case Enum_AttachPoint.LeftFoot:
+                case Enum_AttachPoint.L_Foot:
                     return "Left Foot";
-                case Enum_AttachPoint.LeftHand:
+                case Enum_AttachPoint.L_Hand:
                     return "Left Hand";
-                case Enum_AttachPoint.LeftLowerArm:
+                case Enum_AttachPoint.L_Lower_Arm:
                     return "Left Lower Arm";
-                case Enum_AttachPoint.LeftLowerLeg:
+                case Enum_AttachPoint.L_Lower_Leg:
                     return "Left Lower Leg";
-                case Enum_AttachPoint.LeftUpperArm:
+                case Enum_AttachPoint.L_Upper_Arm:
                     return "Left Upper Arm";
-                case Enum_AttachPoint.LeftUpperLeg:
+                case Enum_AttachPoint.L_Upper_Leg:
                     return "Left Upper Leg";
                 case Enum_AttachPoint.Neck:
                     return "Neck";
                 case Enum_AttachPoint.Pelvis:
                     return "Pelvis";
-                case Enum_AttachPoint.RightHandle:
+                case Enum_AttachPoint.Right_Handle:
                     return "Right Handle";
-                case Enum_AttachPoint.RightPec:
+                case Enum_AttachPoint.Right_Pec:
                     return "Right Pec";
-                case Enum_AttachPoint.RightClavicle:
+                case Enum_AttachPoint.R_Clavicle:
                     return "Right Clavicle";
-                case Enum_AttachPoint.RightFoot:
+                case Enum_AttachPoint.R_Foot:
                     return "Right Foot";
-                case Enum_AttachPoint.RightHand:
+                case Enum_AttachPoint.R_Hand:
                     return "Right Hand";
-                case Enum_AttachPoint.RightLowerArm:
+                case Enum_AttachPoint.R_Lower_Arm:
                     return "Right Lower Arm";
-                case Enum_AttachPoint.RightLowerLeg:
+                case Enum_AttachPoint.R_Lower_Leg:
                     return "Right Lower Leg";
-                case Enum_AttachPoint.RightUpperArm:
+                case Enum_AttachPoint.R_Upper_Arm:
                     return "Right Upper Arm";
-                case Enum_AttachPoint.RightUpperLeg:
+                case Enum_AttachPoint.R_Upper_Leg:
                     return "Right Upper Leg";
-                case Enum_AttachPoint.UpperBack:
+                case Enum_AttachPoint.Upper_Back:
                     return "Upper Back";
                 default:
                     return "Unknown Point";
@@ -900,7 +893,7 @@ namespace Galaxy.Viewer.Avatar
 
             boneLog.WriteToFile();
 
-            Manager.Chat.PrintChatMessage(Enum_ChatMsgType.ManagerCall, "Bone list was written to file!");
+            Manager.Chat.PrintChatMessage(Enum_ChatMsgType.Console, "Bone list was written to file!");
         }
 
         #endregion

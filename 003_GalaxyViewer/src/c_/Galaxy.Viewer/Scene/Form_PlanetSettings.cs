@@ -73,7 +73,7 @@ namespace Galaxy.Viewer.Scene
 
         private void Create_Controls()
         {
-            TabPanelGroup = new GUI_TabPanelGroup(75, 20, 20);
+            TabPanelGroup = new GUI_TabPanelGroup(75, 20, 20, 0);
             Controls_AddChild(TabPanelGroup);
 
             var panel_general = TabPanelGroup.CreateNewPanel("General", 0, UIGlobals.UITheme.ClipManager.ico_lrg_global);
@@ -87,11 +87,11 @@ namespace Galaxy.Viewer.Scene
             TabPanelGroup.SetPanelVisible(panel_general.cIndex);
 
             //BUTTONS
-            ButtonSave = new GUI_Button("Apply", ButtonType.NoIcon, Button_Save);
+            ButtonSave = new GUI_Button("Apply", ButtonType.standard, Button_Save);
             ButtonSave.SetAnchorRight(10, 100);
             ButtonSave.SetAnchorBottom(10, 32);
 
-            var but_cancel = new GUI_Button("Cancel", ButtonType.NoIcon, Button_Cancel);
+            var but_cancel = new GUI_Button("Cancel", ButtonType.standard, Button_Cancel);
             but_cancel.SetAnchorRight(120, 100);
             but_cancel.SetAnchorBottom(10, 32);
 
@@ -212,7 +212,7 @@ namespace Galaxy.Viewer.Scene
             bool isavail = enable;
 
             //Check ability to edit
-            bool editor = OwnerGroup != null && OwnerGroup.CheckPowers(Enum_SocialGroupPowers.EditPlanets);
+            bool editor = OwnerGroup != null && OwnerGroup.CheckPowers(Enum_SocialGroupPowers.Admin_PlanetSettings);
             if (enable && !editor) isavail = false;
 
             TexSelect_Snow.But_Edit.cEnabled = isavail;
@@ -225,7 +225,7 @@ namespace Galaxy.Viewer.Scene
 
             //Allow editing by drag-drop
             if (isavail)
-                UI_ImageBox.cDragType = Enum_DDType.DragDrop;
+                UI_ImageBox.cDragType = Enum_DDType.Both;
             else
                 UI_ImageBox.cDragType = Enum_DDType.None;
 
@@ -375,7 +375,7 @@ namespace Galaxy.Viewer.Scene
         {
             Manager.GUI.Cursors.RemoveWaitCursorToken(WaitToken);
             
-            if (resultCode == Enum_NetworkResponse.Approved)
+            if (resultCode == Enum_NetworkResponse.Success)
             {
                 //Notify msgbox
                 Manager.GUI.PopNotes.Create("Planet Settings Updated", UIGlobals.UITheme.ClipManager.ico_lrg_global);
@@ -386,7 +386,7 @@ namespace Galaxy.Viewer.Scene
                 EnableForm(true);
 
                 //Form Create ERROR
-                var form = new Form_MessageBox("Planet Settings", "Unable to update settings for this planet! " + resultCode, Enum_MsgBoxButtons.Ok, null);
+                var form = new Form_MessageBox("Planet Settings", "Unable to update settings for this planet! " + resultCode, Enum_MsgBoxButtons.OkOnly, null);
                 form.Show();
             }
         }

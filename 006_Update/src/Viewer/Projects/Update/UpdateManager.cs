@@ -75,7 +75,7 @@ namespace Galaxy.Viewer.Update
                 UpdateServerURL += "linux64/";
                 UpdateRestartScriptPath += ".sh";
             }
-            else if (CommonUtils.OperatingSystem ==Enum_OperatingSystem.OsX)
+            else if (CommonUtils.OperatingSystem ==Enum_OperatingSystem.MacOSX)
             {
                 UpdateServerURL += "osx64/";
                 UpdateRestartScriptPath += ".sh";
@@ -434,7 +434,7 @@ namespace Galaxy.Viewer.Update
             {
                 Log_WriteLine("Target Environment: Linux x64", false, false);
             }
-            else if (CommonUtils.OperatingSystem == Enum_OperatingSystem.OsX)
+            else if (CommonUtils.OperatingSystem == Enum_OperatingSystem.MacOSX)
             {
                 Log_WriteLine("Target Environment: Mac OsX x64", false, false);
             }

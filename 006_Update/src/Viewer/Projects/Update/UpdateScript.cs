@@ -35,7 +35,7 @@ namespace Galaxy.Viewer.Update
                     IsShell = false;
                     break;
                 case Enum_OperatingSystem.Linux:
-                case Enum_OperatingSystem.OsX:
+                case Enum_OperatingSystem.MacOSX:
                     Template_Copy = "cp '{0}' '{1}'";
                     Template_DeleteFile = "rm -f '{0}'";
                     Template_DeleteDir = "rm -rf '{0}'";

@@ -70,7 +70,7 @@ namespace Galaxy.Viewer.Assets
 			WinCanResize = false;
 			WinShowTitleBar = true;
 			WinSingleInstance = true;
-			WinZType = GUI_WinZType.SemiModal;
+			WinZType = GUI_WinZType.win_pop_note;
 
 			SourceModelPath = String.Empty;
 			FrameTimer = new DebugTimer(20);
@@ -107,9 +107,9 @@ namespace Galaxy.Viewer.Assets
 		/// </summary>
 		private void Create_Controls()
 		{
-			Button_Close = new GUI_Button("Close", ButtonType.Regular, Event_ButtonCancel);
-			Button_Upload = new GUI_Button("Upload", ButtonType.Regular, Event_ButtonUpload);
-			Button_Reload = new GUI_Button("Refresh", ButtonType.Regular, Event_ButtonReload);
+			Button_Close = new GUI_Button("Close", ButtonType.standard, Event_ButtonCancel);
+			Button_Upload = new GUI_Button("Upload", ButtonType.standard, Event_ButtonUpload);
+			Button_Reload = new GUI_Button("Refresh", ButtonType.standard, Event_ButtonReload);
 
 			Button_Close.SetAnchorRight(10, 100);
 			Button_Close.SetAnchorBottom(10, 32);
@@ -132,7 +132,7 @@ namespace Galaxy.Viewer.Assets
 			Controls_AddChild(ModelRenderPreview.ImageBox);
 
 			//Controls Panel 1 - Preview Options CheckBox
-			GUI_Panel Panel_PreviewOptions = new GUI_Panel();
+			GUI_Panel Panel_PreviewOptions = new GUI_Panel(string.Empty, false);
 			Controls_AddChild(Panel_PreviewOptions);
 			Panel_PreviewOptions.SetAnchorLeft(10, 300);
 			Panel_PreviewOptions.SetAnchorTopBottom(15 + preview_height, 5);
@@ -140,9 +140,9 @@ namespace Galaxy.Viewer.Assets
 
 
 			//Controls Panel 2 - Model Stats
-			GUI_Panel Panel_ModelStats = new GUI_Panel();
+			GUI_Panel Panel_ModelStats = new GUI_Panel(string.Empty, false);
 			Controls_AddChild(Panel_ModelStats);
-			GUI_Panel Panel_UploadOptions = new GUI_Panel();
+			GUI_Panel Panel_UploadOptions = new GUI_Panel(string.Empty, false);
 			Controls_AddChild(Panel_UploadOptions);
 
 			//2nd Panel X Offset
@@ -179,19 +179,19 @@ namespace Galaxy.Viewer.Assets
 			int offset_y = 0;
 
 			chkPreview_Rotate = new GUI_CheckBox("Rotate", false, CheckChange_Preview);
-			chkPreview_Rotate.SetAnchorDefault(10, offset_y);
+			chkPreview_Rotate.SetAnchorDefault(10, offset_y, -1, -1);
 			offset_y += 25;
 
 			chkPreview_BBox = new GUI_CheckBox("Show Bounding Box", false, CheckChange_Preview);
-			chkPreview_BBox.SetAnchorDefault(10,offset_y);
+			chkPreview_BBox.SetAnchorDefault(10,offset_y, -1, -1);
 			offset_y += 25;
 
 			chkPreview_Skele = new GUI_CheckBox("Show Skeleton", false, CheckChange_Preview);
-			chkPreview_Skele.SetAnchorDefault(10, offset_y);
+			chkPreview_Skele.SetAnchorDefault(10, offset_y, -1, -1);
 			offset_y += 25;
 
 			chkPreview_Textures = new GUI_CheckBox("Textures", false, CheckChange_Preview);
-			chkPreview_Textures.SetAnchorDefault(10, offset_y);
+			chkPreview_Textures.SetAnchorDefault(10, offset_y, -1, -1);
 
 			chkPreview_Rotate.cSelected = true;
 			chkPreview_Textures.cSelected = true;
@@ -338,23 +338,23 @@ namespace Galaxy.Viewer.Assets
 
 
 			chkUpload_InventoryTextures = new GUI_CheckBox("Add textures to inventory", false, CheckChange_Upload);
-			chkUpload_InventoryTextures.SetAnchorDefault(0, offset_y);
+			chkUpload_InventoryTextures.SetAnchorDefault(0, offset_y, -1, -1);
 			offset_y += 25;
 
 			chkUpload_InventoryMaterials = new GUI_CheckBox("Add materials to inventory", false, CheckChange_Upload);
-			chkUpload_InventoryMaterials.SetAnchorDefault(0, offset_y);
+			chkUpload_InventoryMaterials.SetAnchorDefault(0, offset_y, -1, -1);
 			offset_y += 25;
 
 			chkUpload_AsRigged = new GUI_CheckBox("Include animation rig", false, CheckChange_Upload); 
-			chkUpload_AsRigged.SetAnchorDefault(0, offset_y);
+			chkUpload_AsRigged.SetAnchorDefault(0, offset_y, -1, -1);
 			offset_y += 25;
 
 			chkUpload_ReCenter = new GUI_CheckBox("Centre model", false, CheckChange_Upload);
-			chkUpload_ReCenter.SetAnchorDefault(0, offset_y);
+			chkUpload_ReCenter.SetAnchorDefault(0, offset_y, -1, -1);
 			offset_y += 25;
 
 			chkUpload_FlatMeshNodes = new GUI_CheckBox("Flatten mesh nodes", false, CheckChange_Upload);
-			chkUpload_FlatMeshNodes.SetAnchorDefault(0, offset_y);
+			chkUpload_FlatMeshNodes.SetAnchorDefault(0, offset_y, -1, -1);
 
 			obPanel.Controls_AddChild(chkUpload_InventoryTextures);
 			obPanel.Controls_AddChild(chkUpload_InventoryMaterials);
@@ -526,7 +526,7 @@ namespace Galaxy.Viewer.Assets
 		private void OnInventoryFolderReady(BaseTaskEventArgs e)
 		{
 			NetResponse_Generic response = (NetResponse_Generic)e.RequestObject;
-			if (AssetImporter.JobRef == e.TaskID && response.ResultCode == Enum_NetworkResponse.OK)
+			if (AssetImporter.JobRef == e.TaskID && response.ResultCode == Enum_NetworkResponse.Success)
 			{
 				ParentFolderID = e.TaskID;
 				//loop the export file, assign the inventory folder

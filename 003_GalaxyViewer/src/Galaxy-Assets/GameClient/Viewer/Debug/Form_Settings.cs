@@ -44,7 +44,7 @@ namespace Galaxy.Viewer.Settings
 
 
             WinShowTitleBar = true;
-            WinZType = GUI_WinZType.ModalTop;
+            WinZType = GUI_WinZType.win_modal;
 
             STemp_General = Manager.Settings.Set_General;
             STemp_Debug = Manager.Settings.Set_Debug;
@@ -56,7 +56,7 @@ namespace Galaxy.Viewer.Settings
 
         void Create_Controls()
         {
-            TabPanelGroup = new GUI_TabPanelGroup(bTabWidth: 75, bTabHeight: 20, sTabSpacer: 20, sTabPosition: GUI_Alignment.Top);
+            TabPanelGroup = new GUI_TabPanelGroup(75, 20, 20, 0);
             Controls_AddChild(TabPanelGroup);
 
             GUI_Panel panel_General = TabPanelGroup.CreateNewPanel("General", 0, UITheme.ClipManager.ico_lrg_global, -1);
@@ -71,11 +71,11 @@ namespace Galaxy.Viewer.Settings
             TabPanelGroup.SetPanelVisible(panel_General.cIndex);
 
 
-            GUI_Button btn_Apply = new GUI_Button("Apply", ButtonType.Standard, Button_Save);
+            GUI_Button btn_Apply = new GUI_Button("Apply", ButtonType.standard, Button_Save);
             btn_Apply.SetAnchorRight(10, 100);
             btn_Apply.SetAnchorBottom(10, 32);
 
-            GUI_Button btn_Cancel = new GUI_Button("Cancel", ButtonType.Standard, Window_CloseRequest);
+            GUI_Button btn_Cancel = new GUI_Button("Cancel", ButtonType.standard, Window_CloseRequest);
             btn_Cancel.SetAnchorRight(120, 100);
             btn_Cancel.SetAnchorBottom(10, 32);
 
@@ -118,7 +118,7 @@ namespace Galaxy.Viewer.Settings
 
         void PopulatePanel_Graphics(GUI_Panel panel)
         {
-            GUI_Button btn_ClearCache = new GUI_Button("Clear Cache", ButtonType.Standard, Button_ClearCache);
+            GUI_Button btn_ClearCache = new GUI_Button("Clear Cache", ButtonType.standard, Button_ClearCache);
             btn_ClearCache.SetAnchorDefault(20, 20, 150, 32);
             panel.Controls_AddChild(btn_ClearCache);
         }
@@ -126,32 +126,32 @@ namespace Galaxy.Viewer.Settings
         void PopulatePanel_Debug(GUI_Panel panel)
         {
             int yIter = 0;
-            GUI_CheckBox cB_LandWireframe = new GUI_CheckBox("Mesh Wireframe Only", bSelected: false, callback: CheckChange_LandWireframe);
+            GUI_CheckBox cB_LandWireframe = new GUI_CheckBox("Mesh Wireframe Only", false, CheckChange_LandWireframe);
             cB_LandWireframe.SetAnchorDefault(0, yIter, -1, -1);
             cB_LandWireframe.cSelected = STemp_Debug.DrawWireframe;
             yIter += UITheme.ClipManager.tile_size;
 
-            GUI_CheckBox cB_LandUpdate = new GUI_CheckBox("Landscape LOD Update", bSelected: false, callback: CheckChange_LandUpdate);
+            GUI_CheckBox cB_LandUpdate = new GUI_CheckBox("Landscape LOD Update", false, CheckChange_LandUpdate);
             cB_LandUpdate.SetAnchorDefault(0, yIter, -1, -1);
             cB_LandUpdate.cSelected = STemp_Debug.EnableTerrainLOD;
             yIter += UITheme.ClipManager.tile_size;
 
-            GUI_CheckBox cB_LandBounding = new GUI_CheckBox("Landscape Bounding Boxes", bSelected: false, callback: CheckChange_LandBounding);
+            GUI_CheckBox cB_LandBounding = new GUI_CheckBox("Landscape Bounding Boxes", false, CheckChange_LandBounding);
             cB_LandBounding.SetAnchorDefault(0, yIter, -1, -1);
             cB_LandBounding.cSelected = STemp_Debug.TerrainBoundingBoxes;
             yIter += UITheme.ClipManager.tile_size;
 
-            GUI_CheckBox cb_ModelClickBounding = new GUI_CheckBox("Model Click Bounding Boxes", bSelected: false, callback: CheckChange_ModelClickBounding);
+            GUI_CheckBox cb_ModelClickBounding = new GUI_CheckBox("Model Click Bounding Boxes", false, CheckChange_ModelClickBounding);
             cb_ModelClickBounding.SetAnchorDefault(0, yIter, -1, -1);
             cb_ModelClickBounding.cSelected = STemp_Debug.ModelClickBoundingBoxes;
             yIter += UITheme.ClipManager.tile_size;
 
-            GUI_CheckBox cB_RenderWaterMesh = new GUI_CheckBox("Render Water Mesh", bSelected: false, callback: CheckChange_RenderWaterMesh);
+            GUI_CheckBox cB_RenderWaterMesh = new GUI_CheckBox("Render Water Mesh", false, CheckChange_RenderWaterMesh);
             cB_RenderWaterMesh.SetAnchorDefault(0, yIter, -1, -1);
             cB_RenderWaterMesh.cSelected = STemp_Debug.EnableWaterMesh;
             yIter += UITheme.ClipManager.tile_size;
 
-            GUI_CheckBox cB_ShowHoverMap = new GUI_CheckBox("Display Mouse Hover Map", bSelected: false, callback: CheckChange_ShowHoverMap);
+            GUI_CheckBox cB_ShowHoverMap = new GUI_CheckBox("Display Mouse Hover Map", false, CheckChange_ShowHoverMap);
             cB_ShowHoverMap.SetAnchorDefault(0, yIter, -1, -1);
             cB_ShowHoverMap.cSelected = STemp_Debug.ShowHoverMap;
 

@@ -1,7 +1,6 @@
 using System;
 using Galaxy.Common.Network;
 using Galaxy.Common.Network.Packets;
-using Galaxy.Common.Protocol;
 using Galaxy.Common.Utils;
 using Galaxy.Viewer.Avatar;
 using Galaxy.Viewer.Developer;
@@ -50,7 +49,7 @@ namespace Galaxy.Viewer.Scene
 			PlayerAvatarRef.AvatarInputMode = enInputMode;
 			PlayerAvatarRef.SetModelOffset(enInputMode);
 			if (PhysicsZone == null) { return; }
-			if (enInputMode == Enum_AvatarInputMode.Camera)
+			if (enInputMode == Enum_AvatarInputMode.FreeCamera)
 			{
 				PhysicsZone.RemovePlayer(PlayerAvatarRef.PhysicsEntity.BodyHandle);
 				return;
@@ -139,7 +138,7 @@ namespace Galaxy.Viewer.Scene
 
 		internal void PhysicsZoneChanged(ZoneBase newZone, ZoneBase oldZone)
 		{
-			if (PlayerAvatarRef.AvatarInputMode == Enum_AvatarInputMode.Avatar)
+			if (PlayerAvatarRef.AvatarInputMode == Enum_AvatarInputMode.WalkingCapsule)
 			{
 				if (oldZone != null)
 				{

@@ -75,7 +75,7 @@ namespace Galaxy.Viewer.Mesh
 				{
 					Pick_Distance = (float)rayDistance,
 					Pick_Location = Manager.Cameras.GetCameraData.PositionS + (DVector3)(mouseRay.Direction * (float)rayDistance),
-					Pick_Type = Enum_MousePickType.ModelSeed
+					Pick_Type = Enum_MousePickType.PickModelSeed
 				};
 
 				return true;

@@ -6,17 +6,12 @@ using Galaxy.Common.Utils;
 using Galaxy.Common.Assets;
 using Galaxy.Viewer.Assets;
 using Galaxy.Viewer.Friends;
-using Galaxy.Viewer.Game_Entities;
-using Galaxy.Viewer.Game_Globals;
 using Galaxy.Viewer.GUI;
 using Galaxy.Viewer.GUI.Controls;
-using Galaxy.Viewer.GUI.Controls.TextDocument;
-using Galaxy.Viewer.GUI.UIGlobals;
+using static Galaxy.Viewer.GUI.UIGlobals;
 using Galaxy.Viewer.Network;
-using Galaxy.Viewer.Render_Core;
 using Galaxy.Viewer.TaskQueue;
 using Galaxy.Viewer.User;
-using Galaxy.Viewer.World;
 
 namespace Galaxy.Viewer.SocialGroups
 {
@@ -227,11 +222,11 @@ namespace Galaxy.Viewer.SocialGroups
 			{
 				Manager.GUI.PopNotes.Create("Group Invitation Sent!", UITheme.ClipManager.ico_lrg_group);
 			}
-			else if (pResult.ResultCode == Enum_NetworkResponse.PermissionDenied)
+			else if (pResult.ResultCode == Enum_NetworkResponse.PermsGroupRole)
 			{
 				Manager.GUI.PopNotes.Create("Invite Failed.\nYou do not have group permissions to invite members!", UITheme.ClipManager.ico_lrg_group);
 			}
-			else if (pResult.ResultCode == Enum_NetworkResponse.ExistingMember)
+			else if (pResult.ResultCode == Enum_NetworkResponse.KeyExists)
 			{
 				Manager.GUI.PopNotes.Create("Invite Failed.\nUser is already a group member!", UITheme.ClipManager.ico_lrg_group);
 			}
@@ -249,7 +244,7 @@ namespace Galaxy.Viewer.SocialGroups
 			{
 				Manager.GUI.PopNotes.Create("Group member kicked from group", UITheme.ClipManager.ico_lrg_group);
 			}
-			else if (pResult.ResultCode == Enum_NetworkResponse.PermissionDenied)
+			else if (pResult.ResultCode == Enum_NetworkResponse.PermsGroupRole)
 			{
 				Manager.GUI.PopNotes.Create("Kick Failed.\nYou do not have group permissions to kick members!", UITheme.ClipManager.ico_lrg_group);
 			}
@@ -341,7 +336,7 @@ namespace Galaxy.Viewer.SocialGroups
 		{
 			if (pInvite != null)
 			{
-				NetResponse_Generic pResponse = new NetResponse_Generic(pInvite.InviteID, accept ? Enum_NetworkResponse.Accepted : Enum_NetworkResponse.Failure);
+				NetResponse_Generic pResponse = new NetResponse_Generic(pInvite.InviteID, accept ? Enum_NetworkResponse.Success : Enum_NetworkResponse.TargetUserDeclined);
 				Manager.Network.Universe_Send(PacketEncoder.BuildResponse_Generic(Enum_Service.SocialGroups, (byte)Enum_GroupPackets.C2S_SendInvite, pResponse));
 			}
 		}
@@ -425,7 +420,7 @@ namespace Galaxy.Viewer.SocialGroups
 			{
 				foreach (SocialGroupRole pRole in GroupRoles.Values)
 				{
-					if (pRole.CheckPowers( Enum_SocialGroupPowers.InviteGroups))
+					if (pRole.CheckPowers( Enum_SocialGroupPowers.Admin_Members))
 					{
 						Manager.SocialGroups.SendGroupInvitation(Meta.GroupID, pRole.RoleID, pPicker.SelectedUser.UserID);
 						return;

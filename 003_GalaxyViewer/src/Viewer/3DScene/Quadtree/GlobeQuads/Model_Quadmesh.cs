@@ -656,7 +656,7 @@ namespace Galaxy.Viewer.Scene
                         {
                             Pick_QuadNode = QuadNodeRef,
                             Pick_Distance = (float)Intersec,
-                            Pick_Type = Enum_MousePickType.QuadMesh,
+                            Pick_Type = Enum_MousePickType.PickLandscape,
                             Pick_Location = camera.PositionS + (DVector3)(pickRay.Direction * (float)Intersec)
                         };
                         arrResults.Add(p);

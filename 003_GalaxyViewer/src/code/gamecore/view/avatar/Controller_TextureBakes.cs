@@ -7,7 +7,6 @@ using Galaxy.Common.Assets.Imports;
 
 using Galaxy.Viewer.Utils;
 using Galaxy.Viewer.Inventory;
-using Galaxy.Viewer.Map.Objects;
 using System.Collections.Generic;
 using Galaxy.Common.Network.Packets;
 

@@ -157,7 +157,7 @@ namespace Galaxy.Viewer.TaskEvents
                     EventDraw_World += _.DrawMethod;
 
                     if (_.DrawTarget
-                        == Enum_LoopEventTarget.Master)
+                        == Enum_LoopEventTarget.All)
                         EventDraw_Screen += _.DrawMethod;
 
                     if (_.IncludeScreenShots)

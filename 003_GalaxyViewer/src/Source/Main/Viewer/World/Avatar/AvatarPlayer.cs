@@ -1,8 +1,6 @@
-using System;
 using System.Collections.Generic;
 using Vector2 = System.Numerics.Vector2;
 using Galaxy.Common.Utils;
-using Galaxy.Common.Assets;
 using Microsoft.Xna.Framework;
 using Galaxy.Viewer.Cameras;
 using Galaxy.Common.Network.Packets;
@@ -194,7 +192,7 @@ namespace Galaxy.Viewer.Avatar
         {
             if (Manager.Scene.CurrentPlanet.CurrentPhysicsZone != null)
             {
-                Manager.Scene.CurrentPlanet.CurrentPhysicsZone.Physics.UpdatePlayerGoals((float)gTime.ElapsedGameTime.TotalMilliseconds, KeyInput_WalkCapsule);
+                Manager.Scene.CurrentPlanet.CurrentPhysicsZone.Physics.UpdatePlayerGoals((float)gTime.ElapsedGameTime.TotalSeconds, KeyInput_WalkCapsule);
                 KeyInput_WalkCapsule = Vector2.Zero;
                 KeyInput_FreeFlight = Vector3.Zero;
             }
@@ -334,7 +332,7 @@ namespace Galaxy.Viewer.Avatar
             obResult = null;
 
             if (!GeometryLoaded) return false;
-            if (TestMousePick_Rough(out obResult, Enum_MousePickType.RayIntersection_AxisBounding)) return true;
+            if (TestMousePick_Rough(out obResult, Enum_MousePickType.PickAvatarSelf)) return true;
 
             return false;
         }

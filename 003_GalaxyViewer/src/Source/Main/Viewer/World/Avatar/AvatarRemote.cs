@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Diagnostics;
 using Galaxy.Common.Utils;
-using Galaxy.Common.Assets;
 using Microsoft.Xna.Framework;
 using Galaxy.Viewer.Cameras;
 using Galaxy.Common.Network.Packets;
@@ -280,7 +279,7 @@ namespace Galaxy.Viewer.Avatar
             result = null;
 
             if (!GeometryLoaded) return false;
-            if (TestMousePick_Rough(out result, Enum_MousePickType.RayIntersection_BoundingSphere)) return true;
+            if (TestMousePick_Rough(out result, Enum_MousePickType.PickAvatarRemote)) return true;
 
             return false;
         }

@@ -87,8 +87,8 @@ namespace Galaxy.Viewer.Assets
 
 		void Create_Controls()
 		{
-			Button_Close = new GUI_Button("Close", ButtonType.CancelButton, Event_ButtonCancel);
-			Button_Upload = new GUI_Button("Upload", ButtonType.CancelButton, Event_ButtonUpload);
+			Button_Close = new GUI_Button("Close", ButtonType.standard, Event_ButtonCancel);
+			Button_Upload = new GUI_Button("Upload", ButtonType.standard, Event_ButtonUpload);
 			Button_Close.SetAnchorRight(120, 100);
 			Button_Close.SetAnchorBottom(10, 32);
 			Button_Upload.SetAnchorRight(10, 100);
@@ -102,13 +102,13 @@ namespace Galaxy.Viewer.Assets
 			var tex = Manager.Assets.GetAsset<Asset_Texture>(Manager.Assets.GetDefaultID.tex_bdrop_import, Manager_Assets.PathData);
 
 			UI_ImageTexture = new GUI_ImageBox(tex.GetTexture, tex.GetTexture.Bounds, true, true);
-			UI_ImageTexture.cDragType = Enum_DDType.TakeSnapShot;
+			UI_ImageTexture.cDragType = Enum_DDType.Target;
 
 			UI_ImageNormal = new GUI_ImageBox(tex.GetTexture, tex.GetTexture.Bounds, true, true);
-			UI_ImageNormal.cDragType = Enum_DDType.TakeSnapShot;
+			UI_ImageNormal.cDragType = Enum_DDType.Target;
 
 			UI_ImageSpecular = new GUI_ImageBox(tex.GetTexture, tex.GetTexture.Bounds, true, true);
-			UI_ImageSpecular.cDragType = Enum_DDType.TakeSnapShot;
+			UI_ImageSpecular.cDragType = Enum_DDType.Target;
 
 
 			int n = 20;
@@ -123,11 +123,11 @@ namespace Galaxy.Viewer.Assets
 			Controls_AddChild(UI_ImageSpecular);
 
 			var label_tex = new GUI_Label("Texture");
-			label_tex.cTextHAlign = UICHorizontalAlign.Center;
+			label_tex.cTextHAlign = UICHorizontalAlign.Centre;
 			var label_normal = new GUI_Label("Normal Map");
-			label_normal.cTextHAlign = UICHorizontalAlign.Center;
+			label_normal.cTextHAlign = UICHorizontalAlign.Centre;
 			var label_spec = new GUI_Label("Specular Map");
-			label_spec.cTextHAlign = UICHorizontalAlign.Center;
+			label_spec.cTextHAlign = UICHorizontalAlign.Centre;
 
 			label_tex.SetAnchorDefault(UI_ImageTexture.cLeft, 10, ImageSize, 20);
 			label_normal.SetAnchorDefault(UI_ImageNormal.cLeft, 10, ImageSize, 20);
@@ -185,7 +185,7 @@ namespace Galaxy.Viewer.Assets
 					}
 					else
 					{
-						Form_MessageBox tmp_msg = new Form_MessageBox("Material Edit", "Inventory textures must have full permissions to be used to create a material");
+						Form_MessageBox tmp_msg = new Form_MessageBox("Material Edit", "Inventory textures must have full permissions to be used to create a material", Enum_MsgBoxButtons.OkOnly, null);
 						tmp_msg.Show();
 					}
 				}
@@ -214,7 +214,7 @@ namespace Galaxy.Viewer.Assets
 			}
 			else
 			{
-				Form_MessageBox t = new Form_MessageBox("Material Load Error", "The material asset could not be loaded. Viewer cache maybe corrupt");
+				Form_MessageBox t = new Form_MessageBox("Material Load Error", "The material asset could not be loaded. Viewer cache maybe corrupt", Enum_MsgBoxButtons.OkOnly, null);
 				t.Show();
 				Manager.GUI.Cursors.RemoveWaitCursorToken(WaitToken);
 				Window_CloseRequest(this);
@@ -259,7 +259,7 @@ namespace Galaxy.Viewer.Assets
 			}
 			else
 			{
-				Form_MessageBox t = new Form_MessageBox("Texture Load Error", "A texture asset referenced in this material could not be loaded. Viewer cache maybe corrupt");
+				Form_MessageBox t = new Form_MessageBox("Texture Load Error", "A texture asset referenced in this material could not be loaded. Viewer cache maybe corrupt", Enum_MsgBoxButtons.OkOnly, null);
 				t.Show();
 				Manager.GUI.Cursors.RemoveWaitCursorToken(WaitToken);
 				Window_CloseRequest(this);
@@ -290,7 +290,7 @@ namespace Galaxy.Viewer.Assets
 			else
 			{
 				Button_Close.cEnabled = true;
-				Form_MessageBox tmp_msg = new Form_MessageBox("Upload Error", UploadJob.ErrorMsg);
+				Form_MessageBox tmp_msg = new Form_MessageBox("Upload Error", UploadJob.ErrorMsg, Enum_MsgBoxButtons.OkOnly, null);
 				tmp_msg.Show();
 			}
 		}

@@ -103,8 +103,8 @@ namespace Galaxy.Viewer.Assets
 
         private void Create_Controls()
         {
-            Button_Close = new GUI_Button("Close", ButtonType.CancelButton, ButtonEvent_Cancel);
-            Button_Create = new GUI_Button(InvItem == null ? "Create" : "Save", ButtonType.CancelButton, ButtonEvent_Create);
+            Button_Close = new GUI_Button("Close", ButtonType.standard, ButtonEvent_Cancel);
+            Button_Create = new GUI_Button(InvItem == null ? "Create" : "Save", ButtonType.standard, ButtonEvent_Create);
             Button_Close.SetAnchorRight(120, 100);
             Button_Close.SetAnchorBottom(10, 32);
             Button_Create.SetAnchorRight(10, 100);
@@ -225,7 +225,7 @@ namespace Galaxy.Viewer.Assets
             else
             {
                 Button_Close.cEnabled = true;
-                Form_MessageBox tmp_msg = new Form_MessageBox("Upload Error", UploadJob.ErrorMsg);
+                Form_MessageBox tmp_msg = new Form_MessageBox("Upload Error", UploadJob.ErrorMsg, Enum_MsgBoxButtons.OkOnly, null);
                 tmp_msg.Show();
             }
         }
