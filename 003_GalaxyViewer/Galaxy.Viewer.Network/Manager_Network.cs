@@ -69,7 +69,7 @@ namespace Galaxy.Viewer.Network
             if (!client.Connect(UniverseHost, UniversePort))
             {
                 Universe = null;
-                Manager.Gatekeeper.Universe_LoginResult(false, "Unable to connect to the Universe server " + UniverseHost + ":" + UniversePort + " (" + client.LastError + ")");
+                Manager.Gatekeeper.Universe_LoginResult(false, "Unable to connect to the Universe server " + UniverseHost + ":" + UniversePort);
             }
         }
 
@@ -121,7 +121,7 @@ namespace Galaxy.Viewer.Network
             if (!client.Connect(planet.ServerIP, planet.ServerPort))
             {
                 WorldPending = null;
-                Manager.Gatekeeper.World_LoginResult(false, "Unable to connect to the planet server " + planet.ServerIP + ":" + planet.ServerPort + " (" + client.LastError + ")");
+                Manager.Gatekeeper.World_LoginResult(false, "Unable to connect to the planet server " + planet.ServerIP + ":" + planet.ServerPort);
             }
         }
 

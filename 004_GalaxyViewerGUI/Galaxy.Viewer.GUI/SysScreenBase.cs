@@ -4,8 +4,8 @@ using Microsoft.Xna.Framework;
 namespace Galaxy.Viewer.GUI
 {
 	/// <summary>
-	/// Places and minimises the viewer's window on the desktop. Each system's class reaches its window
-	/// through the SDL2 library that MonoGame loads there.
+	/// Places and minimises the viewer's window on the desktop, through the SDL2 library that MonoGame loads.
+	/// The window MonoGame draws to holds the GL context of the loop thread.
 	/// </summary>
 	public abstract class SysScreenBase
 	{
@@ -27,22 +27,23 @@ namespace Galaxy.Viewer.GUI
 		/// </summary>
 		public void SetStartPosition(int x, int y)
 		{
-			IntPtr window = GetWindow();
-			Rectangle desktop = GetDesktopBounds();
+			Rectangle desktop;
+			SDL2.SDL_GetDisplayBounds(0, out desktop);
 
 			x = Math.Max(TaskBarWidth, Math.Min(x, desktop.Width - ScreenWidth));
 			y = Math.Max(0, Math.Min(y, desktop.Height - TaskBarHeight - ScreenHeight));
-			MoveWindow(window, desktop.X + x, desktop.Y + y);
+			SDL2.SDL_SetWindowPosition(SDL2.SDL_GL_GetCurrentWindow(), desktop.X + x, desktop.Y + y);
 		}
 
 		public void SetWindowState(Enum_WindowState state)
 		{
-			ChangeWindowState(GetWindow(), state);
+			IntPtr window = SDL2.SDL_GL_GetCurrentWindow();
+			switch (state)
+			{
+				case Enum_WindowState.Minimized: SDL2.SDL_MinimizeWindow(window); break;
+				case Enum_WindowState.Maximized: SDL2.SDL_MaximizeWindow(window); break;
+				default: SDL2.SDL_RestoreWindow(window); break;
+			}
 		}
-
-		protected abstract IntPtr GetWindow();
-		protected abstract Rectangle GetDesktopBounds();
-		protected abstract void MoveWindow(IntPtr window, int x, int y);
-		protected abstract void ChangeWindowState(IntPtr window, Enum_WindowState state);
 	}
 }
