@@ -49,8 +49,9 @@ namespace Galaxy.Common.Assets
             for (int i = 0; i + 2 < geometry.NumIndices; i += 3)
             {
                 int a = geometry.arrIndices[i], b = geometry.arrIndices[i + 1], c = geometry.arrIndices[i + 2];
-                Vector3 face = Vector3.Cross(geometry.arrVerts[b].Position - geometry.arrVerts[a].Position,
-                    geometry.arrVerts[c].Position - geometry.arrVerts[a].Position);
+                // clockwise triangles face the viewer, as the viewer's polygon editor computes them
+                Vector3 face = Vector3.Cross(geometry.arrVerts[a].Position - geometry.arrVerts[c].Position,
+                    geometry.arrVerts[a].Position - geometry.arrVerts[b].Position);
                 normals[a] += face;
                 normals[b] += face;
                 normals[c] += face;

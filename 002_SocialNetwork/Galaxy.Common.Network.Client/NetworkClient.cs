@@ -24,14 +24,6 @@ namespace Galaxy.Common.Network.Client
             CommunicationState = CommunicationStates.Disconnected;
         }
 
-        /// <summary>
-        /// Wraps a socket a listener has accepted and starts receiving
-        /// </summary>
-        public NetworkClient(TcpClient accepted) : this()
-        {
-            Start(accepted);
-        }
-
         public Guid ConnectionID { get; private set; }
         public CommunicationStates CommunicationState { get; private set; }
         public string LastError { get; private set; }
@@ -90,7 +82,10 @@ namespace Galaxy.Common.Network.Client
             Close(null);
         }
 
-        private void Start(TcpClient client)
+        /// <summary>
+        /// Starts receiving on a connected socket (one a listener accepted, or Connect's)
+        /// </summary>
+        public void Start(TcpClient client)
         {
             Interlocked.Exchange(ref closed, 0);
             socket = client;

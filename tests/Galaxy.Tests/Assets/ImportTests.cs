@@ -20,10 +20,12 @@ namespace Galaxy.Tests.Assets
     public class ImportTests : IDisposable
     {
         private readonly string AppPath;
+        private readonly ViewerFixture viewer;
         private readonly Game game;
 
         public ImportTests(ViewerFixture viewer)
         {
+            this.viewer = viewer;
             game = viewer.Started();
             AppPath = Path.Combine(Path.GetTempPath(), "galaxy-import-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(AppPath + "Content");
@@ -37,6 +39,7 @@ namespace Galaxy.Tests.Assets
         [Fact]
         public void ImportTexture_BuildsPngIntoTextureOfItsSize()
         {
+            viewer.OnLoop(() =>
             {
                 string pngPath = AppPath + "brick.png";
                 using (Texture2D source = new Texture2D(game.GraphicsDevice, 20, 12))
@@ -59,12 +62,13 @@ namespace Galaxy.Tests.Assets
 
                 importer.ClearTemp();
                 Assert.False(Directory.Exists(importer.Path_Base + importer.Path_WorkingDir));
-            }
+            });
         }
 
         [Fact]
         public void ImportModel_BuildsObjIntoGeometryAndModelAssets()
         {
+            viewer.OnLoop(() =>
             {
                 string objPath = AppPath + "ramp.obj";
                 File.WriteAllText(objPath, "v 0 0 0\nv 2 0 0\nv 0 1 0\nvn 0 0 1\nvt 0 0\nvt 1 0\nvt 0 1\nf 1/1/1 2/2/1 3/3/1\n");
@@ -86,7 +90,7 @@ namespace Galaxy.Tests.Assets
                 SubAsset_ModelMeshPart part = Assert.Single(Assert.Single(model.GetMeshes).GetParts);
                 Assert.Equal(geometryJob.FinalID, model.UniqueGeometries[part.GeometryIndex]);
                 Assert.Equal(blankMaterial, model.UniqueMaterials[part.MaterialIndex]);
-            }
+            });
         }
 
         private const string Bvh = @"HIERARCHY

@@ -31,12 +31,13 @@ namespace Galaxy.Tests.Network
             Assert.True(viewer.Connect("127.0.0.1", port));
             Assert.Equal(CommunicationStates.Connected, viewer.CommunicationState);
 
-            NetworkClient server = new NetworkClient(listener.AcceptTcpClient());
-            listener.Stop();
+            NetworkClient server = new NetworkClient();
             BlockingCollection<NetworkPacket> atServer = new BlockingCollection<NetworkPacket>();
             ManualResetEventSlim serverClosed = new ManualResetEventSlim();
             server.PacketReceived += (client, packet) => atServer.Add(packet);
             server.Disconnected += client => serverClosed.Set();
+            server.Start(listener.AcceptTcpClient());
+            listener.Stop();
 
             PEncoder_Chat chat = new PEncoder_Chat();
             PEncoder_Assets assets = new PEncoder_Assets();
