@@ -20,6 +20,8 @@ namespace Galaxy.Stubs.GalaxyServer
             switch (packet.Service)
             {
                 case Enum_Service.Scene: Scene_Packet(session, packet); break;
+                case Enum_Service.Chat: Chat_Packet(session, packet); break;
+                case Enum_Service.Building: Building_Packet(session, packet); break;
             }
         }
 

@@ -9,12 +9,7 @@ namespace Galaxy.Stubs.GalaxyServer
     public partial class GalaxyServer
     {
         private readonly PEncoder_Gatekeeper GatekeeperEncoder = new PEncoder_Gatekeeper();
-        private readonly PEncoder_Inventory InventoryEncoder = new PEncoder_Inventory();
-        private readonly PEncoder_SocialGroups GroupsEncoder = new PEncoder_SocialGroups();
-        private readonly PEncoder_Friends FriendsEncoder = new PEncoder_Friends();
-        private readonly PEncoder_Avatar AvatarEncoder = new PEncoder_Avatar();
         private readonly PEncoder_Universe UniverseEncoder = new PEncoder_Universe();
-        private readonly PEncoder_Users UsersEncoder = new PEncoder_Users();
 
         private void Universe_Packet(Session session, NetworkPacket packet)
         {
@@ -34,6 +29,8 @@ namespace Galaxy.Stubs.GalaxyServer
                 case Enum_Service.AvatarSystem: Avatar_Packet(session, packet); break;
                 case Enum_Service.UniverseData: StarSystem_Packet(session, packet); break;
                 case Enum_Service.Users: Users_Packet(session, packet); break;
+                case Enum_Service.Economy: Economy_Packet(session, packet); break;
+                case Enum_Service.Messenger: Messenger_Packet(session, packet); break;
             }
         }
 
@@ -80,56 +77,6 @@ namespace Galaxy.Stubs.GalaxyServer
             }
         }
 
-        private void Inventory_Packet(Session session, NetworkPacket packet)
-        {
-            switch ((Enum_PackInventory)packet.PacketType)
-            {
-                case Enum_PackInventory.V1_FOLDER_CONTENTS:
-                    NetRequest_InvContents request = InventoryEncoder.ReadRequest_InvContents(packet);
-                    NetResponse_InvContents contents;
-                    lock (Lock) { contents = session.Account.Inventory.Contents(request.FolderID); }
-                    session.Send(InventoryEncoder.BuildResponse_InvContents(contents));
-                    break;
-            }
-        }
-
-        private void Groups_Packet(Session session, NetworkPacket packet)
-        {
-            switch ((Enum_GroupPackets)packet.PacketType)
-            {
-                case Enum_GroupPackets.C2C_UsersGroups:
-                    Net_SocialGroupList groups = new Net_SocialGroupList(0, 0) { SocialGroupRoles = new Net_SocialGroupRole[0] };
-                    session.Send(GroupsEncoder.BuildResponse_UsersSocialGroups(groups));
-                    break;
-            }
-        }
-
-        private void Friends_Packet(Session session, NetworkPacket packet)
-        {
-            switch ((Enum_PackFriends)packet.PacketType)
-            {
-                case Enum_PackFriends.DRSRequest:
-                    Net_FriendStatusGroup friends = new Net_FriendStatusGroup { friend_list = new Net_FriendStatus[0], friend_requests = new Net_FriendRequest[0] };
-                    session.Send(FriendsEncoder.Build_FriendStatusGroup(true, friends));
-                    break;
-            }
-        }
-
-        private void Avatar_Packet(Session session, NetworkPacket packet)
-        {
-            switch ((Enum_AvatarPacket)packet.PacketType)
-            {
-                case Enum_AvatarPacket.FullAppearance:
-                    session.Send(AvatarEncoder.BuildResponse_GetFullAppearance(new NetResponse_GetFullAppearance
-                    {
-                        ModelID = Defaults.Mod_Avatar_Female,
-                        ClothingLayers = new Net_ClothingLayer[0],
-                        Attachments = new Net_AttachmentData[0]
-                    }));
-                    break;
-            }
-        }
-
         private void StarSystem_Packet(Session session, NetworkPacket packet)
         {
             switch ((Enum_PackUniverse)packet.PacketType)
@@ -163,20 +110,5 @@ namespace Galaxy.Stubs.GalaxyServer
             };
         }
 
-        private void Users_Packet(Session session, NetworkPacket packet)
-        {
-            switch ((Enum_PackUsers)packet.PacketType)
-            {
-                case Enum_PackUsers.ResolutionResponse:
-                    List<Net_UserData> found = new List<Net_UserData>();
-                    foreach (Guid userID in UsersEncoder.ReadRequest_UserResolveIDs(packet).Request)
-                    {
-                        Account account = AccountByID(userID);
-                        if (account != null) { found.Add(new Net_UserData(userID) { UserName = account.Name }); }
-                    }
-                    session.Send(UsersEncoder.BuildResponse_UserResolveIDs(new NetResponse_UserResolveIDs { Results = found.ToArray() }));
-                    break;
-            }
-        }
     }
 }

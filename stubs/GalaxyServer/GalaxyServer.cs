@@ -145,7 +145,7 @@ namespace Galaxy.Stubs.GalaxyServer
         }
     }
 
-    internal class Session
+    internal partial class Session
     {
         internal readonly NetworkClient Client;
         internal readonly bool IsPlanet;
@@ -170,7 +170,7 @@ namespace Galaxy.Stubs.GalaxyServer
         }
     }
 
-    internal class Account
+    internal partial class Account
     {
         internal readonly string Name;
         internal readonly string Password;
