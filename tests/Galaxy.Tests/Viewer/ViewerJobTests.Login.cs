@@ -29,12 +29,7 @@ namespace Galaxy.Tests.Viewer
         [Fact]
         public void J03b_Login_ReachesTheWorld_WithAvatarMenusAndWelcome()
         {
-            Viewer.StartServer();
-            UIWindow login = LoginScreen();
-            SetLogin(login, ViewerFixture.LoginName, ViewerFixture.LoginPass);
-            Viewer.Click(ViewerFixture.Control<GUI_Button>(login, b => b.cText == "Login"));
-
-            Viewer.RunUntil(() => Program.GameCore.ScreenMode == Enum_ScreenMode.RenderWorld, "the world");
+            InWorld();
             Assert.Equal(Viewer.Server.PlanetID, Manager.Scene.CurrentPlanetID);
             Assert.NotNull(Manager.Scene.CurrentPlanet.GlobeRef);
             Assert.NotNull(Manager.Avatar.PlayerAvatar);

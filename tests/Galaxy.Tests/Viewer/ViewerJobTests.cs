@@ -29,6 +29,21 @@ namespace Galaxy.Tests.Viewer
             return login;
         }
 
+        /// <summary>
+        /// The world, logging in first (as Ann Smith) when an earlier job has not
+        /// </summary>
+        private void InWorld()
+        {
+            Viewer.StartServer();
+            Viewer.Started();
+            if (Program.GameCore.ScreenMode == Enum_ScreenMode.RenderWorld) { return; }
+
+            UIWindow login = LoginScreen();
+            SetLogin(login, ViewerFixture.LoginName, ViewerFixture.LoginPass);
+            Viewer.Click(ViewerFixture.Control<GUI_Button>(login, b => b.cText == "Login"));
+            Viewer.RunUntil(() => Program.GameCore.ScreenMode == Enum_ScreenMode.RenderWorld, "the world");
+        }
+
         private void SetLogin(UIWindow login, string name, string pass)
         {
             GUI_TextBox[] boxes = ViewerFixture.Controls(login).OfType<GUI_TextBox>().ToArray();
