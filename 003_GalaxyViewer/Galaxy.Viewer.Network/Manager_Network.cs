@@ -94,7 +94,11 @@ namespace Galaxy.Viewer.Network
             if (connection != Universe) { return; }
             Universe = null;
 
-            if (UniverseVerified) { LostConnection(); }
+            if (UniverseVerified)
+            {
+                UniverseVerified = false;
+                LostConnection();
+            }
             else { Manager.Gatekeeper.Universe_LoginResult(false, "The Universe server closed the connection"); }
         }
 
@@ -185,10 +189,12 @@ namespace Galaxy.Viewer.Network
         }
 
         /// <summary>
-        /// Opens the channel (on the background queue) if closed; Event_SecondaryChannelOpen tells when it can be used
+        /// Opens the channel (on the background queue) if closed; Event_SecondaryChannelOpen tells when it can be used.
+        /// False while no universe login holds (a channel needs the login's token)
         /// </summary>
         internal bool Secondary_OpenConnection(INetworkClient channel)
         {
+            if (!UniverseVerified) { return false; }
             if (channel.CommunicationState == CommunicationStates.Connected)
             {
                 Event_SecondaryChannelOpen?.Invoke(channel, true);

@@ -147,9 +147,12 @@ namespace Galaxy.Tests.Viewer
             return Controls(parent).OfType<T>().Single(match);
         }
 
-        internal void Click(GUI_Button button)
+        /// <summary>
+        /// What a left click on the control does: its click event
+        /// </summary>
+        internal void Click(UIControl control)
         {
-            OnLoop(() => button.Event_OnClick(button));
+            OnLoop(() => control.Event_OnClick(control));
         }
 
         public void Dispose()
