@@ -236,7 +236,7 @@ namespace Galaxy.Viewer.GUI
         }
         public override void OnWindowOpen()
         {
-            Updater = new UpdateManager(BaseUtils.AssemblyPath);
+            Updater = new UpdateManager(BaseUtils.AssemblyPath, Manager.Settings.DebugConfig.GetString("AutoUpdate", "ServerURL", "http://updates.example/galaxy/updates/"));
             Updater.OnEventMessage += AddUpdateStatusText;
             Updater.OnEventProgress += UpdateProgress;
             Updater.OnEventCheckComplete += UpdateCheckComplete;

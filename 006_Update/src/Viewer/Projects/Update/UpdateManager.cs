@@ -50,7 +50,7 @@ namespace Galaxy.Viewer.Update
         private readonly Char[] SplitEntry;
         #region Constructor
 
-        public UpdateManager(String viewerPath)
+        public UpdateManager(String viewerPath, String serverURL)
         {
             Path_Viewer = viewerPath;
             Path_Updates = viewerPath + "Update" + Path.DirectorySeparatorChar;
@@ -61,7 +61,7 @@ namespace Galaxy.Viewer.Update
 
             LogBreakHeader = "==================================================";
 
-            UpdateServerURL = "http://updates.example/galaxy/updates/";
+            UpdateServerURL = serverURL;
 
             UpdateRestartScriptPath = viewerPath + "UpdateRestart";
             

@@ -39,7 +39,7 @@ namespace Galaxy.Viewer.Update
                     Template_Copy = "cp '{0}' '{1}'";
                     Template_DeleteFile = "rm -f '{0}'";
                     Template_DeleteDir = "rm -rf '{0}'";
-                    Template_Restart = "dotnet \"Galaxy.Viewer\"";
+                    Template_Restart = "dotnet \"Galaxy.Viewer.dll\"";
                     IsShell = true;
                     break;
                 default:
@@ -101,6 +101,8 @@ namespace Galaxy.Viewer.Update
                 streamOut.WriteLine(Template_Restart);
                 streamOut.Close();
             }
+
+            if (IsShell) { File.SetUnixFileMode(ScriptPath, File.GetUnixFileMode(ScriptPath) | UnixFileMode.UserExecute); }
         }
     }
 }
