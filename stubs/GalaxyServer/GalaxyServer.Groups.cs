@@ -12,7 +12,7 @@ namespace Galaxy.Stubs.GalaxyServer
             switch ((Enum_GroupPackets)packet.PacketType)
             {
                 case Enum_GroupPackets.C2C_UsersGroups:
-                    Net_SocialGroupList groups = new Net_SocialGroupList(0, 0) { SocialGroupRoles = new Net_SocialGroupRole[0] };
+                    Net_SocialGroupList groups = PlanetOwnerGroups(session.Account);
                     session.Send(GroupsEncoder.BuildResponse_UsersSocialGroups(groups));
                     break;
             }

@@ -39,7 +39,7 @@ namespace Galaxy.Stubs.GalaxyServer
             session.Send(GatekeeperEncoder.BuildResponse_Viewer2PlanetLogin(new NetResponse_UserPlanetLogin
             {
                 Success = accepted,
-                Message = accepted ? Settings.Welcome : "The planet could not verify your login",
+                Message = accepted ? session.Planet.Welcome : "The planet could not verify your login",
                 ServerVersion = new Galaxy.Common.Utils.GalaxyVersion(Version)
             }));
         }
@@ -50,7 +50,11 @@ namespace Galaxy.Stubs.GalaxyServer
             {
                 case Enum_PackScene.ServerRegReply:
                     session.Appearance = SceneEncoder.Read_MyAppearance(packet);
-                    session.Send(SceneEncoder.BuildResponse_SceneRegister(new NetResponse_SceneRegister { TexDetail = Defaults.tex_terrain_detail }));
+                    session.Send(SceneEncoder.BuildResponse_SceneRegister(new NetResponse_SceneRegister { TexDetail = session.Planet.TexDetail }));
+                    break;
+
+                case Enum_PackScene.SettingsUpdate:
+                    Planet_SettingsUpdate(session, packet);
                     break;
 
                 case Enum_PackScene.ZoneContentsReq:

@@ -89,25 +89,24 @@ namespace Galaxy.Stubs.GalaxyServer
         }
 
         /// <summary>
-        /// The one star system: its star and the stand-in planet, with the planet server's address
+        /// The one star system: its star and the stand-in planets, with their planet servers' addresses; a planet
+        /// it does not hold is not found
         /// </summary>
         private NetResponse_SolarSystem StarSystem(Guid requestID)
         {
-            return new NetResponse_SolarSystem
+            lock (Lock)
             {
-                RequestID = requestID,
-                StarData = new NetData_Star { StarID = StarID, Exists = true, StarType = Enum_StarType.star_yellow_dwarf, Name = "Sol" },
-                PlanetData = new[]
+                if (!Planets.Exists(p => p.Meta.PlanetID == requestID))
                 {
-                    new NetData_PlanetMeta
-                    {
-                        PlanetID = PlanetID, Exists = true, Online = true, ServerIP = Settings.PlanetHost, ServerPort = PlanetPort,
-                        ParentStarID = StarID, PlanetType = Enum_PlanetType.planet_rocky, Name = Settings.PlanetName, Radius = 6371000,
-                        TexGrass = Defaults.tex_terrain_grass, TexRock = Defaults.tex_terrain_rock, TexSand = Defaults.tex_terrain_sand,
-                        TexSnow = Defaults.tex_terrain_snow, TexWater = Defaults.tex_terrain_water
-                    }
+                    return new NetResponse_SolarSystem { RequestID = requestID, StarData = new NetData_Star { Exists = false }, PlanetData = new NetData_PlanetMeta[0] };
                 }
-            };
+                return new NetResponse_SolarSystem
+                {
+                    RequestID = requestID,
+                    StarData = new NetData_Star { StarID = StarID, Exists = true, StarType = Enum_StarType.star_yellow_dwarf, Name = "Sol" },
+                    PlanetData = Planets.ConvertAll(p => p.Meta).ToArray()
+                };
+            }
         }
 
     }

@@ -17,7 +17,7 @@ namespace Galaxy.Stubs.GalaxyServer
 {
     /// <summary>
     /// The stand-in server: a universe listener (logins, inventory, social services, and the asset service on
-    /// the viewer's secondary channels) and one planet listener. State is kept in memory.
+    /// the viewer's secondary channels) and a planet listener for each planet of its star system. State is kept in memory.
     /// </summary>
     public partial class GalaxyServer : IDisposable
     {
@@ -30,16 +30,18 @@ namespace Galaxy.Stubs.GalaxyServer
         private readonly DefaultAssetIDs Defaults = new DefaultAssetIDs();
 
         private TcpListener UniverseListener;
-        private TcpListener PlanetListener;
+        private readonly List<PlanetServer> Planets = new List<PlanetServer>();
 
         public readonly Guid StarID;
         public readonly Guid PlanetID;
+        private Account PlanetOwner;
 
         public GalaxyServer(ServerSettings settings)
         {
             Settings = settings;
             StarID = NameID("star:Sol");
-            PlanetID = NameID("planet:" + settings.PlanetName);
+            foreach (PlanetSettings planet in settings.Planets) { Planets.Add(new PlanetServer(planet, settings.PlanetHost, NameID("planet:" + planet.Name), StarID, Defaults)); }
+            PlanetID = Planets[0].Meta.PlanetID;
 
             foreach (string line in File.ReadAllLines(settings.AccountsFile))
             {
@@ -48,23 +50,28 @@ namespace Galaxy.Stubs.GalaxyServer
                 {
                     Account account = new Account(parts[0].Trim(), parts[1].Trim(), NameID("user:" + parts[0].Trim().ToLowerInvariant()), settings.StartingBalance);
                     Accounts[account.Name] = account;
+                    PlanetOwner = PlanetOwner ?? account;
                 }
             }
         }
 
         public int UniversePort => ((IPEndPoint)UniverseListener.LocalEndpoint).Port;
-        public int PlanetPort => ((IPEndPoint)PlanetListener.LocalEndpoint).Port;
+        public int PlanetPort => Planets[0].Meta.ServerPort;
 
         public void Start()
         {
-            UniverseListener = Listen(Settings.UniversePort, client => Accept(client, false));
-            PlanetListener = Listen(Settings.PlanetPort, client => Accept(client, true));
+            UniverseListener = Listen(Settings.UniversePort, client => Accept(client, null));
+            foreach (PlanetServer planet in Planets)
+            {
+                planet.Listener = Listen(planet.Settings.Port, client => Accept(client, planet));
+                planet.Meta.ServerPort = ((IPEndPoint)planet.Listener.LocalEndpoint).Port;
+            }
         }
 
         public void Dispose()
         {
             UniverseListener?.Stop();
-            PlanetListener?.Stop();
+            foreach (PlanetServer planet in Planets) { planet.Listener?.Stop(); }
             List<Session> open;
             lock (Lock) { open = new List<Session>(Sessions); }
             foreach (Session session in open) { session.Client.Disconnect(); }
@@ -96,10 +103,11 @@ namespace Galaxy.Stubs.GalaxyServer
             return listener;
         }
 
-        private void Accept(TcpClient socket, bool isPlanet)
+        private void Accept(TcpClient socket, PlanetServer planet)
         {
+            bool isPlanet = planet != null;
             NetworkClient client = new NetworkClient();
-            Session session = new Session(client, isPlanet);
+            Session session = new Session(client, isPlanet) { Planet = planet };
             client.PacketReceived += (connection, packet) =>
             {
                 try

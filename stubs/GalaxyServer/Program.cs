@@ -19,7 +19,7 @@ namespace Galaxy.Stubs.GalaxyServer
             using (GalaxyServer server = new GalaxyServer(settings))
             {
                 server.Start();
-                Console.WriteLine("Galaxy stand-in server: universe on port " + server.UniversePort + ", planet " + settings.PlanetName + " on " + settings.PlanetHost + ":" + server.PlanetPort + ". Ctrl+C stops it.");
+                Console.WriteLine("Galaxy stand-in server: universe on port " + server.UniversePort + ", planets " + string.Join(", ", Array.ConvertAll(settings.Planets, p => p.Name + " on " + settings.PlanetHost + ":" + p.Port)) + ". Ctrl+C stops it.");
                 ManualResetEvent stop = new ManualResetEvent(false);
                 Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
                 stop.WaitOne();

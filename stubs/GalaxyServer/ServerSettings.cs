@@ -1,3 +1,4 @@
+using System;
 using Galaxy.Common.Utils;
 
 namespace Galaxy.Stubs.GalaxyServer
@@ -12,9 +13,7 @@ namespace Galaxy.Stubs.GalaxyServer
         public string AssetFolder;
         public uint StartingBalance;
         public string PlanetHost;
-        public int PlanetPort;
-        public string PlanetName;
-        public string Welcome;
+        public PlanetSettings[] Planets;
 
         public static ServerSettings Read()
         {
@@ -26,10 +25,25 @@ namespace Galaxy.Stubs.GalaxyServer
                 AssetFolder = config.GetString("Universe", "AssetFolder", "Assets"),
                 StartingBalance = (uint)config.GetInteger("Universe", "StartingBalance", 1000),
                 PlanetHost = config.GetString("Planet", "Host", "127.0.0.1"),
-                PlanetPort = config.GetInteger("Planet", "Port", 7421),
-                PlanetName = config.GetString("Planet", "Name", "Earth"),
-                Welcome = config.GetString("Planet", "Welcome", "Welcome")
+                Planets = Array.ConvertAll(config.GetString("Planet", "Planets", "Earth").Split(','), name => new PlanetSettings
+                {
+                    Name = name.Trim(),
+                    Port = config.GetInteger(name.Trim(), "Port", 7421),
+                    Radius = (uint)config.GetInteger(name.Trim(), "Radius", 6371000),
+                    Welcome = config.GetString(name.Trim(), "Welcome", "Welcome")
+                })
             };
         }
+    }
+
+    /// <summary>
+    /// One planet of the star system: the section named after it
+    /// </summary>
+    public class PlanetSettings
+    {
+        public string Name;
+        public int Port;
+        public uint Radius;
+        public string Welcome;
     }
 }

@@ -10,6 +10,7 @@ using System.Reflection;
 using System.Threading;
 using GalaxyServer = Galaxy.Stubs.GalaxyServer.GalaxyServer;
 using ServerSettings = Galaxy.Stubs.GalaxyServer.ServerSettings;
+using PlanetSettings = Galaxy.Stubs.GalaxyServer.PlanetSettings;
 using Galaxy.Viewer;
 using Galaxy.Viewer.GUI;
 using Galaxy.Viewer.GUI.Controls;
@@ -96,7 +97,7 @@ namespace Galaxy.Tests.Viewer
                 Galaxy.Stubs.DefaultAssets.Program.Write(AssetFolder);
                 ServerSettings settings = ServerSettings.Read();
                 settings.UniversePort = UniversePort;
-                settings.PlanetPort = 0;
+                foreach (PlanetSettings planet in settings.Planets) { planet.Port = 0; }
                 settings.AssetFolder = AssetFolder;
                 Server = new GalaxyServer(settings);
                 Server.Start();

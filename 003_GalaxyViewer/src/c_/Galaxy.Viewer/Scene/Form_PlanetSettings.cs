@@ -53,6 +53,7 @@ namespace Galaxy.Viewer.Scene
 
             UpdateRequest = new NetRequest_UpdatePlanet()
             {
+                PlanetID = planet.PlanetID,
                 TexGrass = planet.PlanetMeta.TexGrass,
                 TexRock = planet.PlanetMeta.TexRock,
                 TexSand = planet.PlanetMeta.TexSand,

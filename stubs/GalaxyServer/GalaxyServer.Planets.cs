@@ -1,0 +1,98 @@
+using System;
+using System.Net.Sockets;
+using Galaxy.Common.Assets;
+using Galaxy.Common.Network;
+using Galaxy.Common.Network.Packets;
+using Galaxy.Common.Utils;
+
+namespace Galaxy.Stubs.GalaxyServer
+{
+    public partial class GalaxyServer
+    {
+        internal static readonly Guid PlanetOwnersID = NameID("group:Planet Owners");
+
+        /// <summary>
+        /// The planet owner's edit of the planet's settings: approved, kept, and sent to everyone on the planet
+        /// </summary>
+        private void Planet_SettingsUpdate(Session session, NetworkPacket packet)
+        {
+            NetRequest_UpdatePlanet update = SceneEncoder.ReadRequest_SettingsUpdate(packet);
+            PlanetServer planet = session.Planet;
+            bool approved = session.Account == PlanetOwner && update.PlanetID == planet.Meta.PlanetID;
+            session.Send(SceneEncoder.BuildResponse_Generic(Enum_Service.Scene, (byte)Enum_PackScene.SettingsUpdate,
+                new NetResponse_Generic(update.PlanetID, approved ? Enum_NetworkResponse.Success : Enum_NetworkResponse.Ownership)));
+            if (!approved) { return; }
+
+            lock (Lock)
+            {
+                planet.Welcome = update.WelcomeMsg;
+                planet.TexDetail = update.TexDetail;
+                planet.Meta.TexGrass = update.TexGrass;
+                planet.Meta.TexRock = update.TexRock;
+                planet.Meta.TexSand = update.TexSand;
+                planet.Meta.TexSnow = update.TexSnow;
+                planet.Meta.TexWater = update.TexWater;
+                planet.Meta.PreviewImgID = update.ImageID;
+                planet.Meta.ThumbImgID = update.ThumbID;
+            }
+            foreach (Session other in LoggedIn(true))
+            {
+                if (other.Planet == planet) { other.Send(SceneEncoder.BuildRequest_SettingsUpdate(update, true)); }
+            }
+        }
+
+        /// <summary>
+        /// The planets' owner group, in the group list of the planets' owner: its role holds the planet settings power
+        /// </summary>
+        private Net_SocialGroupList PlanetOwnerGroups(Account account)
+        {
+            if (account != PlanetOwner) { return new Net_SocialGroupList(0, 0) { SocialGroupRoles = new Net_SocialGroupRole[0] }; }
+
+            Net_SocialGroupList groups = new Net_SocialGroupList(1, 0);
+            groups.SocialGroupList[0] = new Net_SocialGroup(PlanetOwnersID)
+            {
+                CreatorID = account.UserID, Name = "Planet Owners", Description = "The owners of the star system's planets",
+                Created = GalaxyTimeStamp.Now, JoinDate = GalaxyTimeStamp.Now
+            };
+            Net_SocialGroupRole owner = new Net_SocialGroupRole(NameID("role:Planet Owners"))
+            {
+                GroupID = PlanetOwnersID, Title = "Owner", Description = string.Empty, JoinDate = GalaxyTimeStamp.Now,
+                Powers = new byte[] { 0x01, 0x01, 0x00, 0x00 } // Role_Owner, Admin_PlanetSettings
+            };
+            groups.SocialGroupRoles = new[] { owner };
+            return groups;
+        }
+    }
+
+    /// <summary>
+    /// One planet of the star system: its planet listener, its meta as the star system lists it, and its settings
+    /// </summary>
+    internal class PlanetServer
+    {
+        internal readonly PlanetSettings Settings;
+        internal readonly NetData_PlanetMeta Meta;
+        internal TcpListener Listener;
+        internal string Welcome;
+        internal Guid TexDetail;
+
+        internal PlanetServer(PlanetSettings settings, string host, Guid planetID, Guid starID, DefaultAssetIDs defaults)
+        {
+            Settings = settings;
+            Welcome = settings.Welcome;
+            TexDetail = defaults.tex_terrain_detail;
+            Meta = new NetData_PlanetMeta
+            {
+                PlanetID = planetID, Exists = true, Online = true, ServerIP = host, ParentStarID = starID, PlanetType = Enum_PlanetType.planet_rocky,
+                Name = settings.Name, Radius = settings.Radius, OwnerID = GalaxyServer.PlanetOwnersID,
+                TexGrass = defaults.tex_terrain_grass, TexRock = defaults.tex_terrain_rock, TexSand = defaults.tex_terrain_sand,
+                TexSnow = defaults.tex_terrain_snow, TexWater = defaults.tex_terrain_water
+            };
+        }
+    }
+
+    internal partial class Session
+    {
+        // The planet of a planet connection
+        internal PlanetServer Planet;
+    }
+}
