@@ -231,8 +231,8 @@ namespace Galaxy.Viewer.SocialGroups {
             }
             TabPanelGroup.cEnabled = activateControls;
             Button_Save.cEnabled = activateControls;
-            UI_Invite.cEnabled = activateControls;
-            UI_Kick.cEnabled = activateControls;
+            UI_Invite.cEnabled = isEnabled && UserHasMemberAdmin;
+            UI_Kick.cEnabled = isEnabled && UserHasMemberAdmin;
 
             if(activateControls) {
                 UI_ImageBox.cDragType = Enum_DDType.Target;

@@ -420,7 +420,7 @@ namespace Galaxy.Viewer.SocialGroups
 			{
 				foreach (SocialGroupRole pRole in GroupRoles.Values)
 				{
-					if (pRole.CheckPowers( Enum_SocialGroupPowers.Admin_Members))
+					if (pRole.CheckPowers( Enum_SocialGroupPowers.Role_Public))
 					{
 						Manager.SocialGroups.SendGroupInvitation(Meta.GroupID, pRole.RoleID, pPicker.SelectedUser.UserID);
 						return;
