@@ -120,7 +120,29 @@ namespace Galaxy.Tests.Viewer
         }
 
         [Fact]
-        public void J10b_Groups_InviteThroughTheUserPicker_InviteeJoins_AndIsListedAsMember()
+        public void J10b_Groups_OwnerEditsDescriptionAndPublicJoin_WithApply()
+        {
+            InWorld();
+            SocialGroup group = MyGroup();
+            bool openJoin = group.Meta.OpenJoin;
+            UIWindow info = OpenGroupInfo(group.Meta.GroupID, 1);
+            Viewer.OnLoop(() => ViewerFixture.Controls(info).OfType<GUI_TextMultiEdit>().Single().cText = "Telescopes on Fridays");
+            ClickControl(ViewerFixture.Control<GUI_CheckBox>(info, c => c.cText == "Public Join"));
+            Viewer.Click(ViewerFixture.Control<GUI_Button>(info, b => b.cText == "Apply"));
+            Viewer.RunUntil(() => NoteTexts().Contains("Update Group Complete!") && ViewerFixture.Window(info.cName) == null, "the update notice");
+            Assert.Equal("Telescopes on Fridays", group.Meta.Description);
+
+            // what another user reads of the group
+            using TestPeer bob = TestPeer.LogIn(Viewer, "Bob Jones", "Secret12", false);
+            PEncoder_SocialGroups encoder = new PEncoder_SocialGroups();
+            bob.Universe.SendMessage(encoder.BuildRequest_Generic(Enum_Service.SocialGroups, (byte)Enum_GroupPackets.C2C_GroupMeta, new NetRequest_Generic(group.Meta.GroupID)));
+            NetResponse_GroupMeta meta = encoder.ReadResponse_SGroupMeta(bob.Expect(false, Enum_Service.SocialGroups, (byte)Enum_GroupPackets.C2C_GroupMeta));
+            Assert.Equal("Telescopes on Fridays", meta.Meta.Description);
+            Assert.Equal(!openJoin, meta.Meta.OpenJoin);
+        }
+
+        [Fact]
+        public void J10c_Groups_InviteThroughTheUserPicker_InviteeJoins_AndIsListedAsMember()
         {
             InWorld();
             SocialGroup group = MyGroup();
@@ -155,14 +177,14 @@ namespace Galaxy.Tests.Viewer
         }
 
         [Fact]
-        public void J10c_Groups_KickMember_RemovesThemFromTheGroup()
+        public void J10d_Groups_KickMember_RemovesThemFromTheGroup()
         {
             InWorld();
             SocialGroup group = MyGroup();
             using TestPeer bob = TestPeer.LogIn(Viewer, "Bob Jones", "Secret12", false);
             if (!group.GroupMembers.ContainsKey(bob.UserID) || group.GroupMembers.Count < 2)
             {
-                J10b_Groups_InviteThroughTheUserPicker_InviteeJoins_AndIsListedAsMember();
+                J10c_Groups_InviteThroughTheUserPicker_InviteeJoins_AndIsListedAsMember();
             }
 
             UIWindow info = OpenGroupInfo(group.Meta.GroupID, 2);
@@ -182,7 +204,7 @@ namespace Galaxy.Tests.Viewer
         }
 
         [Fact]
-        public void J10d_Groups_InviteArrives_JoinDialogJoins_ThenLeaveGroup()
+        public void J10e_Groups_InviteArrives_JoinDialogJoins_ThenLeaveGroup()
         {
             InWorld();
             PEncoder_SocialGroups encoder = new PEncoder_SocialGroups();
