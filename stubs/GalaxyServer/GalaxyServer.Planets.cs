@@ -42,25 +42,13 @@ namespace Galaxy.Stubs.GalaxyServer
         }
 
         /// <summary>
-        /// The planets' owner group, in the group list of the planets' owner: its role holds the planet settings power
+        /// The planets' owner group, its owner the planets' owner: the owner role holds the planet settings power
         /// </summary>
-        private Net_SocialGroupList PlanetOwnerGroups(Account account)
+        private void AddPlanetOwnersGroup()
         {
-            if (account != PlanetOwner) { return new Net_SocialGroupList(0, 0) { SocialGroupRoles = new Net_SocialGroupRole[0] }; }
-
-            Net_SocialGroupList groups = new Net_SocialGroupList(1, 0);
-            groups.SocialGroupList[0] = new Net_SocialGroup(PlanetOwnersID)
-            {
-                CreatorID = account.UserID, Name = "Planet Owners", Description = "The owners of the star system's planets",
-                Created = GalaxyTimeStamp.Now, JoinDate = GalaxyTimeStamp.Now
-            };
-            Net_SocialGroupRole owner = new Net_SocialGroupRole(NameID("role:Planet Owners"))
-            {
-                GroupID = PlanetOwnersID, Title = "Owner", Description = string.Empty, JoinDate = GalaxyTimeStamp.Now,
-                Powers = new byte[] { 0x01, 0x01, 0x00, 0x00 } // Role_Owner, Admin_PlanetSettings
-            };
-            groups.SocialGroupRoles = new[] { owner };
-            return groups;
+            Group owners = new Group(PlanetOwnersID, "Planet Owners", "The owners of the star system's planets", PlanetOwner.UserID);
+            owners.Members[PlanetOwner.UserID] = new Group.Member(owners.Roles[0].RoleID);
+            Groups[PlanetOwnersID] = owners;
         }
     }
 

@@ -53,6 +53,7 @@ namespace Galaxy.Stubs.GalaxyServer
                     PlanetOwner = PlanetOwner ?? account;
                 }
             }
+            AddPlanetOwnersGroup();
         }
 
         public int UniversePort => ((IPEndPoint)UniverseListener.LocalEndpoint).Port;
