@@ -58,7 +58,7 @@ namespace Galaxy.Stubs.GalaxyServer
                         DefaultPlanet = PlanetID,
                         SecToken = account.SecToken,
                         BankBalance = account.Balance,
-                        ThumbID = Guid.Empty
+                        ThumbID = account.ThumbID
                     }));
                     break;
 
@@ -84,6 +84,16 @@ namespace Galaxy.Stubs.GalaxyServer
                 case Enum_PackUniverse.Request_StarSystem:
                     Guid asked = UniverseEncoder.ReadRequest_Generic(packet).GenericID;
                     session.Send(UniverseEncoder.BuildResponse(StarSystem(asked)));
+                    break;
+
+                case Enum_PackUniverse.Reqest_PlanetSearch:
+                    NetRequest_GenericSearch search = UniverseEncoder.ReadRequest_GenericSearch(packet);
+                    List<Net_PlanetSearchResult> planets = new List<Net_PlanetSearchResult>();
+                    foreach (NetData_PlanetMeta planet in StarSystem(Guid.Empty).PlanetData)
+                    {
+                        if (planet.Name.Contains(search.SearchTerm, StringComparison.OrdinalIgnoreCase)) { planets.Add(new Net_PlanetSearchResult { ID = planet.PlanetID, Name = planet.Name, Online = planet.Online }); }
+                    }
+                    session.Send(UniverseEncoder.BuildResponse_PlanetSearch(new NetResponse_PlanetSearch { Results = planets.ToArray() }));
                     break;
             }
         }
