@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using Galaxy.Common.Assets.Imports;
 using Galaxy.Common.Network;
 using Galaxy.Common.Network.Packets;
 using Galaxy.Common.Utils;
@@ -8,8 +10,12 @@ using Galaxy.Viewer.Chat;
 using Galaxy.Viewer.Friends;
 using Galaxy.Viewer.GUI;
 using Galaxy.Viewer.GUI.Controls;
+using Galaxy.Viewer.Inventory;
 using Galaxy.Viewer.Search;
 using Galaxy.Viewer.User;
+using Galaxy.Viewer.Utils;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
 namespace Galaxy.Tests.Viewer
@@ -102,29 +108,43 @@ namespace Galaxy.Tests.Viewer
         }
 
         [Fact]
-        public void J09_Profiles_EditedAboutTextSeenByTheOther_AndTheOthersProfileViewed()
+        public void J09_Profiles_EditWithDroppedImage_SeenByTheOther_AndTheOthersProfileViewed()
         {
             InWorld();
             PEncoder_Users users = new PEncoder_Users();
+            InventoryItem texture = InventoryTexture("Portrait");
 
-            // Edit > Edit Profile, new about text, Save
+            // Edit > Edit Profile, an image dropped from the inventory, new about text, Save
             UIWindow barTop = ViewerFixture.Window(Bar_Top.form_name);
             GUI_MenuItem edit = ViewerFixture.Control<GUI_MenuItem>(barTop, m => m.cText == "Edit Profile");
             Viewer.OnLoop(() => edit.Event_OnClick(edit));
             Viewer.RunUntil(() => ViewerFixture.Window(Form_UserProfile.form_name)?.cEnabled == true, "the profile editor");
             UIWindow editor = ViewerFixture.Window(Form_UserProfile.form_name);
+            UIWindow inventory = ViewerFixture.Window(Form_Inventory.form_name);
+            Viewer.RunUntil(() => ViewerFixture.Controls(inventory).OfType<GUI_TreeViewItem>().Any(t => t.GetItemRef == texture.ItemID), "the texture in the inventory tree");
+            GUI_TreeViewItem node = ViewerFixture.Controls(inventory).OfType<GUI_TreeViewItem>().First(t => t.GetItemRef == texture.ItemID);
+            GUI_ImageBox image = ViewerFixture.Control<GUI_ImageBox>(editor, i => i.cDragType == Enum_DDType.Target);
+            Viewer.OnLoop(() => editor.DragDrop_DropAction(node, image));
+            Viewer.RunUntil(() => editor.cEnabled, "the dropped image loaded");
+
             GUI_TextMultiEdit about = ViewerFixture.Control<GUI_TextMultiEdit>(editor, t => true);
             Viewer.OnLoop(() => about.SetText("Explorer of moons", true));
             Viewer.Click(ViewerFixture.Control<GUI_Button>(editor, b => b.cText == "Save"));
-            Viewer.RunUntil(() => ViewerFixture.Window(Form_UserProfile.form_name) == null, "the editor closed after saving");
+            Viewer.RunUntil(() => ViewerFixture.Window(Form_UserProfile.form_name) == null, "the editor closed after saving", 40);
+            Guid thumb = Manager.Users.GetUserAccount.ThumbID;
+            Assert.NotEqual(Guid.Empty, thumb);
 
             using (TestPeer bob = TestPeer.LogIn(Viewer, "Bob Jones", "Secret12", false))
             {
-                // Bob sees Ann's profile as she saved it
-                bob.Universe.SendMessage(users.BuildRequest_Generic(Enum_Service.Users, (byte)Enum_PackUsers.UserProfileRequest, new NetRequest_Generic(Manager.Users.GetUserAccount.UserID)));
+                // Bob sees Ann's profile as she saved it, and her new thumbnail beside her name
+                Guid ann = Manager.Users.GetUserAccount.UserID;
+                bob.Universe.SendMessage(users.BuildRequest_Generic(Enum_Service.Users, (byte)Enum_PackUsers.UserProfileRequest, new NetRequest_Generic(ann)));
                 Net_UserProfile annProfile = users.ReadResponse_UserProfile(bob.Expect(false, Enum_Service.Users, (byte)Enum_PackUsers.UserProfileResponse));
                 Assert.Equal("Explorer of moons", annProfile.AboutText);
+                Assert.Equal(texture.AssetID, annProfile.ImgAssetID);
                 Assert.True(annProfile.IsOnline);
+                bob.Universe.SendMessage(users.BuildRequest_UserResolveIDs(new NetRequest_UserResolveIDs { Request = new[] { ann } }));
+                Assert.Equal(thumb, users.ReadResponse_UserResolveIDs(bob.Expect(false, Enum_Service.Users, (byte)Enum_PackUsers.ResolutionResponse)).Results.Single().ImgThumbID);
 
                 // and Ann views Bob's, after he edits it
                 bob.Universe.SendMessage(users.BuildRequest_UpdateProfile(new NetRequest_ProfileUpdate { AboutText = "Builder of ships" }));
@@ -136,6 +156,27 @@ namespace Galaxy.Tests.Viewer
                 Assert.Equal("Builder of ships", ViewerFixture.Control<GUI_TextMultiEdit>(profile, t => true).cText);
                 Assert.Contains(ViewerFixture.Controls(profile).OfType<GUI_Label>(), l => l.cText == "User Name: Bob Jones");
             }
+        }
+
+        /// <summary>
+        /// A texture the user has in the inventory's Textures folder, imported and uploaded as File > Import > Texture does
+        /// </summary>
+        private InventoryItem InventoryTexture(string name)
+        {
+            string path = Path.Combine(Path.GetTempPath(), name + ".png");
+            Viewer.OnLoop(() =>
+            {
+                using (Texture2D source = new Texture2D(Manager.GUI.GraphicsDevice, 16, 16))
+                {
+                    source.SetData(Enumerable.Repeat(Color.CornflowerBlue, 256).ToArray());
+                    using (Stream png = File.Create(path)) { source.SaveAsPng(png, 16, 16); }
+                }
+                ImportTexture import = new ImportTexture(BaseUtils.AssemblyPath, Program.GameCore.Content, true, true);
+                Assert.True(import.Import(path));
+                Manager.Assets.Asset_Upload(import.ImportedItems.Values.First(), e => Manager.Inventory.RefreshFolder(Constants.FolderTexture));
+            });
+            Viewer.RunUntil(() => Manager.Inventory.RequestItemList(Constants.FolderTexture).Any(i => i.Name == name), "the uploaded texture in the inventory");
+            return Manager.Inventory.RequestItemList(Constants.FolderTexture).First(i => i.Name == name);
         }
 
         private static GUI_ListItemUser FriendRow(GUI_ListView friends, Guid userID)
