@@ -26,6 +26,18 @@ namespace Galaxy.Stubs.GalaxyServer
                 case Enum_GroupPackets.C2C_UsersGroups:
                     session.Send(UsersGroups(session.Account, Guid.Empty, 0));
                     break;
+                case Enum_GroupPackets.S2C_SearchResult:
+                    NetRequest_GenericSearch search = GroupsEncoder.ReadRequest_GenericSearch(packet);
+                    List<Net_SocialGroup> found = new List<Net_SocialGroup>();
+                    lock (Lock)
+                    {
+                        foreach (Group group in Groups.Values)
+                        {
+                            if (group.Meta.Name.Contains(search.SearchTerm, StringComparison.OrdinalIgnoreCase)) { found.Add(group.Copy()); }
+                        }
+                    }
+                    session.Send(GroupsEncoder.BuildResponse_SocialGroupSearch(new NetResponse_SocialGroupSearch { PageStart = search.PageStart, PageLength = search.PageLength, Results = found.ToArray() }));
+                    break;
             }
         }
 

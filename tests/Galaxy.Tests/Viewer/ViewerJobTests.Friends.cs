@@ -70,7 +70,7 @@ namespace Galaxy.Tests.Viewer
         }
 
         [Fact]
-        public void J08_Search_PeopleAndPlanetsByName_PlanetInfo_NoResults_AndShortTermRefused()
+        public void J08_Search_PeoplePlanetsAndGroupsByName_PlanetInfo_NoResults_AndShortTermRefused()
         {
             InWorld();
             UIWindow search = ViewerFixture.Window(Form_Search.form_name);
@@ -105,6 +105,24 @@ namespace Galaxy.Tests.Viewer
             UIControl earthRow = (UIControl)earth;
             Viewer.OnLoop(() => earthRow.Event_OnDoubleClick(earthRow));
             Viewer.RunUntil(() => ViewerFixture.Window("PrevTp" + Viewer.Server.PlanetID.ToString("N"))?.cText == "Planet - Earth", "the teleport preview of Earth");
+
+            // a group another user created (who leaves it again, for the group jobs)
+            using (TestPeer creator = TestPeer.LogIn(Viewer, "Bob Jones", "Secret12", false))
+            {
+                PEncoder_SocialGroups groupsEncoder = new PEncoder_SocialGroups();
+                creator.Universe.SendMessage(groupsEncoder.BuildRequest_CreateGroup(new NetRequest_CreateGroup { RequestID = Guid.NewGuid(), GroupName = "Comet Watchers", Description = "Tails at dawn" }));
+                creator.Expect(false, Enum_Service.SocialGroups, (byte)Enum_GroupPackets.C2S_CreateGroup);
+
+                GUI_ListView groups = SearchTab(search, Enum_SearchType.SocialGroups);
+                Viewer.OnLoop(() => term.cText = "comet");
+                Viewer.Click(button);
+                Viewer.RunUntil(() => groups.ListItems.Count == 1, "the group in the Groups results");
+                IUIListViewItem comets = groups.ListItems.Values.Single();
+                Assert.Contains(ViewerFixture.Controls((IUIControl)comets).OfType<GUI_Label>(), l => l.cText == "Comet Watchers");
+
+                creator.Universe.SendMessage(groupsEncoder.BuildRequest_Generic(Enum_Service.SocialGroups, (byte)Enum_GroupPackets.LeaveGroup, new NetRequest_Generic(comets.ListItemRef)));
+                creator.Expect(false, Enum_Service.SocialGroups, (byte)Enum_GroupPackets.LeaveGroup);
+            }
         }
 
         [Fact]
