@@ -191,6 +191,7 @@ namespace Galaxy.Tests.Viewer
                 }
                 ImportTexture import = new ImportTexture(BaseUtils.AssemblyPath, Program.GameCore.Content, true, true);
                 Assert.True(import.Import(path));
+                File.Delete(path);
                 Manager.Assets.Asset_Upload(import.ImportedItems.Values.First(), e => Manager.Inventory.RefreshFolder(Constants.FolderTexture));
             });
             Viewer.RunUntil(() => Manager.Inventory.RequestItemList(Constants.FolderTexture).Any(i => i.Name == name), "the uploaded texture in the inventory");
