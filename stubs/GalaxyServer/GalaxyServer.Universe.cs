@@ -89,9 +89,12 @@ namespace Galaxy.Stubs.GalaxyServer
                 case Enum_PackUniverse.Reqest_PlanetSearch:
                     NetRequest_GenericSearch search = UniverseEncoder.ReadRequest_GenericSearch(packet);
                     List<Net_PlanetSearchResult> planets = new List<Net_PlanetSearchResult>();
-                    foreach (NetData_PlanetMeta planet in StarSystem(Guid.Empty).PlanetData)
+                    lock (Lock)
                     {
-                        if (planet.Name.Contains(search.SearchTerm, StringComparison.OrdinalIgnoreCase)) { planets.Add(new Net_PlanetSearchResult { ID = planet.PlanetID, Name = planet.Name, Online = planet.Online }); }
+                        foreach (PlanetServer planet in Planets)
+                        {
+                            if (planet.Meta.Name.Contains(search.SearchTerm, StringComparison.OrdinalIgnoreCase)) { planets.Add(new Net_PlanetSearchResult { ID = planet.Meta.PlanetID, Name = planet.Meta.Name, Online = planet.Meta.Online }); }
+                        }
                     }
                     session.Send(UniverseEncoder.BuildResponse_PlanetSearch(new NetResponse_PlanetSearch { Results = planets.ToArray() }));
                     break;
@@ -118,6 +121,5 @@ namespace Galaxy.Stubs.GalaxyServer
                 };
             }
         }
-
     }
 }
