@@ -1,5 +1,6 @@
 using Galaxy.Common.Network;
 using Galaxy.Common.Network.Packets;
+using Galaxy.Common.Utils;
 
 namespace Galaxy.Stubs.GalaxyServer
 {
@@ -7,8 +8,17 @@ namespace Galaxy.Stubs.GalaxyServer
     {
         private readonly PEncoder_Chat ChatEncoder = new PEncoder_Chat();
 
+        /// <summary>
+        /// A line said in local chat goes to every user on the planet, the sender included (the viewer prints its own line only so)
+        /// </summary>
         private void Chat_Packet(Session session, NetworkPacket packet)
         {
+            if ((Enum_PackChat)packet.PacketType != Enum_PackChat.ChatTextToServer) { return; }
+
+            Net_ChatMessage said = ChatEncoder.Read_ChatMessage_ToServer(session.Account.Name, packet);
+            said.MsgType = Enum_ChatMsgType.Standard;
+            NetworkPacket line = ChatEncoder.Build_ChatMessage_ToViewer(said);
+            foreach (Session user in LoggedIn(true)) { user.Send(line); }
         }
     }
 }

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using Galaxy.Common.Network;
 using Galaxy.Common.Network.Packets;
 
@@ -7,8 +9,26 @@ namespace Galaxy.Stubs.GalaxyServer
     {
         private readonly PEncoder_Messenger MessengerEncoder = new PEncoder_Messenger();
 
+        /// <summary>
+        /// A private message goes to the recipient's universe session under the sender's ID (the session the recipient
+        /// reads it by); when the recipient is not logged in the sender gets the offline notice under the recipient's ID
+        /// </summary>
         private void Messenger_Packet(Session session, NetworkPacket packet)
         {
+            if (packet.PacketType != Enum_PacketCommon.LiveMessage) { return; }
+
+            Net_LiveMessage message = MessengerEncoder.Read_LiveMessage(packet);
+            Guid recipientID = message.MsgSession;
+            List<Session> recipients = LoggedIn(false).FindAll(s => s.Account.UserID == recipientID);
+            if (recipients.Count == 0)
+            {
+                session.Send(MessengerEncoder.Build_LiveMessage(new Net_LiveMessage { MsgSession = recipientID, MsgMessage = string.Empty, UserOffline = true }));
+                return;
+            }
+
+            message.MsgSession = session.Account.UserID;
+            NetworkPacket relay = MessengerEncoder.Build_LiveMessage(message);
+            foreach (Session recipient in recipients) { recipient.Send(relay); }
         }
     }
 }
