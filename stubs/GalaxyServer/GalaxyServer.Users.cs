@@ -14,6 +14,15 @@ namespace Galaxy.Stubs.GalaxyServer
         {
             switch ((Enum_PackUsers)packet.PacketType)
             {
+                // every user is granted admin status: the reply carries a new admin token
+                case Enum_PackUsers.UniverseAdminRequest:
+                    session.Send(UsersEncoder.BuildResponse_Generic(Enum_Service.Users, (byte)Enum_PackUsers.UniverseAdminResponse, new NetResponse_Generic(Guid.NewGuid(), Enum_NetworkResponse.Success)));
+                    break;
+
+                case Enum_PackUsers.PlanetAdminRequest:
+                    session.Send(UsersEncoder.BuildResponse_Generic(Enum_Service.Users, (byte)Enum_PackUsers.PlanetAdminResponse, new NetResponse_Generic(Guid.NewGuid(), Enum_NetworkResponse.Success)));
+                    break;
+
                 case Enum_PackUsers.ResolutionResponse:
                     List<Net_UserData> found = new List<Net_UserData>();
                     foreach (Guid userID in UsersEncoder.ReadRequest_UserResolveIDs(packet).Request)
@@ -22,15 +31,6 @@ namespace Galaxy.Stubs.GalaxyServer
                         if (account != null) { found.Add(new Net_UserData(userID) { UserName = account.Name }); }
                     }
                     session.Send(UsersEncoder.BuildResponse_UserResolveIDs(new NetResponse_UserResolveIDs { Results = found.ToArray() }));
-                    break;
-
-                // every user is granted admin status: the reply carries a new admin token
-                case Enum_PackUsers.UniverseAdminRequest:
-                    session.Send(UsersEncoder.BuildResponse_Generic(Enum_Service.Users, (byte)Enum_PackUsers.UniverseAdminResponse, new NetResponse_Generic(Guid.NewGuid(), Enum_NetworkResponse.Success)));
-                    break;
-
-                case Enum_PackUsers.PlanetAdminRequest:
-                    session.Send(UsersEncoder.BuildResponse_Generic(Enum_Service.Users, (byte)Enum_PackUsers.PlanetAdminResponse, new NetResponse_Generic(Guid.NewGuid(), Enum_NetworkResponse.Success)));
                     break;
             }
         }
