@@ -116,7 +116,8 @@ namespace Galaxy.Tests.Viewer
                 if (OnLoop(() => { Program.GameCore.RunOneFrame(); RunQueuedGraphicsWork(); return condition(); })) { return; }
                 Thread.Sleep(5);
             }
-            Assert.Fail("Timed out waiting for " + what);
+            List<UIWindow> open = (List<UIWindow>)typeof(Galaxy.Viewer.GUI.Manager_GUI).GetField("GUI_Windows", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Manager.GUI);
+            Assert.Fail("Timed out waiting for " + what + "; open windows: " + string.Join(", ", open.Select(w => w.cName + (w.cVisible ? "" : " (hidden)"))));
         }
 
         /// <summary>

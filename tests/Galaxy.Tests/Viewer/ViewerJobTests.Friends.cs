@@ -105,6 +105,7 @@ namespace Galaxy.Tests.Viewer
             UIControl earthRow = (UIControl)earth;
             Viewer.OnLoop(() => earthRow.Event_OnDoubleClick(earthRow));
             Viewer.RunUntil(() => ViewerFixture.Window("PrevTp" + Viewer.Server.PlanetID.ToString("N"))?.cText == "Planet - Earth", "the teleport preview of Earth");
+            Viewer.OnLoop(() => Manager.GUI.Form_Close(ViewerFixture.Window("PrevTp" + Viewer.Server.PlanetID.ToString("N"))));
 
             // a group another user created (who leaves it again, for the group jobs)
             using (TestPeer creator = TestPeer.LogIn(Viewer, "Bob Jones", "Secret12", false))

@@ -31,13 +31,11 @@ namespace Galaxy.Tests.Viewer
             Viewer.RunUntil(() => (preview = ViewerFixture.Window(Form_TeleportPreview.form_name + planetID.ToString("N"))) != null && preview.cEnabled, "the planet's teleport preview");
             Viewer.Click(ViewerFixture.Control<GUI_Button>(preview, b => b.cText == "Teleport"));
 
-            bool teleportScreen = false;
-            Viewer.RunUntil(() =>
-            {
-                teleportScreen |= ViewerFixture.Window(Screen_Teleport.form_name) != null;
-                return Program.GameCore.ScreenMode == Enum_ScreenMode.RenderWorld && Manager.Scene.CurrentPlanetID == planetID;
-            }, "the teleport");
-            Assert.True(teleportScreen);
+            IScreen before = Manager.Gatekeeper.CurrentScreen;
+            Viewer.RunUntil(() => Program.GameCore.ScreenMode == Enum_ScreenMode.RenderWorld && Manager.Scene.CurrentPlanetID == planetID, "the teleport");
+            // the teleport ran through a teleport screen of its own
+            Assert.IsType<Screen_Teleport>(Manager.Gatekeeper.CurrentScreen);
+            Assert.NotSame(before, Manager.Gatekeeper.CurrentScreen);
             Viewer.RunUntil(() => ChatLines(welcome) > welcomes && ViewerFixture.Window(Screen_Teleport.form_name) == null, "the planet's welcome");
             Assert.Equal(planetID, Manager.Scene.CurrentPlanet.PlanetID);
         }
