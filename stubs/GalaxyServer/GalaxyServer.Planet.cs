@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using Galaxy.Common.Network;
 using Galaxy.Common.Network.Packets;
+using Microsoft.Xna.Framework;
 
 namespace Galaxy.Stubs.GalaxyServer
 {
@@ -55,19 +57,104 @@ namespace Galaxy.Stubs.GalaxyServer
 
                 case Enum_PackScene.ZoneContentsReq:
                     NetRequest_ZoneContents request = SceneEncoder.ReadRequest_ZoneContents(packet);
-                    if (!request.UserEntering) { return; }
-                    session.Send(SceneEncoder.BuildResponse_ZoneContents(new NetResponse_ZoneContents
+                    List<Net_AvatarRemote> avatars = new List<Net_AvatarRemote>();
+                    lock (Lock)
                     {
-                        ZoneHash = request.ZoneHash,
-                        List_Models = new Net_ModelInfoBasic[0],
-                        List_Avatars = new Net_AvatarRemote[0]
-                    }));
+                        if (!request.UserEntering)
+                        {
+                            session.LoadedZones.Remove(request.ZoneHash);
+                            return;
+                        }
+                        session.LoadedZones.Add(request.ZoneHash);
+                        foreach (Session other in OthersOnPlanet(session, request.ZoneHash, Guid.Empty))
+                        {
+                            if (other.Zone == request.ZoneHash) { avatars.Add(RemoteAvatar(other)); }
+                        }
+                        session.Send(SceneEncoder.BuildResponse_ZoneContents(new NetResponse_ZoneContents
+                        {
+                            ZoneHash = request.ZoneHash,
+                            List_Models = new Net_ModelInfoBasic[0],
+                            List_Avatars = avatars.ToArray()
+                        }));
+                    }
+                    break;
+
+                case Enum_PackScene.AvatarPosUpdate:
+                    Avatar_Moved(session, SceneEncoder.Read_PosUpdate(packet, false));
+                    break;
+
+                case Enum_PackScene.MSG_PSCENE_UPDATE_APPEARANCE:
+                    lock (Lock)
+                    {
+                        session.Appearance = SceneEncoder.Read_MyAppearance(packet);
+                        NetworkPacket update = SceneEncoder.Build_RemoteSceneAppearance(new NetUpdate_RemoteSceneAppearance { AvatarID = session.Account.UserID, Appearance = session.Appearance });
+                        foreach (Session other in OthersOnPlanet(session, session.Zone, Guid.Empty)) { other.Send(update); }
+                    }
                     break;
             }
         }
 
+        /// <summary>
+        /// A position from the viewer (zone space of its avatar zone); naming a new zone it is a zone change, which goes to
+        /// the users who have either zone loaded, else it goes as a position to those who have the avatar's zone loaded
+        /// </summary>
+        private void Avatar_Moved(Session session, Net_AvatarPosUpdate update)
+        {
+            lock (Lock)
+            {
+                Guid leaving = session.Zone;
+                session.Position = update.AvPosition;
+                session.Rotation = update.AvRotation;
+                if (update.ZoneID != Guid.Empty && update.ZoneID != leaving)
+                {
+                    session.Zone = update.ZoneID;
+                    Avatar_ZoneChanged(session, leaving, session.Zone);
+                    return;
+                }
+                if (leaving == Guid.Empty) { return; }
+
+                update.AvatarID = session.Account.UserID;
+                update.ZoneID = Guid.Empty;
+                NetworkPacket broadcast = SceneEncoder.Build_PosUpdate(update, true);
+                foreach (Session other in OthersOnPlanet(session, leaving, Guid.Empty)) { other.Send(broadcast); }
+            }
+        }
+
+        private void Avatar_ZoneChanged(Session session, Guid leaving, Guid entering)
+        {
+            NetworkPacket change = SceneEncoder.Build_AvatarZoneChange(new Net_AvatarZoneChange { Avatar = RemoteAvatar(session), Zone_Leaving = leaving, Zone_Entering = entering });
+            foreach (Session other in OthersOnPlanet(session, leaving, entering)) { other.Send(change); }
+        }
+
+        private static Net_AvatarRemote RemoteAvatar(Session session)
+        {
+            return new Net_AvatarRemote { UserID = session.Account.UserID, Position = session.Position, Rotation = session.Rotation, Scale = Vector3.One, Appearance = session.Appearance };
+        }
+
+        /// <summary>
+        /// The other users on the planet who have loaded either zone (call under Lock)
+        /// </summary>
+        private List<Session> OthersOnPlanet(Session session, Guid zone, Guid otherZone)
+        {
+            return Sessions.FindAll(s => s != session && s.IsPlanet && s.Account != null && s.Appearance != null
+                && (s.LoadedZones.Contains(zone) || s.LoadedZones.Contains(otherZone)));
+        }
+
+        /// <summary>
+        /// A user leaving the planet leaves its zone for none
+        /// </summary>
         private void Planet_Left(Session session)
         {
+            lock (Lock)
+            {
+                if (session.Zone != Guid.Empty && session.Appearance != null) { Avatar_ZoneChanged(session, session.Zone, Guid.Empty); }
+            }
         }
+    }
+
+    internal partial class Session
+    {
+        // The zones whose contents the viewer asked for and has not let go: it hears of the avatars in them
+        internal readonly HashSet<Guid> LoadedZones = new HashSet<Guid>();
     }
 }

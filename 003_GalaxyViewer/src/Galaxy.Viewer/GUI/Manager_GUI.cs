@@ -167,6 +167,7 @@ namespace Galaxy.Viewer.GUI
             FrmChat.cVisible = true;
 
             Form_Close(Manager.Gatekeeper.CurrentScreen as UIWindow);
+            Form_SetInputFocus(null);
         }
 
         /**********************************************************************/
@@ -210,7 +211,7 @@ namespace Galaxy.Viewer.GUI
 
             foreach (UIWindow tmpWin in GUI_Windows)
             {
-                if (tmpWin.WinZOrder == 1)
+                if (tmpWin.WinZOrder == 1 && tmpWin.cVisible)
                 {
                     mNew = tmpWin;
                     break;
