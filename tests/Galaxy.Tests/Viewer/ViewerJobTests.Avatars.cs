@@ -5,6 +5,8 @@ using Galaxy.Common.Network.Packets;
 using Galaxy.Common.Utils;
 using Galaxy.Viewer;
 using Galaxy.Viewer.Avatar;
+using Galaxy.Viewer.GUI;
+using Galaxy.Viewer.GUI.Controls;
 using Galaxy.Viewer.Scene;
 using Microsoft.Xna.Framework;
 using Xunit;
@@ -21,8 +23,7 @@ namespace Galaxy.Tests.Viewer
         {
             AvatarPlayer player = Manager.Avatar.PlayerAvatar;
             ZoneBase zone = Manager.Scene.CurrentPlanet.CurrentPhysicsZone;
-            DVector3 start = player.AvatarPositionS;
-            Viewer.RunUntil(() => { DVector3 last = start; start = player.AvatarPositionS; return DVector3.Distance(last, start) < 1e-4; }, "the avatar to stand still");
+            DVector3 start = StandStill();
             Program.GameCore.IsFixedTimeStep = false;
             try
             {
@@ -31,6 +32,13 @@ namespace Galaxy.Tests.Viewer
             finally { Program.GameCore.IsFixedTimeStep = true; }
             DVector3 planet = Manager.Scene.CurrentPlanet.PositionS;
             return GalaxyMathHelper.AbsToZone(planet, zone.AnchorPos, player.AvatarPositionS) - GalaxyMathHelper.AbsToZone(planet, zone.AnchorPos, start);
+        }
+
+        private DVector3 StandStill()
+        {
+            DVector3 position = Manager.Avatar.PlayerAvatar.AvatarPositionS;
+            Viewer.RunUntil(() => { DVector3 last = position; position = Manager.Avatar.PlayerAvatar.AvatarPositionS; return DVector3.Distance(last, position) < 1e-4; }, "the avatar to stand still");
+            return position;
         }
 
         private static Vector3 Horizontal(Vector3 v) => Vector3.Normalize(new Vector3(v.X, 0, v.Z));
@@ -60,6 +68,37 @@ namespace Galaxy.Tests.Viewer
 
             // still on the ground of the planet, a few metres from where it stood
             Assert.InRange(DVector3.Distance(player.AvatarPositionS, Manager.Scene.CurrentPlanet.PositionS) - altitude, -1d, 1d);
+        }
+
+        private static double Altitude() => DVector3.Distance(Manager.Avatar.PlayerAvatar.AvatarPositionS, Manager.Scene.CurrentPlanet.PositionS);
+
+        [Fact]
+        public void J04b_JumpAndFly_RiseOffTheTerrain()
+        {
+            InWorld();
+            Viewer.RunUntil(() => Manager.Scene.CurrentPlanet.CurrentPhysicsZone != null, "the avatar's physics zone");
+            StandStill();
+            double ground = Altitude();
+
+            // Ctrl held: the jump is asked for on the next update, and the avatar rises and comes down again
+            Viewer.OnLoop(() => UIGlobals.KeyJump = true);
+            double top = ground;
+            Viewer.RunUntil(() => { UIGlobals.KeyJump = false; top = Math.Max(top, Altitude()); return top > ground + 0.5; }, "the jump");
+            Viewer.RunUntil(() => Math.Abs(Altitude() - ground) < 0.05, "the landing");
+
+            UIWindow bar = ViewerFixture.Window(Bar_Top.form_name);
+            GUI_MenuItem fly = ViewerFixture.Control<GUI_MenuItem>(bar, m => m.cText == "Fly");
+            Viewer.OnLoop(() => fly.Event_OnClick(fly));
+            Assert.Equal(Enum_AvatarInputMode.FreeCamera, Manager.Avatar.PlayerAvatar.AvatarInputMode);
+            MoveAvatar(p => p.MoveUp(1f / 60), 3f);
+            Viewer.RunUntil(() => true, "the last step up");
+            double flying = Altitude();
+            int frames = 0;
+            Viewer.RunUntil(() => ++frames == 10, "ten frames");
+            Assert.True(flying > ground + 1.5 && Math.Abs(Altitude() - flying) < 0.01, "flying up did not stay up: " + (Altitude() - ground));
+
+            GUI_MenuItem walk = ViewerFixture.Control<GUI_MenuItem>(bar, m => m.cText == "Walk");
+            Viewer.OnLoop(() => walk.Event_OnClick(walk));
         }
 
         [Fact]
