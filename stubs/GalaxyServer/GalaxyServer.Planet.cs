@@ -140,7 +140,7 @@ namespace Galaxy.Stubs.GalaxyServer
         /// </summary>
         private List<Session> OthersOnPlanet(Session session, Guid zone, Guid otherZone)
         {
-            return Sessions.FindAll(s => s != session && s.IsPlanet && s.Account != null && s.Appearance != null
+            return Sessions.FindAll(s => s != session && s.Planet == session.Planet && s.Account != null && s.Appearance != null
                 && (s.LoadedZones.Contains(zone) || s.LoadedZones.Contains(otherZone)));
         }
 

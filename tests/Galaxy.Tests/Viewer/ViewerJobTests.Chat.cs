@@ -106,8 +106,17 @@ namespace Galaxy.Tests.Viewer
                 bob.Dispose();
             }
 
-            Say(session, "Still there?");
-            Viewer.RunUntil(() => HasLine(session, "Bob Jones", "Bob Jones is offline"), "the offline notice");
+            // the server may take a moment to see Bob go: Ann writes again until it answers for him
+            for (int attempt = 1; ; attempt++)
+            {
+                Say(session, "Still there?");
+                try
+                {
+                    Viewer.RunUntil(() => HasLine(session, "Bob Jones", "Bob Jones is offline"), "the offline notice", 3);
+                    break;
+                }
+                catch (Xunit.Sdk.XunitException) when (attempt < 5) { }
+            }
         }
     }
 }
