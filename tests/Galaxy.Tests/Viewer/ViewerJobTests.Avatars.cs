@@ -129,6 +129,7 @@ namespace Galaxy.Tests.Viewer
                 Viewer.RunUntil(() => DVector3.Distance(remote.AvatarPositionS, expected) < 0.01, "Bob's avatar to move");
 
                 // the viewer's own moves reach Bob
+                MoveAvatar(p => p.MoveForward(1f / 60), 0.5f);
                 Net_AvatarPosUpdate heard = scene.Read_PosUpdate(bob.Expect(true, Enum_Service.Scene, (byte)Enum_PackScene.AvatarPosUpdate), true);
                 Assert.Equal(Manager.Users.GetUserAccount.UserID, heard.AvatarID);
             }

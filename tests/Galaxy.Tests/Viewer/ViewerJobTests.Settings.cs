@@ -2,7 +2,9 @@ using System.Linq;
 using Galaxy.Viewer;
 using Galaxy.Viewer.GUI;
 using Galaxy.Viewer.GUI.Controls;
+using Galaxy.Viewer.Input;
 using Galaxy.Viewer.Settings;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 namespace Galaxy.Tests.Viewer
@@ -12,6 +14,21 @@ namespace Galaxy.Tests.Viewer
         private GUI_MenuItem MenuItem(string text)
         {
             return ViewerFixture.Control<GUI_MenuItem>(ViewerFixture.Window(Bar_Top.form_name), m => m.cText == text);
+        }
+
+        /// <summary>
+        /// J19's Ctrl+D+digit works before the login too: the panel draws with the theme's font
+        /// </summary>
+        [Fact]
+        public void J01b_DeveloperPanel_CtrlDAndDigit_DrawsOnTheLoginScreen()
+        {
+            LoginScreen();
+            Viewer.OnLoop(() => new KeyboardShortcuts().ControlKey(new KeyboardState(Keys.D), new KeyboardState(Keys.D, Keys.D1)));
+            Viewer.RunUntil(() => Manager.Developer.SelectedIndex == 0, "the first panel section");
+            Viewer.RunUntil(() => true, "a frame drawn with the panel");
+
+            Viewer.OnLoop(() => new KeyboardShortcuts().ControlKey(new KeyboardState(Keys.D), new KeyboardState(Keys.D, Keys.D0)));
+            Assert.Equal(-1, Manager.Developer.SelectedIndex);
         }
 
         [Fact]

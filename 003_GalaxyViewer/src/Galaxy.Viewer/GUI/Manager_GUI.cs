@@ -131,6 +131,7 @@ namespace Galaxy.Viewer.GUI
             UIGlobals.UITheme.Font_Bold = Manager.Assets.GetAsset<Asset_Font>(Manager.Assets.GetDefaultID.fnt_default_bold, Manager_Assets.PathData);
             UIGlobals.UITheme.Font_Small = Manager.Assets.GetAsset<Asset_Font>(Manager.Assets.GetDefaultID.fnt_default_small, Manager_Assets.PathData);
             UIGlobals.UITheme.Texture_GUI = Manager.Assets.GetAsset<Asset_Texture>(Manager.Assets.GetDefaultID.tex_gui_default, Manager_Assets.PathData);
+            Manager.Developer.GUIThemeLoaded();
         }
 
         /// <inheritdoc />
@@ -160,8 +161,6 @@ namespace Galaxy.Viewer.GUI
 
         internal void ShowDefaultWindows(BaseTaskEventArgs e)
         {
-            Manager.Developer.GUIThemeLoaded();
-
             WinBar_Top.Enable_StartWorldPresets();
             WinBar_Bottom.cVisible = true;
             FrmChat.cVisible = true;
