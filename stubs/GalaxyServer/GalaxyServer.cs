@@ -48,6 +48,7 @@ namespace Galaxy.Stubs.GalaxyServer
                 {
                     Account account = new Account(parts[0].Trim(), parts[1].Trim(), NameID("user:" + parts[0].Trim().ToLowerInvariant()), settings.StartingBalance);
                     Accounts[account.Name] = account;
+                    Inventory_StartingItems(account);
                 }
             }
         }
@@ -191,7 +192,7 @@ namespace Galaxy.Stubs.GalaxyServer
     /// <summary>
     /// A user's inventory: the root folders of Constants and what is put in them
     /// </summary>
-    internal class Inventory
+    internal partial class Inventory
     {
         internal readonly Dictionary<Guid, Net_InvFolder> Folders = new Dictionary<Guid, Net_InvFolder>();
         internal readonly Dictionary<Guid, Guid> Parents = new Dictionary<Guid, Guid>();
