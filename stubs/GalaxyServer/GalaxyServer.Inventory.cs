@@ -89,8 +89,12 @@ namespace Galaxy.Stubs.GalaxyServer
 
         private void Inventory_Reply(Session session, Enum_PackInventory type, Guid genericID, bool success)
         {
-            NetResponse_Generic reply = new NetResponse_Generic(genericID, success ? Enum_NetworkResponse.Success : Enum_NetworkResponse.NotFound);
-            session.Send(InventoryEncoder.BuildResponse_Generic(Enum_Service.INVENTORY, (byte)type, reply));
+            Inventory_Reply(session, type, genericID, success ? Enum_NetworkResponse.Success : Enum_NetworkResponse.NotFound);
+        }
+
+        private void Inventory_Reply(Session session, Enum_PackInventory type, Guid genericID, Enum_NetworkResponse code)
+        {
+            session.Send(InventoryEncoder.BuildResponse_Generic(Enum_Service.INVENTORY, (byte)type, new NetResponse_Generic(genericID, code)));
         }
 
         /// <summary>
@@ -102,7 +106,7 @@ namespace Galaxy.Stubs.GalaxyServer
             Session recipient = target == null ? null : LoggedIn(false).Find(s => s.Account == target);
             if (recipient == null || target == session.Account)
             {
-                Inventory_Reply(session, Enum_PackInventory.V1_TRANSFER_RECEIVED, request.TransferID, false);
+                Inventory_Reply(session, Enum_PackInventory.V1_TRANSFER_RECEIVED, request.TransferID, Enum_NetworkResponse.TargetUserOffline);
                 return;
             }
 
@@ -172,7 +176,7 @@ namespace Galaxy.Stubs.GalaxyServer
             }
             if (received != null) { session.Send(InventoryEncoder.BuildResponse_InvContents(received)); }
             Session sender = LoggedIn(false).Find(s => s.Account == transfer.Sender);
-            if (sender != null) { Inventory_Reply(sender, Enum_PackInventory.V1_TRANSFER_RECEIVED, answer.GenericID, accepted); }
+            if (sender != null) { Inventory_Reply(sender, Enum_PackInventory.V1_TRANSFER_RECEIVED, answer.GenericID, accepted ? Enum_NetworkResponse.Success : Enum_NetworkResponse.TargetUserDeclined); }
         }
 
         /// <summary>
