@@ -48,13 +48,6 @@ namespace Galaxy.Tests.Viewer
             });
         }
 
-        private void AnswerMessageBox(string button)
-        {
-            Viewer.RunUntil(() => ViewerFixture.Window(Form_MessageBox.form_name) != null, "the question");
-            Viewer.Click(ViewerFixture.Control<GUI_Button>(ViewerFixture.Window(Form_MessageBox.form_name), b => b.cText == button));
-            Viewer.RunUntil(() => ViewerFixture.Window(Form_MessageBox.form_name) == null, "the question to close");
-        }
-
         [Fact]
         public void J12a_Inventory_DragToMoveAndRename_ChangeTheTreeOnceTheServerAnswers()
         {
