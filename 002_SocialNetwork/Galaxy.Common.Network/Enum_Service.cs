@@ -17,18 +17,6 @@ namespace Galaxy.Common.Network
         AssetSystem = 9,
         Chat = 10,
         Scene = 11,
-        Building = 12,
-        ServerMessage = 13,
-        Planet = 14
-    }
-
-    public enum Enum_BuildingCommands : byte
-    {
-        RequestModelLocal = 1
-    }
-
-    public enum Enum_ServMsg_Subtype : byte
-    {
-        QueryModelInfoExtra = 1
+        Building = 12
     }
 }

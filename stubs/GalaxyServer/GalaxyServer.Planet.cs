@@ -55,11 +55,11 @@ namespace Galaxy.Stubs.GalaxyServer
 
                 case Enum_PackScene.ZoneContentsReq:
                     NetRequest_ZoneContents request = SceneEncoder.ReadRequest_ZoneContents(packet);
-                    if (!request.UserEntering) { return; }
+                    if (!request.UserEntering) { lock (Lock) { session.ZonesLoaded.Remove(request.ZoneHash); } return; }
                     session.Send(SceneEncoder.BuildResponse_ZoneContents(new NetResponse_ZoneContents
                     {
                         ZoneHash = request.ZoneHash,
-                        List_Models = new Net_ModelInfoBasic[0],
+                        List_Models = ZoneModels(session, request.ZoneHash),
                         List_Avatars = new Net_AvatarRemote[0]
                     }));
                     break;

@@ -111,7 +111,7 @@ namespace Galaxy.Viewer.Building
             DrawIndex_OnTop = ModelEdited.mBuildZone.DrawGroup.Subscribe(Draw_Ontop, Enum_DrawMode.OnTop);
 
             NetRequest_Generic request = new NetRequest_Generic(ModelOriginal.PropBasic.ModelID);
-            Manager.Network.Planet_Send(Manager.Build.PacketEncoder.BuildRequest_Generic(Galaxy.Common.Network.Enum_Service.Planet, (byte)Galaxy.Common.Network.Enum_BuildingCommands.RequestModelLocal, request));
+            Manager.Network.Planet_Send(Manager.Build.PacketEncoder.BuildRequest_Generic(Galaxy.Common.Network.Enum_Service.Building, (byte)Enum_PackBuilding.ModelEditInfo, request));
         }
         private void UpdateClonedModel()
         {

@@ -119,7 +119,7 @@ namespace Galaxy.Viewer.Building
         public override void OnWindowOpen()
         {
             NetRequest_Generic request = new NetRequest_Generic(Model.PropBasic.ModelID);
-            Manager.Network.Planet_Send(Manager.Build.PacketEncoder.BuildRequest_Generic(Enum_Service.ServerMessage, (byte)Enum_ServMsg_Subtype.QueryModelInfoExtra, request), false);
+            Manager.Network.Planet_Send(Manager.Build.PacketEncoder.BuildRequest_Generic(Enum_Service.Building, (byte)Enum_PackBuilding.ModelEditInfo, request), false);
         }
         #endregion
 
