@@ -38,8 +38,13 @@ namespace Galaxy.Tests.Viewer
             using TestPeer bob = TestPeer.LogIn(Viewer, "Bob Jones", "Secret12", true);
 
             // Right-click on the land picks it; the land menu's Spawn Shape > Cube spawns there
-            MousePickResult land = null;
-            Viewer.RunUntil(() => (land = Manager.Input.GetMousePicker.CheckMousePicker(new Point(950, 400)) ? Manager.Input.GetMousePicker.GetPickResult : null)?.Pick_Type == Enum_MousePickType.PickLandscape, "the land");
+            MousePickResult land = null, before;
+            Viewer.RunUntil(() =>
+            {
+                before = land;
+                land = Manager.Input.GetMousePicker.CheckMousePicker(new Point(950, 400)) ? Manager.Input.GetMousePicker.GetPickResult : null;
+                return land?.Pick_Type == Enum_MousePickType.PickLandscape && before?.Pick_Type == Enum_MousePickType.PickLandscape && DVector3.Distance(land.Pick_Location, before.Pick_Location) < 0.001;
+            }, "the land to stand still under the pointer");
             Guid cube = Manager.Assets.GetDefaultID.msh_cube;
             Viewer.Click(SceneMenuItem("ContextMenu_Land", "Cube"));
 
