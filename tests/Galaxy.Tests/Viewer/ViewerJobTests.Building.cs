@@ -60,6 +60,11 @@ namespace Galaxy.Tests.Viewer
             string editName = Form_ModelEdit.form_name + model.PropBasic.ModelID.ToString("N");
             Viewer.RunUntil(() => ViewerFixture.Window(editName)?.cText == "Edit Cube" && ViewerFixture.Window(editName).cEnabled, "the edit window");
             Form_ModelEdit edit = (Form_ModelEdit)ViewerFixture.Window(editName);
+
+            // A click on the edited model, off its drag arrows, picks the part under the pointer for part and triangle selection
+            MousePickResult part = Viewer.OnLoop(() => Manager.Input.GetMousePicker.CheckMousePicker(new Point(560, 500)) ? Manager.Input.GetMousePicker.GetPickResult : null);
+            Assert.Equal(Enum_MousePickType.PickModelSelected, part?.Pick_Type);
+            Assert.NotNull(part.Pick_Part);
             Viewer.OnLoop(() => edit.UpdateScale(new Vector3(2, 3, 4), false));
             Viewer.Click(ViewerFixture.Control<GUI_Button>(edit, b => b.cText == "Save"));
             Viewer.RunUntil(() => ViewerFixture.Window(editName) == null, "the edit window to close");

@@ -345,7 +345,7 @@ namespace Galaxy.Viewer.Mesh
 				{
 					Pick_Distance = Intersect.Value,
 					Pick_Location = cameraPosition + (DVector3)(pRay.Direction * Intersect.Value),
-					Pick_Axis = Enum_Axis.Y,
+					Pick_Axis = Enum_Axis.All,
 					Pick_Type = enPickType,
 					Pick_Base = this
 				};
