@@ -77,7 +77,7 @@ namespace Galaxy.Stubs.GalaxyServer
                         session.Send(SceneEncoder.BuildResponse_ZoneContents(new NetResponse_ZoneContents
                         {
                             ZoneHash = request.ZoneHash,
-                            List_Models = new Net_ModelInfoBasic[0],
+                            List_Models = ZoneModels(session, request.ZoneHash),
                             List_Avatars = avatars.ToArray()
                         }));
                     }
