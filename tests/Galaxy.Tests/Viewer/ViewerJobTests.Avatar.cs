@@ -1,0 +1,135 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using Galaxy.Common.Assets;
+using Galaxy.Common.IO;
+using Galaxy.Common.Network;
+using Galaxy.Common.Network.Packets;
+using Galaxy.Common.Utils;
+using Galaxy.Viewer;
+using Galaxy.Viewer.Avatar;
+using Galaxy.Viewer.GUI;
+using Galaxy.Viewer.GUI.Controls;
+using Galaxy.Viewer.Inventory;
+using Xunit;
+
+namespace Galaxy.Tests.Viewer
+{
+    public partial class ViewerJobTests
+    {
+        /// <summary>
+        /// A clothing item in the Clothes folder, made and uploaded as the Create Clothing form does
+        /// </summary>
+        private InventoryItem InventoryClothing(string name, Enum_AssetType clothType)
+        {
+            InventoryItem texture = InventoryTexture(name + " texture");
+            Viewer.OnLoop(() =>
+            {
+                Asset_Clothing cloth = new Asset_Clothing(Guid.NewGuid(), clothType) { GetFlags = 0, TextureRef = texture.AssetID };
+                AssetUploadJob job = new AssetUploadJob(cloth.GetAssetID, string.Empty, clothType, Asset_Clothing.CurrentFormat)
+                {
+                    AssetByteData = new IO_Clothing().GetClothByteData(cloth),
+                    InventoryName = name,
+                    TargetInventoryFolder = Constants.FolderClothes
+                };
+                Manager.Assets.Asset_Upload(job, e => Manager.Inventory.RefreshFolder(Constants.FolderClothes));
+            });
+            Viewer.RunUntil(() => Manager.Inventory.RequestItemList(Constants.FolderClothes).Any(i => i.Name == name), "the clothing in the inventory");
+            return Manager.Inventory.RequestItemList(Constants.FolderClothes).First(i => i.Name == name);
+        }
+
+        /// <summary>
+        /// The appearance a planet neighbour is sent when the user's look changes
+        /// </summary>
+        private static NetUpdate_RemoteSceneAppearance SeenBy(TestPeer peer)
+        {
+            return new PEncoder_Scene().Read_RemoteSceneAppearance(peer.Expect(true, Enum_Service.Scene, (byte)Enum_PackScene.RemoteAppearUpd));
+        }
+
+        /// <summary>
+        /// The appearance the stand-in keeps for the user, as the next login reads it
+        /// </summary>
+        private static NetResponse_GetFullAppearance KeptFor(TestPeer peer, Guid userID)
+        {
+            peer.Universe.SendMessage(new PEncoder_Avatar().BuildRequest_Generic(Enum_Service.AvatarSystem, (byte)Enum_AvatarPacket.FullAppearance, new NetRequest_Generic(userID)));
+            return new PEncoder_Avatar().ReadResponse_GetFullAppearance(peer.Expect(false, Enum_Service.AvatarSystem, (byte)Enum_AvatarPacket.FullAppearance));
+        }
+
+        /// <summary>
+        /// Steps the viewer until the avatar's mesh part shows a new baked texture, the one it now sends to the others
+        /// </summary>
+        private Guid NewBakeShown(int meshPart, Func<Net_SceneAppearance, Guid> bake, Guid before)
+        {
+            Viewer.RunUntil(() =>
+            {
+                Asset_Texture shown = Manager.Avatar.PlayerAvatar.GetMeshList[meshPart].GetParts[0].AssetTexture;
+                Guid now = bake(Manager.Avatar.SceneAppearance);
+                return now != before && shown != null && shown.GetAssetID == now && shown.GetState == Enum_AssetState.Loaded;
+            }, "the new bake on the avatar");
+            return bake(Manager.Avatar.SceneAppearance);
+        }
+
+        private void WearFromInventory(InventoryItem item)
+        {
+            UIWindow inventory = ViewerFixture.Window(Form_Inventory.form_name);
+            Viewer.RunUntil(() => ViewerFixture.Controls(inventory).OfType<GUI_TreeViewItem>().Any(t => t.GetItemRef == item.ItemID), "the item in the inventory tree");
+            GUI_TreeViewItem node = ViewerFixture.Controls(inventory).OfType<GUI_TreeViewItem>().First(t => t.GetItemRef == item.ItemID);
+            Viewer.OnLoop(() => typeof(Form_Inventory).GetMethod("MenuEvent_WearInventory", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(inventory, new object[] { node }));
+        }
+
+        [Fact]
+        public void J17a_EditAppearance_WornClothingIsBakedOnTheAvatar_SentToTheOthers_AndKept()
+        {
+            InWorld();
+            InventoryItem shirt = InventoryClothing("Blue Shirt", Enum_AssetType.ClothingUpper);
+            using TestPeer bob = TestPeer.LogIn(Viewer, "Bob Jones", "Secret12", true);
+            Guid ann = Manager.Users.GetUserAccount.UserID;
+            Guid bakeBefore = Manager.Avatar.SceneAppearance.BakeUpper;
+
+            GUI_MenuItem edit = ViewerFixture.Control<GUI_MenuItem>(ViewerFixture.Window(Bar_Top.form_name), m => m.cText == "Edit Appearance");
+            Viewer.OnLoop(() => edit.Event_OnClick(edit));
+            Viewer.RunUntil(() => ViewerFixture.Window(Form_AppearanceEditor.form_name) != null, "the appearance editor");
+            UIWindow editor = ViewerFixture.Window(Form_AppearanceEditor.form_name);
+
+            // wearing while the editor is open lists the item there, and only Save puts it on
+            WearFromInventory(shirt);
+            GUI_ListView worn = ViewerFixture.Controls(editor).OfType<GUI_ListView>().Single();
+            Assert.True(worn.List_GetItem(shirt.InvID, out IUIListViewItem _));
+            Assert.False(Manager.Avatar.IsInventoryWorn(shirt.InvID));
+
+            Viewer.Click(ViewerFixture.Control<GUI_Button>(editor, b => b.cText == "Save"));
+            Guid bakeWorn = NewBakeShown(4, a => a.BakeUpper, bakeBefore);
+            Assert.Null(ViewerFixture.Window(Form_AppearanceEditor.form_name));
+            Assert.True(shirt.IsWorn);
+
+            NetUpdate_RemoteSceneAppearance seen = SeenBy(bob);
+            Assert.Equal(ann, seen.AvatarID);
+            Assert.Equal(bakeWorn, seen.Appearance.BakeUpper);
+            NetResponse_GetFullAppearance kept = KeptFor(bob, ann);
+            Assert.Equal(bakeWorn, kept.BakedUpper);
+            Assert.Equal(new[] { shirt.InvID }, kept.ClothingLayers.Select(c => c.InventoryID));
+        }
+
+        [Fact]
+        public void J17b_WearFromInventory_PutsOnAndTakesOffClothing_WithoutTheEditor()
+        {
+            InWorld();
+            InventoryItem pants = InventoryClothing("Red Pants", Enum_AssetType.ClothingLower);
+            using TestPeer bob = TestPeer.LogIn(Viewer, "Bob Jones", "Secret12", true);
+            Guid ann = Manager.Users.GetUserAccount.UserID;
+
+            WearFromInventory(pants);
+            Guid bakeWorn = NewBakeShown(3, a => a.BakeLower, Manager.Avatar.SceneAppearance.BakeLower);
+            Assert.True(pants.IsWorn);
+            Assert.Equal(bakeWorn, SeenBy(bob).Appearance.BakeLower);
+            Assert.Contains(pants.InvID, KeptFor(bob, ann).ClothingLayers.Select(c => c.InventoryID));
+
+            // the same item again takes it off
+            WearFromInventory(pants);
+            Guid bakeOff = NewBakeShown(3, a => a.BakeLower, bakeWorn);
+            Assert.False(pants.IsWorn);
+            Assert.Equal(bakeOff, SeenBy(bob).Appearance.BakeLower);
+            Assert.DoesNotContain(pants.InvID, KeptFor(bob, ann).ClothingLayers.Select(c => c.InventoryID));
+        }
+    }
+}
