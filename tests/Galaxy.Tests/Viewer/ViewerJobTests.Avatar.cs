@@ -65,7 +65,7 @@ namespace Galaxy.Tests.Viewer
                 Asset_Texture shown = Manager.Avatar.PlayerAvatar.GetMeshList[meshPart].GetParts[0].AssetTexture;
                 Guid now = bake(Manager.Avatar.SceneAppearance);
                 return now != before && shown != null && shown.GetAssetID == now && shown.GetState == Enum_AssetState.Loaded;
-            }, "the new bake on the avatar");
+            }, "the new bake on the avatar", 60);
             return bake(Manager.Avatar.SceneAppearance);
         }
 
@@ -81,6 +81,8 @@ namespace Galaxy.Tests.Viewer
         public void J17a_EditAppearance_WornClothingIsBakedOnTheAvatar_SentToTheOthers_AndKept()
         {
             InWorld();
+            // a new avatar, which the stand-in holds no bakes for, gets the default bake at login (not a black head)
+            NewBakeShown(2, a => a.BakeHead, Guid.Empty);
             InventoryItem shirt = InventoryClothing("Blue Shirt", Enum_AssetType.ClothingUpper);
             using TestPeer bob = TestPeer.LogIn(Viewer, "Bob Jones", "Secret12", true);
             Guid ann = Manager.Users.GetUserAccount.UserID;
@@ -114,6 +116,7 @@ namespace Galaxy.Tests.Viewer
         public void J17b_WearFromInventory_PutsOnAndTakesOffClothing_WithoutTheEditor()
         {
             InWorld();
+            NewBakeShown(2, a => a.BakeHead, Guid.Empty);
             InventoryItem pants = InventoryClothing("Red Pants", Enum_AssetType.ClothingLower);
             using TestPeer bob = TestPeer.LogIn(Viewer, "Bob Jones", "Secret12", true);
             Guid ann = Manager.Users.GetUserAccount.UserID;

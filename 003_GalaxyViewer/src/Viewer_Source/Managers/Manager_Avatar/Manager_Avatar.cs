@@ -65,7 +65,7 @@ namespace Galaxy.Viewer.Avatar
         {
             PlayerAvatar = new AvatarPlayer(this.SceneAppearance);
             TextureBaker.ApplyAppearance(this.SkinInvID, this.EyeInvID, this.ClothingLayers);
-            TextureBaker.RebakeRequiredAll(false);
+            TextureBaker.RebakeRequiredAll(SceneAppearance.BakeHead == Guid.Empty);
         }
 
 
