@@ -152,7 +152,10 @@ namespace Galaxy.Viewer.Avatar
 
         private void ButtonEvent_RemoveAttachment(IUIControl source)
         {
-            Attachments[((IUIListViewItem)source.cParent).ListItemRef].WearState = Enum_WearState.RequestRemove;
+            // Attach point 0 tells the universe to detach, as Manager_Avatar.Attachment_RequestRemove sends it
+            Net_AttachmentData attach = Attachments[((IUIListViewItem)source.cParent).ListItemRef];
+            attach.AttachPoint = 0;
+            attach.WearState = Enum_WearState.RequestRemove;
             Populate_WearableList();
         }
 
