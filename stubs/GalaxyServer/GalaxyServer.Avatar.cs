@@ -75,20 +75,6 @@ namespace Galaxy.Stubs.GalaxyServer
             }
             return result;
         }
-
-        /// <summary>
-        /// A viewer's new look on the planet goes to the others there
-        /// </summary>
-        private void Avatar_PlanetAppearance(Session session, NetworkPacket packet)
-        {
-            Net_SceneAppearance appearance = SceneEncoder.Read_MyAppearance(packet);
-            session.Appearance = appearance;
-            NetworkPacket update = SceneEncoder.Build_RemoteSceneAppearance(new NetUpdate_RemoteSceneAppearance { AvatarID = session.Account.UserID, Appearance = appearance });
-            foreach (Session other in LoggedIn(true))
-            {
-                if (other != session && other.Planet == session.Planet) { other.Send(update); }
-            }
-        }
     }
 
     internal partial class Account

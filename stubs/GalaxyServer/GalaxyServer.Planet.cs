@@ -59,10 +59,6 @@ namespace Galaxy.Stubs.GalaxyServer
                     Planet_SettingsUpdate(session, packet);
                     break;
 
-                case Enum_PackScene.MSG_PSCENE_UPDATE_APPEARANCE:
-                    Avatar_PlanetAppearance(session, packet);
-                    break;
-
                 case Enum_PackScene.ZoneContentsReq:
                     NetRequest_ZoneContents request = SceneEncoder.ReadRequest_ZoneContents(packet);
                     List<Net_AvatarRemote> avatars = new List<Net_AvatarRemote>();

@@ -18,6 +18,17 @@ namespace Galaxy.Tests.Viewer
     public partial class ViewerJobTests
     {
         /// <summary>
+        /// The other user loads the zone the viewer's avatar is in, so the planet tells them of its changes
+        /// </summary>
+        private void LoadAvatarZone(TestPeer peer)
+        {
+            Viewer.RunUntil(() => Manager.Scene.CurrentPlanet.CurrentAvatarZone != null, "the avatar's zone");
+            PEncoder_Scene scene = new PEncoder_Scene();
+            peer.Planet.SendMessage(scene.BuildRequest_ZoneContents(new NetRequest_ZoneContents { ZoneHash = Manager.Scene.CurrentPlanet.CurrentAvatarZone.ZoneHash, UserEntering = true, IsAvatarZone = true }));
+            peer.Expect(true, Enum_Service.Scene, (byte)Enum_PackScene.ZoneContentsRep);
+        }
+
+        /// <summary>
         /// A clothing item in the Clothes folder, made and uploaded as the Create Clothing form does
         /// </summary>
         private InventoryItem InventoryClothing(string name, Enum_AssetType clothType)
@@ -85,6 +96,7 @@ namespace Galaxy.Tests.Viewer
             NewBakeShown(2, a => a.BakeHead, Guid.Empty);
             InventoryItem shirt = InventoryClothing("Blue Shirt", Enum_AssetType.ClothingUpper);
             using TestPeer bob = TestPeer.LogIn(Viewer, "Bob Jones", "Secret12", true);
+            LoadAvatarZone(bob);
             Guid ann = Manager.Users.GetUserAccount.UserID;
             Guid bakeBefore = Manager.Avatar.SceneAppearance.BakeUpper;
 
@@ -119,6 +131,7 @@ namespace Galaxy.Tests.Viewer
             NewBakeShown(2, a => a.BakeHead, Guid.Empty);
             InventoryItem pants = InventoryClothing("Red Pants", Enum_AssetType.ClothingLower);
             using TestPeer bob = TestPeer.LogIn(Viewer, "Bob Jones", "Secret12", true);
+            LoadAvatarZone(bob);
             Guid ann = Manager.Users.GetUserAccount.UserID;
 
             WearFromInventory(pants);
