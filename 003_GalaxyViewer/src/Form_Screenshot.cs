@@ -13,7 +13,7 @@ namespace Galaxy.Viewer.Inventory
 
     internal class Form_Screenshot : UIWindow
     {
-        internal static string form_name = "ImpLmrk";
+        internal static string form_name = "Screenshot";
 
         private GUI_Button Button_Close, Button_Create;
         private GUI_ImageBox UI_ImageBox;
