@@ -610,6 +610,11 @@ namespace Galaxy.Viewer.Assets
 				}
 			}
 			Logger?.AddLine($"Uploading {UploadsPending2} unique materials...");
+			// a model without materials of its own goes up now, as the last material upload would send it
+			if (UploadsPending2 == 0)
+			{
+				Manager.Assets.Asset_Upload(AssetImporter.ReBuildFinalModel(), OnUploadModelComplete);
+			}
 		}
 
 		private void OnSecondaryUploadComplete(BaseTaskEventArgs e)
