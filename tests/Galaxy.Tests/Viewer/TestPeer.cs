@@ -61,17 +61,31 @@ namespace Galaxy.Tests.Viewer
         }
 
         /// <summary>
-        /// The next packet of that service and type from the planet or the universe, skipping others
+        /// The next packet of that service and one of the types from the planet or the universe, skipping others
         /// </summary>
-        internal NetworkPacket Expect(bool fromPlanet, Enum_Service service, byte packetType)
+        internal NetworkPacket Expect(bool fromPlanet, Enum_Service service, params byte[] packetTypes)
         {
             BlockingCollection<NetworkPacket> queue = fromPlanet ? FromPlanet : FromUniverse;
             DateTime limit = DateTime.UtcNow + Wait;
             while (queue.TryTake(out NetworkPacket packet, limit - DateTime.UtcNow > TimeSpan.Zero ? limit - DateTime.UtcNow : TimeSpan.Zero))
             {
-                if (packet.Service == service && packet.PacketType == packetType) { return packet; }
+                if (packet.Service == service && Array.IndexOf(packetTypes, packet.PacketType) >= 0) { return packet; }
             }
-            throw new TimeoutException("No " + service + "/" + packetType + " packet for " + Name);
+            throw new TimeoutException("No " + service + "/" + string.Join("|", packetTypes) + " packet for " + Name);
+        }
+
+        /// <summary>
+        /// A packet of that service and one of the types already received, or null (others are skipped): for waiting while
+        /// the viewer's frames run
+        /// </summary>
+        internal NetworkPacket Received(bool fromPlanet, Enum_Service service, params byte[] packetTypes)
+        {
+            BlockingCollection<NetworkPacket> queue = fromPlanet ? FromPlanet : FromUniverse;
+            while (queue.TryTake(out NetworkPacket packet))
+            {
+                if (packet.Service == service && Array.IndexOf(packetTypes, packet.PacketType) >= 0) { return packet; }
+            }
+            return null;
         }
 
         public void Dispose()

@@ -130,8 +130,11 @@ namespace Galaxy.Tests.Viewer
 
                 // the viewer's own moves reach Bob
                 MoveAvatar(p => p.MoveForward(1f / 60), 0.5f);
-                Net_AvatarPosUpdate heard = scene.Read_PosUpdate(bob.Expect(true, Enum_Service.Scene, (byte)Enum_PackScene.AvatarPosUpdate), true);
-                Assert.Equal(Manager.Users.GetUserAccount.UserID, heard.AvatarID);
+                // as a position, or as a zone change when the move crossed into another zone
+                NetworkPacket heard = null;
+                Viewer.RunUntil(() => (heard = bob.Received(true, Enum_Service.Scene, (byte)Enum_PackScene.AvatarPosUpdate, (byte)Enum_PackScene.AvatarChangeZone)) != null, "the viewer's position at Bob");
+                Guid mover = heard.PacketType == (byte)Enum_PackScene.AvatarPosUpdate ? scene.Read_PosUpdate(heard, true).AvatarID : scene.Read_AvatarZoneChange(heard).Avatar.UserID;
+                Assert.Equal(Manager.Users.GetUserAccount.UserID, mover);
             }
 
             Viewer.RunUntil(() => Manager.Scene.CurrentPlanet.GetRemoteAvatars().Count == 0, "Bob's avatar to leave when he logs out");
