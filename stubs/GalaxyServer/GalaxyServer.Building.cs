@@ -91,7 +91,9 @@ namespace Galaxy.Stubs.GalaxyServer
                     {
                         if (Models.TryGetValue(take.ModelID, out taken))
                         {
-                            session.Account.Inventory.AddItem(Constants.FolderModels, ModelsExtra[take.ModelID].ModelName, Enum_AssetType.Model, taken.ModelAssetID, session.Account.UserID);
+                            Net_InvItem item = session.Account.Inventory.AddItem(Constants.FolderModels, ModelsExtra[take.ModelID].ModelName, Enum_AssetType.Model, taken.ModelAssetID, session.Account.UserID);
+                            // flag bit 0: the model can be worn as an attachment
+                            item.ItemFlags = take.IsAttachable ? (byte)1 : (byte)0;
                             universe = Sessions.Find(s => s.Account == session.Account && !s.IsPlanet && !s.IsAssetChannel);
                         }
                     }
