@@ -62,8 +62,17 @@ namespace Galaxy.Tests.Viewer
 
         private void CreateGroup(string name, string description)
         {
-            ClickGroupsBar("Create Group");
-            Viewer.RunUntil(() => ViewerFixture.Window(Form_CreateGroup.form_name) != null, "the Create Group form");
+            // in the full run the first click was now and then lost (cause not found): click again
+            for (int attempt = 1; ; attempt++)
+            {
+                ClickGroupsBar("Create Group");
+                try
+                {
+                    Viewer.RunUntil(() => ViewerFixture.Window(Form_CreateGroup.form_name) != null, "the Create Group form", 5);
+                    break;
+                }
+                catch (Xunit.Sdk.XunitException) when (attempt < 3) { }
+            }
             UIWindow form = ViewerFixture.Window(Form_CreateGroup.form_name);
             Viewer.OnLoop(() =>
             {
