@@ -43,10 +43,7 @@ namespace Galaxy.Tests.Viewer
 
         public ViewerFixture()
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            UniversePort = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            UniversePort = FreePort();
 
             File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "Viewer.ini"),
                 "[Login]\nName=" + LoginName + "\nPass=" + LoginPass + "\n[Network]\nUniverseHost=127.0.0.1\nUniversePort=" + UniversePort + "\n[AutoUpdate]\nSkipChecks=true\n");
@@ -85,6 +82,18 @@ namespace Galaxy.Tests.Viewer
         internal void OnLoop(Action work)
         {
             OnLoop(() => { work(); return true; });
+        }
+
+        /// <summary>
+        /// A loopback port nothing listens on
+        /// </summary>
+        internal static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         /// <summary>

@@ -33,7 +33,7 @@ namespace Galaxy.Tests.Viewer
                     }
                 });
 
-                ClickMenu("Import Texture");
+                Viewer.Click(MenuItem("Import Texture"));
                 PickFile(path);
                 UIWindow form = ViewerFixture.Window(Form_ImportTexture.form_name);
                 GUI_Button upload = ViewerFixture.Control<GUI_Button>(form, b => b.cText == "Upload");
@@ -67,7 +67,7 @@ namespace Galaxy.Tests.Viewer
                 "MOTION\nFrames: 3\nFrame Time: 0.25\n0 0 0 0 0 0 0 0 0\n0 0 0 0 20 0 0 40 0\n0 0 0 0 0 0 0 0 0\n");
             try
             {
-                ClickMenu("Import Animation");
+                Viewer.Click(MenuItem("Import Animation"));
                 PickFile(path);
                 UIWindow form = ViewerFixture.Window(Form_ImportAnimation.form_name);
                 GUI_Button upload = ViewerFixture.Control<GUI_Button>(form, b => b.cText == "Upload");
@@ -121,7 +121,7 @@ namespace Galaxy.Tests.Viewer
         public void J18_Screenshot_PreviewedThenCreated_AsTextureOfTheView()
         {
             InWorld();
-            ClickMenu("Take Screenshot");
+            Viewer.Click(MenuItem("Take Screenshot"));
             Viewer.RunUntil(() => ViewerFixture.Window(Form_Screenshot.form_name) != null, "the screenshot form");
             UIWindow form = ViewerFixture.Window(Form_Screenshot.form_name);
             GUI_Button create = ViewerFixture.Control<GUI_Button>(form, b => b.cText == "Create");
@@ -136,13 +136,6 @@ namespace Galaxy.Tests.Viewer
             Texture2D texture = Manager.Assets.GetAsset<Asset_Texture>(item.AssetID).GetTexture;
             Assert.Equal(new Point(400, 300), new Point(texture.Width, texture.Height));
             Viewer.OnLoop(() => Manager.GUI.Form_Close(ViewerFixture.Window(Form_PreviewTexture.form_name + item.AssetID.ToString("N"))));
-        }
-
-        private void ClickMenu(string text)
-        {
-            UIWindow barTop = ViewerFixture.Window(Bar_Top.form_name);
-            GUI_MenuItem menu = ViewerFixture.Control<GUI_MenuItem>(barTop, m => m.cText == text);
-            Viewer.OnLoop(() => menu.Event_OnClick(menu));
         }
 
         /// <summary>

@@ -1,7 +1,5 @@
 using System;
-using System.Collections;
 using System.Linq;
-using System.Reflection;
 using Galaxy.Common.Network;
 using Galaxy.Common.Network.Packets;
 using Galaxy.Common.Utils;
@@ -26,27 +24,6 @@ namespace Galaxy.Tests.Viewer
             return ViewerFixture.Controls(Contacts()).OfType<GUI_ListItemSocialGroup>().FirstOrDefault(row => row.ListSortTag == name);
         }
 
-        private void ClickControl(IUIControl control)
-        {
-            Viewer.OnLoop(() => control.Event_OnClick(control));
-        }
-
-        /// <summary>
-        /// A button of the Groups tab's button bar, found by its hover text
-        /// </summary>
-        private void ClickGroupsBar(string hoverText)
-        {
-            GUI_ButtonBarImage bar = ViewerFixture.Controls(Contacts()).OfType<GUI_ButtonBarImage>().Single(b => b.ButtonLabelLinks.Values.Any(l => l.cText == hoverText));
-            int index = bar.ButtonLabelLinks.Single(link => link.Value.cText == hoverText).Key;
-            ClickControl(ViewerFixture.Controls(bar).Single(c => c.cIndex == index && !(c is GUI_Label)));
-        }
-
-        private static string[] NoteTexts()
-        {
-            IDictionary notes = (IDictionary)typeof(Controller_PopNotes).GetField("MessageArray", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Manager.GUI.PopNotes);
-            lock (notes) { return notes.Values.Cast<UIWindow>().SelectMany(n => ViewerFixture.Controls(n).OfType<GUI_Label>()).Select(l => l.cText).ToArray(); }
-        }
-
         /// <summary>
         /// Answers the open message box with the button of that text
         /// </summary>
@@ -65,7 +42,7 @@ namespace Galaxy.Tests.Viewer
             // in the full run the first click was now and then lost (cause not found): click again
             for (int attempt = 1; ; attempt++)
             {
-                ClickGroupsBar("Create Group");
+                ClickBarButton(Contacts(), "Create Group");
                 try
                 {
                     Viewer.RunUntil(() => ViewerFixture.Window(Form_CreateGroup.form_name) != null, "the Create Group form", 5);
@@ -100,8 +77,8 @@ namespace Galaxy.Tests.Viewer
         /// </summary>
         private UIWindow OpenGroupInfo(Guid groupID, int members)
         {
-            ClickControl(ViewerFixture.Controls(Contacts()).OfType<GUI_ListItemSocialGroup>().Single(row => row.ListItemRef == groupID));
-            ClickGroupsBar("Group Info");
+            Viewer.Click(ViewerFixture.Controls(Contacts()).OfType<GUI_ListItemSocialGroup>().Single(row => row.ListItemRef == groupID));
+            ClickBarButton(Contacts(), "Group Info");
             string name = Form_SocialGroup.form_name + groupID.ToString("N");
             Viewer.RunUntil(() => ViewerFixture.Window(name) != null && ViewerFixture.Controls(ViewerFixture.Window(name)).OfType<GUI_ListItemUser>().Count() == members, "Group Info with " + members + " members");
             return ViewerFixture.Window(name);
@@ -136,9 +113,9 @@ namespace Galaxy.Tests.Viewer
             bool openJoin = group.Meta.OpenJoin;
             UIWindow info = OpenGroupInfo(group.Meta.GroupID, 1);
             Viewer.OnLoop(() => ViewerFixture.Controls(info).OfType<GUI_TextMultiEdit>().Single().cText = "Telescopes on Fridays");
-            ClickControl(ViewerFixture.Control<GUI_CheckBox>(info, c => c.cText == "Public Join"));
+            Viewer.Click(ViewerFixture.Control<GUI_CheckBox>(info, c => c.cText == "Public Join"));
             Viewer.Click(ViewerFixture.Control<GUI_Button>(info, b => b.cText == "Apply"));
-            Viewer.RunUntil(() => NoteTexts().Contains("Update Group Complete!") && ViewerFixture.Window(info.cName) == null, "the update notice");
+            Viewer.RunUntil(() => PopNotes().Contains("Update Group Complete!") && ViewerFixture.Window(info.cName) == null, "the update notice");
             Assert.Equal("Telescopes on Fridays", group.Meta.Description);
 
             // what another user reads of the group
@@ -169,7 +146,7 @@ namespace Galaxy.Tests.Viewer
 
             Net_SocialGroupInvite received = new PEncoder_SocialGroups().ReadRequest_SendInvite(bob.Expect(false, Enum_Service.SocialGroups, (byte)Enum_GroupPackets.C2S_SendInvite));
             Assert.Equal(group.Meta.GroupID, received.GroupID);
-            Viewer.RunUntil(() => NoteTexts().Contains("Group Invitation Sent!"), "the sent notice");
+            Viewer.RunUntil(() => PopNotes().Contains("Group Invitation Sent!"), "the sent notice");
 
             // Bob joins, and gets the group as a plain member
             bob.Universe.SendMessage(new PEncoder_SocialGroups().BuildResponse_Generic(Enum_Service.SocialGroups, (byte)Enum_GroupPackets.C2S_SendInvite, new NetResponse_Generic(received.InviteID, Enum_NetworkResponse.Success)));
@@ -197,13 +174,13 @@ namespace Galaxy.Tests.Viewer
             }
 
             UIWindow info = OpenGroupInfo(group.Meta.GroupID, 2);
-            ClickControl(ViewerFixture.Controls(info).OfType<GUI_ListItemUser>().Single(u => u.ListItemRef == bob.UserID));
+            Viewer.Click(ViewerFixture.Controls(info).OfType<GUI_ListItemUser>().Single(u => u.ListItemRef == bob.UserID));
             Viewer.Click(ViewerFixture.Control<GUI_Button>(info, b => b.cText == "Kick Selected Member"));
             Assert.Contains("remove Bob Jones from the group", AnswerMessageBox("Yes"));
 
             Net_SocialGroupList bobs = new PEncoder_SocialGroups().ReadResponse_UsersSocialGroups(bob.Expect(false, Enum_Service.SocialGroups, (byte)Enum_GroupPackets.C2C_UsersGroups));
             Assert.True(new SocialGroupFlags(bobs.SocialGroupList.Single(g => g.GroupID == group.Meta.GroupID).NetFlags).JustRemoved);
-            Viewer.RunUntil(() => NoteTexts().Contains("Group member kicked from group"), "the kick notice");
+            Viewer.RunUntil(() => PopNotes().Contains("Group member kicked from group"), "the kick notice");
             Assert.DoesNotContain(ViewerFixture.Controls(info).OfType<GUI_ListItemUser>(), u => u.ListItemRef == bob.UserID);
 
             Viewer.OnLoop(() => Manager.GUI.Form_Close(info));
@@ -231,13 +208,13 @@ namespace Galaxy.Tests.Viewer
             Assert.Equal("Group Invitation", dialog.cText);
             Assert.Equal("Bob's Telescopes", ViewerFixture.Controls(dialog).OfType<GUI_TextBox>().Single().cText);
             Viewer.Click(ViewerFixture.Control<GUI_Button>(dialog, b => b.cText == "Join"));
-            Viewer.RunUntil(() => GroupRow("Bob's Telescopes") != null && NoteTexts().Contains("You have successfully joined the group 'Bob's Telescopes'"), "the joined group in Contacts");
+            Viewer.RunUntil(() => GroupRow("Bob's Telescopes") != null && PopNotes().Contains("You have successfully joined the group 'Bob's Telescopes'"), "the joined group in Contacts");
             Assert.False(Manager.SocialGroups.GetMyGroup(groupID).CheckPowers(Enum_SocialGroupPowers.Admin_Members));
 
-            ClickControl(GroupRow("Bob's Telescopes"));
-            ClickGroupsBar("Leave Group");
+            Viewer.Click(GroupRow("Bob's Telescopes"));
+            ClickBarButton(Contacts(), "Leave Group");
             Assert.Contains("leave the group 'Bob's Telescopes'", AnswerMessageBox("Yes"));
-            Viewer.RunUntil(() => GroupRow("Bob's Telescopes") == null && NoteTexts().Contains("You have successfully left the group 'Bob's Telescopes'"), "the group gone from Contacts");
+            Viewer.RunUntil(() => GroupRow("Bob's Telescopes") == null && PopNotes().Contains("You have successfully left the group 'Bob's Telescopes'"), "the group gone from Contacts");
             Assert.Null(Manager.SocialGroups.GetMyGroup(groupID));
         }
     }

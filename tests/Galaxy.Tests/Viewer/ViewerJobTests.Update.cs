@@ -3,7 +3,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -32,7 +31,7 @@ namespace Galaxy.Tests.Viewer
                 Assert.True(ViewerFixture.Controls(login).OfType<GUI_TextBox>().All(t => t.cEnabled));
             }
 
-            Screen_Login down = OpenLoginChecking("http://127.0.0.1:" + FreePort() + "/");
+            Screen_Login down = OpenLoginChecking("http://127.0.0.1:" + ViewerFixture.FreePort() + "/");
             Assert.Equal("Unable to check for updates at this time", LoginError(down, "Unable to check"));
             Viewer.RunUntil(() => ViewerFixture.Control<GUI_Button>(down, b => b.cText == "Login").cEnabled, "login enabled after the failed check");
         }
@@ -92,14 +91,6 @@ namespace Galaxy.Tests.Viewer
             });
         }
 
-        private static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
 
         /// <summary>
         /// The viewer's folder with UpdateTest.txt installed at 1.0.0.1, and a folder of updates that offers it at the
@@ -130,7 +121,7 @@ namespace Galaxy.Tests.Viewer
                 }
                 File.WriteAllText(Path.Combine(osFolder, "update.dat"), ">1.0.0.0|" + latest + "|" + Hash + "|" + UpdatedFile + "|" + new FileInfo(packed).Length + "\n");
 
-                URL = "http://127.0.0.1:" + FreePort() + "/";
+                URL = "http://127.0.0.1:" + ViewerFixture.FreePort() + "/";
                 Listener.Prefixes.Add(URL);
                 Listener.Start();
                 new Thread(Serve) { IsBackground = true }.Start();
