@@ -22,14 +22,21 @@ namespace Galaxy.Viewer.GUI
 
 			for (int end = text.IndexOf('\n'); end >= 0; end = text.IndexOf('\n', start))
 			{
-				if (end > start && text[end - 1] == '\r') { lines.Add(new WrapLine { Text = text.Substring(start, end - 1 - start), StartIndex = start }); }
-				else { lines.Add(new WrapLine { Text = text.Substring(start, end - start), StartIndex = start }); }
+				AddParagraph(lines, parent, text, start, end > start && text[end - 1] == '\r' ? end - 1 : end);
 				start = end + 1;
 			}
-			lines.Add(new WrapLine { Text = text.Substring(start), StartIndex = start });
+			AddParagraph(lines, parent, text, start, text.Length);
 
 			DoLineReWrap = false;
 			return lines.ToArray();
+		}
+
+		/// <summary>
+		/// Adds the lines of the paragraph text[start..end): here the paragraph as one line
+		/// </summary>
+		protected virtual void AddParagraph(List<WrapLine> lines, IUIControl parent, string text, int start, int end)
+		{
+			lines.Add(new WrapLine { Text = text.Substring(start, end - start), StartIndex = start });
 		}
 	}
 }

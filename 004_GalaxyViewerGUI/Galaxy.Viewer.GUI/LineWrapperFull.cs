@@ -6,36 +6,15 @@ namespace Galaxy.Viewer.GUI
 	/// <summary>
 	/// Word-wraps a control's text to the control's width; a word wider than the control is broken between its characters.
 	/// </summary>
-	public class LineWrapperFull : ILineWrapper
+	public class LineWrapperFull : LineWrapperBasic
 	{
-		public bool DoLineReWrap { get; set; }
-
-		public LineWrapperFull()
+		protected override void AddParagraph(List<WrapLine> lines, IUIControl parent, string text, int start, int end)
 		{
-			DoLineReWrap = true;
-		}
-
-		public WrapLine[] WrapLines(IUIControl parent)
-		{
-			List<WrapLine> lines = new List<WrapLine>();
-			string text = parent.cText ?? string.Empty;
-			int start = 0;
-
-			for (int end = text.IndexOf('\n'); end >= 0; end = text.IndexOf('\n', start))
-			{
-				WrapParagraph(lines, text, start, end, parent.cFont.GetFont, parent.cWidth);
-				start = end + 1;
-			}
-			WrapParagraph(lines, text, start, text.Length, parent.cFont.GetFont, parent.cWidth);
-
-			DoLineReWrap = false;
-			return lines.ToArray();
+			WrapParagraph(lines, text, start, end, parent.cFont.GetFont, parent.cWidth);
 		}
 
 		private static void WrapParagraph(List<WrapLine> lines, string text, int start, int end, SpriteFont font, int width)
 		{
-			if (end > start && text[end - 1] == '\r') { end--; }
-
 			int firstLine = lines.Count;
 			int lineStart = start;
 			int lineEnd = start; //end of the last word that fits on the current line
