@@ -85,7 +85,6 @@ namespace Galaxy.Stubs.GalaxyServer
 
                 case Enum_PackBuilding.ModelTake:
                     NetRequest_ModelTake take = BuildingEncoder.ReadRequest_ModelTake(packet);
-                    Session universe = null;
                     Net_ModelInfoBasic taken;
                     lock (Lock)
                     {
@@ -94,15 +93,14 @@ namespace Galaxy.Stubs.GalaxyServer
                             Net_InvItem item = session.Account.Inventory.AddItem(Constants.FolderModels, ModelsExtra[take.ModelID].ModelName, Enum_AssetType.Model, taken.ModelAssetID, session.Account.UserID);
                             // flag bit 0: the model can be worn as an attachment
                             item.ItemFlags = take.IsAttachable ? (byte)1 : (byte)0;
-                            universe = Sessions.Find(s => s.Account == session.Account && !s.IsPlanet && !s.IsAssetChannel);
                         }
                     }
                     Building_Reply(session, type, take.ModelID, taken != null ? Enum_NetworkResponse.Success : Enum_NetworkResponse.NotFound);
-                    if (universe != null)
+                    if (taken != null)
                     {
                         NetResponse_InvContents contents;
                         lock (Lock) { contents = session.Account.Inventory.Contents(Constants.FolderModels); }
-                        universe.Send(InventoryEncoder.BuildResponse_InvContents(contents));
+                        SendToUser(session.Account, InventoryEncoder.BuildResponse_InvContents(contents));
                     }
                     if (taken != null && take.RemoveFromScene) { Models_Remove(take.ModelID); }
                     break;

@@ -48,10 +48,8 @@ namespace Galaxy.Stubs.GalaxyServer
             }
 
             NetworkPacket receiptPacket = EconomyEncoder.BuildResponse_PaymentReceipt(receipt);
-            foreach (Session other in LoggedIn(false))
-            {
-                if (other.Account == payer || (receipt.Successful && other.Account == payee)) { other.Send(receiptPacket); }
-            }
+            SendToUser(payer, receiptPacket);
+            if (receipt.Successful) { SendToUser(payee, receiptPacket); }
         }
     }
 }

@@ -106,14 +106,6 @@ namespace Galaxy.Stubs.GalaxyServer
             Net_FriendStatus status = new Net_FriendStatus { friend_id = friend.UserID, friend_online = UniverseSession(friend.UserID) != null, friend_new = isNew };
             session.Send(FriendsEncoder.Build_FriendStatusGroup(false, new Net_FriendStatusGroup { friend_list = new[] { status }, friend_requests = new Net_FriendRequest[0] }));
         }
-
-        /// <summary>
-        /// The universe connection of a logged-in user, or null when it is offline
-        /// </summary>
-        private Session UniverseSession(Guid userID)
-        {
-            return LoggedIn(false).Find(s => s.Account.UserID == userID);
-        }
     }
 
     internal partial class Account

@@ -80,14 +80,6 @@ namespace Galaxy.Stubs.GalaxyServer
             }
         }
 
-        /// <summary>
-        /// The user's universe sessions get the packet (none when offline)
-        /// </summary>
-        private void SendToUser(Account account, NetworkPacket packet)
-        {
-            foreach (Session session in LoggedIn(false).FindAll(s => s.Account == account)) { session.Send(packet); }
-        }
-
         private void Groups_Create(Session session, NetRequest_CreateGroup request)
         {
             lock (Lock)

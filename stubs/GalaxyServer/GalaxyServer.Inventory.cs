@@ -103,7 +103,7 @@ namespace Galaxy.Stubs.GalaxyServer
         private void Inventory_TransferRequest(Session session, NetRequest_Transfer request)
         {
             Account target = AccountByID(request.TargetID);
-            Session recipient = target == null ? null : LoggedIn(false).Find(s => s.Account == target);
+            Session recipient = target == null ? null : UniverseSession(target.UserID);
             if (recipient == null || target == session.Account)
             {
                 Inventory_Reply(session, Enum_PackInventory.V1_TRANSFER_RECEIVED, request.TransferID, Enum_NetworkResponse.TargetUserOffline);
@@ -175,7 +175,7 @@ namespace Galaxy.Stubs.GalaxyServer
                 }
             }
             if (received != null) { session.Send(InventoryEncoder.BuildResponse_InvContents(received)); }
-            Session sender = LoggedIn(false).Find(s => s.Account == transfer.Sender);
+            Session sender = UniverseSession(transfer.Sender.UserID);
             if (sender != null) { Inventory_Reply(sender, Enum_PackInventory.V1_TRANSFER_RECEIVED, answer.GenericID, accepted ? Enum_NetworkResponse.Success : Enum_NetworkResponse.TargetUserDeclined); }
         }
 

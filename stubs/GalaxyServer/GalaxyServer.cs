@@ -142,6 +142,22 @@ namespace Galaxy.Stubs.GalaxyServer
             lock (Lock) { return Sessions.FindAll(s => s.Account != null && s.IsPlanet == onPlanet && !s.IsAssetChannel); }
         }
 
+        /// <summary>
+        /// The universe connection of a logged-in user, or null when it is offline
+        /// </summary>
+        private Session UniverseSession(Guid userID)
+        {
+            return LoggedIn(false).Find(s => s.Account.UserID == userID);
+        }
+
+        /// <summary>
+        /// The user's universe sessions get the packet (none when offline)
+        /// </summary>
+        private void SendToUser(Account account, NetworkPacket packet)
+        {
+            foreach (Session session in LoggedIn(false).FindAll(s => s.Account == account)) { session.Send(packet); }
+        }
+
         private Account AccountByID(Guid userID)
         {
             lock (Lock)
