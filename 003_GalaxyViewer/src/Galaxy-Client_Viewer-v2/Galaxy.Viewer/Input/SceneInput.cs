@@ -221,7 +221,7 @@ namespace Galaxy.Viewer.Input
                 }
                 else if (GetPickResult.Pick_Type == Enum_MousePickType.PickModelSelected)
                 {
-                    if (item.InvType == Enum_AssetType.Texture)
+                    if (item.InvType == Enum_AssetType.Material)
                     {
                         Manager.Build.Scene_DropMaterial(item, GetPickResult.Pick_Model, GetPickResult.Pick_Part);
                     }
