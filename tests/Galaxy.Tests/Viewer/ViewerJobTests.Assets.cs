@@ -2,9 +2,11 @@ using System;
 using System.IO;
 using System.Linq;
 using Galaxy.Common.Assets;
+using Galaxy.Common.IO;
 using Galaxy.Common.Utils;
 using Galaxy.Viewer;
 using Galaxy.Viewer.Assets;
+using Galaxy.Viewer.Building;
 using Galaxy.Viewer.GUI;
 using Galaxy.Viewer.GUI.Controls;
 using Galaxy.Viewer.Inventory;
@@ -115,6 +117,49 @@ namespace Galaxy.Tests.Viewer
             Assert.Equal("Travel notes", ViewerFixture.Control<GUI_TextBox>(reopened, t => true).cText);
             Assert.Equal("Moons of the outer ring", ViewerFixture.Control<GUI_TextMultiEdit>(reopened, t => true).cText);
             Viewer.Click(ViewerFixture.Control<GUI_Button>(reopened, b => b.cText == "Close"));
+        }
+
+        [Fact]
+        public void J16_MaterialDroppedOnThePartOfAModelBeingEdited_IsAppliedToThatPart()
+        {
+            InWorld();
+            // A material of the user's own, uploaded into Materials as File > Create > Create Material does
+            Asset_Material material = new Asset_Material(Guid.NewGuid()) { TextureRef = Manager.Assets.GetDefaultID.tex_terrain_rock };
+            AssetUploadJob job = new AssetUploadJob(material.GetAssetID, string.Empty, Enum_AssetType.Material, Asset_Material.CurrentFormat)
+            {
+                AssetByteData = new IO_Material().GetByteData(material),
+                InventoryName = "Rock Paint",
+                TargetInventoryFolder = Constants.FolderMaterials
+            };
+            Viewer.OnLoop(() => Manager.Assets.Asset_Upload(job, e => Manager.Inventory.RefreshFolder(Constants.FolderMaterials)));
+            GUI_TreeViewItem node = WaitForNode(Constants.FolderMaterials, "Rock Paint");
+            Viewer.RunUntil(() => Manager.Assets.GetAsset<Asset_Material>(material.GetAssetID).TextureRef == material.TextureRef, "the material loaded");
+
+            // A cube spawned on the land and opened with Edit Model; the pointer over it picks its part
+            Viewer.RunUntil(() => Manager.Input.GetMousePicker.CheckMousePicker(new Point(950, 400)) && Manager.Input.GetMousePicker.GetPickResult.Pick_Type == Enum_MousePickType.PickLandscape, "the land under the pointer");
+            Viewer.Click(SceneMenuItem("ContextMenu_Land", "Cube"));
+            WorldModel model = null;
+            Viewer.RunUntil(() => (model = PickModel(950, 400)) != null, "the spawned cube", 40);
+            Viewer.Click(SceneMenuItem("ContextMenu_Model", "Edit Model"));
+            string editName = Form_ModelEdit.form_name + model.PropBasic.ModelID.ToString("N");
+            Viewer.RunUntil(() => ViewerFixture.Window(editName)?.cEnabled == true, "the edit window");
+            Form_ModelEdit edit = (Form_ModelEdit)ViewerFixture.Window(editName);
+            Viewer.RunUntil(() => Manager.Input.GetMousePicker.CheckMousePicker(new Point(560, 500)) && Manager.Input.GetMousePicker.GetPickResult.Pick_Type == Enum_MousePickType.PickModelSelected, "the edited cube's part under the pointer");
+            MeshPartIndex part = Manager.Input.GetMousePicker.GetPickResult.Pick_Part.CalculatePartIndex;
+
+            // The material item dragged from the inventory and dropped there is the part's material
+            Viewer.OnLoop(() =>
+            {
+                UIGlobals.DDSource = node;
+                Manager.Input.GetSceneInput.Picker_DropInventory();
+            });
+            Assert.Contains(part, edit.Editor.AssetEditMap.MaterialMap.Values.Single(m => m.AssetRef == material.GetAssetID).PartList);
+
+            Viewer.Click(ViewerFixture.Control<GUI_Button>(edit, b => b.cText == "Cancel"));
+            Viewer.RunUntil(() => ViewerFixture.Window(editName) == null, "the edit window to close");
+            Viewer.RunUntil(() => PickModel(950, 400) != null, "the cube picked");
+            Viewer.Click(SceneMenuItem("ContextMenu_Model", "Delete Model"));
+            Viewer.RunUntil(() => ViewerModel(model.PropBasic.ModelID) == null, "the cube deleted");
         }
 
         [Fact]
