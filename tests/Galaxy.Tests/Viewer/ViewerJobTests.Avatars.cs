@@ -72,6 +72,9 @@ namespace Galaxy.Tests.Viewer
 
         private static double Altitude() => DVector3.Distance(Manager.Avatar.PlayerAvatar.AvatarPositionS, Manager.Scene.CurrentPlanet.PositionS);
 
+        // where the avatar's model is drawn: its feet
+        private static double FeetAltitude() => DVector3.Distance(Manager.Avatar.PlayerAvatar.WorldPositionS, Manager.Scene.CurrentPlanet.PositionS);
+
         [Fact]
         public void J04b_JumpAndFly_RiseOffTheTerrain()
         {
@@ -79,6 +82,7 @@ namespace Galaxy.Tests.Viewer
             Viewer.RunUntil(() => Manager.Scene.CurrentPlanet.CurrentPhysicsZone != null, "the avatar's physics zone");
             StandStill();
             double ground = Altitude();
+            double feet = FeetAltitude();
 
             // Ctrl held: the jump is asked for on the next update, and the avatar rises and comes down again
             Viewer.OnLoop(() => UIGlobals.KeyJump = true);
@@ -90,6 +94,8 @@ namespace Galaxy.Tests.Viewer
             GUI_MenuItem fly = ViewerFixture.Control<GUI_MenuItem>(bar, m => m.cText == "Fly");
             Viewer.OnLoop(() => fly.Event_OnClick(fly));
             Assert.Equal(Enum_AvatarInputMode.FreeCamera, Manager.Avatar.PlayerAvatar.AvatarInputMode);
+            Viewer.RunUntil(() => true, "a flying frame");
+            Assert.InRange(FeetAltitude() - feet, -0.05, 0.05);
             MoveAvatar(p => p.MoveUp(1f / 60), 3f);
             Viewer.RunUntil(() => true, "the last step up");
             double flying = Altitude();
@@ -97,7 +103,13 @@ namespace Galaxy.Tests.Viewer
             Viewer.RunUntil(() => ++frames == 10, "ten frames");
             Assert.True(flying > ground + 1.5 && Math.Abs(Altitude() - flying) < 0.01, "flying up did not stay up: " + (Altitude() - ground));
 
+            // walking again sets the avatar back on the ground below it, where flying starts from next time
             GUI_MenuItem walk = ViewerFixture.Control<GUI_MenuItem>(bar, m => m.cText == "Walk");
+            Viewer.OnLoop(() => walk.Event_OnClick(walk));
+            Viewer.RunUntil(() => Math.Abs(FeetAltitude() - feet) < 0.05, "the avatar to stand on the ground below");
+            Viewer.OnLoop(() => fly.Event_OnClick(fly));
+            Viewer.RunUntil(() => true, "a flying frame");
+            Assert.InRange(FeetAltitude() - feet, -0.05, 0.05);
             Viewer.OnLoop(() => walk.Event_OnClick(walk));
         }
 

@@ -55,7 +55,7 @@ namespace Galaxy.Viewer.Avatar
             float y = GroupBounding.Bounding_Original.Max.Y - GroupBounding.Bounding_Original.Min.Y;
             float z = GroupBounding.Bounding_Original.Max.Z - GroupBounding.Bounding_Original.Min.Z;
             AvatarScale = new Vector3(x, y, z);
-            SetModelOffset(Enum_AvatarInputMode.FreeCamera);
+            SetModelOffset(Enum_AvatarInputMode.WalkingCapsule);
 
             // Load textures into appropriate meshes
             Texture_Head = Manager.Assets.GetAsset<Asset_Texture>(SceneAppearance.BakeHead, AvatarTextureReady);
@@ -68,7 +68,7 @@ namespace Galaxy.Viewer.Avatar
 
         internal virtual void SetModelOffset(Enum_AvatarInputMode enInputMode)
         {
-            if (enInputMode == Enum_AvatarInputMode.FreeCamera)
+            if (enInputMode == Enum_AvatarInputMode.WalkingCapsule)
             {
                 float idleOffset = AvatarHeight / 2f - GroupBounding.Bounding_Original.Min.Y;
                 ModelOffset = new Vector3(0, -idleOffset, 0);

@@ -54,7 +54,10 @@ namespace Galaxy.Viewer.Scene
 				PhysicsZone.RemovePlayer(PlayerAvatarRef.PhysicsEntity.BodyHandle);
 				return;
 			}
-			Vector3 spawnPos = GalaxyMathHelper.AbsToZone(Manager.Scene.CurrentPlanet.PositionS, PhysicsZone.AnchorPos, PlayerAvatarRef.AvatarPositionS);
+			// on the ground below: AddPlayer sets the teleport step under the capsule, which would hold a flying avatar in the air
+			DVector3 upP = PlayerAvatarRef.AvatarPositionS - Manager.Scene.CurrentPlanet.PositionS;
+			DVector3 groundS = Manager.Scene.CurrentPlanet.PositionS + DVector3.Normalize(upP) * Manager.Scene.CurrentPlanet.GlobeRef.GetGroundHeight(upP);
+			Vector3 spawnPos = GalaxyMathHelper.AbsToZone(Manager.Scene.CurrentPlanet.PositionS, PhysicsZone.AnchorPos, groundS);
 			spawnPos += new Vector3(0, (PlayerAvatarRef.AvatarHeight / 2.0f), 0.0f);
 			PlayerAvatarRef.PhysicsEntity.BodyHandle = PhysicsZone.AddPlayer(spawnPos, PlayerAvatarRef.AvatarHeight);
 		}

@@ -201,6 +201,7 @@ namespace Galaxy.Viewer.Avatar
         internal void Update_FromPhysics(DVector3 anchor, Vector3 position)
         {
             AvatarPositionS = GalaxyMathHelper.ZoneToAbs(Manager.Scene.CurrentPlanet.PositionS, anchor, position);
+            _Altitude = DVector3.Distance(AvatarPositionS, Manager.Scene.CurrentPlanet.PositionS) - AvatarHeight / 2; //the feet, where flying goes on from
 
             WorldRotation = Matrix.CreateFromAxisAngle(Vector3.Up, FacingY);
             AbsoluteRotation = WorldRotation * RotationBaseMatrix;
