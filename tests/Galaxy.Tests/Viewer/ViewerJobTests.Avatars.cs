@@ -5,6 +5,7 @@ using Galaxy.Common.Network.Packets;
 using Galaxy.Common.Utils;
 using Galaxy.Viewer;
 using Galaxy.Viewer.Avatar;
+using Galaxy.Viewer.Cameras;
 using Galaxy.Viewer.GUI;
 using Galaxy.Viewer.GUI.Controls;
 using Galaxy.Viewer.Scene;
@@ -111,6 +112,33 @@ namespace Galaxy.Tests.Viewer
             Viewer.RunUntil(() => true, "a flying frame");
             Assert.InRange(FeetAltitude() - feet, -0.05, 0.05);
             Viewer.OnLoop(() => walk.Event_OnClick(walk));
+        }
+
+        private static double CameraDistance() => DVector3.Distance(Manager.Cameras.GetCameraData.PositionS, Manager.Avatar.PlayerAvatar.WorldPositionS);
+
+        [Fact]
+        public void J04c_CameraControl_ZoomSliderMovesTheCameraOut_ResetBringsItBack()
+        {
+            InWorld();
+            StandStill();
+            UIWindow bar = ViewerFixture.Window(Bar_Top.form_name);
+            GUI_MenuItem item = ViewerFixture.Control<GUI_MenuItem>(bar, m => m.cText == "Camera Control");
+            Viewer.OnLoop(() => item.Event_OnClick(item));
+            UIWindow form = ViewerFixture.Window(Form_Camera.form_name);
+            Assert.True(form.cVisible);
+            double near = CameraDistance();
+
+            // the Zoom slider pressed and dragged to the right, as the mouse handler hands it to the GUI
+            GUI_Slider zoom = ViewerFixture.Controls(form).OfType<GUI_Slider>().ElementAt(2);
+            Point from = new Point(zoom.cAbsLeft + 10, zoom.cAbsTop + 8), to = new Point(zoom.cAbsLeft + 100, zoom.cAbsTop + 8);
+            Viewer.OnLoop(() => { Manager.GUI.Input_Hover(from); Manager.GUI.Input_Click(from, true, false); });
+            Viewer.OnLoop(() => { Manager.GUI.Input_Hover(to); Manager.GUI.Input_Drag(to); });
+            Viewer.RunUntil(() => CameraDistance() > near * 3, "the camera to move out");
+            Viewer.OnLoop(() => Manager.GUI.Input_Click(to, true, true));
+
+            Viewer.Click(ViewerFixture.Control<GUI_Button>(form, b => b.cText == "Reset"));
+            Viewer.RunUntil(() => Math.Abs(CameraDistance() - near) < near * 0.05, "the camera back where it was");
+            Viewer.OnLoop(() => item.Event_OnClick(item));
         }
 
         [Fact]
