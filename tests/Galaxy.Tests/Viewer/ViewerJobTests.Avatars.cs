@@ -5,6 +5,7 @@ using Galaxy.Common.Network.Packets;
 using Galaxy.Common.Utils;
 using Galaxy.Viewer;
 using Galaxy.Viewer.Avatar;
+using Galaxy.Viewer.Cameras;
 using Galaxy.Viewer.GUI;
 using Galaxy.Viewer.GUI.Controls;
 using Galaxy.Viewer.Scene;
@@ -72,6 +73,9 @@ namespace Galaxy.Tests.Viewer
 
         private static double Altitude() => DVector3.Distance(Manager.Avatar.PlayerAvatar.AvatarPositionS, Manager.Scene.CurrentPlanet.PositionS);
 
+        // where the avatar's model is drawn: its feet
+        private static double FeetAltitude() => DVector3.Distance(Manager.Avatar.PlayerAvatar.WorldPositionS, Manager.Scene.CurrentPlanet.PositionS);
+
         [Fact]
         public void J04b_JumpAndFly_RiseOffTheTerrain()
         {
@@ -79,6 +83,7 @@ namespace Galaxy.Tests.Viewer
             Viewer.RunUntil(() => Manager.Scene.CurrentPlanet.CurrentPhysicsZone != null, "the avatar's physics zone");
             StandStill();
             double ground = Altitude();
+            double feet = FeetAltitude();
 
             // Ctrl held: the jump is asked for on the next update, and the avatar rises and comes down again
             Viewer.OnLoop(() => UIGlobals.KeyJump = true);
@@ -90,6 +95,8 @@ namespace Galaxy.Tests.Viewer
             GUI_MenuItem fly = ViewerFixture.Control<GUI_MenuItem>(bar, m => m.cText == "Fly");
             Viewer.OnLoop(() => fly.Event_OnClick(fly));
             Assert.Equal(Enum_AvatarInputMode.FreeCamera, Manager.Avatar.PlayerAvatar.AvatarInputMode);
+            Viewer.RunUntil(() => true, "a flying frame");
+            Assert.InRange(FeetAltitude() - feet, -0.05, 0.05);
             MoveAvatar(p => p.MoveUp(1f / 60), 3f);
             Viewer.RunUntil(() => true, "the last step up");
             double flying = Altitude();
@@ -97,8 +104,41 @@ namespace Galaxy.Tests.Viewer
             Viewer.RunUntil(() => ++frames == 10, "ten frames");
             Assert.True(flying > ground + 1.5 && Math.Abs(Altitude() - flying) < 0.01, "flying up did not stay up: " + (Altitude() - ground));
 
+            // walking again sets the avatar back on the ground below it, where flying starts from next time
             GUI_MenuItem walk = ViewerFixture.Control<GUI_MenuItem>(bar, m => m.cText == "Walk");
             Viewer.OnLoop(() => walk.Event_OnClick(walk));
+            Viewer.RunUntil(() => Math.Abs(FeetAltitude() - feet) < 0.05, "the avatar to stand on the ground below");
+            Viewer.OnLoop(() => fly.Event_OnClick(fly));
+            Viewer.RunUntil(() => true, "a flying frame");
+            Assert.InRange(FeetAltitude() - feet, -0.05, 0.05);
+            Viewer.OnLoop(() => walk.Event_OnClick(walk));
+        }
+
+        private static double CameraDistance() => DVector3.Distance(Manager.Cameras.GetCameraData.PositionS, Manager.Avatar.PlayerAvatar.WorldPositionS);
+
+        [Fact]
+        public void J04c_CameraControl_ZoomSliderMovesTheCameraOut_ResetBringsItBack()
+        {
+            InWorld();
+            StandStill();
+            UIWindow bar = ViewerFixture.Window(Bar_Top.form_name);
+            GUI_MenuItem item = ViewerFixture.Control<GUI_MenuItem>(bar, m => m.cText == "Camera Control");
+            Viewer.OnLoop(() => item.Event_OnClick(item));
+            UIWindow form = ViewerFixture.Window(Form_Camera.form_name);
+            Assert.True(form.cVisible);
+            double near = CameraDistance();
+
+            // the Zoom slider pressed and dragged to the right, as the mouse handler hands it to the GUI
+            GUI_Slider zoom = ViewerFixture.Controls(form).OfType<GUI_Slider>().ElementAt(2);
+            Point from = new Point(zoom.cAbsLeft + 10, zoom.cAbsTop + 8), to = new Point(zoom.cAbsLeft + 100, zoom.cAbsTop + 8);
+            Viewer.OnLoop(() => { Manager.GUI.Input_Hover(from); Manager.GUI.Input_Click(from, true, false); });
+            Viewer.OnLoop(() => { Manager.GUI.Input_Hover(to); Manager.GUI.Input_Drag(to); });
+            Viewer.RunUntil(() => CameraDistance() > near * 3, "the camera to move out");
+            Viewer.OnLoop(() => Manager.GUI.Input_Click(to, true, true));
+
+            Viewer.Click(ViewerFixture.Control<GUI_Button>(form, b => b.cText == "Reset"));
+            Viewer.RunUntil(() => Math.Abs(CameraDistance() - near) < near * 0.05, "the camera back where it was");
+            Viewer.OnLoop(() => item.Event_OnClick(item));
         }
 
         [Fact]
