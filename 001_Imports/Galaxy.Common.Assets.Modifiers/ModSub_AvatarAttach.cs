@@ -1,4 +1,5 @@
 using Galaxy.Common.Network;
+using Galaxy.Common.Utils;
 using Microsoft.Xna.Framework;
 
 namespace Galaxy.Common.Assets.Modifiers
@@ -8,7 +9,8 @@ namespace Galaxy.Common.Assets.Modifiers
     /// </summary>
     public class ModSub_AvatarAttach : ModSub_Base
     {
-        public byte AttachPoint;
+        // the model edit window offers no choice of point, so a new modifier holds the right hand (point 0 detaches)
+        public byte AttachPoint = (byte)Enum_AttachPoint.R_Hand;
         public Vector3 AttachOffset = Vector3.Zero;
         public Vector3 AttachRotation = Vector3.Zero;
         public Vector3 AttachScale = Vector3.One;

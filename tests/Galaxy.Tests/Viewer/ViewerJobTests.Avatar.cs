@@ -2,15 +2,19 @@ using System;
 using System.Linq;
 using System.Reflection;
 using Galaxy.Common.Assets;
+using Galaxy.Common.Assets.Modifiers;
 using Galaxy.Common.IO;
 using Galaxy.Common.Network;
 using Galaxy.Common.Network.Packets;
 using Galaxy.Common.Utils;
 using Galaxy.Viewer;
 using Galaxy.Viewer.Avatar;
+using Galaxy.Viewer.Building;
 using Galaxy.Viewer.GUI;
 using Galaxy.Viewer.GUI.Controls;
+using Galaxy.Viewer.Input;
 using Galaxy.Viewer.Inventory;
+using Microsoft.Xna.Framework;
 using Xunit;
 
 namespace Galaxy.Tests.Viewer
@@ -80,6 +84,18 @@ namespace Galaxy.Tests.Viewer
             return bake(Manager.Avatar.SceneAppearance);
         }
 
+        /// <summary>
+        /// Picks the first point around the own avatar that shows an attachment
+        /// </summary>
+        private static bool AttachmentPicked()
+        {
+            for (int y = 380; y < 760; y += 16)
+                for (int x = 480; x < 800; x += 16)
+                    if (Manager.Input.GetMousePicker.CheckMousePicker(new Point(x, y)) && Manager.Input.GetMousePicker.GetPickResult.Pick_Type == Enum_MousePickType.PickAvatarAttach)
+                        return true;
+            return false;
+        }
+
         private void WearFromInventory(InventoryItem item)
         {
             UIWindow inventory = ViewerFixture.Window(Form_Inventory.form_name);
@@ -146,6 +162,46 @@ namespace Galaxy.Tests.Viewer
             Assert.False(pants.IsWorn);
             Assert.Equal(bakeOff, SeenBy(bob).Appearance.BakeLower);
             Assert.DoesNotContain(pants.InvID, KeptFor(bob, ann).ClothingLayers.Select(c => c.InventoryID));
+        }
+
+        [Fact]
+        public void J17c_AttachModelFromInventory_WithTheLibrarysAttachModifier_IsKeptSeenAndRemoved()
+        {
+            InWorld();
+            NewBakeShown(2, a => a.BakeHead, Guid.Empty);
+            using TestPeer bob = TestPeer.LogIn(Viewer, "Bob Jones", "Secret12", true);
+            LoadAvatarZone(bob);
+            Guid ann = Manager.Users.GetUserAccount.UserID;
+
+            // a spawned cube given the modifier library's Avatar Attach in Edit Model, saved and taken into inventory
+            WorldModel model = null;
+            Viewer.RunUntil(() => Manager.Input.GetMousePicker.CheckMousePicker(new Point(950, 400)) && Manager.Input.GetMousePicker.GetPickResult.Pick_Type == Enum_MousePickType.PickLandscape, "the land under the pointer");
+            Viewer.Click(SceneMenuItem("ContextMenu_Land", "Cube"));
+            Viewer.RunUntil(() => (model = PickModel(950, 400)) != null, "the spawned cube", 40);
+            Viewer.Click(SceneMenuItem("ContextMenu_Model", "Edit Model"));
+            string editName = Form_ModelEdit.form_name + model.PropBasic.ModelID.ToString("N");
+            Viewer.RunUntil(() => ViewerFixture.Window(editName)?.cEnabled == true, "the edit window");
+            Form_ModelEdit edit = (Form_ModelEdit)ViewerFixture.Window(editName);
+            Viewer.OnLoop(() => edit.Modifier_Add(new ModSub_AvatarAttach().Clone()));
+            Viewer.Click(ViewerFixture.Control<GUI_Button>(edit, b => b.cText == "Save"));
+            Viewer.RunUntil(() => ViewerFixture.Window(editName) == null, "the edit window to close", 40);
+            Viewer.RunUntil(() => (model = PickModel(950, 400)) != null, "the saved cube");
+            Viewer.Click(SceneMenuItem("ContextMenu_Model", "Take Model"));
+            InventoryItem item = null;
+            Viewer.RunUntil(() => (item = Manager.Inventory.RequestItemList(Constants.FolderModels).FirstOrDefault(i => i.AssetID == model.PropBasic.ModelAssetID)) != null, "the taken model", 30);
+
+            // worn from inventory it is drawn on the avatar, kept by the universe and sent to Bob
+            WearFromInventory(item);
+            Viewer.RunUntil(() => Manager.Avatar.Attachments.ContainsKey(item.InvID), "the attachment", 30);
+            Assert.Contains(SeenBy(bob).Appearance.Attachments, a => a.AttachmentID == item.InvID);
+            Assert.Contains(KeptFor(bob, ann).Attachments, a => a.AttachmentID == item.InvID && a.AttachPoint != (byte)Enum_AttachPoint.Detach);
+
+            // the attachment's context menu removes it
+            Viewer.RunUntil(AttachmentPicked, "the attachment under the pointer");
+            Viewer.Click(SceneMenuItem("ContextMenu_Attach", "Remove Attachment"));
+            Viewer.RunUntil(() => !Manager.Avatar.Attachments.ContainsKey(item.InvID), "the attachment to go", 30);
+            Assert.Empty(SeenBy(bob).Appearance.Attachments);
+            Assert.Empty(KeptFor(bob, ann).Attachments);
         }
     }
 }
