@@ -136,14 +136,7 @@ namespace Galaxy.Tests.Viewer
             Viewer.RunUntil(() => Manager.Assets.GetAsset<Asset_Material>(material.GetAssetID).TextureRef == material.TextureRef, "the material loaded");
 
             // A cube spawned on the land and opened with Edit Model; the pointer over it picks its part
-            Viewer.RunUntil(() => Manager.Input.GetMousePicker.CheckMousePicker(new Point(950, 400)) && Manager.Input.GetMousePicker.GetPickResult.Pick_Type == Enum_MousePickType.PickLandscape, "the land under the pointer");
-            Viewer.Click(SceneMenuItem("ContextMenu_Land", "Cube"));
-            WorldModel model = null;
-            Viewer.RunUntil(() => (model = PickModel(950, 400)) != null, "the spawned cube", 40);
-            Viewer.Click(SceneMenuItem("ContextMenu_Model", "Edit Model"));
-            string editName = Form_ModelEdit.form_name + model.PropBasic.ModelID.ToString("N");
-            Viewer.RunUntil(() => ViewerFixture.Window(editName)?.cEnabled == true, "the edit window");
-            Form_ModelEdit edit = (Form_ModelEdit)ViewerFixture.Window(editName);
+            Form_ModelEdit edit = SpawnCubeAndEdit(out WorldModel model);
             Viewer.RunUntil(() => Manager.Input.GetMousePicker.CheckMousePicker(new Point(560, 500)) && Manager.Input.GetMousePicker.GetPickResult.Pick_Type == Enum_MousePickType.PickModelSelected, "the edited cube's part under the pointer");
             MeshPartIndex part = Manager.Input.GetMousePicker.GetPickResult.Pick_Part.CalculatePartIndex;
 
@@ -156,7 +149,7 @@ namespace Galaxy.Tests.Viewer
             Assert.Contains(part, edit.Editor.AssetEditMap.MaterialMap.Values.Single(m => m.AssetRef == material.GetAssetID).PartList);
 
             Viewer.Click(ViewerFixture.Control<GUI_Button>(edit, b => b.cText == "Cancel"));
-            Viewer.RunUntil(() => ViewerFixture.Window(editName) == null, "the edit window to close");
+            Viewer.RunUntil(() => ViewerFixture.Window(edit.cName) == null, "the edit window to close");
             Viewer.RunUntil(() => PickModel(950, 400) != null, "the cube picked");
             Viewer.Click(SceneMenuItem("ContextMenu_Model", "Delete Model"));
             Viewer.RunUntil(() => ViewerModel(model.PropBasic.ModelID) == null, "the cube deleted");

@@ -174,17 +174,10 @@ namespace Galaxy.Tests.Viewer
             Guid ann = Manager.Users.GetUserAccount.UserID;
 
             // a spawned cube given the modifier library's Avatar Attach in Edit Model, saved and taken into inventory
-            WorldModel model = null;
-            Viewer.RunUntil(() => Manager.Input.GetMousePicker.CheckMousePicker(new Point(950, 400)) && Manager.Input.GetMousePicker.GetPickResult.Pick_Type == Enum_MousePickType.PickLandscape, "the land under the pointer");
-            Viewer.Click(SceneMenuItem("ContextMenu_Land", "Cube"));
-            Viewer.RunUntil(() => (model = PickModel(950, 400)) != null, "the spawned cube", 40);
-            Viewer.Click(SceneMenuItem("ContextMenu_Model", "Edit Model"));
-            string editName = Form_ModelEdit.form_name + model.PropBasic.ModelID.ToString("N");
-            Viewer.RunUntil(() => ViewerFixture.Window(editName)?.cEnabled == true, "the edit window");
-            Form_ModelEdit edit = (Form_ModelEdit)ViewerFixture.Window(editName);
+            Form_ModelEdit edit = SpawnCubeAndEdit(out WorldModel model);
             Viewer.OnLoop(() => edit.Modifier_Add(new ModSub_AvatarAttach().Clone()));
             Viewer.Click(ViewerFixture.Control<GUI_Button>(edit, b => b.cText == "Save"));
-            Viewer.RunUntil(() => ViewerFixture.Window(editName) == null, "the edit window to close", 40);
+            Viewer.RunUntil(() => ViewerFixture.Window(edit.cName) == null, "the edit window to close", 40);
             Viewer.RunUntil(() => (model = PickModel(950, 400)) != null, "the saved cube");
             Viewer.Click(SceneMenuItem("ContextMenu_Model", "Take Model"));
             InventoryItem item = null;

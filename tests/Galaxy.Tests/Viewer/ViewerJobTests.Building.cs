@@ -97,6 +97,22 @@ namespace Galaxy.Tests.Viewer
             return ViewerFixture.Control<GUI_MenuItem>((GUI_ContextMenu)sceneInput.GetType().GetField(menu, flags).GetValue(sceneInput), m => m.cText == text);
         }
 
+        /// <summary>
+        /// Right-click land > Spawn Shape > Cube, then the cube's Edit Model: the edit window, once it is enabled
+        /// </summary>
+        private Form_ModelEdit SpawnCubeAndEdit(out WorldModel model)
+        {
+            Viewer.RunUntil(() => Manager.Input.GetMousePicker.CheckMousePicker(new Point(950, 400)) && Manager.Input.GetMousePicker.GetPickResult.Pick_Type == Enum_MousePickType.PickLandscape, "the land under the pointer");
+            Viewer.Click(SceneMenuItem("ContextMenu_Land", "Cube"));
+            WorldModel spawned = null;
+            Viewer.RunUntil(() => (spawned = PickModel(950, 400)) != null, "the spawned cube", 40);
+            Viewer.Click(SceneMenuItem("ContextMenu_Model", "Edit Model"));
+            string editName = Form_ModelEdit.form_name + spawned.PropBasic.ModelID.ToString("N");
+            Viewer.RunUntil(() => ViewerFixture.Window(editName)?.cEnabled == true, "the edit window");
+            model = spawned;
+            return (Form_ModelEdit)ViewerFixture.Window(editName);
+        }
+
         private static WorldModel PickModel(int x, int y)
         {
             return Manager.Input.GetMousePicker.CheckMousePicker(new Point(x, y)) && Manager.Input.GetMousePicker.GetPickResult.Pick_Type == Enum_MousePickType.PickModel
