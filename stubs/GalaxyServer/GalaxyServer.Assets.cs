@@ -1,3 +1,4 @@
+// Stand-in for Galaxy's asset server: the asset service on the viewer's secondary channels, requests and uploads.
 using System;
 using System.IO;
 using Galaxy.Common.Assets;

@@ -1,3 +1,4 @@
+// Stand-in for Galaxy's universe server: the avatar service, each user's appearance.
 using System;
 using System.Collections.Generic;
 using System.Linq;

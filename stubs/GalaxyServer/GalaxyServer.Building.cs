@@ -1,3 +1,4 @@
+// Stand-in for Galaxy's planet server: the building service, the models of each zone.
 using System;
 using System.Collections.Generic;
 using Galaxy.Common.Assets;

@@ -1,3 +1,4 @@
+// Stand-in for Galaxy's planet server: the chat service, local chat.
 using Galaxy.Common.Network;
 using Galaxy.Common.Network.Packets;
 using Galaxy.Common.Utils;

@@ -1,3 +1,4 @@
+// Stand-in for Galaxy's universe server: the economy service, balances and payments.
 using System;
 using Galaxy.Common.Network;
 using Galaxy.Common.Network.Packets;

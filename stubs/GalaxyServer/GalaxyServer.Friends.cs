@@ -1,3 +1,4 @@
+// Stand-in for Galaxy's universe server: the friends service, friendships, requests and online notices.
 using System;
 using System.Collections.Generic;
 using Galaxy.Common.Network;

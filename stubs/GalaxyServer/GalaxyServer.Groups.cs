@@ -1,3 +1,4 @@
+// Stand-in for Galaxy's universe server: the social groups service, groups, roles, invites and kicks.
 using System;
 using System.Collections.Generic;
 using Galaxy.Common.Network;

@@ -1,3 +1,4 @@
+// Stand-in for Galaxy's universe server: the inventory service, folders, items, trash and transfers.
 using System;
 using System.Collections.Generic;
 using Galaxy.Common.Network;

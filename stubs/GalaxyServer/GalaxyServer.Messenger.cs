@@ -1,3 +1,4 @@
+// Stand-in for Galaxy's universe server: the messenger service, private messages.
 using System;
 using System.Collections.Generic;
 using Galaxy.Common.Network;

@@ -1,3 +1,4 @@
+// Stand-in for Galaxy's planet server: the planet login and the scene service, zone contents and avatar positions.
 using System;
 using System.Collections.Generic;
 using Galaxy.Common.Network;

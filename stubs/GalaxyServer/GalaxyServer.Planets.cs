@@ -1,3 +1,4 @@
+// Stand-in for Galaxy's planet server: the planets of the star system and the owner's planet settings.
 using System;
 using System.Net.Sockets;
 using Galaxy.Common.Assets;

@@ -1,3 +1,4 @@
+// Stand-in for Galaxy's universe server: the gatekeeper (logins, secondary channels), the star system and the service dispatch.
 using System;
 using System.Collections.Generic;
 using Galaxy.Common.Network;

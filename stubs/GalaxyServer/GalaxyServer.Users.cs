@@ -1,3 +1,4 @@
+// Stand-in for Galaxy's universe server: the users service, admin requests, profiles and people search.
 using System;
 using System.Collections.Generic;
 using Galaxy.Common.Network;

@@ -1,3 +1,4 @@
+// Stand-in for Galaxy's universe, planet and asset servers: the listeners, sessions, accounts and inventories.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,3 +1,4 @@
+// Stand-in for Galaxy's universe, planet and asset servers: the settings read from GalaxyServerDefault.ini / GalaxyServer.ini.
 using System;
 using Galaxy.Common.Utils;
 
