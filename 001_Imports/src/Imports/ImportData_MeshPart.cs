@@ -2,6 +2,7 @@ using System.IO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Graphics.PackedVector;
+using Galaxy.Common.Assets.Imports;
 using Galaxy.Common.Utils;
 
 namespace Galaxy.Common.Assets.Imports

@@ -7,7 +7,9 @@ using Galaxy.Viewer.GUI;
 using Galaxy.Viewer.Mesh;
 using Galaxy.Viewer.Physics;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 
 

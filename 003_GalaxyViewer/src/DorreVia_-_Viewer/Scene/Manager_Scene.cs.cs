@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
+using BepuPhysics.Collidables;
 
 using Galaxy.Common.Assets;
 using Galaxy.Common.Utils;

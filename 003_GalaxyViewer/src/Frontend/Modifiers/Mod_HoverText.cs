@@ -1,8 +1,11 @@
+using Galaxy.Common.Assets;
 using Galaxy.Common.Assets.Modifiers;
 using Galaxy.Viewer.Cameras;
 using Galaxy.Viewer.GUI;
 using Galaxy.Viewer.Mesh;
+using Galaxy.Viewer.Physics;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 
 namespace Galaxy.Viewer.Modifiers
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Galaxy.Common.Assets;
 using Galaxy.Common.Utils;
 using Galaxy.Viewer.Animation;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Galaxy.Viewer;
 using Microsoft.Xna.Framework;
 using Galaxy.Common.Utils;
 using Galaxy.Common.Network.Packets;

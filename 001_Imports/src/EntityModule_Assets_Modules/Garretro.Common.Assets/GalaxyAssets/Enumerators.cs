@@ -1,3 +1,7 @@
+using System;
+using Galaxy.Common.Utils;
+using Galaxy.Common.Network;
+using Galaxy.Common.Assets.Modifiers;
 namespace Galaxy.Common.Assets
 {
     public enum Enum_AssetCacheType : int

@@ -1,6 +1,7 @@
 using System;
 using Galaxy.Common.Utils;
 using Galaxy.Common.Network;
+using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

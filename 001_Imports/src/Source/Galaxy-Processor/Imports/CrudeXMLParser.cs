@@ -1,3 +1,4 @@
+using Galaxy.Common.Assets;
 using Microsoft.Xna.Framework;
 using System;
 using System.Collections.Generic;

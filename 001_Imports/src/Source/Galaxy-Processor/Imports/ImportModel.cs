@@ -1,7 +1,9 @@
+using Galaxy.Common.Assets;
 using Galaxy.Common.Utils;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Content.Pipeline;
+using Microsoft.Xna.Framework.Content.Pipeline.Processors;
 using Microsoft.Xna.Framework.Graphics;
 using System;
 using System.Collections.Generic;

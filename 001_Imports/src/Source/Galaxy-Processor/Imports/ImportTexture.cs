@@ -1,5 +1,8 @@
+using Galaxy.Common.Assets;
 using Galaxy.Common.Utils;
 using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Content.Pipeline.Graphics;
+using Microsoft.Xna.Framework.Content.Pipeline.Processors;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace Galaxy.Common.Assets.Imports

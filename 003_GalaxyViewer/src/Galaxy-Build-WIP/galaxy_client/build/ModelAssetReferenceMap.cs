@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Galaxy.Common.Assets;
 using Galaxy.Common.Utils;
+using Galaxy.Viewer.GUI;
+using Galaxy.Viewer.Scene;
 using Galaxy.Viewer.Mesh;
 
 namespace Galaxy.Viewer.Building

@@ -1,3 +1,4 @@
+using Galaxy.Common.Assets;
 using Galaxy.Common.Utils;
 using System;
 

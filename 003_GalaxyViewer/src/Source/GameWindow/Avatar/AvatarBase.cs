@@ -6,6 +6,7 @@ using Galaxy.Viewer.Mesh;
 using Microsoft.Xna.Framework;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Galaxy.Viewer.Avatar
 {

@@ -1,6 +1,12 @@
 using Galaxy.Common.Network.Packets;
+using Galaxy.Common.Utils;
+using Galaxy.Viewer.Cameras;
 using Galaxy.Viewer.Mesh;
+using Galaxy.Viewer.Physics;
+using Galaxy.Viewer.Scene;
 using Microsoft.Xna.Framework;
+using System;
+using System.Collections.Generic;
 using System.Linq;
 
 namespace Galaxy.Viewer.Avatar

@@ -1,7 +1,10 @@
 using Galaxy.Common.Utils;
+using Galaxy.Viewer.Avatar;
+using Galaxy.Viewer.Building;
 using Galaxy.Viewer.Cameras;
 using Galaxy.Viewer.GUI;
 using Galaxy.Viewer.Mesh;
+using Galaxy.Viewer.Scene;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System.Collections.Generic;

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.IO;
 
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 
 using Galaxy.Common.Network;
 using Galaxy.Common.Network.Packets;
@@ -12,8 +14,11 @@ using Galaxy.Common.Utils;
 using Galaxy.Viewer.Mesh;
 using Galaxy.Viewer.Inventory;
 using Galaxy.Viewer.Input;
+using Galaxy.Viewer.GUI;
+using Galaxy.Viewer.Chat;
 using static Galaxy.Viewer.GUI.UIGlobals;
 using Galaxy.Viewer.Utils;
+using Galaxy.Viewer.Network;
 
 
 namespace Galaxy.Viewer.Avatar

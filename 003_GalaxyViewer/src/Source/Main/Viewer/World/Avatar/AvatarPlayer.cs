@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using Vector2 = System.Numerics.Vector2;
 using Galaxy.Common.Utils;
+using Galaxy.Common.Assets;
 using Microsoft.Xna.Framework;
 using Galaxy.Viewer.Cameras;
 using Galaxy.Common.Network.Packets;

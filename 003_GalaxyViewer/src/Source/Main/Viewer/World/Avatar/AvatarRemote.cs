@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Diagnostics;
 using Galaxy.Common.Utils;
+using Galaxy.Common.Assets;
 using Microsoft.Xna.Framework;
 using Galaxy.Viewer.Cameras;
 using Galaxy.Common.Network.Packets;
