@@ -177,7 +177,7 @@ namespace Galaxy.Viewer.Network
         #region Secondary Channels
 
         /// <summary>
-        /// A channel for the caller's pool; a closed channel is handed out again before a new one is made
+        /// A new channel for the caller's pool: every call makes one, kept in SecondaryPool so that shutdown closes it
         /// </summary>
         internal INetworkClient Secondary_RequestNewChannel()
         {
