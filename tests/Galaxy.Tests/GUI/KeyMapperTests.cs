@@ -9,26 +9,17 @@ namespace Galaxy.Tests.GUI
     /// </summary>
     public class KeyMapperTests
     {
-        [Fact]
-        public void UkLayout_GivesUkShiftedCharacters()
+        [Theory]
+        [InlineData("en-GB", "\"", "\u00A3", "@", "\u00AC")]
+        [InlineData("en-US", "@", "#", "\"", "~")]
+        public void Layout_DecidesShiftedCharacters(string cultureName, string two, string three, string quotes, string tilde)
         {
-            KeyMapper map = new KeyMapper("en-GB");
+            KeyMapper map = new KeyMapper(cultureName);
 
-            Assert.Equal("\"", map.KeyMappedKey(Keys.D2, false));
-            Assert.Equal("\u00A3", map.KeyMappedKey(Keys.D3, false));
-            Assert.Equal("@", map.KeyMappedKey(Keys.OemQuotes, true));
-            Assert.Equal("\u00AC", map.KeyMappedKey(Keys.OemTilde, true));
-        }
-
-        [Fact]
-        public void UsLayout_GivesUsShiftedCharacters()
-        {
-            KeyMapper map = new KeyMapper("en-US");
-
-            Assert.Equal("@", map.KeyMappedKey(Keys.D2, false));
-            Assert.Equal("#", map.KeyMappedKey(Keys.D3, false));
-            Assert.Equal("\"", map.KeyMappedKey(Keys.OemQuotes, true));
-            Assert.Equal("~", map.KeyMappedKey(Keys.OemTilde, true));
+            Assert.Equal(two, map.KeyMappedKey(Keys.D2, false));
+            Assert.Equal(three, map.KeyMappedKey(Keys.D3, false));
+            Assert.Equal(quotes, map.KeyMappedKey(Keys.OemQuotes, true));
+            Assert.Equal(tilde, map.KeyMappedKey(Keys.OemTilde, true));
         }
     }
 }
