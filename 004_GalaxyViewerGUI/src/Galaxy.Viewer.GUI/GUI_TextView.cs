@@ -195,11 +195,11 @@ namespace Galaxy.Viewer.GUI.Controls
 
 			Debug.Assert(Line != null, nameof(Line) + " != null");
 
+			Calculate_HeaderWidth(Line.Lable_Header.cFont.GetFont, Line.Lable_Header.cText);
+
 			Line.Lable_Header.SetAnchorDefault(0, NextLine_Y, LineHead_Width, row_height);
 			Line.Lable_Body.SetAnchorLeftRight(LineHead_Width + head_row_space, 20);
 			Line.Lable_Body.SetAnchorTop(NextLine_Y, row_height);
-
-			Calculate_HeaderWidth(Line.Lable_Header.cFont.GetFont, Line.Lable_Header.cText);
 
 			Controls_AddChild(Line.Lable_Header);
 			Controls_AddChild(Line.Lable_Body);
