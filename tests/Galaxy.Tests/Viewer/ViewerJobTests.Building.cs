@@ -62,8 +62,9 @@ namespace Galaxy.Tests.Viewer
             Form_ModelEdit edit = (Form_ModelEdit)ViewerFixture.Window(editName);
 
             // A click on the edited model, off its drag arrows, picks the part under the pointer for part and triangle selection
-            MousePickResult part = Viewer.OnLoop(() => Manager.Input.GetMousePicker.CheckMousePicker(new Point(560, 500)) ? Manager.Input.GetMousePicker.GetPickResult : null);
-            Assert.Equal(Enum_MousePickType.PickModelSelected, part?.Pick_Type);
+            // (the edit camera moves to the model from the frame the window is enabled, so the pick waits for it)
+            MousePickResult part = null;
+            Viewer.RunUntil(() => (part = Manager.Input.GetMousePicker.CheckMousePicker(new Point(560, 500)) ? Manager.Input.GetMousePicker.GetPickResult : null)?.Pick_Type == Enum_MousePickType.PickModelSelected, "the edited cube's part under the pointer");
             Assert.NotNull(part.Pick_Part);
             Viewer.OnLoop(() => edit.UpdateScale(new Vector3(2, 3, 4), false));
             Viewer.Click(ViewerFixture.Control<GUI_Button>(edit, b => b.cText == "Save"));
