@@ -18,7 +18,7 @@ namespace Galaxy.Tests.GUI
     {
         private static GUI_Label Label(string text, int width)
         {
-            UIGlobals.UITheme = new GUI_Theme("test");
+            UIGlobals.UITheme ??= new GUI_Theme("test");
 
             List<char> chars = Enumerable.Range(32, 95).Select(c => (char)c).ToList();
             List<Rectangle> glyphs = chars.Select(c => new Rectangle(0, 0, 10, 12)).ToList();
