@@ -148,8 +148,7 @@ namespace Galaxy.Stubs.GalaxyServer
                 planet = ModelsPlanet[modelID];
                 ModelsPlanet.Remove(modelID);
             }
-            NetworkPacket removed = BuildingEncoder.BuildResponse_Generic(Enum_Service.Building, (byte)Enum_PackBuilding.ModelDelete, new NetResponse_Generic(modelID, Enum_NetworkResponse.Success));
-            foreach (Session other in LoggedIn(true).FindAll(s => s.Planet == planet)) { other.Send(removed); }
+            SendToPlanet(planet, BuildingEncoder.BuildResponse_Generic(Enum_Service.Building, (byte)Enum_PackBuilding.ModelDelete, new NetResponse_Generic(modelID, Enum_NetworkResponse.Success)));
             return true;
         }
     }

@@ -18,8 +18,7 @@ namespace Galaxy.Stubs.GalaxyServer
 
             Net_ChatMessage said = ChatEncoder.Read_ChatMessage_ToServer(session.Account.Name, packet);
             said.MsgType = Enum_ChatMsgType.Standard;
-            NetworkPacket line = ChatEncoder.Build_ChatMessage_ToViewer(said);
-            foreach (Session user in LoggedIn(true).FindAll(s => s.Planet == session.Planet)) { user.Send(line); }
+            SendToPlanet(session.Planet, ChatEncoder.Build_ChatMessage_ToViewer(said));
         }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for Galaxy's universe server: the messenger service, private messages.
 using System;
-using System.Collections.Generic;
 using Galaxy.Common.Network;
 using Galaxy.Common.Network.Packets;
 
@@ -20,16 +19,15 @@ namespace Galaxy.Stubs.GalaxyServer
 
             Net_LiveMessage message = MessengerEncoder.Read_LiveMessage(packet);
             Guid recipientID = message.MsgSession;
-            List<Session> recipients = LoggedIn(false).FindAll(s => s.Account.UserID == recipientID);
-            if (recipients.Count == 0)
+            Session recipient = UniverseSession(recipientID);
+            if (recipient == null)
             {
                 session.Send(MessengerEncoder.Build_LiveMessage(new Net_LiveMessage { MsgSession = recipientID, MsgMessage = string.Empty, UserOffline = true }));
                 return;
             }
 
             message.MsgSession = session.Account.UserID;
-            NetworkPacket relay = MessengerEncoder.Build_LiveMessage(message);
-            foreach (Session recipient in recipients) { recipient.Send(relay); }
+            SendToUser(recipient.Account, MessengerEncoder.Build_LiveMessage(message));
         }
     }
 }

@@ -36,10 +36,7 @@ namespace Galaxy.Stubs.GalaxyServer
                 planet.Meta.PreviewImgID = update.ImageID;
                 planet.Meta.ThumbImgID = update.ThumbID;
             }
-            foreach (Session other in LoggedIn(true))
-            {
-                if (other.Planet == planet) { other.Send(SceneEncoder.BuildRequest_SettingsUpdate(update, true)); }
-            }
+            SendToPlanet(planet, SceneEncoder.BuildRequest_SettingsUpdate(update, true));
         }
 
         /// <summary>

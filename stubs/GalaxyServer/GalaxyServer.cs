@@ -159,6 +159,14 @@ namespace Galaxy.Stubs.GalaxyServer
             foreach (Session session in LoggedIn(false).FindAll(s => s.Account == account)) { session.Send(packet); }
         }
 
+        /// <summary>
+        /// Every user on the planet gets the packet
+        /// </summary>
+        private void SendToPlanet(PlanetServer planet, NetworkPacket packet)
+        {
+            foreach (Session session in LoggedIn(true).FindAll(s => s.Planet == planet)) { session.Send(packet); }
+        }
+
         private Account AccountByID(Guid userID)
         {
             lock (Lock)
