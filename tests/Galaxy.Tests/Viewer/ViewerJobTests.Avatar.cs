@@ -49,8 +49,7 @@ namespace Galaxy.Tests.Viewer
                 };
                 Manager.Assets.Asset_Upload(job, e => Manager.Inventory.RefreshFolder(Constants.FolderClothes));
             });
-            Viewer.RunUntil(() => Manager.Inventory.RequestItemList(Constants.FolderClothes).Any(i => i.Name == name), "the clothing in the inventory");
-            return Manager.Inventory.RequestItemList(Constants.FolderClothes).First(i => i.Name == name);
+            return FolderItem(Constants.FolderClothes, name);
         }
 
         /// <summary>

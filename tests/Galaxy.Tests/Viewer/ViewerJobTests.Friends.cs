@@ -41,7 +41,7 @@ namespace Galaxy.Tests.Viewer
                 bob.Universe.SendMessage(FriendsEncoder.BuildRequest_Generic(Enum_Service.Friends, (byte)Enum_PackFriends.FriendRequest, new NetRequest_Generic(ann)));
 
                 // the request's dialog on Ann's viewer: OK accepts, and both sides get the other as a friend
-                ClickMessageBox("Incoming request for friendship from Bob Jones", "OK");
+                Assert.Contains("Incoming request for friendship from Bob Jones", AnswerMessageBox("OK"));
                 Net_FriendStatus annForBob = FriendsEncoder.Read_FriendStatusGroup(bob.Expect(false, Enum_Service.Friends, (byte)Enum_PackFriends.StatusUpdate)).friend_list.Single();
                 Assert.Equal(ann, annForBob.friend_id);
                 Assert.True(annForBob.friend_online);
@@ -51,13 +51,13 @@ namespace Galaxy.Tests.Viewer
             }
 
             // Bob logs out: Ann sees him go offline
-            ChatLine("Bob Jones is Offline");
+            Viewer.RunUntil(() => ChatLines("Bob Jones is Offline") > 0, "the chat line Bob Jones is Offline");
             Assert.Equal(1, FriendRow(friends, bobID).ListSortBias);
 
             // Contacts > Remove Friend with Bob selected, confirmed
             Viewer.OnLoop(() => friends.SelectedItem = FriendRow(friends, bobID));
             ClickBarButton(contacts, "Remove Friend");
-            ClickMessageBox("remove 'Bob Jones' from your contacts", "Yes");
+            Assert.Contains("remove 'Bob Jones' from your contacts", AnswerMessageBox("Yes"));
             Viewer.RunUntil(() => FriendRow(friends, bobID) == null, "Bob removed from Contacts");
             Assert.False(Manager.Friends.FriendsList.ContainsKey(bobID));
 
@@ -80,7 +80,7 @@ namespace Galaxy.Tests.Viewer
 
             Viewer.OnLoop(() => term.cText = "Bob");
             Viewer.Click(button);
-            ClickMessageBox("Search term must be longer than 3 characters", "OK");
+            Assert.Contains("Search term must be longer than 3 characters", AnswerMessageBox("OK"));
 
             GUI_ListView people = SearchTab(search, Enum_SearchType.People);
             Viewer.OnLoop(() => term.cText = "bob jo");
@@ -195,8 +195,7 @@ namespace Galaxy.Tests.Viewer
                 File.Delete(path);
                 Manager.Assets.Asset_Upload(import.ImportedItems.Values.First(), e => Manager.Inventory.RefreshFolder(Constants.FolderTexture));
             });
-            Viewer.RunUntil(() => Manager.Inventory.RequestItemList(Constants.FolderTexture).Any(i => i.Name == name), "the uploaded texture in the inventory");
-            return Manager.Inventory.RequestItemList(Constants.FolderTexture).First(i => i.Name == name);
+            return FolderItem(Constants.FolderTexture, name);
         }
 
         private static GUI_ListItemUser FriendRow(GUI_ListView friends, Guid userID)
@@ -219,24 +218,11 @@ namespace Galaxy.Tests.Viewer
             return ViewerFixture.Control<GUI_ListView>(panel, l => true);
         }
 
-        private void ClickMessageBox(string text, string button)
-        {
-            Viewer.RunUntil(() => ViewerFixture.Window(Form_MessageBox.form_name) is UIWindow box && ViewerFixture.Controls(box).OfType<GUI_Label>().Any(l => l.cText.Contains(text)), "the message " + text);
-            Viewer.Click(ViewerFixture.Control<GUI_Button>(ViewerFixture.Window(Form_MessageBox.form_name), b => b.cText == button));
-            Viewer.RunUntil(() => ViewerFixture.Window(Form_MessageBox.form_name) == null, "the message closed");
-        }
-
         private void ClickBarButton(UIWindow window, string hoverText)
         {
             GUI_ButtonBarImage bar = ViewerFixture.Controls(window).OfType<GUI_ButtonBarImage>().First(b => b.ButtonLabelLinks.Values.Any(l => l.cText == hoverText));
             UIControl barButton = (UIControl)bar.cChildControls[bar.ButtonLabelLinks.First(l => l.Value.cText == hoverText).Key];
             Viewer.OnLoop(() => barButton.Event_OnClick(barButton));
-        }
-
-        private void ChatLine(string text)
-        {
-            UIWindow chat = ViewerFixture.Window(Form_Chat.form_name);
-            Viewer.RunUntil(() => ViewerFixture.Controls(chat).OfType<GUI_Label>().Any(l => l.cText.Contains(text)), "the chat line " + text);
         }
     }
 }
