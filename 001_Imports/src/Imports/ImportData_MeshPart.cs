@@ -112,10 +112,11 @@ namespace Galaxy.Common.Assets.Imports
             logger?.AddLine("Initial Index Count", XNAPart.IndexBuffer.IndexCount.ToString("#,###"));
 
             TextureName = string.Empty;
-            BasicEffect effect = (BasicEffect)XNAPart.Effect;
-            if ((effect.Texture != null))
+            BasicEffect effect = XNAPart.Effect as BasicEffect;
+            Texture2D texture = effect != null ? effect.Texture : (XNAPart.Effect as SkinnedEffect)?.Texture;
+            if ((texture != null))
             {
-                TextureName = Path.GetFileName(effect.Texture.Name);
+                TextureName = Path.GetFileName(texture.Name);
             }
             logger?.AddLine("Texture Name", TextureName);
         }
@@ -124,7 +125,7 @@ namespace Galaxy.Common.Assets.Imports
         {
             //We're normalizing between -0.5 and 0.5
 
-            if (input != 0)
+            if (high != low)
             {
                 return ((input - low) / (high - low)) - 0.5f;
             }
