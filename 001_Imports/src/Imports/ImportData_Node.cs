@@ -132,16 +132,17 @@ namespace Galaxy.Common.Assets.Imports
         {
             if (!IsMeshParent)
             {
-                //not a mesh node -- delete
+                //not a mesh node -- delete unless a mesh hangs below it
+                if (TestNodeBranchHasMesh()) return;
                 ShouldDelete = true;
                 node_parent.TrimMeshBranchEnd_WorkBack(ShouldFlatten);
             }
             else
             {
                 //we're done here. Now we can flatten the branch
-                if (ShouldFlatten)
+                if (ShouldFlatten && !IsRoot)
                 {
-                    NodeFlatten(this);
+                    node_parent.NodeFlatten(this);
                 }
             }
         }
@@ -151,7 +152,7 @@ namespace Galaxy.Common.Assets.Imports
             if (!IsRoot)
             {
                 //work through parents adding their transforms to the transform of the next child downwards
-                LastMeshNode.node_transform = this.node_transform * LastMeshNode.node_transform;
+                LastMeshNode.node_transform = LastMeshNode.node_transform * this.node_transform;
 
                 if (node_xna.Meshes.Count > 0)
                 {
