@@ -99,9 +99,9 @@ namespace Galaxy.Common.Assets.Imports
         {
             string[] arrInput = strInput.Split(' ');
 
-            Single x = Convert.ToSingle(arrInput[0]);
-            Single y = Convert.ToSingle(arrInput[1]);
-            Single z = Convert.ToSingle(arrInput[2]);
+            Single x = Convert.ToSingle(arrInput[0], System.Globalization.CultureInfo.InvariantCulture);
+            Single y = Convert.ToSingle(arrInput[1], System.Globalization.CultureInfo.InvariantCulture);
+            Single z = Convert.ToSingle(arrInput[2], System.Globalization.CultureInfo.InvariantCulture);
 
             return new Vector3(x, y, z);
         }
