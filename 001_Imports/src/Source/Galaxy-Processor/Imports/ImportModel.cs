@@ -375,6 +375,7 @@ namespace Galaxy.Common.Assets.Imports
                     // Store the texture for future hash checks
                     hashCheckTexture.Add(uploadTexture.AssetHash, uploadTexture);
                     hasiListMaterialJobs.Add(uploadTexture.AssetHash, uploadMaterial);
+                    hashListMaterials.Add(uploadTexture.AssetHash, newMaterial);
 
                     // Store the texture as an imported item
                     ImportedItems.Add(uploadTexture.RequestID, uploadTexture);
@@ -729,6 +730,7 @@ namespace Galaxy.Common.Assets.Imports
             NodeCount_Rig = 0;
             ImportList_Mesh.Clear();
             ImportList_Material.Clear();
+            SkeletonXML = null;
         }
 
         public void ApplyOverride(AssetUploadJob uploadJob)
