@@ -42,6 +42,10 @@ namespace Galaxy.Common.Network
 
         public byte[] Read_ByteArray(int length)
         {
+            if (length < 0 || length > Remaining)
+            {
+                throw new EndOfStreamException("Packet ended before the end of its data");
+            }
             byte[] data = reader.ReadBytes(length);
             if (data.Length != length)
             {
