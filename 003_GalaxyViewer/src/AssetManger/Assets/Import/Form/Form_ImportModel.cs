@@ -563,6 +563,13 @@ namespace Galaxy.Viewer.Assets
 				Logger?.AddLine($"Uploading {UploadsPending1} unique textures and geometries...");
 
 			}
+			else
+			{
+				PrintMessage("Upload Failed: inventory folder could not be created", Color.Red);
+				Manager.GUI.Cursors.RemoveWaitCursorToken(WaitToken);
+				ProgBar.cVisible = false;
+				Button_Close.cEnabled = true;
+			}
 		}
 
 		private void OnPrimaryUploadComplete(BaseTaskEventArgs e)
