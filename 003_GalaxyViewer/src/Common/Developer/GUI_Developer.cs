@@ -211,7 +211,7 @@ namespace Galaxy.Viewer.Developer
                 {
                     // Terrain
                     int lvlLowest = this.PlanetStats[SelectedPlanetID].GetLowestQuadLevel();
-                    double lMeshWidth = this.PlanetStats[SelectedPlanetID].dQuadStats[lvlLowest].qMeshWidth;
+                    double lMeshWidth = this.PlanetStats[SelectedPlanetID].GetLowestQuadWidth();
                     this.Stat_LandPlanetSelected.StatValue = this.PlanetStats[SelectedPlanetID].PlanetName + " [Ctrl+D+4 for next]";
                     this.Stat_LandNodeCount.StatValue = this.PlanetStats[SelectedPlanetID].NumberOfQuadNodes.ToString("#,##0");
                     this.Stat_LandLowestLevel.StatValue = lvlLowest.ToString();
