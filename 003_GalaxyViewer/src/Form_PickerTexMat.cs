@@ -176,7 +176,7 @@ namespace Galaxy.Viewer.Inventory
         {
             IInventoryEntity ie = e.PassObject as IInventoryEntity;
             if (!InvTreeView.GetNode(ie.InvID, out IUIControl nodeItem))
-                throw new Exception("Inventory Tree Rename Node Failed!");
+                return;
             nodeItem.cText = ie.Name;
             InvTreeView.RedrawNeeded = true;
 
