@@ -101,6 +101,7 @@ namespace Galaxy.Viewer.Inventory
 
         private void ButtonEvent_Create(IUIControl source)
         {
+            if (ScreenshotJobID != System.Guid.Empty) return;
             ScreenshotJobID = Manager.GUI.Cursors.AddWaitCursorToken();
             ScreenshotCtrl.UploadTextureAsset(OnScreenshotUploaded, Texbox_Name.cText);
         }
@@ -123,6 +124,7 @@ namespace Galaxy.Viewer.Inventory
             else
             {
                 Manager.GUI.Cursors.RemoveWaitCursorToken(ScreenshotJobID);
+                ScreenshotJobID = System.Guid.Empty;
                 Form_MessageBox uimb = new Form_MessageBox("Create Landmark", "Upload of screenshot failed!", Enum_MsgBoxButtons.OkOnly, null);
                 uimb.Show();
             }
