@@ -116,7 +116,11 @@ namespace Galaxy.Viewer.Building
 
         private void OnSpawnModelLoaded(Guid modelID, bool success)
         {
-            SpawnModel spawnModel    = SpawnPending[modelID];
+            SpawnModel spawnModel;
+            lock (SpawnPending)
+            {
+                spawnModel    = SpawnPending[modelID];
+            }
 
 
             // Send Network Packet
@@ -191,12 +195,15 @@ namespace Galaxy.Viewer.Building
                 Manager.GUI.PopNotes.Create(strMessage, UIGlobals.UITheme.ClipManager.ico_model);
             }
 
-            if (SpawnPending.ContainsKey(response.GenericID))
+            lock (SpawnPending)
             {
-                SpawnModel spawnModel = SpawnPending[response.GenericID];
-                SpawnPending.Remove(response.GenericID);
-                Thread.Sleep(100);
-                spawnModel.Dispose();
+                if (SpawnPending.ContainsKey(response.GenericID))
+                {
+                    SpawnModel spawnModel = SpawnPending[response.GenericID];
+                    SpawnPending.Remove(response.GenericID);
+                    Thread.Sleep(100);
+                    spawnModel.Dispose();
+                }
             }
             
             Manager.GUI.Cursors.RemoveWaitCursorToken(response.GenericID);
