@@ -287,14 +287,19 @@ namespace Galaxy.Viewer.GUI
 						if (obTargetData != null && obSourceData != null && obTargetData.item_type == Enum_DirectoryItem.Folder)
 						{
 							//Ignore the '..' label..
-							if (obSourceListItem.cText != "..")
+							if (obSourceListItem.cText != ".." && obTargetData.item_path != "DRIVES")
 							{
 								string new_path = obTargetData.item_path + Path.DirectorySeparatorChar + obSourceData.item_name;
 
-								if (obSourceData.item_type == Enum_DirectoryItem.File)
-								{ File.Move(obSourceData.item_path, new_path); }
-								else if (obSourceData.item_type == Enum_DirectoryItem.Folder)
-								{ Directory.Move(obSourceData.item_path, new_path); }
+								try
+								{
+									if (obSourceData.item_type == Enum_DirectoryItem.File)
+									{ File.Move(obSourceData.item_path, new_path); }
+									else if (obSourceData.item_type == Enum_DirectoryItem.Folder)
+									{ Directory.Move(obSourceData.item_path, new_path); }
+								}
+								catch (IOException) { }
+								catch (UnauthorizedAccessException) { }
 								
 								List_PopulateFolder(LastVerifiedPath);
 							}
@@ -378,8 +383,18 @@ namespace Galaxy.Viewer.GUI
 				//Root drives need to have a path + \ for DirectoryInfo(..)
 				if (strPath.Length == 2) { strPath += Path.DirectorySeparatorChar; }
 				
-				string[] Folders = Directory.GetDirectories(strPath);
-				string[] Files = Directory.GetFiles(strPath);
+				string[] Folders;
+				string[] Files;
+				try
+				{
+					Folders = Directory.GetDirectories(strPath);
+					Files = Directory.GetFiles(strPath);
+				}
+				catch (UnauthorizedAccessException)
+				{
+					Folders = new string[0];
+					Files = new string[0];
+				}
 
 				//Add list item for folder traversal..
 
@@ -483,7 +498,7 @@ namespace Galaxy.Viewer.GUI
 				{
 					for (int e = 0; e < file_extentions.Length; e++)
 					{
-						if (file_extentions[e] == obFSEntry.item_extention)
+						if (string.Equals(file_extentions[e].TrimStart('*'), obFSEntry.item_extention, StringComparison.OrdinalIgnoreCase))
 						{
 							allowExt = true; //you're allowed!
 							break;
