@@ -1135,7 +1135,7 @@ namespace Galaxy.Viewer.Building
                 AssetEditMap.GeometryMap[newGeometryMapIDs[0]].ReferenceAdd(partIndexForUpdate); // readd first as original index, since it's the base geom for this original part
 
                 SubAsset_ModelMeshPart newModelMeshPart = SubAsset_ModelMeshPart.Clone(selPart.Part.AssetMeshPart);
-                newModelMeshPart.PartIndex = selPart.Part.ParentMesh.GetParts.Count; // should be next in line to avoid breaking order.
+                newModelMeshPart.PartIndex = selPart.Part.ParentMesh.AssetMesh.GetParts.Count; // should be next in line to avoid breaking order.
                 newModelMeshPart.GeometryIndex = newGeometryMapIDs[1]; // splitgeom index just created
                 selPart.Part.ParentMesh.AssetMesh.GetParts.Add(newModelMeshPart); // add cloned part at end, which will get read in when model is remade from bottom
 
