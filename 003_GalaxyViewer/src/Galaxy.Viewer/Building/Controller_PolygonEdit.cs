@@ -141,6 +141,8 @@ namespace Galaxy.Viewer.Building
                 }
 
 
+            short[] originalIndices = Geometry.arrIndices;
+            Geometry.arrIndices = lstIndices.ToArray();
             if (Geometry.Skinned)
             {
                 RecalculateNormals_Skinned();
@@ -151,6 +153,8 @@ namespace Galaxy.Viewer.Building
                 RecalculateNormals_Standard();
                 newGeo.arrVerts = Array.ConvertAll(StandardVerts, item => (IGalaxyVertex)item);
             }
+
+            Geometry.arrIndices = originalIndices;
 
             //Done
             newGeo.arrIndices = lstIndices.ToArray();
