@@ -183,6 +183,7 @@ namespace Galaxy.Viewer.Mesh
 		internal void UnloadModel()
 		{
 			Model_IsLoaded = false;
+			Model_PreLoad = false;
 			DisplayModel?.Dispose();
 			DisplayModel = null;
 		}
