@@ -444,7 +444,7 @@ namespace Galaxy.Viewer.TaskEvents
 
         private void Update(GameTime ellapsed)
         {
-            EventUpdate.Invoke(ellapsed);
+            EventUpdate?.Invoke(ellapsed);
         }
 
         private void Draw_Standard(CameraData camera)
