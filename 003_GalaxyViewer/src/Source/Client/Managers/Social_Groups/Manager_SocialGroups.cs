@@ -481,7 +481,7 @@ namespace Galaxy.Viewer.SocialGroups
 
 				// Update the group thumbnail on the main Contacts form.
 				Form_Contacts pMyGroups = Manager.GUI.Form_GetInstance(Form_Contacts.form_name) as Form_Contacts;
-				pMyGroups.UpdateGroupThumbnail(Meta.GroupID, Meta.ThumbID);
+				pMyGroups?.UpdateGroupThumbnail(Meta.GroupID, Meta.ThumbID);
 			}
 			
 			Manager.GUI.PopNotes.Create(pResult ? "Update Group Complete!" : "Update Group Failed!", UITheme.ClipManager.ico_lrg_group);
