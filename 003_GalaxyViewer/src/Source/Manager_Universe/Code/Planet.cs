@@ -161,7 +161,7 @@ namespace Galaxy.Viewer.Universe
             {
                 if (ZoneArray.ContainsKey(ZoneID))
                 {
-                    lock (AvatarFastLookUp) { AvatarFastLookUp.Add(pUpdate.UserID, ZoneID); }
+                    lock (AvatarFastLookUp) { AvatarFastLookUp[pUpdate.UserID] = ZoneID; }
                     Manager.Scene.Stat_RemoveAvatars.StatValue = AvatarFastLookUp.Count.ToString("#,##0");
                     ZoneArray[ZoneID].Avatar_Add(newAvatar, pUpdate.Position, pUpdate.Rotation);
                 }
@@ -198,8 +198,11 @@ namespace Galaxy.Viewer.Universe
                 if (zoneChange.Zone_Entering == Guid.Empty || !ZoneArray.ContainsKey(zoneChange.Zone_Entering))
                 {
                     if (oldAvatar != null) { Manager.Chat.PrintChatMessage(Enum_ChatMsgType.World, oldAvatar.UserName + " is out of range"); oldAvatar.Dispose(); }
-                    AvatarFastLookUp.Remove(zoneChange.Avatar.UserID);
-                    Manager.Scene.Stat_RemoveAvatars.StatValue = AvatarFastLookUp.Count.ToString("#,##0");
+                    lock (AvatarFastLookUp)
+                    {
+                        AvatarFastLookUp.Remove(zoneChange.Avatar.UserID);
+                        Manager.Scene.Stat_RemoveAvatars.StatValue = AvatarFastLookUp.Count.ToString("#,##0");
+                    }
                 }
             }
 
@@ -213,7 +216,7 @@ namespace Galaxy.Viewer.Universe
 
                 //Normal zone switch
                 ZoneArray[zoneChange.Zone_Entering].Avatar_Add(oldAvatar, zoneChange.Avatar.Position, zoneChange.Avatar.Rotation);
-                AvatarFastLookUp[zoneChange.Avatar.UserID] = zoneChange.Zone_Entering;
+                lock (AvatarFastLookUp) { AvatarFastLookUp[zoneChange.Avatar.UserID] = zoneChange.Zone_Entering; }
             }
         }
 
@@ -286,9 +289,12 @@ namespace Galaxy.Viewer.Universe
         {
             List<AvatarRemote> avList = new List<AvatarRemote>();
 
-            foreach (var zRef in ZoneArray.Values)
+            lock (ZoneArray)
             {
-                if (zRef.AvatarCount > 0) { zRef.Avatar_GetAll(ref avList); }
+                foreach (var zRef in ZoneArray.Values)
+                {
+                    if (zRef.AvatarCount > 0) { zRef.Avatar_GetAll(ref avList); }
+                }
             }
 
             return avList;
