@@ -137,6 +137,7 @@ namespace Galaxy.Viewer.Assets
         }
         private void ButtonEvent_Create(IUIControl source)
         {
+            Button_Create.cEnabled = false;
             LandmarkJobID = Manager.GUI.Cursors.AddWaitCursorToken();
             if (InventoryImageID == Guid.Empty)
             {
@@ -209,6 +210,7 @@ namespace Galaxy.Viewer.Assets
             else
             {
                 Manager.GUI.Cursors.RemoveWaitCursorToken(LandmarkJobID);
+                Button_Create.cEnabled = true;
                 Form_MessageBox errorMsg = new Form_MessageBox("Create Landmark", "Upload of screenshot failed!", Enum_MsgBoxButtons.OkOnly, null);
                 errorMsg.Show();
             }
