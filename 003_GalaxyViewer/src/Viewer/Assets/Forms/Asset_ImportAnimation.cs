@@ -107,6 +107,12 @@ namespace Galaxy.Viewer.Assets
                 {
                     AnimationClip = new AnimationClip(AssetImporter.JobRef, DisplayDolly, AssetImporter.Path_WorkingDir, OnAnimationLoaded);
                 }
+                else
+                {
+                    Manager.GUI.Cursors.RemoveWaitCursorToken(WaitToken);
+                    Form_MessageBox errorMsg = new Form_MessageBox("Import Error", "The selected animation file could not be imported.", Enum_MsgBoxButtons.OkOnly, null);
+                    errorMsg.Show();
+                }
             }
         }
         public override void Update(GameTime gTime)
