@@ -122,7 +122,7 @@ namespace Galaxy.Viewer.Avatar
         {
             InventoryItem invItem = Manager.Inventory.GetInventoryEntity<InventoryItem>(itemID);
 
-            if (this.Attachments.ContainsKey(itemID))
+            if (this.Attachments.ContainsKey(itemID) || PendingAttachments.ContainsKey(itemID))
             {
                 Manager.GUI.PopNotes.Create("Already wearing " + invItem.Name, UITheme.ClipManager.ico_lrg_model);
                 return;
@@ -156,7 +156,10 @@ namespace Galaxy.Viewer.Avatar
                 if (pending.AttachmentModel.GetAssetID != e.TaskID)
                     continue;
                 if (pending.AttachmentModel.GetModifiers.ContainsKey(11) == false)
-                    continue;
+                {
+                    readyID = pending.AttachmentRequest.AttachmentID;
+                    break;
+                }
 
                 ModSub_AvatarAttach attachMod = pending.AttachmentModel.GetModifiers[11] as ModSub_AvatarAttach;
                 pending.AttachmentRequest.AttachPoint = attachMod.AttachPoint;
