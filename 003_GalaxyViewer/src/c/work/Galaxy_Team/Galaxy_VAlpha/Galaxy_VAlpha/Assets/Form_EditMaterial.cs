@@ -290,6 +290,8 @@ namespace Galaxy.Viewer.Assets
 			else
 			{
 				Button_Close.cEnabled = true;
+				Manager.GUI.Cursors.RemoveWaitCursorToken(WaitToken);
+				cEnabled = true;
 				Form_MessageBox tmp_msg = new Form_MessageBox("Upload Error", UploadJob.ErrorMsg, Enum_MsgBoxButtons.OkOnly, null);
 				tmp_msg.Show();
 			}
