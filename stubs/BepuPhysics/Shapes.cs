@@ -209,6 +209,9 @@ public class Shapes
         shapes[shapeIndex.Index] = null;
         freeIndices.Push(shapeIndex.Index);
     }
+
+    /// <summary>Removes the shape; its buffers are managed arrays, so nothing goes back to the pool.</summary>
+    public void RemoveAndDispose(TypedIndex shapeIndex, BufferPool pool) => Remove(shapeIndex);
 }
 
 public struct CompoundBuilder

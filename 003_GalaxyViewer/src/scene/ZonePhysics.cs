@@ -182,7 +182,7 @@ namespace Galaxy.Viewer.Scene
 					wrlModel.PhysicsEntity.Offset = bodyOffset;
 
 					System.Numerics.Quaternion startOrient = System.Numerics.Quaternion.CreateFromYawPitchRoll(wrlModel.PropBasic.WorldRotation.Y, wrlModel.PropBasic.WorldRotation.Z, wrlModel.PropBasic.WorldRotation.X);
-					RigidPose startPose = new RigidPose(startPosition, startOrient);
+					RigidPose startPose = new RigidPose(new System.Numerics.Vector3(wrlModel.PropBasic.WorldPosition.X, wrlModel.PropBasic.WorldPosition.Y, wrlModel.PropBasic.WorldPosition.Z) + System.Numerics.Vector3.Transform(bodyOffset, startOrient), startOrient);
 					BodyDescription bodyDesc = BodyDescription.CreateDynamic(startPose, bodyInertiaSet, collidable, activityDesc);
 
 					wrlModel.PhysicsEntity.BodyHandle = PhysicsSim.Bodies.Add(bodyDesc);
@@ -203,7 +203,7 @@ namespace Galaxy.Viewer.Scene
 				CollidableDescription collidable = new CollidableDescription(wrlModel.PhysicsEntity.ShapeIndex, CapsuleSpecMargin);
 				BodyActivityDescription activityDesc = new BodyActivityDescription(0.01f);
 
-				RigidPose startPose = new RigidPose(startPosition, startOrient);
+				RigidPose startPose = new RigidPose(new System.Numerics.Vector3(wrlModel.PropBasic.WorldPosition.X, wrlModel.PropBasic.WorldPosition.Y, wrlModel.PropBasic.WorldPosition.Z) + System.Numerics.Vector3.Transform(wrlModel.PhysicsEntity.Offset, startOrient), startOrient);
 				BodyDescription bodyDesc = BodyDescription.CreateDynamic(startPose, bodyInertia, collidable, activityDesc);
 
 				wrlModel.PhysicsEntity.BodyHandle = PhysicsSim.Bodies.Add(bodyDesc);
@@ -284,7 +284,9 @@ namespace Galaxy.Viewer.Scene
 		{
 			if (PhysicsSim.Statics.StaticExists(terrainZone.TerrainRef.PhysicsHandle))
 			{
+				PhysicsSim.Statics.GetDescription(terrainZone.TerrainRef.PhysicsHandle, out StaticDescription terrainDesc);
 				PhysicsSim.Statics.Remove(terrainZone.TerrainRef.PhysicsHandle);
+				PhysicsSim.Shapes.RemoveAndDispose(terrainDesc.Collidable.Shape, BufferPool);
 			}
 
 			terrainZone.TerrainRef.PhysicsHandle = PhysicsEntity.StaticHandleNull;
