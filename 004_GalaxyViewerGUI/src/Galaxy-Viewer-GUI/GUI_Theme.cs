@@ -40,6 +40,7 @@ namespace Galaxy.Viewer.GUI.Theme
             TextColor_Heading = Color.White;
             TextColor_Enabled = Color.Silver;
             TextColor_Disabled = new Color(75, 75, 75);
+            TextColor_Hover = Color.White;
             
             ListItemColour_Enabled = (new Color(75, 75, 75) * 0.5f);
             ListItemColour_Hover = (new Color(200, 200, 75)) * 0.35f;
