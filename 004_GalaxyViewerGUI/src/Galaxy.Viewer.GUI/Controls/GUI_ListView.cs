@@ -267,6 +267,7 @@ namespace Galaxy.Viewer.GUI.Controls
             }
 
             ListItems.Clear();
+            SelectedItem = null;
 
             conScroll.Scroll_Reset();
         }
@@ -309,6 +310,11 @@ namespace Galaxy.Viewer.GUI.Controls
             if (ListItems.Remove(listItem.ListItemRef) == true)
             {
                 cChildControls.Remove(listItem.cIndex);
+
+                if (SelectedItem == listItem)
+                {
+                    SelectedItem = null;
+                }
             }
         }
 
