@@ -141,10 +141,10 @@ namespace Galaxy.Viewer.GUI.Controls
 
 			if (enKeyType == Enum_CharType.Alpha)
 			{
-				if (UIGlobals.KeyShift || UIGlobals.KeyCapsLock)
-					CarrotMove = InsertString(KeyValue.ToString());
-				else if (KeyValue == Keys.V && UIGlobals.KeyCtrl)
+				if (KeyValue == Keys.V && UIGlobals.KeyCtrl)
 					CarrotMove = GetClipboard();
+				else if (UIGlobals.KeyShift || UIGlobals.KeyCapsLock)
+					CarrotMove = InsertString(KeyValue.ToString());
 				else
 					CarrotMove = InsertString(KeyValue.ToString().ToLower());
 			}
@@ -426,7 +426,7 @@ namespace Galaxy.Viewer.GUI.Controls
 				}
 
 				var subSection = Line.Text;
-				for (var c = 0; c < Line.Text.Length; c++)
+				for (var c = 0; c <= Line.Text.Length; c++)
 				{
 					subSection = Line.Text.Substring(0, c);
 					lineWidth = TextData.cFont.GetFont.MeasureString(subSection).X;
