@@ -114,9 +114,8 @@ namespace Galaxy.Viewer.GUI.Controls
 				I += Item.RebuildItemHeights();
 			}
 
-			WindowFullHeight = I;
-
 			CalculateRenderArea();
+			WindowFullHeight = I;
 			RenderTiles_Update();
 
 			conScroll.ScrMax = (WindowFullHeight + 50) - cHeight;
@@ -246,7 +245,8 @@ namespace Galaxy.Viewer.GUI.Controls
 
 			selection.cSelected = isSelected;
 			RedrawNeeded = true;
-			Event_SelectionUserChange?.Invoke(selection);
+			if (triggerEvents)
+				Event_SelectionUserChange?.Invoke(selection);
 		}
 
 		public bool StartEdit()
