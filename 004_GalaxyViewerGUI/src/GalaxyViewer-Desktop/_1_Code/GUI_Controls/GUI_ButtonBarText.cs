@@ -39,6 +39,8 @@ namespace Galaxy.Viewer.GUI.Controls
             foreach (var control in cChildControls.Values)
             {
                 control.cLeft = cNextButtonX;
+                control.CalculateRenderArea();
+                control.RenderTiles_Generate();
                 cNextButtonX += control.cWidth + 5;
             }
         }
