@@ -88,7 +88,11 @@ namespace Galaxy.Viewer.GUI.Controls
 			if (RadioValue > -1) {
 				tempCheck.RadioIndex = RadioValue;
 			} else {
-				tempCheck.RadioIndex = CheckBoxes.Count;
+				int nextIndex = CheckBoxes.Count;
+				while (CheckBoxes.ContainsKey(nextIndex)) {
+					nextIndex++;
+				}
+				tempCheck.RadioIndex = nextIndex;
 			}
 
 			CheckBoxes.Add(tempCheck.RadioIndex, tempCheck);
