@@ -235,6 +235,7 @@ namespace Galaxy.Viewer.GUI.Controls
 
 		public void Scroll_SetPosition(int nValue)
 		{
+			nValue = Math.Max(0, Math.Min(nValue, this.ScrMax));
 			if (nValue >= 0 && nValue <= this.ScrMax) {
 				this.ScrollValue = nValue;
 				this.ScrollOffset = 0 - this.ScrollValue;
