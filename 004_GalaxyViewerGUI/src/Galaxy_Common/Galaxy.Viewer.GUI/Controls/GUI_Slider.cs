@@ -108,7 +108,7 @@ namespace Galaxy.Viewer.GUI.Controls
 				float Perc = ((float)this.MouseOffSetX - 8) / (this.cWidth - 16) * 100f;
 
 				//And convert to the range
-				float ConvPixel = ((Perc * Range) / 100f) + Min;
+				float ConvPixel = MathHelper.Clamp(((Perc * Range) / 100f) + Min, Min, Max);
 
 				Slider_SetPosition(ConvPixel, true);
 			}
