@@ -448,10 +448,6 @@ namespace Galaxy.Viewer.GUI.Controls
 					}
 				}
 
-				if (UIGlobals.KeyCtrl && UIGlobals.KeyShift) {
-					CursorMove = CursorMove + InsertString(KeyValue.ToString());
-				}
-
 				if (CursorMove != 0)
 				{
 					Cursor_Move(CursorMove);
