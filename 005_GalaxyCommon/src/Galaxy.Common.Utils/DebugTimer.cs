@@ -44,7 +44,7 @@ public class DebugTimer
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     private double GetTimeStampMS()
     {
-        return Stopwatch.GetTimestamp() * TimeStampClockPeriod;
+        return Stopwatch.GetTimestamp() * TimeStampClockPeriod * 1000.0;
     }
 
     public void Timer_Start()
