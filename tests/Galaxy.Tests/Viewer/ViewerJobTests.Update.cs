@@ -63,6 +63,18 @@ namespace Galaxy.Tests.Viewer
                 Assert.Equal("dotnet \"Galaxy.Viewer.dll\"", lines[^1]);
                 Assert.True(File.GetUnixFileMode(script).HasFlag(UnixFileMode.UserExecute));
             }
+
+            // A file the server no longer has stops the update: no restart script, no Restart button
+            using (UpdateServer server = new UpdateServer("1.0.0.2", "Galaxy notes 1.0.0.2"))
+            {
+                File.Delete(Path.Combine(server.Folder, "linux64", server.Hash.ToLowerInvariant() + ".gz"));
+                Screen_Login login = OpenLoginChecking(server.URL);
+                LoginError(login, "1 updates are available");
+                Viewer.Click(ViewerFixture.Control<GUI_Button>(login, b => b.cText == "Update"));
+                Viewer.RunUntil(() => ViewerFixture.Controls(login).OfType<GUI_Label>().Any(l => l.cText.StartsWith("Download failed")), "the download to fail");
+                Assert.False(ViewerFixture.Control<GUI_Button>(login, b => b.cText == "Restart").cVisible);
+                Assert.False(File.Exists(Path.Combine(AppFolder, "UpdateRestart.sh")));
+            }
         }
 
         /// <summary>
@@ -100,7 +112,7 @@ namespace Galaxy.Tests.Viewer
         {
             internal readonly string URL;
             internal readonly string Hash;
-            private readonly string Folder = Path.Combine(Path.GetTempPath(), "galaxy-updates-" + Guid.NewGuid().ToString("N"));
+            internal readonly string Folder = Path.Combine(Path.GetTempPath(), "galaxy-updates-" + Guid.NewGuid().ToString("N"));
             private readonly HttpListener Listener = new HttpListener();
 
             internal UpdateServer(string latest, string content)

@@ -271,6 +271,8 @@ namespace Galaxy.Viewer.Update
                 Log_WriteLine("ERROR: Download Error! " + ex.Message, false, false);
                 Log_WriteLine(ex.ToString(), false, false);
                 Update_ErrorMsg = ex.Message; 
+                OnEventMessage?.Invoke("Download failed: " + ex.Message, false);
+                return;
             }
 
             Log_WriteLine("All Downloads Complete!", true, false);
@@ -386,6 +388,15 @@ namespace Galaxy.Viewer.Update
         private void Download_FileComplete(Object sender, AsyncCompletedEventArgs e)
         {
             UpdateFileSignature fileSig = (UpdateFileSignature)e.UserState;
+            if (e.Error != null || e.Cancelled)
+            {
+                String reason = e.Error != null ? e.Error.Message : "Download cancelled";
+                Log_WriteLine("ERROR: Download Error! " + fileSig.PathDownload + " - " + reason, false, false);
+                Update_ErrorMsg = reason;
+                OnEventMessage?.Invoke("Download failed: " + reason, false);
+                Prog_LastRecBytes = 0;
+                return;
+            }
             fileSig.IsDownloaded = true;
             OnEventMessage?.Invoke($"Downloaded {fileSig.FileName}", true);
             Prog_LastRecBytes = 0;
