@@ -58,8 +58,8 @@ namespace Galaxy.Tests.Viewer
                 string script = Path.Combine(AppFolder, "UpdateRestart.sh");
                 string[] lines = File.ReadAllLines(script);
                 Assert.Equal("#!/bin/bash", lines[0]);
-                Assert.Contains("cp 'Update/" + hash + ".txt' '" + UpdatedFile + "'", lines);
-                Assert.Contains("cp 'Update/install.dat' 'install.dat'", lines);
+                Assert.Contains("mkdir -p \"$(dirname '" + UpdatedFile + "')\" && cp 'Update/" + hash + ".txt' '" + UpdatedFile + "'", lines);
+                Assert.Contains("mkdir -p \"$(dirname 'install.dat')\" && cp 'Update/install.dat' 'install.dat'", lines);
                 Assert.Equal("dotnet \"Galaxy.Viewer.dll\"", lines[^1]);
                 Assert.True(File.GetUnixFileMode(script).HasFlag(UnixFileMode.UserExecute));
             }

@@ -36,7 +36,7 @@ namespace Galaxy.Viewer.Update
                     break;
                 case Enum_OperatingSystem.Linux:
                 case Enum_OperatingSystem.MacOSX:
-                    Template_Copy = "cp '{0}' '{1}'";
+                    Template_Copy = "mkdir -p \"$(dirname '{1}')\" && cp '{0}' '{1}'";
                     Template_DeleteFile = "rm -f '{0}'";
                     Template_DeleteDir = "rm -rf '{0}'";
                     Template_Restart = "dotnet \"Galaxy.Viewer.dll\"";
