@@ -198,7 +198,7 @@ namespace Galaxy.Viewer.GUI.Controls
 
 				if (enKeyType == Enum_CharType.Alpha && !NumericOnly)
 				{
-					if (UIGlobals.KeyShift || UIGlobals.KeyCapsLock)
+					if ((UIGlobals.KeyShift || UIGlobals.KeyCapsLock) && !(KeyValue == Keys.V && UIGlobals.KeyCtrl))
 					{
 						CursorMove = this.InsertString(KeyValue.ToString());
 					}
