@@ -155,13 +155,13 @@ namespace Galaxy.Viewer.Avatar
             {
                 if (pending.AttachmentModel.GetAssetID != e.TaskID)
                     continue;
-                if (pending.AttachmentModel.GetModifiers.ContainsKey(11) == false)
+                if (pending.AttachmentModel.GetModifiers.ContainsKey((int)ModelMod_Types.AvatarAttach) == false)
                 {
                     readyID = pending.AttachmentRequest.AttachmentID;
                     break;
                 }
 
-                ModSub_AvatarAttach attachMod = pending.AttachmentModel.GetModifiers[11] as ModSub_AvatarAttach;
+                ModSub_AvatarAttach attachMod = pending.AttachmentModel.GetModifiers[(int)ModelMod_Types.AvatarAttach] as ModSub_AvatarAttach;
                 pending.AttachmentRequest.AttachPoint = attachMod.AttachPoint;
                 pending.AttachmentRequest.Offset = attachMod.AttachOffset;
                 pending.AttachmentRequest.Rotation = attachMod.AttachRotation;

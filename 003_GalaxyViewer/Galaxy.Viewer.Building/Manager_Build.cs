@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using Galaxy.Common;
 using Galaxy.Common.Assets;
+using Galaxy.Common.Assets.Modifiers;
 using Galaxy.Common.Network;
 using Galaxy.Common.Network.Packets;
 using Galaxy.Common.Utils;
@@ -137,7 +138,7 @@ namespace Galaxy.Viewer.Building
         internal void Scene_TakeModelToInventory(WorldModel model, bool removeFromWorld)
         {
             // Determine Modifiers to tell server whether or not this model can be attached to an avatar
-            bool isAttachable   = model.Asset_Model.GetModifiers.ContainsKey(11);
+            bool isAttachable   = model.Asset_Model.GetModifiers.ContainsKey((int)ModelMod_Types.AvatarAttach);
 
             NetRequest_ModelTake request = new NetRequest_ModelTake() { ModelID = model.PropBasic.ModelID, ZoneHash = model.PropBasic.ZoneHash, RemoveFromScene = removeFromWorld, IsAttachable = isAttachable};
             Manager.Network.Planet_Send(PacketEncoder.BuildRequest_ModelTake(request), false);
