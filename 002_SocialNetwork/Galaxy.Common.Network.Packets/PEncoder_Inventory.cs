@@ -36,7 +36,7 @@ namespace Galaxy.Common.Network.Packets
         /// </summary>
         public NetworkPacket BuildRequest_InvContents(NetRequest_InvContents pRequest)
         {
-            NetworkPacket retPacket = new NetworkPacket(Enum_Service.INVENTORY, 1, 16 + sizeof(UInt32)
+            NetworkPacket retPacket = new NetworkPacket(Enum_Service.INVENTORY, (byte)Enum_PackInventory.V1_FOLDER_CONTENTS, 16 + sizeof(UInt32)
                 + sizeof(UInt16)); //service header
 
             retPacket.PWriter.Write_GUID(pRequest.FolderID);
@@ -80,7 +80,7 @@ namespace Galaxy.Common.Network.Packets
                 bufferSize += 16 + sizeof(UInt16) + Encoding.UTF8.GetByteCount(item.ItemName) + sizeof(UInt16) + 16 + sizeof(byte) + (8 + 16 + 1);
             }
 
-            NetworkPacket retPacket = new NetworkPacket(Enum_Service.INVENTORY, 1, bufferSize);
+            NetworkPacket retPacket = new NetworkPacket(Enum_Service.INVENTORY, (byte)Enum_PackInventory.V1_FOLDER_CONTENTS, bufferSize);
 
             byte flags = 0;
             BitMaskHelper.SetBit(ref flags, 0, pResponse.IsRemove);
@@ -172,7 +172,7 @@ namespace Galaxy.Common.Network.Packets
         public NetworkPacket BuildRequest_CreateFolder(NetRequest_InvCreateFolder pRequest)
         {
             int bufferSize = 16 + 16 + sizeof(UInt16) + sizeof(UInt16) + Encoding.UTF8.GetByteCount(pRequest.FolderName);
-            NetworkPacket retPacket = new NetworkPacket(Enum_Service.INVENTORY, 2, bufferSize);
+            NetworkPacket retPacket = new NetworkPacket(Enum_Service.INVENTORY, (byte)Enum_PackInventory.V1_NEW_FOLDER, bufferSize);
             retPacket.PWriter.Write_GUID(pRequest.FolderID);
             retPacket.PWriter.Write_GUID(pRequest.FolderParentID);
             retPacket.PWriter.Write_String(pRequest.FolderName);
@@ -195,7 +195,7 @@ namespace Galaxy.Common.Network.Packets
             //Service header, Request ID, target ID, UInt16 folder length, UInt16 item length
             int bufferSize = sizeof(UInt16) + 16 + 16 + sizeof(UInt16) + sizeof(UInt16) + (16 * pRequest.MoveFolders.Count) + (16 * pRequest.MoveItems.Count);
 
-            NetworkPacket retPacket = new NetworkPacket(Enum_Service.INVENTORY, 3, bufferSize);
+            NetworkPacket retPacket = new NetworkPacket(Enum_Service.INVENTORY, (byte)Enum_PackInventory.V1_MOVE_INVENTORY, bufferSize);
             retPacket.PWriter.Write_GUID(pRequest.RequestID);
             retPacket.PWriter.Write_GUID(pRequest.TargetFolder);
             retPacket.PWriter.Write_UInt16(Convert.ToUInt16(pRequest.MoveFolders.Count));
@@ -237,7 +237,7 @@ namespace Galaxy.Common.Network.Packets
         public NetworkPacket BuildRequest_RenameInventory(NetRequest_RenameInventory pRequest)
         {
             int bufferSize = sizeof(UInt16) + 16 + sizeof(byte) + sizeof(UInt16) + Encoding.UTF8.GetByteCount(pRequest.RenameTo);
-            NetworkPacket retPacket = new NetworkPacket(Enum_Service.INVENTORY, 4, bufferSize);
+            NetworkPacket retPacket = new NetworkPacket(Enum_Service.INVENTORY, (byte)Enum_PackInventory.V1_RENAME_INVENTORY, bufferSize);
             byte flags = new byte();
             BitMaskHelper.SetBit(ref flags, 0, pRequest.IsFolder);
 
@@ -264,7 +264,7 @@ namespace Galaxy.Common.Network.Packets
         {
             int bufferSize = 16 + 16 + sizeof(UInt16);
 
-            NetworkPacket retPacket = new NetworkPacket(Enum_Service.INVENTORY, 5, bufferSize);
+            NetworkPacket retPacket = new NetworkPacket(Enum_Service.INVENTORY, (byte)Enum_PackInventory.V1_REPLACE_ASSET, bufferSize);
             retPacket.PWriter.Write_GUID(pRequest.InventoryID);
             retPacket.PWriter.Write_GUID(pRequest.NewAssetRef);
             retPacket.PWriter.AssertSizeMatched();
@@ -284,7 +284,7 @@ namespace Galaxy.Common.Network.Packets
         {
             int bufferSize = 40 + Encoding.UTF8.GetByteCount(pRequest.Message) + (pRequest.Folders.Count * 16) + (pRequest.Items.Count * 16);
 
-            NetworkPacket retPacket = new NetworkPacket(Enum_Service.INVENTORY, 8, bufferSize);
+            NetworkPacket retPacket = new NetworkPacket(Enum_Service.INVENTORY, (byte)Enum_PackInventory.V1_TRANSFER_RECEIVED, bufferSize);
             retPacket.PWriter.Write_GUID(pRequest.TransferID); //16 bytes
             retPacket.PWriter.Write_GUID(pRequest.TargetID); //16
             retPacket.PWriter.Write_String(pRequest.Message); //2
@@ -338,7 +338,7 @@ namespace Galaxy.Common.Network.Packets
                 bufferSize += Encoding.UTF8.GetByteCount(item.ItemName);
             }
 
-            NetworkPacket retPacket = new NetworkPacket(Enum_Service.INVENTORY, 9, bufferSize);
+            NetworkPacket retPacket = new NetworkPacket(Enum_Service.INVENTORY, (byte)Enum_PackInventory.V1_TRANSFER_REQUEST, bufferSize);
 
             retPacket.PWriter.Write_GUID(pRequest.TransferID);
             retPacket.PWriter.Write_GUID(pRequest.SenderID);

@@ -10,7 +10,7 @@ namespace Galaxy.Common.Network.Packets
         {
             int bufferSize = sizeof(UInt16) + 16 + sizeof(Int16) + Encoding.UTF8.GetByteCount(pMessage.MsgMessage) + sizeof(byte);
 
-            NetworkPacket retPacket = new NetworkPacket(Enum_Service.Messenger, 1, bufferSize);
+            NetworkPacket retPacket = new NetworkPacket(Enum_Service.Messenger, Enum_PacketCommon.LiveMessage, bufferSize);
             byte flags = new byte();
             BitMaskHelper.SetBit(ref flags, 0, pMessage.UserOffline);
             BitMaskHelper.SetBit(ref flags, 1, pMessage.UserIsAdmin);

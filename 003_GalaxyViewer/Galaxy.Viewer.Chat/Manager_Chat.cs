@@ -38,7 +38,7 @@ namespace Galaxy.Viewer.Chat
         //====================
         private void Handle_WorldPacket(NetworkPacket packet)
         {
-            if (packet.PacketType == 1)
+            if (packet.PacketType == (byte)Enum_PackChat.ChatTextToServer)
             {
                 Network_ChatMessageIn(packet);
             }
@@ -60,7 +60,7 @@ namespace Galaxy.Viewer.Chat
         //====================
         internal void PrintChatMessage(Enum_ChatMsgType enMsgType, string message)
         {
-            if (Manager.TaskQueue.CallingThreadID == 0) //only call event is invoke is on render thread
+            if (Manager.TaskQueue.CallingThreadID == Enum_Thread.Loop) //only call event is invoke is on render thread
             {
                 Event_ChatMessageReceived?.Invoke(string.Empty, message, enMsgType);
             }

@@ -92,7 +92,7 @@ namespace Galaxy.Viewer.Scene
 		//---------------------------------------------------------
 		internal void AddPhysicsModel(WorldModel wrlModel)
 		{
-			if (wrlModel.Asset_Model.PhysicsShape == 0) return;
+			if (wrlModel.Asset_Model.PhysicsShape == Enum_PhysicsShape.NoPhysics) return;
 
 			if (wrlModel.PhysicsDynamic) AddDynamic(wrlModel);
 			else AddStatic(wrlModel);
@@ -105,7 +105,7 @@ namespace Galaxy.Viewer.Scene
 			{
 				foreach (BaseMesh wrlMesh in wrlModel.GetMeshList)
 				{
-					if (wrlMesh.AssetMesh.PhysicsShape == 0) continue;
+					if (wrlMesh.AssetMesh.PhysicsShape == Enum_PhysicsShape.NoPhysics) continue;
 
 					wrlMesh.PhysicsEntity.WrlModel = wrlModel;
 					wrlMesh.PhysicsEntity.Dynamic = false;
