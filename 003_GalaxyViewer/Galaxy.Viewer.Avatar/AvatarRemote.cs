@@ -231,7 +231,7 @@ namespace Galaxy.Viewer.Avatar
 
             if (GeometryLoaded)
             {
-                var NameBone = GetBones[27];
+                var NameBone = GetBones[(int)Enum_AttachPoint.Head];
                 TagTransform = TagOffsetTranslation * NameBone.Transform_Abs * WorldBaseMatrix;
             }
         }

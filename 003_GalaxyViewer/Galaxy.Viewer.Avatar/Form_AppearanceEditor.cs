@@ -154,7 +154,7 @@ namespace Galaxy.Viewer.Avatar
         {
             // Attach point 0 tells the universe to detach, as Manager_Avatar.Attachment_RequestRemove sends it
             Net_AttachmentData attach = Attachments[((IUIListViewItem)source.cParent).ListItemRef];
-            attach.AttachPoint = 0;
+            attach.AttachPoint = (byte)Enum_AttachPoint.Detach;
             attach.WearState = Enum_WearState.RequestRemove;
             Populate_WearableList();
         }

@@ -196,7 +196,7 @@ namespace Galaxy.Viewer.Avatar
             Net_AttachmentData removeAttachment = new Net_AttachmentData()
             {
                 AttachmentID = pickAttachment.Data.AttachmentID,
-                AttachPoint = 0,
+                AttachPoint = (byte)Enum_AttachPoint.Detach,
                 WearState = Enum_WearState.RequestRemove
             };
 
