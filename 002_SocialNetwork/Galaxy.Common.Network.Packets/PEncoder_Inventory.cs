@@ -435,7 +435,7 @@ namespace Galaxy.Common.Network.Packets
 
         public NetworkPacket BuildResponse_PlanetCreateItem(Enum_Service retService, byte retPacketType, NetResponse_PlanetCreateItem pResponse)
         {
-            int bufferSize = 2 + sizeof(byte) + sizeof(byte) + 16 + 16;
+            int bufferSize = GalaxyPacket.HEADER_SIZE + sizeof(byte) + sizeof(byte) + 16 + 16;
             if (pResponse.ResultCode != Enum_NetworkResponse.Success)
             {
                 bufferSize += sizeof(UInt16) + Encoding.UTF8.GetByteCount(pResponse.ErrorMessage);
@@ -496,7 +496,7 @@ namespace Galaxy.Common.Network.Packets
         public NetworkPacket BuildResponse_WorldGetInventory(Enum_Service retService, byte retPacketType, NetResponse_PlanetGetItem pResponse)
         {
             int bufferSize =
-                2
+                GalaxyPacket.HEADER_SIZE
                 + 16
                 + sizeof(byte);
 

@@ -59,7 +59,7 @@ namespace Galaxy.Common.Network.Packets
 
         public NetworkPacket BuildResponse_UserProfile(Net_UserProfile pResponse)
         {
-            Int32 PacketSize = 2 + 16 + 1 + 4 + 1 + 16 + 2 + Encoding.UTF8.GetByteCount(pResponse.AboutText);
+            Int32 PacketSize = GalaxyPacket.HEADER_SIZE + 16 + 1 + 4 + 1 + 16 + 2 + Encoding.UTF8.GetByteCount(pResponse.AboutText);
             NetworkPacket PacketOut = new NetworkPacket(Enum_Service.Users, (Byte)Enum_PackUsers.UserProfileResponse, PacketSize);
 
             PacketOut.PWriter.Write_GUID(pResponse.UserID);
@@ -85,7 +85,7 @@ namespace Galaxy.Common.Network.Packets
 
         public NetworkPacket BuildRequest_UpdateProfile(NetRequest_ProfileUpdate pRequest)
         {
-            Int32 PacketSize = 2 + 16 + 16 + 2 + Encoding.UTF8.GetByteCount(pRequest.AboutText);
+            Int32 PacketSize = GalaxyPacket.HEADER_SIZE + 16 + 16 + 2 + Encoding.UTF8.GetByteCount(pRequest.AboutText);
             NetworkPacket PacketOut = new NetworkPacket(Enum_Service.Users, (Byte)Enum_PackUsers.UpdateProfileResponse, PacketSize);
 
             PacketOut.PWriter.Write_GUID(pRequest.ImgAssetID);

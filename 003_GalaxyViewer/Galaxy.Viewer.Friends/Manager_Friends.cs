@@ -29,7 +29,7 @@ namespace Galaxy.Viewer.Friends
 
         private void Universe_DRSRequest()
         {
-            Manager.Network.Universe_Send(new NetworkPacket(Enum_Service.Friends, (byte)Enum_PackFriends.DRSRequest, 2));
+            Manager.Network.Universe_Send(new NetworkPacket(Enum_Service.Friends, (byte)Enum_PackFriends.DRSRequest, GalaxyPacket.HEADER_SIZE));
         }
 
         //Receive Network Packet

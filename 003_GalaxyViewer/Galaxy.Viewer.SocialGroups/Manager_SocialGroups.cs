@@ -53,7 +53,7 @@ namespace Galaxy.Viewer.SocialGroups
 
 		private void Universe_DRSRequest()
 		{
-			NetworkPacket pSend = new NetworkPacket(Enum_Service.SocialGroups, (byte)Enum_GroupPackets.C2C_UsersGroups, 2);
+			NetworkPacket pSend = new NetworkPacket(Enum_Service.SocialGroups, (byte)Enum_GroupPackets.C2C_UsersGroups, GalaxyPacket.HEADER_SIZE);
 
 			Manager.Network.Universe_Send(pSend);
 		}
