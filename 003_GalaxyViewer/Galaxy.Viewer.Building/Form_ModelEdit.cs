@@ -827,7 +827,7 @@ namespace Galaxy.Viewer.Building
 
             Check_PhysicsSource.cSelected = mdl.Asset_Model.PhysicsMeshOverride;
             Combo_PhysicsShape.SetSelected((int)mdl.Asset_Model.PhysicsShape, true);
-            Combo_DragCoordSystem.SetSelected(0, true);
+            Combo_DragCoordSystem.SetSelected((int)Enum_CoordSystem.World, true);
 
             Check_PermCopy.cSelected = Perms.EffectiveCopy;
             Check_PermMod.cSelected = Perms.Modify;
@@ -873,7 +873,7 @@ namespace Galaxy.Viewer.Building
                 Text_ScaleV.cText = selmesh.Mesh.GetParts[0].AssetMeshPart.UV_Scale.Y.ToString("#,##0.00");
             }
 
-            Combo_DragCoordSystem.SetSelected(0, true);
+            Combo_DragCoordSystem.SetSelected((int)Enum_CoordSystem.World, true);
             Populate_MaterialsList(Editor.AssetEditMap.GetMaterialRefs(Editor.Selection.Meshes));
             EnableFormControls();
         }
@@ -889,7 +889,7 @@ namespace Galaxy.Viewer.Building
                 Text_ScaleV.cText = baseMeshPart.AssetMeshPart.UV_Scale.Y.ToString("#,##0.00");
             }
 
-            Combo_DragCoordSystem.SetSelected(0, true);
+            Combo_DragCoordSystem.SetSelected((int)Enum_CoordSystem.World, true);
             Populate_MaterialsList(Editor.AssetEditMap.GetMaterialRefs(Editor.Selection.Parts));
             EnableFormControls();
         }
