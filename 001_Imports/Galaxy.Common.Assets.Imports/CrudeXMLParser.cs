@@ -142,23 +142,23 @@ namespace Galaxy.Common.Assets.Imports
 
         internal Matrix GetXMLTranslation(string strName, Matrix FallBack)
         {
-            Vector3 translation = Vector3.One;
-            Vector3 orientation = Vector3.Zero;
-            Vector3 position = Vector3.Zero;
+            Vector3 scale = Vector3.One;
+            Vector3 offset = Vector3.Zero;
+            Vector3 rotation = Vector3.Zero;
 
             foreach (XMLSkeletonNode item in Bones_All)
             {
                 if (item.node_name == strName || item.node_aliases.Contains(strName))
                 {
-                    translation = item.node_scale;
-                    orientation = item.node_offset;
-                    position = item.node_rotation;
+                    scale = item.node_scale;
+                    offset = item.node_offset;
+                    rotation = item.node_rotation;
 
-                    translation = FixZUp_Scale(translation);
-                    orientation = FixZUp_Translation(orientation);
+                    scale = FixZUp_Scale(scale);
+                    offset = FixZUp_Translation(offset);
 
-                    Matrix mxRot = Matrix.CreateFromYawPitchRoll(position.X, position.Y, position.Z);
-                    Matrix mxOutput = Matrix.CreateScale(translation) * mxRot * Matrix.CreateTranslation(orientation);
+                    Matrix mxRot = Matrix.CreateFromYawPitchRoll(rotation.X, rotation.Y, rotation.Z);
+                    Matrix mxOutput = Matrix.CreateScale(scale) * mxRot * Matrix.CreateTranslation(offset);
                     return mxOutput;
                 }
             }

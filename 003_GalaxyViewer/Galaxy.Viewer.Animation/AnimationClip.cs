@@ -76,8 +76,8 @@ namespace Galaxy.Viewer.Animation
 			for(int i = 0; i < mAsset.Bones.Count; i++)
 			{
 				Asset_Animation.Bone assetBone = mAsset.Bones[i];
-				Mesh.ModelBone name = FindBone(assetBone.Name);
-				ClipBones[i] = new ClipBone(assetBone, name);
+				Mesh.ModelBone bone = FindBone(assetBone.Name);
+				ClipBones[i] = new ClipBone(assetBone, bone);
 			}
 
 			Event_ExternalLoadNotice?.Invoke(this);

@@ -761,10 +761,10 @@ namespace Galaxy.Viewer.Assets
 
 				foreach (BaseMesh mesh in DisplayModel.GetMeshList)
 				{
-					foreach (BaseMeshPart tri in mesh.GetParts)
+					foreach (BaseMeshPart part in mesh.GetParts)
 					{
-						vertNum += tri.AssetGeometry.NumVertices;
-						primNum += tri.AssetGeometry.PrimCount;
+						vertNum += part.AssetGeometry.NumVertices;
+						primNum += part.AssetGeometry.PrimCount;
 					}
 				}
 

@@ -109,7 +109,7 @@ namespace Galaxy.Viewer.Avatar
             RotationChanged = true;
             Manager.Cameras.SetAvatarPosition(AbsoluteRotation, WorldPositionS, _Altitude, true);
 
-            foreach (var prof in Manager.Avatar.Attachments) Attachment_AddOrUpdate(prof.Value);
+            foreach (var attachment in Manager.Avatar.Attachments) Attachment_AddOrUpdate(attachment.Value);
         }
 
         internal void SetPositionDirect(DVector3 positionP, float rotation)

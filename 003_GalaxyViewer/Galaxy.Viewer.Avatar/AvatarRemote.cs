@@ -120,12 +120,12 @@ namespace Galaxy.Viewer.Avatar
 
         private void Event_NameResolved(BaseTaskEventArgs e)
         {
-            var RI_NAME = e.RequestObject as Net_UserData;
+            var userData = e.RequestObject as Net_UserData;
 
-            if (RI_NAME.UserID == UserID)
+            if (userData.UserID == UserID)
             {
-                UserAccountInfo = RI_NAME;
-                UserName = RI_NAME.UserName;
+                UserAccountInfo = userData;
+                UserName = userData.UserName;
             }
         }
 

@@ -239,8 +239,8 @@ namespace Galaxy.Viewer.GUI
 			// quit
 			var _spacer = new GUI_MenuSpacer();
 			panel.Controls_AddChild(_spacer);
-			var qq = new GUI_MenuItem("Exit", Rectangle.Empty, Window_CloseRequest);
-			panel.Controls_AddChild(qq);
+			var exitItem = new GUI_MenuItem("Exit", Rectangle.Empty, Window_CloseRequest);
+			panel.Controls_AddChild(exitItem);
 		}
 
 		private void BuildMenu_Edit(GUI_MenuPanel panel)

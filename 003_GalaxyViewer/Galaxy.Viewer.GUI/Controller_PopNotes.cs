@@ -96,8 +96,8 @@ namespace Galaxy.Viewer.GUI
                 if (CurrentTime < EndTime)
                 {
                     // Interpolate the slide towards the target
-                    float intNewTop = MathHelper.Lerp(Top_Start, _TopTarget, CurrentTime / EndTime);
-                    cTop = Convert.ToInt32(intNewTop);
+                    float newTop = MathHelper.Lerp(Top_Start, _TopTarget, CurrentTime / EndTime);
+                    cTop = Convert.ToInt32(newTop);
 
                     CalculateRenderArea(true);
                     RenderTiles_Update();

@@ -428,10 +428,10 @@ namespace Galaxy.Viewer.Input
                 pointZone.Y = Math.Abs(pointZone.Y);
                 pointZone.Z = Math.Abs(pointZone.Z);
 
-                Vector3 nSOb = (
+                Vector3 modelSize = (
                     Drag_ModelForm.Editor.ModelEdited.GroupBounding.Bounding_Original.Max -
                     Drag_ModelForm.Editor.ModelEdited.GroupBounding.Bounding_Original.Min) / 1f;
-                Vector3 newDims = nSOb * pointZone;
+                Vector3 newDims = modelSize * pointZone;
                 Vector3 newScale = Drag_ModelForm.Editor.ModelEdited.PropBasic.WorldScale;
 
                 if (mDragPick.Pick_Axis == Enum_Axis.X)

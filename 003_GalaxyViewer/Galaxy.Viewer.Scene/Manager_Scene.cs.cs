@@ -53,7 +53,7 @@ namespace Galaxy.Viewer.Scene
         //Stat entries
         private int UniqueIndexBuffers;
         private StatEntry Stat_VBuff, Stat_IBuff;
-        internal StatEntry Stat_CameraAlt, Stat_RemoveAvatars;
+        internal StatEntry Stat_CameraAlt, Stat_RemoteAvatars;
         private StatEntry Stat_MeshRendered;
         internal int ModelsRendered;
         private int ModelsRenderedLastFrame;
@@ -92,7 +92,7 @@ namespace Galaxy.Viewer.Scene
             //Stats
             Stat_CameraAlt = Manager.Developer.AddStat("Avatar", "Camera Altitude");
             Stat_MeshRendered = Manager.Developer.AddStat("Mesh", "Models Rendered");
-            Stat_RemoveAvatars = Manager.Developer.AddStat("Avatar", "Remote Avatars");
+            Stat_RemoteAvatars = Manager.Developer.AddStat("Avatar", "Remote Avatars");
 
             //Event Subscriptions
             Manager.TaskEvents.SubscribeUpdate(Enum_UpdateType.SigMovement, Enum_UpdateEventSort.Scene, LoopUpdate_SigMove);

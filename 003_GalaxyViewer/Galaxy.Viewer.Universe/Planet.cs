@@ -162,7 +162,7 @@ namespace Galaxy.Viewer.Universe
                 if (ZoneArray.ContainsKey(ZoneID))
                 {
                     lock (AvatarFastLookUp) { AvatarFastLookUp[pUpdate.UserID] = ZoneID; }
-                    Manager.Scene.Stat_RemoveAvatars.StatValue = AvatarFastLookUp.Count.ToString("#,##0");
+                    Manager.Scene.Stat_RemoteAvatars.StatValue = AvatarFastLookUp.Count.ToString("#,##0");
                     ZoneArray[ZoneID].Avatar_Add(newAvatar, pUpdate.Position, pUpdate.Rotation);
                 }
                 else { throw new Exception("Avatar zone not part of array while adding remote avatar to render loop."); }
@@ -201,7 +201,7 @@ namespace Galaxy.Viewer.Universe
                     lock (AvatarFastLookUp)
                     {
                         AvatarFastLookUp.Remove(zoneChange.Avatar.UserID);
-                        Manager.Scene.Stat_RemoveAvatars.StatValue = AvatarFastLookUp.Count.ToString("#,##0");
+                        Manager.Scene.Stat_RemoteAvatars.StatValue = AvatarFastLookUp.Count.ToString("#,##0");
                     }
                 }
             }
@@ -464,7 +464,7 @@ namespace Galaxy.Viewer.Universe
                     {
                         AvatarFastLookUp.Remove(kvp);                      
                     }
-                    Manager.Scene.Stat_RemoveAvatars.StatValue = AvatarFastLookUp.Count.ToString("#,##0");
+                    Manager.Scene.Stat_RemoteAvatars.StatValue = AvatarFastLookUp.Count.ToString("#,##0");
                 }
             }
         }
