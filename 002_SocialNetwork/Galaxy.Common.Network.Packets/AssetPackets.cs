@@ -176,7 +176,7 @@ namespace Galaxy.Common.Network.Packets
             {
                 mPacket.PWriter.Write_Byte((Byte)pResponse.asset_type);
                 mPacket.PWriter.Write_UInt16(pResponse.asset_format_version);
-                mPacket.PWriter.Write_UInt32(Convert.ToUInt32(pResponse.asset_size));
+                mPacket.PWriter.Write_UInt32(pResponse.asset_size);
             }
 
             mPacket.PWriter.AssertSizeMatched();

@@ -430,7 +430,7 @@ namespace Galaxy.Viewer.Input
 
                 Vector3 modelSize = (
                     Drag_ModelForm.Editor.ModelEdited.GroupBounding.Bounding_Original.Max -
-                    Drag_ModelForm.Editor.ModelEdited.GroupBounding.Bounding_Original.Min) / 1f;
+                    Drag_ModelForm.Editor.ModelEdited.GroupBounding.Bounding_Original.Min);
                 Vector3 newDims = modelSize * pointZone;
                 Vector3 newScale = Drag_ModelForm.Editor.ModelEdited.PropBasic.WorldScale;
 

@@ -52,7 +52,7 @@ namespace Galaxy.Viewer.Scene
 						
 		private static readonly float MaxHorizontalForce = 20f;
 		private static readonly float MaxVerticalGlueForce = 100f;
-		private static readonly float MaxSlope = (float)MathHelper.ToRadians(72);
+		private static readonly float MaxSlope = MathHelper.ToRadians(72);
 		
 		private StaticHandle TeleportStepHandle;
 		//-----------------------------------------------------------------

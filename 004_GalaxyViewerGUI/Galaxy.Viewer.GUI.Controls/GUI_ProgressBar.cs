@@ -48,7 +48,7 @@ namespace Galaxy.Viewer.GUI.Controls
         {
             if (Lerp_Working == true)
             {
-                if (LerpWidth_Current < (float)LerpWidth_Target)
+                if (LerpWidth_Current < LerpWidth_Target)
                 {
                     LerpTime += Convert.ToSingle(elapsed.ElapsedGameTime.TotalSeconds);
                     LerpWidth_Current = MathHelper.Lerp(LerpWidth_Current, LerpWidth_Target, (LerpTime / LerpSpeed));

@@ -122,7 +122,7 @@ namespace Galaxy.Viewer.GUI.Controls
 			if (this.IsDragging)
 			{
 				//Translate the movement into a percentage
-				float Perc = (float)(this.MouseOffSetY - 32f) / (cHeight - 64) * 100;
+				float Perc = (this.MouseOffSetY - 32f) / (cHeight - 64) * 100;
 
 				//And convert to the math (pixel amount relative to ScrollMax)
 				float ConvPixel = (float)this.ScrMax / 100 * Perc;

@@ -105,7 +105,7 @@ namespace Galaxy.Viewer.GUI.Controls
 			if (this.IsDragging)
 			{
 				//Translate the movement into a percentage
-				float Perc = ((float)this.MouseOffSetX - 8) / (this.cWidth - 16) * 100f;
+				float Perc = (this.MouseOffSetX - 8) / (this.cWidth - 16) * 100f;
 
 				//And convert to the range
 				float ConvPixel = MathHelper.Clamp(((Perc * Range) / 100f) + Min, Min, Max);
