@@ -158,8 +158,7 @@ namespace Galaxy.Common.Assets.Imports
                     offset = FixZUp_Translation(offset);
 
                     Matrix mxRot = Matrix.CreateFromYawPitchRoll(rotation.X, rotation.Y, rotation.Z);
-                    Matrix mxOutput = Matrix.CreateScale(scale) * mxRot * Matrix.CreateTranslation(offset);
-                    return mxOutput;
+                    return Matrix.CreateScale(scale) * mxRot * Matrix.CreateTranslation(offset);
                 }
             }
 

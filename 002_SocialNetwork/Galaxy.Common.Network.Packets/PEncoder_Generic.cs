@@ -60,9 +60,7 @@ namespace Galaxy.Common.Network.Packets
 
         public NetRequest_Generic ReadRequest_Generic(NetworkPacket PacketMsg)
         {
-            NetRequest_Generic retRequest = new NetRequest_Generic(PacketMsg.PReader.Read_GUID());
-
-            return retRequest;
+            return new NetRequest_Generic(PacketMsg.PReader.Read_GUID());
         }
         #endregion
 

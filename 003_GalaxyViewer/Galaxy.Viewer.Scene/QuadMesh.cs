@@ -885,8 +885,7 @@ namespace Galaxy.Viewer.Scene
         {
             DVector3 relativeCameraPos = (QuadNodeRef.GlobeRef.PositionS + QuadNodeRef.PositionP) - camera.PositionS;
             BoundingBox translatedBoundingBox = new BoundingBox(GetBoundingBox.Min + (Vector3)relativeCameraPos, GetBoundingBox.Max + (Vector3)relativeCameraPos);
-            bool isVisible = (Manager.Cameras.GetFrustrumPlanes.All(plane => translatedBoundingBox.Intersects(plane) != PlaneIntersectionType.Front));
-            return isVisible;
+            return Manager.Cameras.GetFrustrumPlanes.All(plane => translatedBoundingBox.Intersects(plane) != PlaneIntersectionType.Front);
         }
 
         #endregion

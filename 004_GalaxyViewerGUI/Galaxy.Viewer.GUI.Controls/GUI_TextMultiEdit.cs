@@ -379,8 +379,7 @@ namespace Galaxy.Viewer.GUI.Controls
 
 		private int GetClipboard()
 		{
-			var Clip = UIGlobals.Clipboard.GetText();
-			return InsertString(Clip);
+			return InsertString(UIGlobals.Clipboard.GetText());
 		}
 
 		private void Cursor_Move(int charCount)
