@@ -46,12 +46,7 @@ namespace Galaxy.Common.Network
             {
                 throw new EndOfStreamException("Packet ended before the end of its data");
             }
-            byte[] data = reader.ReadBytes(length);
-            if (data.Length != length)
-            {
-                throw new EndOfStreamException("Packet ended before the end of its data");
-            }
-            return data;
+            return reader.ReadBytes(length);
         }
     }
 }
