@@ -196,15 +196,16 @@ namespace Galaxy.Viewer.Building
                 Manager.GUI.PopNotes.Create(strMessage, UIGlobals.UITheme.ClipManager.ico_model);
             }
 
+            SpawnModel spawnModel;
             lock (SpawnPending)
             {
-                if (SpawnPending.ContainsKey(response.GenericID))
-                {
-                    SpawnModel spawnModel = SpawnPending[response.GenericID];
-                    SpawnPending.Remove(response.GenericID);
-                    Thread.Sleep(100);
-                    spawnModel.Dispose();
-                }
+                SpawnPending.Remove(response.GenericID, out spawnModel);
+            }
+
+            if (spawnModel != null)
+            {
+                Thread.Sleep(100);
+                spawnModel.Dispose();
             }
             
             Manager.GUI.Cursors.RemoveWaitCursorToken(response.GenericID);
