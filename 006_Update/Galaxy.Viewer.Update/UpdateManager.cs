@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.IO;
 using System.IO.Compression;
 using System.Net;
+using System.Security.Cryptography;
 using System.Text;
 
 using Galaxy.Common.Utils;
@@ -265,6 +266,10 @@ namespace Galaxy.Viewer.Update
                         }
                     }
                 }
+
+                Log_WriteLine("All Downloads Complete!", true, false);
+
+                Update_DecompressFiles();
             }
             catch (Exception ex)
             {
@@ -274,10 +279,6 @@ namespace Galaxy.Viewer.Update
                 OnEventMessage?.Invoke("Download failed: " + ex.Message, false);
                 return;
             }
-
-            Log_WriteLine("All Downloads Complete!", true, false);
-
-            Update_DecompressFiles();
         }
 
         private void Update_DecompressFiles()
@@ -354,6 +355,15 @@ namespace Galaxy.Viewer.Update
                 while ((num_read = decompressionStream.Read(buffer, 0, buffer_size)) > 0)
                 {
                     decompressedFileStream.Write(buffer, 0, num_read);
+                }
+            }
+
+            using (FileStream decompressedFileStream = new FileStream(targetFile, FileMode.Open))
+            {
+                if (!Convert.ToHexString(SHA1.HashData(decompressedFileStream)).Equals(fileSig.FileHash, StringComparison.OrdinalIgnoreCase))
+                {
+                    Log_WriteLine("Decompress aborted due to hash mismatch!: " + fileSig.PathDownload, true, true);
+                    throw new Exception("Hash check failed for " + fileSig.FileName);
                 }
             }
 

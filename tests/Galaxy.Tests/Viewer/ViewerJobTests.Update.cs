@@ -64,16 +64,21 @@ namespace Galaxy.Tests.Viewer
                 Assert.True(File.GetUnixFileMode(script).HasFlag(UnixFileMode.UserExecute));
             }
 
-            // A file the server no longer has stops the update: no restart script, no Restart button
-            using (UpdateServer server = new UpdateServer("1.0.0.2", "Galaxy notes 1.0.0.2"))
+            // A file the server no longer has, or one altered on it (it fails its hash check), stops the update:
+            // no restart script, no Restart button
+            Action<string>[] spoilers = { File.Delete, packed => { using (GZipStream gzip = new GZipStream(File.Create(packed), CompressionMode.Compress)) { gzip.Write(Encoding.UTF8.GetBytes("Galaxy notes altered")); } } };
+            foreach (Action<string> spoil in spoilers)
             {
-                File.Delete(Path.Combine(server.Folder, "linux64", server.Hash.ToLowerInvariant() + ".gz"));
-                Screen_Login login = OpenLoginChecking(server.URL);
-                LoginError(login, "1 updates are available");
-                Viewer.Click(ViewerFixture.Control<GUI_Button>(login, b => b.cText == "Update"));
-                Viewer.RunUntil(() => ViewerFixture.Controls(login).OfType<GUI_Label>().Any(l => l.cText.StartsWith("Download failed")), "the download to fail");
-                Assert.False(ViewerFixture.Control<GUI_Button>(login, b => b.cText == "Restart").cVisible);
-                Assert.False(File.Exists(Path.Combine(AppFolder, "UpdateRestart.sh")));
+                using (UpdateServer server = new UpdateServer("1.0.0.2", "Galaxy notes 1.0.0.2"))
+                {
+                    spoil(Path.Combine(server.Folder, "linux64", server.Hash.ToLowerInvariant() + ".gz"));
+                    Screen_Login login = OpenLoginChecking(server.URL);
+                    LoginError(login, "1 updates are available");
+                    Viewer.Click(ViewerFixture.Control<GUI_Button>(login, b => b.cText == "Update"));
+                    Viewer.RunUntil(() => ViewerFixture.Controls(login).OfType<GUI_Label>().Any(l => l.cText.StartsWith("Download failed")), "the download to fail");
+                    Assert.False(ViewerFixture.Control<GUI_Button>(login, b => b.cText == "Restart").cVisible);
+                    Assert.False(File.Exists(Path.Combine(AppFolder, "UpdateRestart.sh")));
+                }
             }
         }
 
