@@ -127,11 +127,11 @@ namespace Galaxy.Viewer.Gatekeeper
 
         private void OnLandmarkReady(BaseTaskEventArgs e)
         {
+            Text_Name.cText = AssetLandmark.Name;
+            Text_Description.cText = AssetLandmark.Description;
             if (System.Guid.Empty != AssetLandmark.ImageID)
             {
                 AssetTexture = Manager.Assets.GetAsset<Asset_Texture>(AssetLandmark.ImageID, OnTextureReady);
-                Text_Name.cText = AssetLandmark.Name;
-                Text_Description.cText = AssetLandmark.Description;
             }
             else
             {

@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using Galaxy.Common.Assets;
+using Galaxy.Common.IO;
 using Galaxy.Common.Network;
 using Galaxy.Common.Network.Packets;
 using Galaxy.Common.Utils;
@@ -8,6 +10,7 @@ using Galaxy.Viewer.Chat;
 using Galaxy.Viewer.Gatekeeper;
 using Galaxy.Viewer.GUI;
 using Galaxy.Viewer.GUI.Controls;
+using Galaxy.Viewer.Inventory;
 using Galaxy.Viewer.Scene;
 using Xunit;
 
@@ -64,6 +67,22 @@ namespace Galaxy.Tests.Viewer
                 Manager.GUI.Form_Close(screen);
                 Program.GameCore.ScreenMode = Enum_ScreenMode.RenderWorld;
             });
+
+            // a landmark without an image still shows its name and description in its preview
+            Asset_Landmark landmark = new Asset_Landmark(Guid.NewGuid()) { Name = "Crater rim", Description = "Edge of the old crater", PlanetID = earth };
+            AssetUploadJob job = new AssetUploadJob(landmark.GetAssetID, string.Empty, Enum_AssetType.Landmark, Asset_Landmark.CurrentFormat)
+            {
+                AssetByteData = new IO_Landmarks().GetByteData(landmark),
+                InventoryName = "Crater rim",
+                TargetInventoryFolder = Constants.FolderLandmarks
+            };
+            Viewer.OnLoop(() => Manager.Assets.Asset_Upload(job, e => Manager.Inventory.RefreshFolder(Constants.FolderLandmarks)));
+            InventoryItem item = FolderItem(Constants.FolderLandmarks, "Crater rim");
+            Viewer.OnLoop(() => Manager.Inventory.Item_Preview(item.ItemID));
+            UIWindow landmarkPreview = null;
+            Viewer.RunUntil(() => (landmarkPreview = ViewerFixture.Window(Form_TeleportPreview.form_name + item.AssetID.ToString("N")))?.cEnabled == true, "the landmark's preview");
+            Assert.Equal(new[] { "Crater rim", "Edge of the old crater" }, ViewerFixture.Controls(landmarkPreview).OfType<GUI_TextBox>().Select(t => t.cText));
+            Viewer.Click(ViewerFixture.Control<GUI_Button>(landmarkPreview, b => b.cText == "Close"));
         }
 
         [Fact]
