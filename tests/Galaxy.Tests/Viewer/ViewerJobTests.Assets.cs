@@ -125,13 +125,7 @@ namespace Galaxy.Tests.Viewer
             InWorld();
             // A material of the user's own, uploaded into Materials as File > Create > Create Material does
             Asset_Material material = new Asset_Material(Guid.NewGuid()) { TextureRef = Manager.Assets.GetDefaultID.tex_terrain_rock };
-            AssetUploadJob job = new AssetUploadJob(material.GetAssetID, string.Empty, Enum_AssetType.Material, Asset_Material.CurrentFormat)
-            {
-                AssetByteData = new IO_Material().GetByteData(material),
-                InventoryName = "Rock Paint",
-                TargetInventoryFolder = Constants.FolderMaterials
-            };
-            Viewer.OnLoop(() => Manager.Assets.Asset_Upload(job, e => Manager.Inventory.RefreshFolder(Constants.FolderMaterials)));
+            UploadToFolder(material.GetAssetID, Enum_AssetType.Material, Asset_Material.CurrentFormat, new IO_Material().GetByteData(material), "Rock Paint", Constants.FolderMaterials);
             GUI_TreeViewItem node = WaitForNode(Constants.FolderMaterials, "Rock Paint");
             Viewer.RunUntil(() => Manager.Assets.GetAsset<Asset_Material>(material.GetAssetID).TextureRef == material.TextureRef, "the material loaded");
 
@@ -194,6 +188,15 @@ namespace Galaxy.Tests.Viewer
             Viewer.OnLoop(() => list.Event_OnClick(file));
             Viewer.Click(ViewerFixture.Control<GUI_Button>(dialog, b => b.cText == "Select"));
             Viewer.RunUntil(() => ViewerFixture.Window(Form_FileDialog.form_name) == null, "the file dialog closed");
+        }
+
+        /// <summary>
+        /// Uploads the asset into the inventory folder under the name, as the forms that create one do
+        /// </summary>
+        private void UploadToFolder(Guid assetID, Enum_AssetType type, ushort format, byte[] data, string name, Guid folder)
+        {
+            AssetUploadJob job = new AssetUploadJob(assetID, string.Empty, type, format) { AssetByteData = data, InventoryName = name, TargetInventoryFolder = folder };
+            Viewer.OnLoop(() => Manager.Assets.Asset_Upload(job, e => Manager.Inventory.RefreshFolder(folder)));
         }
 
         private InventoryItem FolderItem(Guid folder, string name)

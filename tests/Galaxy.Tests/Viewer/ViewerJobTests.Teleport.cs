@@ -70,13 +70,7 @@ namespace Galaxy.Tests.Viewer
 
             // a landmark without an image still shows its name and description in its preview
             Asset_Landmark landmark = new Asset_Landmark(Guid.NewGuid()) { Name = "Crater rim", Description = "Edge of the old crater", PlanetID = earth };
-            AssetUploadJob job = new AssetUploadJob(landmark.GetAssetID, string.Empty, Enum_AssetType.Landmark, Asset_Landmark.CurrentFormat)
-            {
-                AssetByteData = new IO_Landmarks().GetByteData(landmark),
-                InventoryName = "Crater rim",
-                TargetInventoryFolder = Constants.FolderLandmarks
-            };
-            Viewer.OnLoop(() => Manager.Assets.Asset_Upload(job, e => Manager.Inventory.RefreshFolder(Constants.FolderLandmarks)));
+            UploadToFolder(landmark.GetAssetID, Enum_AssetType.Landmark, Asset_Landmark.CurrentFormat, new IO_Landmarks().GetByteData(landmark), "Crater rim", Constants.FolderLandmarks);
             InventoryItem item = FolderItem(Constants.FolderLandmarks, "Crater rim");
             Viewer.OnLoop(() => Manager.Inventory.Item_Preview(item.ItemID));
             UIWindow landmarkPreview = null;
