@@ -66,7 +66,7 @@ namespace Galaxy.Tests.Viewer
 
             // A file the server no longer has, or one altered on it (it fails its hash check), stops the update:
             // no restart script, no Restart button
-            Action<string>[] spoilers = { File.Delete, packed => { using (GZipStream gzip = new GZipStream(File.Create(packed), CompressionMode.Compress)) { gzip.Write(Encoding.UTF8.GetBytes("Galaxy notes altered")); } } };
+            Action<string>[] spoilers = { File.Delete, packed => UpdateServer.WritePacked(packed, "Galaxy notes altered") };
             foreach (Action<string> spoil in spoilers)
             {
                 using (UpdateServer server = new UpdateServer("1.0.0.2", "Galaxy notes 1.0.0.2"))
@@ -126,22 +126,30 @@ namespace Galaxy.Tests.Viewer
                 File.WriteAllText(Path.Combine(AppFolder, UpdatedFile), "Galaxy notes 1.0.0.1");
                 File.WriteAllText(Path.Combine(AppFolder, "install.dat"), ">1.0.0.1|OLDHASH|" + UpdatedFile + "\n");
 
-                byte[] data = Encoding.UTF8.GetBytes(content);
-                Hash = Convert.ToHexString(SHA1.HashData(data));
+                Hash = Convert.ToHexString(SHA1.HashData(Encoding.UTF8.GetBytes(content)));
                 string osFolder = Path.Combine(Folder, "linux64");
                 Directory.CreateDirectory(osFolder);
                 string packed = Path.Combine(osFolder, Hash.ToLowerInvariant() + ".gz");
-                using (FileStream file = File.Create(packed))
-                using (GZipStream gzip = new GZipStream(file, CompressionMode.Compress))
-                {
-                    gzip.Write(data, 0, data.Length);
-                }
+                WritePacked(packed, content);
                 File.WriteAllText(Path.Combine(osFolder, "update.dat"), ">1.0.0.0|" + latest + "|" + Hash + "|" + UpdatedFile + "|" + new FileInfo(packed).Length + "\n");
 
                 URL = "http://127.0.0.1:" + ViewerFixture.FreePort() + "/";
                 Listener.Prefixes.Add(URL);
                 Listener.Start();
                 new Thread(Serve) { IsBackground = true }.Start();
+            }
+
+            /// <summary>
+            /// Writes the content gzipped to the file, as the folder of updates holds it
+            /// </summary>
+            internal static void WritePacked(string packed, string content)
+            {
+                byte[] data = Encoding.UTF8.GetBytes(content);
+                using (FileStream file = File.Create(packed))
+                using (GZipStream gzip = new GZipStream(file, CompressionMode.Compress))
+                {
+                    gzip.Write(data, 0, data.Length);
+                }
             }
 
             private void Serve()
